@@ -1,0 +1,11 @@
+namespace PolicingRedefined.Backup.Entities.BackupUnits
+{
+    internal enum ETowTruckType
+    {
+        Small,
+
+        Large,
+
+        Flatbed
+    }
+}

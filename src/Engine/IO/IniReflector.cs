@@ -1,0 +1,8 @@
+namespace PolicingRedefined.Engine.IO;
+
+internal class IniReflector<T> : IniReflector
+{
+    internal IniReflector(string path) : base(path, typeof(T))
+    {
+    }
+}

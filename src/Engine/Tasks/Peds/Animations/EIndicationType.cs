@@ -1,0 +1,9 @@
+namespace PolicingRedefined.Engine.Tasks.Animations
+{
+    internal enum EIndicationType
+    {
+        Sit,
+
+        Bark
+    }
+}

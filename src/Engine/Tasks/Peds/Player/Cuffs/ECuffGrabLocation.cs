@@ -1,0 +1,9 @@
+namespace PolicingRedefined.Engine.Tasks
+{
+    internal enum ECuffGrabLocation
+    {
+        Back,
+
+        Front
+    }
+}

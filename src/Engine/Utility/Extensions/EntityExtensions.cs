@@ -1,0 +1,32 @@
+using PolicingRedefined.Engine.Utility;
+using PolicingRedefined.Engine.Utility.Extensions;
+using Rage;
+using System.Windows.Forms;
+
+namespace PolicingRedefined.Engine.Utility.Extensions
+{
+	internal static class EntityExtensions
+	{
+		private const float FacingThreshold = 0.7f;
+		private const float InfrontOfThreshold = 0.3f; // dot >= 0.3 means within ~73 degrees of forward
+
+		internal static bool IsFacing(this Entity entity, Entity target, float facingThreshold = FacingThreshold)
+		{
+			Vector3 toTarget = (target.Position - entity.Position).ToNormalized();
+			float dot = Vector3.Dot(entity.ForwardVector, toTarget);
+			return dot >= facingThreshold;
+		}
+		internal static bool IsFacing(this Entity entity, Vector3 position, float facingThreshold = FacingThreshold)
+		{
+			Vector3 toTarget = (position - entity.Position).ToNormalized();
+			float dot = Vector3.Dot(entity.ForwardVector, toTarget);
+			return dot >= facingThreshold;
+		}
+
+		internal static bool IsInfrontOf(this Entity entity, Entity target, float threshold = InfrontOfThreshold)
+		{
+			Vector3 toTarget = (entity.Position - target.Position).ToNormalized();
+			return Vector3.Dot(toTarget, entity.ForwardVector) >= threshold;
+		}
+	}
+}

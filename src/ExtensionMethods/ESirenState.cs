@@ -1,0 +1,11 @@
+namespace PolicingRedefined.Engine.Utility.Extensions
+{
+    internal enum ESirenState
+    {
+        Off,
+
+        OnlyLights,
+
+        On
+    }
+}

@@ -1,0 +1,8 @@
+namespace PolicingRedefined.API
+{
+    public enum EGivenIdentification
+    {
+        ID,
+        DriversLicense
+    }
+}

@@ -1,0 +1,7 @@
+namespace PolicingRedefined.Backup.Customization.Models
+{
+    internal interface IRandomizable
+    {
+        int Chance { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PolicingRedefined.Backup.Entities
+{
+    internal enum ECombatAIType
+    {
+        Patrol,
+        Swat
+    }
+}

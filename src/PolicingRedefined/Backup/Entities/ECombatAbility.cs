@@ -1,0 +1,9 @@
+namespace PolicingRedefined.Backup.Entities
+{
+    internal enum ECombatAbility
+    {
+        Bad,
+        Average,
+        Professional
+    }
+}

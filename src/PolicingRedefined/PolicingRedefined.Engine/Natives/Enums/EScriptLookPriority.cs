@@ -1,0 +1,15 @@
+namespace PolicingRedefined.Engine.Natives.Enums
+{
+    internal enum EScriptLookPriority
+    {
+        VeryLow,
+        
+        Low,
+        
+        Medium,
+        
+        High,
+        
+        VeryHigh
+    }
+}

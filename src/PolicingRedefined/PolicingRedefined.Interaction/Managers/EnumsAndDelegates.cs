@@ -1,0 +1,14 @@
+namespace PolicingRedefined.Interaction.Managers
+{
+    /// <summary>
+    /// This enum represents the favoured locations a weapon must / can be placed / discovered.
+    /// </summary>
+    public enum WeaponLocation
+    {
+        FrontDoors,
+
+        Trunk,
+
+        Any
+    }
+}

@@ -1,0 +1,13 @@
+namespace PolicingRedefined.Interaction.Modules.General
+{
+    internal enum EInventoryMenuFilter
+    {
+        All,
+
+        Weapons,
+
+        Drugs,
+
+        Misc
+    }
+}

@@ -1,0 +1,11 @@
+namespace PolicingRedefined.Interaction.Modules.TrafficStop
+{
+    internal enum EFelonyStopType
+    {
+        None,
+
+        Auto,
+        
+        Manual
+    }
+}
