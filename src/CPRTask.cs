@@ -1,11 +1,9 @@
 using PolicingRedefined.Interaction.Modules.PedStop;
-using PolicingRedefined.RAPB;
 using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Extensions;
 using Rage;
-using PolicingRedefined.Extensions;
 
 namespace PolicingRedefined.Engine.Tasks
 {
@@ -40,8 +38,8 @@ namespace PolicingRedefined.Engine.Tasks
 
         private protected override void ProcessCore()
         {
-            PerformingPed.SetPersistent(set: true, setWeak: true);
-            DeadPed.SetPersistent(set: true, setWeak: true);
+            PerformingPed.SetPersistent(state: true, includePermEvents: true);
+            DeadPed.SetPersistent(state: true, includePermEvents: true);
 
             if (DeadPed.IsInAnyVehicle(false)) { DeadPed.WarpDeadOutOfVehicle(); }
 

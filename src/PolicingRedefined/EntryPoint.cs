@@ -25,7 +25,6 @@ using PolicingRedefined.Interaction.Assets.VehicleAttributes;
 using PolicingRedefined.Interaction.Managers;
 using PolicingRedefined.Interaction.Modules.VehicleStop;
 using PolicingRedefined.Interaction.Modules.General;
-using PolicingRedefined.Interaction.Modules.People;
 using PolicingRedefined.Interaction.Modules.PedStop;
 using PolicingRedefined.Interaction.Modules.PoliceStation;
 using PolicingRedefined.Interaction.Modules.Resistance;

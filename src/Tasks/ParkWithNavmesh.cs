@@ -87,8 +87,8 @@ namespace PolicingRedefined.Engine.Tasks
 
 			Logger.LogDebug($"ParkWithNavmesh: Approaching with {Speed}m/s position {ParkPosition}. (Timeout: {Timeout}ms, Tolerance: {FrontParkDistSq}m, Brake: {BrakeAtDestination}).");
 
-			ManualTimer closeParkTimer = new ManualTimer();
-			ManualTimer slowTimer = new ManualTimer();
+			Timer closeParkTimer = new Timer(start: false);
+			Timer slowTimer = new Timer(start: false);
 			Timer spaceCheckTimer = new Timer();
 			Timer timeoutTimer = new Timer();
 			bool veryCloseChanged = false;

@@ -113,7 +113,7 @@ internal sealed class FirePed : BackupPed, IInterruptible
 
     #region IInterruptible overrides
 
-    public void InterruptByTask(bool interrupted)
+    public void InterruptByTask(bool interrupted = true)
     {
         if (!Entity.IsAvailable())
         {

@@ -101,7 +101,7 @@ internal sealed class MedicPed : BackupPed, IInterruptible
 
     #region IInterruptible overrides
 
-    public void InterruptByTask(bool interrupted)
+    public void InterruptByTask(bool interrupted = true)
     {
         if (!Entity.IsAvailable())
         {

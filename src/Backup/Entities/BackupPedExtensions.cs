@@ -1,4 +1,5 @@
 using PolicingRedefined.Engine.Utility.Extensions;
+using Rage;
 
 namespace PolicingRedefined.Backup.Entities;
 internal static class BackupPedExtensions

@@ -23,12 +23,12 @@ internal sealed class EntityMarker : Marker
     /// <param name="color"></param>
     /// <param name="bounce"></param>
     /// <param name="faceCamera"></param>
-    /// <param name="offset"></param>
+    /// <param name="addOffset"></param>
     /// <returns></returns>
     internal static EntityMarker ArrowDown(Entity entity, Color color, bool bounce = false, bool faceCamera = true,
-        Vector3? offset = null)
+        Vector3? addOffset = null)
     {
-        return new EntityMarker(EMarkerType.Arrow, entity, Vector3.Zero, ArrowDownRot, ArrowDownScale, color, offset,
+        return new EntityMarker(EMarkerType.Arrow, entity, Vector3.Zero, ArrowDownRot, ArrowDownScale, color, addOffset,
             bounce, faceCamera)
         {
             UseAbovePosition = true

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Text;
-using PolicingRedefined.Engine.Extensions.Rage;
 using Rage;
 
 namespace PolicingRedefined.Engine.IO;

@@ -151,7 +151,7 @@ internal struct AnimationData
         float blendIn = 0.125f,
         float blendOut = 0.125f,
         int timeToPlay = -1,
-        AnimationFlags animFlags = AnimationFlags.None,
+        AnimationFlags flags = AnimationFlags.None,
         IkControlFlags ikFlags = IkControlFlags.None) => new()
     {
         PlaybackType = playbackType,
@@ -159,7 +159,7 @@ internal struct AnimationData
         BlendIn = blendIn,
         BlendOut = blendOut,
         TimeToPlay = timeToPlay,
-        AnimFlags = animFlags,
+        AnimFlags = flags,
         IkFlags = ikFlags
     };
 }

@@ -1,5 +1,4 @@
 using LSPD_First_Response.Mod.API;
-using PolicingRedefined.Extensions;
 using Rage;
 using Rage.Native;
 

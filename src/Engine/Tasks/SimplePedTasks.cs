@@ -1,4 +1,3 @@
-using PolicingRedefined.Common;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Utility;
@@ -70,14 +69,14 @@ namespace PolicingRedefined.Engine.Tasks
             return Task.GetTask(ped, "TASK_FOLLOW_TO_OFFSET_OF_ENTITY");
         }
 
-        internal static Task FaceAwayFromPed(Ped pedToTurn, Ped pedToFaceAwayFrom)
+        internal static Task FaceAwayFromPed(this Ped pedToTurn, Ped pedToFaceAwayFrom)
         {
             var behindPos = pedToTurn.Position + (pedToTurn.Position - pedToFaceAwayFrom.Position);
             NativeFunctions.TaskTurnToFaceCoord(pedToTurn, behindPos, 0);
             return Task.GetTask(pedToTurn, "TASK_TURN_PED_TO_FACE_COORD");
         }
 
-        internal static void TurnInCircle(Ped ped)
+        internal static void TurnInCircle(this Ped ped)
         {
             var directions = new[]
             {

@@ -1,4 +1,3 @@
-using PolicingRedefined.Common;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Utility.Extensions;

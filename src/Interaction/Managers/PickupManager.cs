@@ -10,6 +10,7 @@ using PolicingRedefined.Interaction.Assets;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Modules.General;
 using PolicingRedefined.Settings;
+using Rage;
 using Rage.Native;
 
 namespace PolicingRedefined.Interaction.Managers
@@ -91,7 +92,7 @@ namespace PolicingRedefined.Interaction.Managers
                     string.Format(PRSettingsHolder.LSettings.InventoryFirearmPickup, $"~y~{weaponName.ToUpper()}~s~"), false);
 
                 EFirearmState firearmState = Helper.GetRandomChance(PRSettingsHolder.ISettings.SearchItemWeaponScratchedSN)
-                    ? EFirearmState.Scratched : EFirearmState.Normal;
+                    ? EFirearmState.ScratchedSN : EFirearmState.Normal;
                 bool isStolen = Helper.GetRandomChance(PRSettingsHolder.ISettings.SearchItemWeaponStolen);
 
                 // Convert to firearm item

@@ -15,7 +15,6 @@ using PolicingRedefined.Interaction.Managers;
 using PolicingRedefined.Interaction.Modules.PedStop;
 using PolicingRedefined.Interaction.Modules.TrafficControl;
 using PolicingRedefined.Settings;
-using PolicingRedefined.Settings.Menus;
 using LSPD_First_Response.Mod.API;
 using Rage;
 using RAGENativeUI;
@@ -274,7 +273,7 @@ namespace PolicingRedefined.Interaction.Modules.General
 
                   patrolVehicle.OpenCloseTrunk(Helper.MainPlayer, true);
               },
-              onComplete: () =>
+              onSuccessCallback: () =>
               {
                   if (patrolVehicle.Exists() && patrolVehicle.IsTrunkOpen())
                       this.Open();
@@ -308,7 +307,7 @@ namespace PolicingRedefined.Interaction.Modules.General
                       if (Helper.MainPlayer.IsInAnyPoliceVehicle)
                           PatrolVehicle.GiveWeapon(selectedWeapon);
                       else
-                          PatrolVehicle.GrabStoreWeapon(patrolVehicle, selectedWeapon);
+                          PatrolVehicle.GrabStoreWeapon(patrolVehicle, selectedWeapon, true);
                   }
               });
         }
@@ -464,7 +463,7 @@ namespace PolicingRedefined.Interaction.Modules.General
 
                   this.Close();
                   PRTaskController.StartPlayerAbortListener();
-                  PatrolVehicle.GoToTrunk(Helper.MainPlayer, patrolVehicle);
+                  PatrolVehicle.GoToTrunk(Helper.MainPlayer, patrolVehicle, 1f, 1f);
                   PlayerInventory.StoreAllEvidence(true);
                   BasicUI.DisplayNotification($"~b~{PRSettingsHolder.LSettings.Inventory}", PRSettingsHolder.LSettings.EvidenceStoredResult, false);
               }, ReopenCallback(), false);

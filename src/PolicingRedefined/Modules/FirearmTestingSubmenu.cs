@@ -59,7 +59,7 @@ namespace PolicingRedefined.Interaction.Modules.General
                 {
                     var firearmItem = InventoryDictionary[selectedItem];
 
-                    if (firearmItem.FirearmState == EFirearmState.Clean)
+                    if (firearmItem.FirearmState == EFirearmState.Normal)
                     {
                         Close();
                         HandleWeaponTestsState(false);

@@ -10,7 +10,11 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds
         
         InterruptedByTask,
         
-        Dismiss
+        Dismiss,
+        
+        Stationed,
+        
+        InPursuit
     }
 
     internal enum EMedicPedStatus
@@ -23,6 +27,10 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds
         
         InterruptedByTask,
         
-        Dismiss
+        Dismiss,
+        
+        Stationed,
+        
+        InPursuit
     }
 }

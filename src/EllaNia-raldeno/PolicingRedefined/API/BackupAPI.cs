@@ -6,7 +6,6 @@ using PolicingRedefined.Backup.Modules.Dispatch;
 using PolicingRedefined.Backup.Modules.Dispatch.APISelectorMenus;
 using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Entities;
-using PolicingRedefined.Engine.Extensions;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Sound;
 using PolicingRedefined.Engine.Tasks.Animations;
@@ -94,32 +93,32 @@ namespace PolicingRedefined.API
                 case EBackupUnit.LocalFemalePatrol:
                 case EBackupUnit.StatePatrol:
                 case EBackupUnit.StateFemalePatrol:
-                    DispatchController.DispatchPatrolToPosition(backupTypeName, destination, responseCode, visualNotification: false, asapSpawnMode: true);
+                    DispatchController.DispatchPatrolToPosition(backupTypeName, destination, responseCode);
                     break;
                 case EBackupUnit.LocalSWAT:
                 case EBackupUnit.NooseSWAT:
-                    DispatchController.DispatchSWATToPosition(backupTypeName, destination, responseCode, visualNotification: false, asapSpawnMode: true);
+                    DispatchController.DispatchSWATToPosition(backupTypeName, destination, responseCode);
                     break;
                 case EBackupUnit.LocalK9Patrol:
                 case EBackupUnit.StateK9Patrol:
-                    DispatchController.DispatchK9PatrolToPosition(backupTypeName, destination, responseCode, visualNotification: false, asapSpawnMode: true);
+                    DispatchController.DispatchK9PatrolToPosition(backupTypeName, destination, responseCode);
                     break;
                 case EBackupUnit.Ambulance:
-                    DispatchController.DispatchEMSToPosition(backupTypeName, destination, responseCode, visualNotification: true);
+                    DispatchController.DispatchEMSToPosition(backupTypeName, destination, responseCode);
                     break;
                 case EBackupUnit.FireDepartment:
-                    DispatchController.DispatchFireTruckToPosition(backupTypeName, destination, responseCode, visualNotification: true);
+                    DispatchController.DispatchFireTruckToPosition(backupTypeName, destination, responseCode);
                     break;
                 case EBackupUnit.Coroner:
-                    DispatchController.DispatchCoronerToPosition(destination, responseCode, visualNotification: true);
+                    DispatchController.DispatchCoronerToPosition(destination, responseCode);
                     break;
                 case EBackupUnit.SmallTowTruck:
                 case EBackupUnit.LargeTowTruck:
                 case EBackupUnit.FlatbedTowTruck:
-                    DispatchController.DispatchTowTruckToPosition(destination, ToTowType(unit), responseCode, visualNotification: false);
+                    DispatchController.DispatchTowTruckToPosition(destination, ToTowType(unit), responseCode);
                     break;
                 case EBackupUnit.AnimalControl:
-                    DispatchController.DispatchAnimalControlToPosition(destination, responseCode, visualNotification: true);
+                    DispatchController.DispatchAnimalControlToPosition(destination, responseCode);
                     break;
             }
 
@@ -166,7 +165,7 @@ namespace PolicingRedefined.API
                 case EBackupUnit.LocalFemalePatrol:
                 case EBackupUnit.StatePatrol:
                 case EBackupUnit.StateFemalePatrol:
-                    DispatchController.DispatchPatrolToTrafficStop(backupTypeName, responseCode, visualNotification: false);
+                    DispatchController.DispatchPatrolToTrafficStop(backupTypeName, responseCode, playRequest: false);
                     break;
                 case EBackupUnit.LocalSWAT:
                 case EBackupUnit.NooseSWAT:

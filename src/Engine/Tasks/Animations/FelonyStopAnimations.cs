@@ -27,12 +27,12 @@ namespace PolicingRedefined.Engine.Tasks.Animations
 
         private static AnimationData? _walkBwdCache, _walkFwdCache, _walkLeftCache, _walkRightCache, _handsUpCache, _handsUp2Cache, _liftShirtCache;
 
-        internal static bool IsLiftingShirt(Ped ped)
+        internal static bool IsLiftingShirt(this Ped ped)
         {
             return NativeFunctions.IsEntityPlayingAnim(ped, LiftShirtDict, LiftShirtAnim);
         }
 
-        internal static void LiftShirt(Ped ped)
+        internal static void LiftShirt(this Ped ped)
         {
             NativeFunctions.TaskScriptedAnimation(ped, GetLiftShirtAnimData(), 1f, -1f);
         }
@@ -45,27 +45,27 @@ namespace PolicingRedefined.Engine.Tasks.Animations
                    || NativeFunctions.IsEntityPlayingAnim(ped, WalkDict, WalkRightAnim);
         }
 
-        internal static void WalkBwd(Ped ped)
+        internal static void WalkBwd(this Ped ped)
         {
             NativeFunctions.TaskScriptedAnimation(ped, GetWalkBwdAnimData(), GetHandsUpAnimData(), .25f, -.25f);
         }
 
-        internal static void WalkFwd(Ped ped)
+        internal static void WalkFwd(this Ped ped)
         {
             NativeFunctions.TaskScriptedAnimation(ped, GetWalkFwdAnimData(), GetHandsUpAnimData(), .25f, -.25f);
         }
 
-        internal static void WalkLeft(Ped ped)
+        internal static void WalkLeft(this Ped ped)
         {
             NativeFunctions.TaskScriptedAnimation(ped, GetWalkLeftAnimData(), GetHandsUpAnimData(), .25f, -.25f);
         }
 
-        internal static void WalkRight(Ped ped)
+        internal static void WalkRight(this Ped ped)
         {
             NativeFunctions.TaskScriptedAnimation(ped, GetWalkRightAnimData(), GetHandsUpAnimData(), .25f, -.25f);
         }
 
-        internal static bool HasHandsUp(Ped ped)
+        internal static bool HasHandsUp(this Ped ped)
         {
             return NativeFunctions.IsEntityPlayingAnim(ped, HandsUpDict, HandsUpAnim);
         }
@@ -76,19 +76,19 @@ namespace PolicingRedefined.Engine.Tasks.Animations
                 AnimationFlags.SecondaryTask | AnimationFlags.Loop);
         }
 
-        internal static void HandsUpScripted(Ped ped, float blendIn = 4f)
+        internal static void HandsUpScripted(this Ped ped, float blendIn = 4f)
         {
             float blendInDelta = 1f / blendIn;
             NativeFunctions.TaskScriptedAnimation(ped, GetHandsUp2AnimData(blendInDelta), blendInDelta, .125f);
         }
 
-        internal static bool IsOnGround(Ped ped)
+        internal static bool IsOnGround(this Ped ped)
         {
             return NativeFunctions.IsEntityPlayingAnim(ped, OnGroundDict, OnGroundAnim)
                    || NativeFunctions.IsEntityPlayingAnim(ped, OnGroundDict, OnGroundEnterAnim);
         }
 
-        internal static void GetOnGround(Ped ped, bool playEnterAnim = true)
+        internal static void GetOnGround(this Ped ped, bool playEnterAnim = true)
         {
             if (playEnterAnim)
             {
@@ -103,7 +103,7 @@ namespace PolicingRedefined.Engine.Tasks.Animations
                 4f, -2f, AnimationFlags.Loop);
         }
 
-        internal static void GetOffGround(Ped ped)
+        internal static void GetOffGround(this Ped ped)
         {
             ped.TaskPlayAnim(new AnimationDictionary(OffGroundDict), OffGroundAnim,
                 4f, -2f);

@@ -143,7 +143,7 @@ internal static class PoliceAnimations
     internal static Boolean IsPlayingGuardingAnimation(Ped officer)
         => NativeFunctions.IsEntityPlayingAnim(officer, GuardingDict, GuardingAnim, 3);
 
-    internal static void PlayGuardingAnimation(Ped officer)
+    internal static void PlayGuardingAnimation(this Ped officer)
         => officer.TaskPlayAnim(GuardingDict, GuardingAnim, 1, AnimationFlags.Loop | AnimationFlags.SecondaryTask |
             AnimationFlags.UpperBodyOnly);
 
@@ -173,7 +173,7 @@ internal static class PoliceAnimations
         PlayIdleAnimation(officer, randomAnim);
     }
 
-    internal static void PlayIdleAnimation(Ped officer, ECopIdleAnimation anim)
+    internal static void PlayIdleAnimation(this Ped officer, ECopIdleAnimation anim)
     {
         if (!GetCopIdleAnim(anim, officer.IsFemale, out String animDict, out String animName)) return;
 

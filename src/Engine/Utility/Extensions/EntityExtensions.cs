@@ -28,5 +28,15 @@ namespace PolicingRedefined.Engine.Utility.Extensions
 			Vector3 toTarget = (entity.Position - target.Position).ToNormalized();
 			return Vector3.Dot(toTarget, entity.ForwardVector) >= threshold;
 		}
+
+		internal static void SetPositionWithSnap(this Entity entity, Vector3 position)
+		{
+			entity.Position = World.GetGroundZ(position, false, true) is float groundZ ? new Vector3(position.X, position.Y, groundZ) : position;
+		}
+
+		internal static bool Check(this IHandleable handleable)
+		{
+			return handleable.Exists();
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using DamageTrackerLib;
+using DamageInfo = DamageTrackerLib.DamageInfo;
 using PolicingRedefined.Engine.Natives;
 using RAGENativeUI;
 using Rage;
@@ -87,7 +88,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
             return weaponEnum.ToString().Replace("_", " ");
         }
 
-        internal static bool IsMeleeWeapon(WeaponHash weaponHash)
+        internal static bool IsMeleeWeapon(this WeaponHash weaponHash)
         {
             return IsMeleeWeapon((uint)weaponHash);
         }
@@ -97,7 +98,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
             return IsMeleeWeapon(Game.GetHashKey(weaponId));
         }
 
-        internal static bool IsMeleeWeapon(uint weaponHash)
+        internal static bool IsMeleeWeapon(this uint weaponHash)
         {
             uint weaponGroup = NativeFunctions.GetWeaponTypeGroup(weaponHash);
             return IsMeleeGroup(weaponGroup);
@@ -125,7 +126,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
             return IsMeleeGroup(weaponGroup) || IsFirearmGroup(weaponGroup);
         }
 
-        internal static bool IsPistol(WeaponHash weaponHash)
+        internal static bool IsPistol(this WeaponHash weaponHash)
         {
             return IsPistol((uint)weaponHash);
         }
@@ -135,7 +136,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
             return IsPistol(Game.GetHashKey(weaponId));
         }
 
-        internal static bool IsPistol(uint weaponHash)
+        internal static bool IsPistol(this uint weaponHash)
         {
             uint weaponGroup = NativeFunctions.GetWeaponTypeGroup(weaponHash);
             return weaponGroup == PistolWeaponGroup;

@@ -92,8 +92,8 @@ namespace PolicingRedefined.Interaction.Modules.General
 				DeleteNearestCone();
 			}
 
-			ConeMarker = EntityMarker.ArrowDown(Helper.MainPlayer, Color.Yellow, false, useNormal: true,
-				offsetPosition: new Vector3(0.25f, 0.5f, -0.75f));
+			ConeMarker = EntityMarker.ArrowDown(Helper.MainPlayer, Color.Yellow, false,
+				addOffset: new Vector3(0.25f, 0.5f, -0.75f));
 			ConeMarker.UseAbovePosition = false;
 			ConeMarker.Draw();
 

@@ -62,7 +62,7 @@ internal sealed class StoppedPed
     {
         ECuffsLocation cuffsLocation = frontCuffs
             ? ECuffsLocation.Front
-            : ECuffsLocation.Back;
+            : ECuffsLocation.Rear;
 
         ActiveCuffTask = new(Ped, cuffsLocation, null);
         ActiveCuffTask.Start(); 
@@ -96,7 +96,7 @@ internal sealed class StoppedPed
 
         ECuffsLocation cuffsLocation = frontCuffs
             ? ECuffsLocation.Front
-            : ECuffsLocation.Back;
+            : ECuffsLocation.Rear;
 
         ArrestTask = new(arrestingOfficer, this, cuffsLocation, false, null);
 
@@ -351,8 +351,8 @@ internal sealed class StoppedPed
             PedRuntimeData pedData = GetPedData();
             bool uncooperative = Helper.GetRandomChance(PRSettingsHolder.ISettings.PedResistanceUncooperativeChance);
             pedData.SetResistanceAction(uncooperative
-                ? EResistanceAction.UncooperativeStop
-                : EResistanceAction.CooperativeStop);
+                ? EResistanceAction.Uncooperative
+                : EResistanceAction.None);
 
             if (IsStoppedFromScenario)
             {

@@ -467,7 +467,7 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
                             var officerLocation = new Location(suspect.Ped.Position.Around2D(0.5f), suspect.Ped.Heading);
 
                             var officer = new BasePolicePed(backupVehicle.RandomPed(true).Spawn(officerLocation),
-                                model: backupVehicle, ai: ECombatAIType.Patrol);
+                                null, backupVehicle, ECombatAIType.Patrol);
 
                             stationOfficers.Add(officer);
 
@@ -490,7 +490,7 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
                                 suspect.Ped.Heading);
 
                             var officer = new BasePolicePed(backupVehicle.RandomPed(true).Spawn(officerLocation),
-                                model: backupVehicle, ai: ECombatAIType.Patrol);
+                                null, backupVehicle, ECombatAIType.Patrol);
 
                             stationOfficers.Add(officer);
 

@@ -1,7 +1,4 @@
-using PolicingRedefined.Interaction.Assets.TaskRequirements;
-using PolicingRedefined.Interaction.Modules.PartTimeJob;
 using PolicingRedefined.Interaction.Modules.PedStop;
-using PolicingRedefined.Interaction.Modules.Pursuits;
 using PolicingRedefined.Engine.Utility.Extensions;
 using Rage;
 using Rage.Native;

@@ -3,6 +3,7 @@ using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Settings;
 using Rage;
 using RAGENativeUI;
+using RAGENativeUI.PauseMenu;
 
 namespace PolicingRedefined.Engine.UI;
 
@@ -40,7 +41,7 @@ internal static class BasicUI
 		Game.DisplayHelp($"~{InstructionalKeyExtensions.GetId(InstructionalKey.Loading)}~ {text}", forever);
 	}
 
-	internal static void DisplayNotification(string subtitle, string text, bool isWarning = false)
+	internal static void DisplayNotification(string subtitle, string text, bool isWarning = false, bool timed = true)
 	{
 		string textureDict = isWarning ? "helicopterhud" : "3dtextures";
 		string textureName = isWarning ? "targetlost" : "mpgroundlogo_cops";
@@ -94,7 +95,7 @@ internal static class BasicUI
 	internal static bool MenuRequirements()
 	{
 		return !UIMenu.IsAnyMenuVisible
-		       && !PauseMenu.TabView.IsAnyPauseMenuVisible
+		       && !TabView.IsAnyPauseMenuVisible
 		       && !Utility.Helper.BlockAllMenusFromOpening;
 	}
 }

@@ -71,11 +71,11 @@ namespace PolicingRedefined.Engine.Natives
         /// <param name="flagId">
         /// The flag Id to set.
         /// </param>
-        /// <param name="value">
+        /// <param name="toggle">
         /// The value of the flag to set.
         /// </param>
-        internal static void SetPedConfigFlag(this Ped ped, int flagId, bool value) =>
-            NativeFunction.Natives.x1913FE4CBF41C463(ped, flagId, value);
+        internal static void SetPedConfigFlag(this Ped ped, int flagId, bool toggle) =>
+            NativeFunction.Natives.x1913FE4CBF41C463(ped, flagId, toggle);
 
         /// <summary>
         /// Sets the driver ability of the specified ped.

@@ -16,7 +16,6 @@ using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Assets.VehicleAttributes;
 using PolicingRedefined.Settings;
-using PolicingRedefined.Tablet;
 
 namespace PolicingRedefined.Interaction.Assets {
     internal static class BasicInfo {

@@ -30,9 +30,9 @@ namespace PolicingRedefined.Engine.Utility.Extensions
             return task;
         }
 
-        internal static AnimationTask TaskPlayAnim(this Ped ped, AnimationDictionary animDict, string animName, float blendInSpeed, float blendOutSpeed, AnimationFlags animFlags, float startPosition = 0.0f)
+        internal static AnimationTask TaskPlayAnim(this Ped ped, AnimationDictionary animDict, string animName, float startSpeed = 8f, float blendOutSpeed = -8f, AnimationFlags flags = AnimationFlags.None, float startPosition = 0.0f)
         {
-            var task = ped.Tasks.PlayAnimation(animDict, animName, -1, blendInSpeed, blendOutSpeed, startPosition, animFlags);
+            var task = ped.Tasks.PlayAnimation(animDict, animName, -1, startSpeed, blendOutSpeed, startPosition, flags);
             ped.KeepTasks = true;
 
             return task;

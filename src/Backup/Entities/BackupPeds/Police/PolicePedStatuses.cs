@@ -29,5 +29,15 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds.Police
         FelonyStop,
         
         Dismiss,
+
+        Dead,
+
+        Intervening,
+
+        Searching,
+
+        Backup,
+
+        PullOver,
     }
 }

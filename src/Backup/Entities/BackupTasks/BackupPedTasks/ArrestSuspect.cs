@@ -1,5 +1,4 @@
 using LSPD_First_Response.Mod.API;
-using PolicingRedefined.Backup.API;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Interaction.Modules.PedStop;

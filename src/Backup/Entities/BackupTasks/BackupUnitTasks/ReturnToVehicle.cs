@@ -1,4 +1,3 @@
-using PolicingRedefined.Backup.Entities.Utility.Interfaces;
 using PolicingRedefined.Engine.Utility.Extensions;
 using Rage;
 using System.Linq;

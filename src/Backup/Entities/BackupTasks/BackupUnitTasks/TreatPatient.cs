@@ -1,4 +1,3 @@
-using PolicingRedefined.Backup.API;
 using PolicingRedefined.Backup.Entities.BackupPeds;
 using PolicingRedefined.Backup.Entities.BackupTasks.BackupPedTasks;
 using PolicingRedefined.Backup.Entities.Utility;

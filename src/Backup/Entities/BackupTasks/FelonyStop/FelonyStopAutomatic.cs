@@ -80,11 +80,11 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
                         {
                             if (Helper.GetRandomChance(50))
                             {
-                                officer.EquipHandGun(equipTaser: false);
+                                officer.EquipHandGun();
                             }
                             else
                             {
-                                officer.EquipLongGun(equipTaser: false);
+                                officer.EquipLongGun();
                             }
 
                             weaponDescriptor = officer.Entity.Inventory.EquippedWeapon;

@@ -57,7 +57,7 @@ internal abstract class FelonyStopBase
         }
     }
 
-    internal virtual bool Abort(bool force)
+    internal virtual bool Abort(bool force = false)
     {
         if (!force && !PursuitHelper.IsPursuitActive && Suspects.Any((Ped p) => p.IsAvailable()))
         {
@@ -66,7 +66,7 @@ internal abstract class FelonyStopBase
 
         Logger.LogDebug("FelonyStop: Aborted.");
         DismissOfficers();
-        TrafficStopController.ClearFelonyStop(isRemote: false);
+        TrafficStopController.ClearFelonyStop(tryAbort: false);
         return true;
     }
 

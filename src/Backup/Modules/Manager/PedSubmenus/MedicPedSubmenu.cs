@@ -11,7 +11,6 @@ using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.UI.Aurora;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Engine.Utility.Helpers;
-using PolicingRedefined.Engine.Utility.Ped;
 using PolicingRedefined.Interaction.Modules.PedStop;
 using PolicingRedefined.Settings;
 using Rage;

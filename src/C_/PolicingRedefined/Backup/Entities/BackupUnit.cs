@@ -202,20 +202,20 @@ namespace PolicingRedefined.Backup.Entities
                             });
                     }
 
-                    TaskManager.Clear(keepTasks: false); //Keep task should be false since we keep the driver tasks later (this also removes the driver from the task)
-                    Peds.ForEach(p => p.TaskManager.Clear(keepTasks: false));
+                    TaskManager.Clear(clearGtaTasks: false); //GTA tasks are not cleared since we keep the driver tasks later (this also removes the driver from the task)
+                    Peds.ForEach(p => p.TaskManager.Clear(clearGtaTasks: false));
 
                     PreCruiseAndDismiss();
                     TaskManager.StartTask(
                         new CruiseWithVehicle(
-                            speedInMS: 20.0f,
+                            speed: 20.0f,
                             flags: (VehicleDrivingFlags)262327),
                         true);
 
                     if (Vehicle.Exists())
                     {
                         Vehicle.Entity.Occupants.KeepTasks();
-                        Vehicle.Entity.SetSiren(LeaveWithSiren ? ESirenState.On_NoSound : ESirenState.Off_Silent);
+                        Vehicle.Entity.SetSiren(LeaveWithSiren ? ESirenState.OnlyLights : ESirenState.Off);
 
                         foreach (VehicleDoor door in Vehicle.Entity.GetDoors())
                         {

@@ -1,3 +1,5 @@
+using Rage;
+
 namespace PolicingRedefined.Backup.Entities
 {
     internal static class BackupVehicleExtensions

@@ -334,6 +334,27 @@ namespace PolicingRedefined.Engine.Utility.Extensions
         }
 
         /// <summary>
+        /// Gets the first passenger seat index that is free in this vehicle.
+        /// </summary>
+        /// <returns>The seat index, <see cref="null"/> if no passenger seat is free.</returns>
+        internal static int? GetFreePassengerSeatIndex(this Vehicle vehicle)
+        {
+            for (var i = 0; i < vehicle.PassengerCapacity; i++)
+            {
+                if (vehicle.IsSeatFree(i)) return i;
+            }
+            return default;
+        }
+
+        /// <summary>
+        /// Gets the ped that last sat on the given seat of this vehicle.
+        /// </summary>
+        internal static Ped GetPreviousPedOnSeat(this Vehicle vehicle, int seatIndex)
+        {
+            return NativeFunction.Natives.x83F969AA1EE2A664<Ped>(vehicle, seatIndex);
+        }
+
+        /// <summary>
         /// Determines whether a vehicle is considered as an emergency or police vehicle
         /// </summary>
         /// <param name="vehicle"></param>

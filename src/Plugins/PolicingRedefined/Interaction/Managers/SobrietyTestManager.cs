@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PolicingRedefined.Engine;
-using PolicingRedefined.Engine.Assets.PedAttributes;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Hooking;
 using PolicingRedefined.Engine.Natives;
@@ -106,7 +105,7 @@ namespace PolicingRedefined.Interaction.Managers
                 }
                 else if (drugCategories.Contains(EDrugCategory.Opioid))
                 {
-                    NativeFunctions.TaskLookAtEntity(suspect, Helper.MainPlayer, 60000);
+                    NativeFunctions.TaskLookAtEntity(suspect, Helper.MainPlayer, 60000, EScriptLookFlag.Default, EScriptLookPriority.VeryHigh);
                 }
                 else
                 {
@@ -700,7 +699,7 @@ namespace PolicingRedefined.Interaction.Managers
                 });
 
 
-                var animTask = suspect.TaskPlayAnim(new AnimationDictionary("anim@mp_player_intveh@plane@luxor2@rear_back@smoke@"), "cigar_c", startSpeed: 1f, 1f, flags: AnimationFlags.UpperBodyOnly, blendOutSpeed: 0.1f);
+                var animTask = suspect.TaskPlayAnim(new AnimationDictionary("anim@mp_player_intveh@plane@luxor2@rear_back@smoke@"), "cigar_c", startSpeed: 1f, flags: AnimationFlags.UpperBodyOnly, blendOutSpeed: 0.1f);
 
                 if (isBreathalyzer)
                 {

@@ -2,7 +2,6 @@ using LSPD_First_Response.Mod.API;
 using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.UI;
-using PolicingRedefined.Engine.UI.Default;
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Settings;
@@ -13,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using static PolicingRedefined.Engine.Utility.Enums;
 
 namespace PolicingRedefined.Interaction.Modules.PedStop
 {

@@ -1,9 +1,12 @@
+using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility;
+using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Engine.Utility.Helpers;
 using PolicingRedefined.Engine.Utility.Resources;
+using Rage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,7 +113,7 @@ namespace PolicingRedefined.Backup.Customization.Models
 
             if (vehicleModel.IsHelicopter)
             {
-                spawnLocation = new Location(NativeFunctions.FindSpawnCoordsForHeli(Helper.MainPlayer));
+                spawnLocation = new Location(NativeFunctions.FindSpawnCoordsForHeli(Helper.MainPlayer), 0f);
             }
             else if (useAroundPos)
             {
@@ -119,7 +122,7 @@ namespace PolicingRedefined.Backup.Customization.Models
             }
             else
             {
-                spawnLocation = new Location(position);
+                spawnLocation = new Location(position, 0f);
             }
 
             vehicle = backupVehicle.Spawn(spawnLocation);

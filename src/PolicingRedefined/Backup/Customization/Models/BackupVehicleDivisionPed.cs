@@ -8,6 +8,7 @@ namespace PolicingRedefined.Backup.Customization.Models
     using PolicingRedefined.Engine.Natives;
     using PolicingRedefined.Engine.Utility.Extensions;
     using PolicingRedefined.Engine.Utility.Helpers;
+    using Rage;
 
     public sealed class BackupVehicleDivisionPed : BackupVehicleDivisionComponent, IRandomizable
     {

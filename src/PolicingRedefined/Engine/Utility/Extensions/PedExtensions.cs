@@ -5,6 +5,8 @@ using LSPD_First_Response.Mod.API;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Utility.Helpers;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
+using Rage;
+using Rage.Native;
 
 // ReSharper disable InconsistentNaming
 
@@ -20,6 +22,16 @@ namespace PolicingRedefined.Engine.Utility.Extensions
         internal static bool IsAvailableSimple(this Rage.Ped ped)
         {
             return ped.Exists() && ped.IsAlive;
+        }
+
+        extension(Rage.Ped ped)
+        {
+            internal bool IsStopped => NativeFunction.Natives.x530944F6F4B8A214<bool>(ped);
+        }
+
+        internal static bool IsExistingNearbyPed(this Rage.Ped ped, Rage.Entity reference, float maxDistance)
+        {
+            return ped.Exists() && reference.Exists() && ped.DistanceTo(reference) <= maxDistance;
         }
 
         internal static void SetPersistent(this Rage.Ped ped, bool state = true, bool includePermEvents = true)

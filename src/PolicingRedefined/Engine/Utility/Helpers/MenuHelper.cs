@@ -64,9 +64,9 @@ namespace PolicingRedefined.Engine.Utility.Helpers
         /// When the task is complete (EndTask is called), we unblock menu selections, and unblock shortcuts.
         /// </summary>
         /// <param name="officer">The officer performing the task - the player's Main.MainPlayer</param>
-        /// <param name="actionToExecute">The action(s) we want the officer to perform</param>
+        /// <param name="doWork">The action(s) we want the officer to perform</param>
         /// <param name="onSuccessCallback">The function called when the task has ended (called when in the finally block)</param>
-        internal static void BlockAndExecuteOfficerTask(Ped officer, string executedBy, Action actionToExecute, Action onSuccessCallback = null, bool disablePlayerCtrls = false)
+        internal static void BlockAndExecuteOfficerTask(Ped officer, string executedBy, Action doWork, Action onSuccessCallback = null, bool disablePlayerCtrls = false)
         {
             GameFiber taskExecutionFiber = GameFiber.StartNew(() =>
             {
@@ -76,7 +76,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
                 {
                     Helper.BlockAllMenusFromOpening = true;
                     Helper.BlockShortcuts = true;
-                    actionToExecute();
+                    doWork();
                     isSuccessful = true;
                 }
                 catch (ThreadAbortException) { }
@@ -110,9 +110,9 @@ namespace PolicingRedefined.Engine.Utility.Helpers
         /// Does the actionToExecute, while blocking any menus and then unblocking it.
         /// </summary>
         /// <param name="executedBy">Who executed this</param>
-        /// <param name="actionToExecute">The action we want to do</param>
+        /// <param name="doWork">The action we want to do</param>
         /// <param name="onSuccessCallback">Called after if successful (and not aborted)</param>
-        internal static void BlockAndExecute(string executedBy, Action actionToExecute, Action onSuccessCallback = null)
+        internal static void BlockAndExecute(string executedBy, Action doWork, Action onSuccessCallback = null)
         {
             GameFiber.StartNew(() =>
             {
@@ -122,7 +122,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
                 {
                     Helper.BlockAllMenusFromOpening = true;
                     Helper.BlockShortcuts = true;
-                    actionToExecute();
+                    doWork();
                     isSuccessful = true;
                 }
                 catch (ThreadAbortException) { }

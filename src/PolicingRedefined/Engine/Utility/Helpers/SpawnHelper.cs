@@ -38,7 +38,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
             return ped;
         }
         
-        internal static Ped ClonePedSafe(Ped oldPed, bool makePersistent = true, bool includeHeadBlend = true)
+        internal static Ped ClonePedSafe(this Ped oldPed, bool makePersistent = true, bool includeHeadBlend = true)
         {
             int failedSpawnsCounter = 0;
             Ped ped = NativeFunctions.ClonePed(oldPed, includeHeadBlend);
@@ -186,7 +186,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
                 GameFiber.Yield();
                 Vector3 posAround = Helper.MainPlayer.Position.Around2D(minDistance, maxDistance);
                 
-                if (!NativeFunctions.GetNextClosestVehicleNodeFavorDirection(posAround, directionToFace, 1, out Vector3 nodePosition, out float nodeHeading) || 
+                if (!NativeFunctions.GetNextClosestVehicleNodeFavorDirection(posAround, directionToFace, 1, out Vector3 nodePosition, out float nodeHeading, 1) || 
                     NativeFunctions.IsSphereVisible(nodePosition, 6f))
                 {
                     continue;

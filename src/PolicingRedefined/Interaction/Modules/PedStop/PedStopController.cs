@@ -1,20 +1,15 @@
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.API;
 using PolicingRedefined.Engine;
-using PolicingRedefined.Engine.Abstract;
 using PolicingRedefined.Engine.Entities;
-using PolicingRedefined.Engine.Extensions;
 using PolicingRedefined.Engine.Hooking;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility;
-using PolicingRedefined.Engine.Utility.Asserts;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Engine.Utility.Helpers;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
-using PolicingRedefined.Interaction.Models;
-using PolicingRedefined.Interaction.Modules.PedInteraction.Menus;
 using PolicingRedefined.Interaction.Modules.PedStop.Utils;
 using PolicingRedefined.Interaction.Modules.TrafficStop;
 using RAGENativeUI;
@@ -23,7 +18,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using static PolicingRedefined.Interaction.Settings.RuntimeSettings;
 
 namespace PolicingRedefined.Interaction.Modules.PedStop {
     internal static class PedStopController {

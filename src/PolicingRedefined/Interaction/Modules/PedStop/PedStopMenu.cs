@@ -221,7 +221,7 @@ internal sealed class PedStopMenu
             return;
 
         _marker = IsInVehicle ? PositionMarker.ArrowDown(Marker.GetInVehiclePosition(suspect, VehMarkerOffsetZ), Color.DarkOrange)
-                              : EntityMarker.ArrowDown(suspect, Color.DarkOrange, offset: PedMarkerOffset);
+                              : EntityMarker.ArrowDown(suspect, Color.DarkOrange, addOffset: PedMarkerOffset);
         _marker.Draw();
     }
 
@@ -333,7 +333,7 @@ internal sealed class PedStopMenu
             EntitySearchManager.PerformPedSearch(Helper.MainPlayer, _suspect);
             GameFiber.Wait(1000);
             NativeFunctions.TaskTurnToFaceEntity(_suspect.Ped, Helper.MainPlayer, 1500);
-        }, ReopenCallback(), keepTaskAfterCompleted: true);
+        }, ReopenCallback());
     }
 
     private void Commands_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -475,7 +475,7 @@ internal sealed class PedStopMenu
                     SobrietyTestManager.PerformOneLegStand(_suspect);
                     break;
             }
-        }, keepTaskAfterCompleted: _fieldSobrietyTests.Index == 0);
+        });
     }
 
     private void DrugSwab_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -491,9 +491,9 @@ internal sealed class PedStopMenu
 
             PRTaskController.StartPlayerAbortListener($"{LSettings.DrugSwabOrBreathalyzerInProgress}");
             if (!IsInVehicle)
-                SobrietyTestManager.PerformIntoxicationTest(Helper.MainPlayer, _suspect);
+                SobrietyTestManager.PerformIntoxicationTest(Helper.MainPlayer, _suspect, false);
             else
-                SobrietyTestManager.PerformIntoxicationTestInVehicle(Helper.MainPlayer, _suspect, _suspect.IsArrested);
+                SobrietyTestManager.PerformIntoxicationTestInVehicle(Helper.MainPlayer, _suspect, _suspect.IsArrested, false);
             PRTaskController.StopPlayerAbortListener();
             
             BasicUI.DisplayLoadingMessage($"{LSettings.DrugSwabOrBreathalyzerWaiting}");
@@ -512,7 +512,7 @@ internal sealed class PedStopMenu
             BasicUI.DisplayHelpMessage($"{LSettings.DrugSwabOrBreathalyzerFinished}");
             Game.DisplayNotification("dia_dealer", "dia_dealer", $"{LSettings.DrugSwabResults}",
                                      $"~y~{_drugSwab.SelectedItem}s", description);
-        }, ReopenCallback(), keepTaskAfterCompleted: true);
+        }, ReopenCallback());
     }
 
     private void Breathalyzer_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -544,7 +544,7 @@ internal sealed class PedStopMenu
             else
                 BasicUI.DisplayNotification($"~y~{LSettings.Breathalyzer}",
                                             $"{LSettings.BreathalyzerFailed}", false);
-        }, ReopenCallback(), keepTaskAfterCompleted: true);
+        }, ReopenCallback());
     }
 
     private void DismissPed_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -626,7 +626,7 @@ internal sealed class PedStopMenu
                     BasicUI.DisplayHelpMessage($"{LSettings.PedDismissResult}");
                     break;
             }
-        }, keepTaskAfterCompleted: false);
+        });
     }
 
     private void Arrest_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -639,7 +639,7 @@ internal sealed class PedStopMenu
             Close();
             _suspect.Arrest(
               Helper.MainPlayer, _arrest.Index == 1);
-        }, ReopenCallback(), keepTaskAfterCompleted: true);
+        }, ReopenCallback());
     }
 
     private void LeaveVehicle_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -693,7 +693,7 @@ internal sealed class PedStopMenu
             if (!IsInVehicle || !veh.Exists())
                 return;
 
-            NativeFunctions.TaskOpenVehicleDoor(Helper.MainPlayer, veh, 10000, _suspect.Ped.SeatIndex);
+            NativeFunctions.TaskOpenVehicleDoor(Helper.MainPlayer, veh, 10000, _suspect.Ped.SeatIndex, 1f);
             FiberHelper.ExecuteWhileFor(() => NativeFunctions.SetPedMaxMoveBlendRatio(Helper.MainPlayer, 1f),
                                         () => StoppedPedExtensions.IsAvailable(_suspect) && veh.Exists() && door.AngleRatio < 0.9f, 4000);
 
@@ -756,7 +756,7 @@ internal sealed class PedStopMenu
                 {
                     if (_vehiclesToLeanAgainst.Selected && _selectedVehicleMarker == null && _vehiclesToLeanAgainst.ScrollingEnabled)
                     {
-                        _selectedVehicleMarker = EntityMarker.ArrowDown(_vehiclesToLeanAgainst.SelectedItem, Color.Yellow, offset: VehSelectionMarkerOffset);
+                        _selectedVehicleMarker = EntityMarker.ArrowDown(_vehiclesToLeanAgainst.SelectedItem, Color.Yellow, addOffset: VehSelectionMarkerOffset);
                         _selectedVehicleMarker.Scale = VehSelectionMarkerScale;
                         _selectedVehicleMarker.Draw();
                         HandleSelectedVehicleBlip();
@@ -814,7 +814,7 @@ internal sealed class PedStopMenu
             if (!dismissedOnFoot)
             {
                 TaskExtensions.KeepTasks(TrafficStopController.PulloverParticipants);
-                LSPDFRHelper.RemoveAllPedsFromPullover(Functions.GetCurrentPullover(), TrafficStopController.PulloverParticipants);
+                LSPDFRHelper.RemoveAllPedsFromPullover(Functions.GetCurrentPullover(), TrafficStopController.PulloverParticipants, false);
                 Functions.ForceEndCurrentPullover();
             }
             else
@@ -851,7 +851,7 @@ internal sealed class PedStopMenu
         
         Rage.Ped ped = _suspect.Ped;
         int duration = Helper.Rndm.Next(2, 5) * 10000;
-        NativeFunctions.TaskStartScenarioAtPosition(ped, info.ScenarioName, info.Position, info.Heading, duration);
+        NativeFunctions.TaskStartScenarioAtPosition(ped, info.ScenarioName, info.Position, info.Heading, duration, true, false);
         GameFiber.StartNew(() =>
         {
             try

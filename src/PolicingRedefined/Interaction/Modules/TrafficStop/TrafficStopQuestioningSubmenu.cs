@@ -11,7 +11,7 @@ internal static class TrafficStopQuestioningSubmenu
 {
     internal static void SetupQuestioningSubmenus()
     {
-        List<QuestionGroup> questionGroups = CustomQuestions.TrafficStopQuestionsInstance.QuestionGroups;
+        QuestionGroup[] questionGroups = CustomQuestions.TrafficStopQuestionsInstance.QuestionGroups;
         foreach (QuestionGroup questionGroup in questionGroups)
         {
             AuroraMenu menu = new(questionGroup.Name, string.Empty);

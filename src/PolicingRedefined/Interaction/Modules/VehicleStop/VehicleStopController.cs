@@ -5,6 +5,7 @@ using System.Threading;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Natives;
+using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Engine.Utility.Helpers;

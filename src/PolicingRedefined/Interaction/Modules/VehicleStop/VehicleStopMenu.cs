@@ -4,11 +4,13 @@ using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.UI.Aurora;
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Extensions;
+using PolicingRedefined.Engine.Utility.Helpers;
 using PolicingRedefined.Interaction.Managers;
 using PolicingRedefined.Interaction.Modules.Resistance;
 using PolicingRedefined.Interaction.Modules.TrafficStop;
 using PolicingRedefined.Settings;
 using Rage;
+using RAGENativeUI;
 using RAGENativeUI.Elements;
 using ThreadAbortException = System.Threading.ThreadAbortException;
 
@@ -129,7 +131,7 @@ internal sealed class VehicleStopMenu
             {
                 if (_suspectVehicle.IsPullingOver)
                 {
-                    if (_suspectVehicle.PulloverTask.Value.Type != PulloverTaskType.Default) return;
+                    if (_suspectVehicle.PulloverTask.Value.Type != StoppedVehicle.EVehiclePulloverTaskType.Follow) return;
 
                     _suspectVehicle.EndPulloverFollow();
                     return;
@@ -167,8 +169,8 @@ internal sealed class VehicleStopMenu
                 if (_suspectVehicle.IsCar &&	// Vehicle should be a car
                     !_suspectVehicle.Model.IsBus)		// Vehicle should not be a bus
                 {
-                    _suspectVehicle.Vehicle.RollWindow(0);
-                    _suspectVehicle.Vehicle.RollWindow(1);
+                    _suspectVehicle.Vehicle.RollWindow(0, false);
+                    _suspectVehicle.Vehicle.RollWindow(1, false);
                 }
             }
             catch (ThreadAbortException)
@@ -217,7 +219,7 @@ internal sealed class VehicleStopMenu
             _askDriverToPullover.Text = PRSettingsHolder.LSettings.AskDriverToPullover;
             _askDriverToPullover.Description = _askDriverToPullover.Index == 1 ? PRSettingsHolder.LSettings.AskDriverToFollowDescription : PRSettingsHolder.LSettings.AskDriverToPulloverDescription;
         }
-        else if (_suspectVehicle.PulloverTask.Value.Type != PulloverTaskType.Default)
+        else if (_suspectVehicle.PulloverTask.Value.Type != StoppedVehicle.EVehiclePulloverTaskType.Follow)
         {
             _askDriverToPullover.Enabled = false;
             _askDriverToPullover.ScrollingEnabled = false;

@@ -37,4 +37,6 @@ internal sealed class AuroraListScrollerItem<T> : UIMenuListScrollerItem<T>
 		Items = items;
 		Reformat();
 	}
+
+	internal void SetItems(params T[] items) => SetItems((IList<T>)items);
 }

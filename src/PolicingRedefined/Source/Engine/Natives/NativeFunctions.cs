@@ -4,7 +4,7 @@ using Rage.Native;
 
 namespace PolicingRedefined.Engine.Natives
 {
-    internal static class NativeFunctions
+    internal static partial class NativeFunctions
     {
         internal static void DetachEntity(this Entity entity, bool ignoreCollisions, bool dynamic = true) 
             => NativeFunction.Natives.x961AC54BF0613F5D(entity, dynamic, ignoreCollisions);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using PolicingRedefined.Engine.IO;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility.Extensions;
-using PolicingRedefined.Extensions;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Managers;
 

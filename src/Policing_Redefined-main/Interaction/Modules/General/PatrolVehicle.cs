@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using PolicingRedefined.Engine.Scripting.Entities;
 using PolicingRedefined.Engine.Sound;
 using PolicingRedefined.Engine.Tasks.Animations;
 using PolicingRedefined.Engine.UI;
@@ -35,7 +34,7 @@ namespace PolicingRedefined.Interaction.Modules.General
         /// <summary>
         ///     Gets the closest patrol vehicle to the player within a specified distance.
         /// </summary>
-        internal static bool GetClosestPatrolVehicleWithinDistance(out Vehicle patrolVehicle, bool includeLeaningChecks, bool stopped, float maxDistance = 8f, bool onlyCars = true)
+        internal static bool GetClosestPatrolVehicleWithinDistance(out Vehicle patrolVehicle, bool includeLeaningChecks = false, bool stopped = true, float maxDistance = 8f, bool onlyCars = true)
         {
             patrolVehicle = null;
 
@@ -190,7 +189,7 @@ namespace PolicingRedefined.Interaction.Modules.General
 
             if (useTrunk && !veh.IsTrunkOpen())
             {
-                veh.OpenCloseTrunk(Helper.MainPlayer);
+                veh.OpenCloseTrunk(Helper.MainPlayer, false);
                 GameFiber.Wait(500);
             }
 

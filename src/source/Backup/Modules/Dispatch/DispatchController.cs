@@ -49,7 +49,7 @@ internal static class DispatchController
         _autopsyCount = 0;
     }
 
-    internal static void DismissAllBackupUnits(bool viaApi, bool force = false)
+    internal static void DismissAllBackupUnits(bool viaApi = false, bool force = false)
     {
         GameFiber.StartNew(() =>
         {
@@ -1004,7 +1004,7 @@ internal static class DispatchController
         Logger.LogDebug($"{nameof(DispatchController)}: Dispatch of {basePatrolUnit} was interrupted by combat.");
         List<PolicePed> policePeds = basePatrolUnit.Peds.Cast<PolicePed>().ToList();
 
-        GameFiber.WaitWhile(() => basePatrolUnit.IsValid && policePeds.Any(p => p.Status is EPolicePedStatus.Dead or EPolicePedStatus.InCombat));
+        GameFiber.WaitWhile(() => basePatrolUnit.IsValid && policePeds.Any(p => p.Status is EPolicePedStatus.Dead or EPolicePedStatus.Combat));
 
         if(!basePatrolUnit.IsValid || Helper.IsMainPlayerDead)
         {

@@ -50,7 +50,7 @@ internal abstract class K9Base : BackupPed
 
     private GameFiber _ceaseFightFiber;
 
-    internal K9Base(Ped dog, BackupUnit backupUnit) : base(dog, backupUnit, "K9")
+    internal K9Base(Ped dog, BackupUnit backupUnit) : base(dog, backupUnit, "K9", null)
     {
         FinalizeConstructor(PRCopRel);
         SetBlip(BasePolicePed.BlipColor, K9BlipSprite);
@@ -68,7 +68,7 @@ internal abstract class K9Base : BackupPed
             if (isTaskActive)
             {
                 EBackupTask task = TaskManager.LastTask;
-                isTaskActive = task is EBackupTask.FollowAssignment or EBackupTask.Assignment or EBackupTask.FollowPlayer or EBackupTask.FollowReqResponse or EBackupTask.Standby;
+                isTaskActive = task is EBackupTask.K9ExitVehicle or EBackupTask.K9EnterVehicle or EBackupTask.K9InspectPed or EBackupTask.K9InspectVehicle or EBackupTask.PetK9;
             }
 
             return isTaskActive;
@@ -153,7 +153,7 @@ internal abstract class K9Base : BackupPed
             if (IsFollowTaskInactive || distanceIsFar && _followTask.Speed < MovementSpeedFast)
             {
                 _followTask = new FollowEntity(officer, FollowOffset, distanceIsFar ? MovementSpeedFast : MovementSpeed);
-                _ = TaskManager.StartTask(_followTask, ignoreWarpIfFarAway: false);
+                TaskManager.StartTask(_followTask);
             }
         }
         else
@@ -239,9 +239,8 @@ internal abstract class K9Base : BackupPed
         {
             if (IsOffsetTaskInactive)
             {
-                _ = TaskManager.StartTask(
-                    new GoToEntityOnFoot(target, inVeh ? InVehAttackerOffset : AttackerOffset, MovementSpeedFast),
-                    ignoreWarpIfFarAway: false
+                TaskManager.StartTask(
+                    new GoToEntityOnFoot(target, inVeh ? InVehAttackerOffset : AttackerOffset, MovementSpeedFast)
                 );
             }
         }
@@ -304,18 +303,18 @@ internal abstract class K9Base : BackupPed
                     int? seatIndex = officer.CurrentVehicle.GetFreePassengerSeatIndex();
                     if (seatIndex.HasValue)
                     {
-                        _ = Entity.WarpIntoVehicle(officer.CurrentVehicle, seatIndex.Value);
+                        Entity.WarpIntoVehicle(officer.CurrentVehicle, seatIndex.Value);
                     }
                 }
                 else if (Entity.DistanceSquared(officer) > PursuitTpDistSq)
                 {
-                    _ = Entity.Tasks.ClearImmediately();
+                    Entity.Tasks.ClearImmediately();
                     Entity.Position = officer.Position.Around2D(5f);
                 }
                 else if (IsFollowTaskInactive)
                 {
                     _followTask = new FollowEntity(officer, PursuitFollowOffset, MovementSpeedFast);
-                    _ = TaskManager.StartTask(_followTask, ignoreWarpIfFarAway: false);
+                    TaskManager.StartTask(_followTask);
                 }
 
                 return;
@@ -364,7 +363,7 @@ internal abstract class K9Base : BackupPed
     private void StartFightTask(Ped target)
     {
         _fightTarget = target;
-        _ = NativeFunctions.SetPedConfigFlag(Entity, 169, toggle: true);
+        NativeFunctions.SetPedConfigFlag(Entity, 169, toggle: true);
         NativeFunctions.TaskCombatPed(Entity, _fightTarget, 0, 16);
         _fightTask = Task.GetTask(Entity, "TASK_COMBAT_PED");
         _fightTimer.Reset();
@@ -409,7 +408,7 @@ internal abstract class K9Base : BackupPed
     {
         if (Math.Abs(Entity.Heading - officer.Heading) >= 5f && _achieveHeadingTask is not { IsActive: true })
         {
-            TaskManager.Clear(ignoreTaskAttributes: false, bypassAssessmentTimer: true);
+            TaskManager.Clear();
             _achieveHeadingTask = Entity.Tasks.AchieveHeading(officer.Heading, MinCombatTime);
         }
     }

@@ -5,6 +5,7 @@ namespace PolicingRedefined.Backup.Entities.BackupUnits
     using Customization.Models;
     using Engine;
     using Engine.Utility;
+    using Engine.Utility.Extensions;
     using Engine.Utility.Helpers;
     using Modules.Dispatch;
     using Rage;

@@ -5,8 +5,6 @@ using PolicingRedefined.Backup.Entities.BackupPeds;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
 using PolicingRedefined.Backup.Entities.BackupTasks.FelonyStop;
 using PolicingRedefined.Backup.Entities.BackupUnits;
-using PolicingRedefined.Backup.Utility.Extensions;
-using PolicingRedefined.Engine.Interfaces;
 using PolicingRedefined.Engine.Tasks.Animations;
 using PolicingRedefined.Engine.Utility.Extensions;
 

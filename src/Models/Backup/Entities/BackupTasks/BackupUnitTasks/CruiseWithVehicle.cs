@@ -1,4 +1,3 @@
-using PolicingRedefined.Engine.Tasks.Override;
 using PolicingRedefined.Engine.Utility.Extensions;
 
 using Rage;

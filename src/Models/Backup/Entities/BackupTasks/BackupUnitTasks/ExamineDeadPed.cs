@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using PolicingRedefined.Backup.Entities.BackupPeds;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
 using PolicingRedefined.Backup.Entities.BackupUnits;
-using PolicingRedefined.Backup.Utility.Extensions;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility;
@@ -12,8 +11,7 @@ using PolicingRedefined.Engine.Utility.Helpers;
 
 using Rage;
 
-using LSettings = PolicingRedefined.Settings.PRSettingsHolder.LSettings;
-using PSettings = PolicingRedefined.Settings.PRSettingsHolder.PSettings;
+using static PolicingRedefined.Settings.PRSettingsHolder;
 
 namespace PolicingRedefined.Backup.Entities.BackupTasks.BackupUnitTasks;
 

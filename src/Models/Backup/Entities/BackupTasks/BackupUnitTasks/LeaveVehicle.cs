@@ -1,7 +1,6 @@
 using PolicingRedefined.Backup.Entities.BackupPeds;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police.K9Peds;
-using PolicingRedefined.Backup.Utility.Extensions;
 using PolicingRedefined.Engine.Utility.Extensions;
 
 using Rage;

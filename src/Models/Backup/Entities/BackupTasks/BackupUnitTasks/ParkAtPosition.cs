@@ -1,5 +1,4 @@
 using PolicingRedefined.Backup.Entities.BackupPeds;
-using PolicingRedefined.Engine.Interfaces;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Extensions;

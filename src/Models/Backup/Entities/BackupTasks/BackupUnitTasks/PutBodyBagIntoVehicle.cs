@@ -1,6 +1,5 @@
 using PolicingRedefined.Backup.Entities.BackupPeds;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
-using PolicingRedefined.Backup.Utility.Extensions;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.Utility.Extensions;
@@ -8,7 +7,7 @@ using PolicingRedefined.Settings;
 
 using Rage;
 
-using PSettings = PolicingRedefined.Settings.PRSettingsHolder.PSettings;
+using static PolicingRedefined.Settings.PRSettingsHolder;
 
 namespace PolicingRedefined.Backup.Entities.BackupTasks.BackupUnitTasks;
 

@@ -1,6 +1,5 @@
 using PolicingRedefined.Backup.Entities.BackupPeds;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
-using PolicingRedefined.Backup.Utility.Extensions;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.Utility.Extensions;

@@ -1,5 +1,4 @@
 using PolicingRedefined.Backup.Customization.Models;
-using PolicingRedefined.Backup.Entities.BackupVehicles;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Settings;
 using Rage;

@@ -4,7 +4,7 @@ using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Tasks.Animations;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility.Extensions;
-using PolicingRedefined.Engine.Utility.Helper;
+using static PolicingRedefined.Engine.Utility.Helper;
 using PolicingRedefined.Interaction.Modules.PedStop;
 using PolicingRedefined.Settings;
 using Rage;
@@ -50,7 +50,7 @@ namespace PolicingRedefined.Backup.Entities.BackupTasks.BackupPedTasks
                 if (!wasSittingDown)
                 {
                     if (Subject.ActiveActionTask != null || Subject.LeanVeh.IsLeaning) { Subject.StopAnyAction(); }
-                    Subject.SitDown(immediately: true);
+                    Subject.SitDown(playInitialEntryAnim: false);
                     GameFiber.WaitWhile(() => Ped.IsAvailable() && subject.IsAvailable(), 6000);
                     if (!Ped.IsAvailable() || !Subject.IsAvailable())
                     {

@@ -16,7 +16,7 @@ namespace PolicingRedefined.Backup.Entities.BackupTasks.BackupPedTasks
 
         internal readonly bool FaceEntity;
 
-        internal GoToEntityOnFoot(Entity entity,float offset, float speed)
+        internal GoToEntityOnFoot(Entity entity,float offset, float speed = 1f)
         {
             Entity = entity;
             Offset = offset;

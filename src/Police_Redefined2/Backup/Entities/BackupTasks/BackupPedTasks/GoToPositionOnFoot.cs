@@ -26,7 +26,7 @@ namespace PolicingRedefined.Backup.Entities.BackupTasks.BackupPedTasks
             TaskOwnership = EBackupTaskOwnership.Ped;
         }
 
-        internal GoToPositionOnFoot(Vector3 position,float heading,float speed,float threshold,int timeout) : this(position,heading,speed)
+        internal GoToPositionOnFoot(Vector3 position,float heading,float speed,float threshold,int timeout = 60000) : this(position,heading,speed)
         {
             Threshold = threshold;
             Timeout = timeout;

@@ -213,7 +213,7 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds.Police
                 Status = EPolicePedStatus.Dismiss;
         }
 
-        public void InterruptByTask(bool interrupted)
+        public void InterruptByTask(bool interrupted = true)
         {
             if (!Entity.IsAvailable())
                 return;
@@ -1111,7 +1111,7 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds.Police
                 ResetToIdle();
 
             // Reapply visual features
-            SetBlip(BlipColor);
+            SetBlip(BlipColor, 0.75f);
             if (CurrentUnit.Blip.Exists())
                 CurrentUnit.Blip.Alpha = 1f;
         }

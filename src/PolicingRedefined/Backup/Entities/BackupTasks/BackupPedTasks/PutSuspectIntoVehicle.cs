@@ -92,7 +92,7 @@ internal sealed class PutSuspectIntoVehicle : BackupTask
         Suspect.ClearAllTasks();
 
         GameFiber.Wait(1000);
-        FaceAwayFromPed(Suspect, Ped);
+        Suspect.FaceAwayFromPed(Ped);
         GameFiber.Wait(2000);
 
         if (!CheckEntities())

@@ -114,7 +114,7 @@ internal sealed class RespondToPosition : BackupTask
             driverVehicle.SetSiren(ESirenState.OnlyLights);
         }
         GameFiber.Wait(Helper.Rndm.Next(2, 4) * 500);
-        EBackupTaskStatus status = !driver.IsAvailable() || !driverVehicle.Exists() ? EBackupTaskStatus.Stopped : EBackupTaskStatus.Success;
+        EBackupTaskStatus status = !driver.IsAvailable() || !driverVehicle.Exists() ? EBackupTaskStatus.Failed : EBackupTaskStatus.Success;
         SetStatus(status);
     }
 
@@ -123,8 +123,8 @@ internal sealed class RespondToPosition : BackupTask
         NativeFunctions.GetStreetNameAtCoord(Destination, out uint destStreetHash, out _);
         Task driveTask = NativeFunctions.TaskVehicleDriveToCoordLongrange(driver, driverVehicle, Destination, Speed, DrivingFlags, 0f);
         bool needRestart = false;
-        ManualTimer outOfRangeTimer = new();
-        ManualTimer pulloverTimer = new();
+        Timer outOfRangeTimer = new(start: false);
+        Timer pulloverTimer = new(start: false);
         while (_stage is not EResponseStage.Pullover && driver.IsAvailable() && driveTask.IsActive)
         {
             switch (_stage)
@@ -328,7 +328,7 @@ internal sealed class RespondToPosition : BackupTask
         float closeDist = minStopDist + minStopDist / 2f;
         Task parkTask = NativeFunctions.TaskVehicleDriveToCoordLongrange(driver, driverVehicle, Destination, 7f, ParkThresholdFlags, _stopDistance);
         Timer timer = new();
-        ManualTimer closeTimer = new();
+        Timer closeTimer = new(start: false);
         while (driver.IsAvailable() && parkTask.IsActive && !timer.Ago(ParkThresholdTimeout))
         {
             float distFront = driverVehicle.FrontPosition.DistanceSquared(Destination);

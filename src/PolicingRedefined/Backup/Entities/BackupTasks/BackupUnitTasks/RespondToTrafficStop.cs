@@ -1,7 +1,6 @@
 using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Natives;
-using PolicingRedefined.Engine.Sounds;
 using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility;

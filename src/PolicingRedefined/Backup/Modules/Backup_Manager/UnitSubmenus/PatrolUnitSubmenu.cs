@@ -116,11 +116,11 @@ internal sealed class PatrolUnitSubmenu : BackupUnitSubmenu<BasePatrolUnit>
 
                         if (ped != officer)
                         {
-                            policePed.TaskManager.StartTask(new BackupPedTasks.GoToEntityOnFoot(vehicle, 7f), false);
+                            policePed.TaskManager.StartTask(new Entities.BackupTasks.BackupPedTasks.GoToEntityOnFoot(vehicle, 7f), false);
                         }
                     }
 
-                    var task = new BackupPedTasks.PutSuspectIntoVehicle(suspect, vehicle);
+                    var task = new Entities.BackupTasks.BackupPedTasks.PutSuspectIntoVehicle(suspect, vehicle);
                     officer.TaskManager.StartTask(task, true);
 
                     if (!suspect.Exists() || task.Status != EBackupTaskStatus.Success)

@@ -171,7 +171,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
                     BasicUI.DisplayNotification("~y~" + PRSettingsHolder.LSettings.K9, PRSettingsHolder.LSettings.K9PartnerExitVehicleRequired);
                     return;
                 }
-                _ = Reference.TaskManager.StartTask(new K9InspectPed(suspect), true);
+                Reference.TaskManager.StartTask(new K9InspectPed(suspect), true);
             });
         }
         private void K9InspectVehicle_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -184,7 +184,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
                     BasicUI.DisplayNotification("~y~" + PRSettingsHolder.LSettings.K9, PRSettingsHolder.LSettings.K9PartnerExitVehicleRequired);
                     return;
                 }
-                _ = Reference.TaskManager.StartTask(new K9InspectVehicle(_k9InspectVehicle.SelectedItem), true);
+                Reference.TaskManager.StartTask(new K9InspectVehicle(_k9InspectVehicle.SelectedItem), true);
             });
         }
         private void K9EnterExitVehicle_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -194,7 +194,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
                 if (Reference.CurrentVehicle.Exists())
                 {
                     Close();
-                    _ = Reference.TaskManager.StartTask(new K9ExitVehicle(), true);
+                    Reference.TaskManager.StartTask(new K9ExitVehicle(), true);
                     return;
                 }
                 if (!PatrolVehicle.GetClosestPatrolVehiclePlayerIsFacing(out Vehicle patrolVehicle))
@@ -217,7 +217,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
                     return;
                 }
                 Close();
-                _ = Reference.TaskManager.StartTask(new K9EnterVehicle(patrolVehicle, seat), true);
+                Reference.TaskManager.StartTask(new K9EnterVehicle(patrolVehicle, seat), true);
             });
         }
         private void K9Pet_Activated(UIMenu sender, UIMenuItem selectedItem)
@@ -225,7 +225,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
             MenuHelper.BlockAndExecuteOfficerTask(Helper.MainPlayer, nameof(PartnerK9Submenu) + ".K9Pet", () =>
             {
                 Close();
-                _ = Reference.TaskManager.StartTask(new PetK9(), true);
+                Reference.TaskManager.StartTask(new PetK9(), true);
             });
         }
         private void Dismiss_Activated(UIMenu sender, UIMenuItem selectedItem)

@@ -286,7 +286,7 @@ namespace PolicingRedefined.Engine.Tasks.Animations
 			GrabFromVehicle(ped, 3000, true);
 		}
 
-		internal static void PointAtCoordinates(Ped ped, Vector3 location, int duration)
+		internal static void PointAtCoordinates(this Ped ped, Vector3 location, int duration)
 		{
 			LoadDictionary("anim@mp_point");
 

@@ -115,7 +115,7 @@ internal abstract class BackupTask : EntityTask
         }
     }
     // Ok to call this method in an exception context; Already checks for validity.
-    private protected static void BaseGoToEntityOnFoot(Ped ped, Entity entity, int timeout, float offset, float speed)
+    private protected static void BaseGoToEntityOnFoot(Ped ped, Entity entity, int timeout, float offset, float speed = 1f)
     {
         NativeFunctions.TaskGoToEntity(ped, entity, timeout, offset, speed, 2f, 0);
         var offsetSq = offset * offset;
@@ -152,7 +152,7 @@ internal abstract class BackupTask : EntityTask
         {
             var backupPed = Peds[i];
 
-            if (backupPed is K9Peds.K9Base)
+            if (backupPed is BackupPeds.Police.K9Peds.K9Base)
             {
                 Logger.LogWarn("ReturnPedsToVehicleAndWait: Skipping K9 ped.");
                 continue;

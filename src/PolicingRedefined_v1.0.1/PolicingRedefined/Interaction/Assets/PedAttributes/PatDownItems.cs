@@ -30,9 +30,9 @@ namespace PolicingRedefined.Interaction.Assets.PedAttributes
             Instance = deserializer.DeserializeXML();
 
             // Add the deserialized items to weighted lists
-            SearchItem.DeserializeSearchItems(Instance.GreenItems, Instance.WeightedGreenItems, isLivestock: false, "g");
-            SearchItem.DeserializeSearchItems(Instance.YellowItems, Instance.WeightedYellowItems, isLivestock: false, "y");
-            SearchItem.DeserializeSearchItems(Instance.RedItems, Instance.WeightedRedItems, isLivestock: false, "r");
+            SearchItem.DeserializeSearchItems(Instance.GreenItems, Instance.WeightedGreenItems, isVehicleSearchItem: false, "g");
+            SearchItem.DeserializeSearchItems(Instance.YellowItems, Instance.WeightedYellowItems, isVehicleSearchItem: false, "y");
+            SearchItem.DeserializeSearchItems(Instance.RedItems, Instance.WeightedRedItems, isVehicleSearchItem: false, "r");
         }
 
         internal static List<SearchItem> Generate(Ped ped)

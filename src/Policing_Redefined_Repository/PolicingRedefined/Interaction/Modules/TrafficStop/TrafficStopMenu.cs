@@ -635,7 +635,7 @@ namespace PolicingRedefined.Interaction.Modules.TrafficStop
                 return;
             }
 
-            LSPDFRHelper.RemovePedFromPullover(Functions.GetCurrentPullover(), ped);
+            LSPDFRHelper.RemovePedFromPullover(Functions.GetCurrentPullover(), ped, false);
         }
 
         private void HandleEndOfTrafficStop()
@@ -649,7 +649,7 @@ namespace PolicingRedefined.Interaction.Modules.TrafficStop
             }
 
             TaskExtensions.KeepTasks(TrafficStopController.PulloverParticipants, true);
-            LSPDFRHelper.RemoveAllPedsFromPullover(Functions.GetCurrentPullover(), TrafficStopController.PulloverParticipants);
+            LSPDFRHelper.RemoveAllPedsFromPullover(Functions.GetCurrentPullover(), TrafficStopController.PulloverParticipants, false);
             Functions.ForceEndCurrentPullover();
         }
 

@@ -1,15 +1,13 @@
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Helpers;
 using PolicingRedefined.Engine.Utility.Resources;
-using PolicingRedefined.Interaction.Assets.PedAttributes.Data;
-using PolicingRedefined.Interaction.Assets.PedAttributes.Data.Drugs;
 using Rage;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace PolicingRedefined.Interaction.Assets.PedAttributes
 {
-    using DrugTypeEnum = Data.Drugs.EDrugType;
+    using DrugTypeEnum = PolicingRedefined.Interaction.Assets.EDrugType;
     /// <summary>
     /// Internal static class which provides functionality to ped drugs.
     /// </summary>

@@ -1,7 +1,6 @@
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Resources;
-using PolicingRedefined.Interaction.Assets.PedAttributes.Data;
 using Rage;
 using System;
 using System.Collections.Generic;

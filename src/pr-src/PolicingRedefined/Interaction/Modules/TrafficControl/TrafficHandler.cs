@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using PolicingRedefined.CommonFrameworkAPI;
 using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.Utility;
@@ -21,7 +20,7 @@ namespace PolicingRedefined.Interaction.Modules.TrafficControl
         private static SpeedZone _initialZone;
         private static TrafficController _controller;
 
-        internal static void Start(bool stop)
+        internal static void Start(bool stop = true)
         {
             if (IsRunning)
             {

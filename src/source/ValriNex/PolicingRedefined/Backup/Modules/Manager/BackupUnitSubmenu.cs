@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using PolicingRedefined.Backup.Entities;
-using PolicingRedefined.Backup.Entities.BackupOfficers;
 using PolicingRedefined.Backup.Entities.BackupTasks;
 using PolicingRedefined.Backup.Entities.BackupUnits;
 using PolicingRedefined.Backup.Modules.Manager.UnitSubmenus;

@@ -1,0 +1,8 @@
+// Stand-in for LSPDFR's API: the gender of a persona.
+namespace LSPD_First_Response;
+
+public enum Gender
+{
+    Male,
+    Female,
+}

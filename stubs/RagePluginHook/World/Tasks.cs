@@ -1,0 +1,359 @@
+// Stand-in for RagePluginHook's Rage API: ped tasks and animations that bring the ped to their end state over game time.
+namespace Rage;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>A ped task: active from its start until its end time (or until its condition holds), then its end state is applied.</summary>
+public class Task
+{
+    private readonly Action<float> _finish;
+    private readonly Func<bool> _doneWhen;
+    private readonly uint _startTime;
+    private readonly uint _endTime;
+    private bool _active = true;
+
+    internal Task(Ped ped, string kind, int durationMs, Action<float> finish = null, Func<bool> doneWhen = null)
+    {
+        Ped = ped;
+        Kind = kind;
+        _finish = finish;
+        _doneWhen = doneWhen;
+        _startTime = Game.GameTime;
+        _endTime = durationMs < 0 ? uint.MaxValue : _startTime + (uint)durationMs;
+    }
+
+    /// <summary>GTA's task index of a vehicle pull-over, for natives that ask whether a task is active.</summary>
+    public const int PULL_OVER_VEHICLE = 58;
+
+    /// <summary>The task a native (e.g. "TASK_COMBAT_PED") started on the ped; it becomes the ped's current task and lasts a second.</summary>
+    public static Task GetTask(Ped ped, string nativeName) => ped.Tasks.StartNative(nativeName);
+
+    public Ped Ped { get; }
+    internal string Kind { get; }
+    internal Vehicle TargetVehicle { get; set; }
+
+    protected uint Elapsed => Game.GameTime - _startTime;
+
+    public bool IsActive
+    {
+        get
+        {
+            Update();
+            return _active;
+        }
+    }
+
+    internal void Update()
+    {
+        if (!_active) return;
+        if (!Ped.IsValid() || Ped.IsDead)
+        {
+            _active = false;
+            return;
+        }
+        if ((_doneWhen == null || !_doneWhen()) && Game.GameTime < _endTime) return;
+        _active = false;
+        uint span = _endTime - _startTime;
+        _finish?.Invoke(span == 0 || _endTime == uint.MaxValue ? 1f : Math.Min(1f, (float)Elapsed / span));
+    }
+
+    /// <summary>Movement tasks that are stopped early leave the ped part of the way.</summary>
+    internal bool StopsPartWay { get; set; }
+
+    /// <summary>Stops the task where it stands, without its end state.</summary>
+    internal void Abort()
+    {
+        if (!_active) return;
+        _active = false;
+        if (StopsPartWay && _endTime != uint.MaxValue && _endTime > _startTime)
+            _finish?.Invoke(Math.Min(1f, (float)Elapsed / (_endTime - _startTime)));
+    }
+
+    public void WaitForCompletion() => WaitForCompletion(-1);
+
+    public void WaitForCompletion(int timeout)
+    {
+        uint start = Game.GameTime;
+        while (IsActive && (timeout < 0 || Game.GameTime - start < timeout))
+            GameFiber.Yield();
+    }
+}
+
+public class AnimationTask : Task
+{
+    private readonly int _lengthMs;
+
+    internal AnimationTask(Ped ped, AnimationDictionary dictionary, string name, int durationMs, int lengthMs)
+        : base(ped, "Animation", durationMs)
+    {
+        Dictionary = dictionary;
+        Name = name;
+        _lengthMs = lengthMs;
+    }
+
+    public AnimationDictionary Dictionary { get; }
+    public string Name { get; }
+    public bool IsPlaying => IsActive;
+
+    /// <summary>Seconds into the animation.</summary>
+    public float CurrentTime => (Elapsed % (uint)_lengthMs) / 1000f;
+
+    private float _ratioShift;
+
+    public float CurrentTimeRatio
+    {
+        get => IsActive ? ((Elapsed % (uint)_lengthMs) / (float)_lengthMs + _ratioShift % 1f + 1f) % 1f : 1f;
+        set => _ratioShift += value - CurrentTimeRatio;
+    }
+}
+
+/// <summary>What <c>ped.Tasks</c> gives: starts tasks on the ped, one primary task and one secondary (upper-body) animation at a time.</summary>
+public class TaskInvoker
+{
+    internal const int DefaultAnimationLengthMs = 2500;
+    private readonly Ped _ped;
+    private bool _updating;
+
+    internal TaskInvoker(Ped ped) => _ped = ped;
+
+    public Task CurrentTask { get; private set; }
+    public Task CurrentSecondaryTask { get; private set; }
+
+    internal void Update()
+    {
+        if (_updating) return;
+        _updating = true;
+        try
+        {
+            CurrentTask?.Update();
+            CurrentSecondaryTask?.Update();
+        }
+        finally
+        {
+            _updating = false;
+        }
+    }
+
+    private T Start<T>(T task, bool secondary = false) where T : Task
+    {
+        if (secondary)
+        {
+            CurrentSecondaryTask?.Abort();
+            CurrentSecondaryTask = task;
+        }
+        else
+        {
+            CurrentTask?.Abort();
+            CurrentTask = task;
+        }
+        return task;
+    }
+
+    internal Task StartNative(string nativeName) => Start(nativeName, 1000);
+
+    private Task Start(string kind, int durationMs, Action<float> finish = null, Func<bool> doneWhen = null) =>
+        Start(new Task(_ped, kind, durationMs, finish, doneWhen));
+
+    /// <summary>Walking time in ms at a move speed (1 walk, 2 run, 3 sprint), never beyond the timeout.</summary>
+    private static int TravelTime(float distance, float speed, int timeout)
+    {
+        float metresPerSecond = Math.Max(0.5f, speed) * 1.5f;
+        int ms = (int)(distance / metresPerSecond * 1000f);
+        return timeout >= 0 ? Math.Min(ms, timeout) : ms;
+    }
+
+    private Task MoveTo(string kind, Vector3 position, float heading, float speed, float distanceThreshold, int timeout)
+    {
+        Vector3 from = _ped.Position;
+        float distance = Math.Max(0f, (position - from).Length() - Math.Max(0f, distanceThreshold));
+        int full = TravelTime(distance, speed, -1);
+        int duration = timeout >= 0 ? Math.Min(full, timeout) : full;
+        float reached = full == 0 ? 1f : duration / (float)full;
+        Task task = Start(kind, duration, ratio =>
+        {
+            float f = Math.Min(1f, ratio * reached);
+            Entity mover = _ped.CurrentVehicle != null && _ped.SeatIndex == -1 ? _ped.CurrentVehicle : _ped;
+            if (_ped.CurrentVehicle != null && mover == _ped) _ped.LeaveVehicleNow(true);
+            mover.Position = from + (position - from) * f;
+            if (f >= 1f && heading >= 0f) mover.Heading = heading;
+            else _ped.Face(position);
+        });
+        task.StopsPartWay = true;
+        return task;
+    }
+
+    public Task FollowNavigationMeshToPosition(Vector3 position, float heading, float speed) =>
+        MoveTo("FollowNavigationMesh", position, heading, speed, 0f, -1);
+
+    public Task FollowNavigationMeshToPosition(Vector3 position, float heading, float speed, float distanceThreshold) =>
+        MoveTo("FollowNavigationMesh", position, heading, speed, distanceThreshold, -1);
+
+    public Task FollowNavigationMeshToPosition(Vector3 position, float heading, float speed, float distanceThreshold, int timeout) =>
+        MoveTo("FollowNavigationMesh", position, heading, speed, distanceThreshold, timeout);
+
+    public Task GoStraightToPosition(Vector3 position, float speed, float heading, float distanceThreshold, int timeout) =>
+        MoveTo("GoStraight", position, heading, speed, distanceThreshold, timeout);
+
+    public Task GoToWhileAiming(Vector3 position, Vector3 target) => MoveTo("GoToWhileAiming", position, -1f, 1f, 0f, -1);
+
+    public Task FollowPointRoute(IEnumerable<Vector3> points, float speed)
+    {
+        Vector3[] route = points.ToArray();
+        if (route.Length == 0) return Start("FollowPointRoute", 0);
+        float distance = 0f;
+        Vector3 last = _ped.Position;
+        foreach (Vector3 p in route)
+        {
+            distance += (p - last).Length();
+            last = p;
+        }
+        return Start("FollowPointRoute", TravelTime(distance, Math.Max(1f, speed), -1), _ => _ped.Position = route[route.Length - 1]);
+    }
+
+    public Task EnterVehicle(Vehicle vehicle, int seatIndex, EnterVehicleFlags flags) => EnterVehicle(vehicle, -1, seatIndex, 1f, flags);
+
+    public Task EnterVehicle(Vehicle vehicle, int timeout, int seatIndex, EnterVehicleFlags flags) => EnterVehicle(vehicle, timeout, seatIndex, 1f, flags);
+
+    public Task EnterVehicle(Vehicle vehicle, int timeout, int seatIndex, float speed, EnterVehicleFlags flags)
+    {
+        bool warp = (flags & (EnterVehicleFlags.WarpIn | EnterVehicleFlags.WarpToSeat)) != 0;
+        int duration = warp ? 0 : TravelTime(_ped.DistanceTo(vehicle), speed, -1) + 1500;
+        if (timeout >= 0 && duration > timeout) duration = timeout;
+        Task task = Start("EnterVehicle", duration, ratio =>
+        {
+            if (ratio < 1f || !vehicle.IsValid()) return;
+            int seat = seatIndex;
+            if (seat < -1 || !vehicle.IsSeatFree(seat))
+                seat = Enumerable.Range(-1, vehicle.PassengerCapacity + 1).Where(vehicle.IsSeatFree).DefaultIfEmpty(seat).First();
+            if (seat >= -1) _ped.WarpIntoVehicle(vehicle, seat);
+        });
+        task.TargetVehicle = vehicle;
+        return task;
+    }
+
+    public Task LeaveVehicle(LeaveVehicleFlags flags) => LeaveVehicle(_ped.CurrentVehicle, flags);
+
+    public Task LeaveVehicle(Vehicle vehicle, LeaveVehicleFlags flags)
+    {
+        bool warp = (flags & LeaveVehicleFlags.WarpOut) != 0;
+        return Start("LeaveVehicle", warp || _ped.CurrentVehicle == null ? 0 : 1500, _ =>
+        {
+            if (vehicle == null || _ped.CurrentVehicle == vehicle) _ped.LeaveVehicleNow(false);
+        });
+    }
+
+    public Task StandStill(int timeout = -1) => Start("StandStill", timeout, _ => _ped.Velocity = default);
+
+    public Task Wander() => Start("Wander", -1);
+
+    public Task PutHandsUp(int timeout, Entity facing)
+    {
+        if (facing != null && facing.IsValid()) _ped.Face(facing);
+        return Start("PutHandsUp", timeout);
+    }
+
+    public Task AimWeaponAt(Entity target, int timeout)
+    {
+        if (target != null && target.IsValid()) _ped.Face(target);
+        _ped.IsAiming = true;
+        return Start("AimWeaponAt", timeout, _ => _ped.IsAiming = false);
+    }
+
+    public Task FireWeaponAt(Entity target, int timeout, FiringPattern firingPattern)
+    {
+        if (target != null && target.IsValid()) _ped.Face(target);
+        _ped.IsShooting = true;
+        return Start("FireWeaponAt", timeout, _ => _ped.IsShooting = false, () => target == null || !target.IsValid());
+    }
+
+    /// <summary>Fights until the target is dead or gone.</summary>
+    public Task FightAgainst(Ped target)
+    {
+        _ped.CombatTarget = target;
+        if (target != null && target.IsValid()) _ped.Face(target);
+        return Start("FightAgainst", -1, _ => _ped.CombatTarget = null, () => target == null || !target.IsValid() || target.IsDead);
+    }
+
+    public Task AchieveHeading(float heading, int timeout = -1) =>
+        Start("AchieveHeading", timeout >= 0 ? Math.Min(500, timeout) : 500, _ => _ped.Heading = heading);
+
+    public Task PerformDrivingManeuver(VehicleManeuver maneuver) => PerformDrivingManeuver(_ped.CurrentVehicle, maneuver, -1);
+
+    public Task PerformDrivingManeuver(Vehicle vehicle, VehicleManeuver maneuver, int duration)
+    {
+        if (vehicle != null && maneuver is VehicleManeuver.Wait or VehicleManeuver.Brake or VehicleManeuver.EmergencyBrake) vehicle.Velocity = default;
+        return Start("PerformDrivingManeuver", duration < 0 ? 2000 : duration);
+    }
+
+    public Task CruiseWithVehicle(float speed) => CruiseWithVehicle(speed, VehicleDrivingFlags.None);
+
+    /// <summary>Drives on at the speed until the ped leaves the vehicle or the task is replaced.</summary>
+    public Task CruiseWithVehicle(float speed, VehicleDrivingFlags flags)
+    {
+        Vehicle vehicle = _ped.CurrentVehicle;
+        if (vehicle != null) vehicle.Speed = speed;
+        return Start("CruiseWithVehicle", -1, _ => { }, () => _ped.CurrentVehicle != vehicle);
+    }
+
+    public AnimationTask PlayAnimation(AnimationDictionary dictionary, string animationName, float blendInSpeed, AnimationFlags flags) =>
+        PlayAnimation(dictionary, animationName, -1, blendInSpeed, -1f, 0f, flags);
+
+    /// <summary>Plays one animation: a looped one until cleared or the timeout ends, another for its length (2.5 s).</summary>
+    public AnimationTask PlayAnimation(AnimationDictionary dictionary, string animationName, int timeout, float blendInSpeed, float blendOutSpeed, float startPosition, AnimationFlags flags)
+    {
+        bool loop = (flags & (AnimationFlags.Loop | AnimationFlags.StayInEndFrame)) != 0;
+        int duration = timeout >= 0 ? timeout : loop ? -1 : DefaultAnimationLengthMs;
+        bool secondary = (flags & (AnimationFlags.SecondaryTask | AnimationFlags.UpperBodyOnly)) != 0;
+        return Start(new AnimationTask(_ped, dictionary, animationName, duration, DefaultAnimationLengthMs), secondary);
+    }
+
+    /// <summary>Stops the ped's tasks where the ped stands.</summary>
+    public void Clear()
+    {
+        CurrentTask?.Abort();
+        CurrentSecondaryTask?.Abort();
+        _ped.IsAiming = _ped.IsShooting = false;
+        _ped.CombatTarget = null;
+    }
+
+    public void ClearSecondary() => CurrentSecondaryTask?.Abort();
+
+    /// <summary>Like <see cref="Clear"/>, and a living ped is taken out of its vehicle at once.</summary>
+    public void ClearImmediately()
+    {
+        Clear();
+        if (_ped.IsAlive) _ped.LeaveVehicleNow(false);
+    }
+}
+
+public class AnimationDictionary
+{
+    public AnimationDictionary(string name) => Name = name;
+
+    public string Name { get; }
+
+    /// <summary>Every dictionary is available at once in the stand-in.</summary>
+    public void LoadAndWait()
+    {
+    }
+
+    public static implicit operator AnimationDictionary(string name) => new(name);
+    public override string ToString() => Name;
+}
+
+public class AnimationSet
+{
+    public AnimationSet(string name) => Name = name;
+
+    public string Name { get; }
+
+    /// <summary>Every clip set is available at once in the stand-in.</summary>
+    public void LoadAndWait()
+    {
+    }
+
+    public static implicit operator AnimationSet(string name) => new(name);
+    public override string ToString() => Name;
+}
