@@ -25,7 +25,7 @@ public sealed class PluginFixture
         GameLoop.FastClock = true;
         new EntryPoint().Initialize();
         Functions.StandInSetOnDuty(true);
-        GameLoop.RunFor(3000);
+        RunUntilPrinted(0, "Initialized: AmbientUnderInfluenceController.");
     }
 
     /// <summary>Everything printed from <paramref name="mark"/> on.</summary>
@@ -42,6 +42,29 @@ public sealed class PluginFixture
     /// <summary>Runs frames until the text is printed (after <paramref name="mark"/>) or the frames run out.</summary>
     internal static bool RunUntilPrinted(int mark, string text, int maxFrames = 600) =>
         GameLoop.RunUntil(() => PrintedSince(mark).Contains(text), maxFrames);
+
+    /// <summary>Presses a key for one frame while holding the modifiers, then runs a few frames.</summary>
+    internal static void Press(System.Windows.Forms.Keys key, params System.Windows.Forms.Keys[] modifiers)
+    {
+        foreach (var modifier in modifiers) GameLoop.SetKey(modifier, true);
+        GameLoop.PressKey(key);
+        GameLoop.RunFrames(3);
+        foreach (var modifier in modifiers) GameLoop.SetKey(modifier, false);
+    }
+
+    /// <summary>Spawns a ped <paramref name="distance"/> metres in front of the player, facing the player.</summary>
+    internal static Ped SpawnPedInFront(string model = "a_m_y_business_01", float distance = 2f)
+    {
+        Ped player = Game.LocalPlayer.Character;
+        return new Ped(model, player.Position + player.ForwardVector * distance, player.Heading + 180f);
+    }
+
+    /// <summary>Closes every menu the test left open.</summary>
+    internal static void CloseMenus()
+    {
+        PolicingRedefined.Engine.UI.MenuController.MenuPool.CloseAllMenus();
+        GameLoop.RunFrames(2);
+    }
 
     private static string FindRepoRoot()
     {
