@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using CommonDataFramework.Modules.PedDatabase;
-using PolicingRedefined.API;
 using PolicingRedefined.Backup.Customization.Models;
 using PolicingRedefined.Backup.Entities.BackupPeds;
-using PolicingRedefined.Backup.Entities.BackupPeds.Police;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police.K9Peds;
 using PolicingRedefined.Backup.Entities.BackupTasks;
 using PolicingRedefined.Backup.Entities.BackupTasks.BackupPedTasks;
@@ -15,14 +12,11 @@ using PolicingRedefined.Backup.Entities.BackupTasks.BackupUnitTasks;
 using PolicingRedefined.Backup.Modules.Dispatch;
 using PolicingRedefined.Engine;
 using PolicingRedefined.Engine.Entities;
-using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Engine.Utility;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Engine.Utility.Helpers;
-using PolicingRedefined.Settings;
 using Rage;
-using static PolicingRedefined.Settings.PRSettingsHolder;
 using Timer = PolicingRedefined.Engine.Entities.Timer;
 
 namespace PolicingRedefined.Backup.Entities.BackupUnits
