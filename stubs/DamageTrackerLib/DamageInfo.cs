@@ -31,6 +31,7 @@ public enum WeaponHash : uint
     WEAPON_KNUCKLE = 3638508604u,
     WEAPON_NIGHTSTICK = 1737195953u,
     WEAPON_HAMMER = 1317494643u,
+    WEAPON_PISTOL = 453432689u,
     Fall = 3452007600u,
     Drowning = 4284007675u,
     DrowningInVehicle = 1936677264u,

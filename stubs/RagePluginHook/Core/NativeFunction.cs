@@ -16,6 +16,7 @@ public static class NativeFunction
     private static readonly Dictionary<(object, string), object> State = new();
     private static readonly HashSet<string> LoadedDictionaries = new(StringComparer.OrdinalIgnoreCase);
     private static readonly Dictionary<int, (long Start, float Phase)> Scenes = new();
+    private static readonly List<(int Group, int Id, int[] Data)> Events = new();
     private static int _lastHandle;
 
     /// <summary><c>NativeFunction.Natives.NAME(args)</c> and <c>NativeFunction.Natives.NAME&lt;T&gt;(args)</c>, NAME a name or <c>x</c> + the hash in hex.</summary>
@@ -75,6 +76,18 @@ public static class NativeFunction
         On("xEF29A16337FACADB", a => a[0] is Ped p ? new Ped(p.Model, p.Position, p.Heading) : null);
         On("x9E6B70061662AE5C", a => (int)new RelationshipGroup(Convert.ToUInt32(a[0])).GetRelationshipWith(new RelationshipGroup(Convert.ToUInt32(a[1]))));
         On("xEBA5AD3A0EAF7121", a => (int)((Ped)a[0]).RelationshipGroup.GetRelationshipWith(((Ped)a[1]).RelationshipGroup));
+        On("x17FFC1B2BA35A494", a => a[0] is Entity e && a[1] is Entity o && (Touches(e, o) || Touches(o, e)));
+        On("APPLY_FORCE_TO_ENTITY", a =>
+        {
+            if (a[0] is Entity e) e.ApplyForce(new Vector3(Convert.ToSingle(a[2]), Convert.ToSingle(a[3]), Convert.ToSingle(a[4])), default, true, false);
+            return null;
+        });
+        On("x08F96CA6C551AD51", a => World.WeaponOfPickupType(Convert.ToUInt32(a[0])));
+
+        // Script events of this frame (0 AI, 1 network): count, id, and data as 8-byte slots read into the caller's structure.
+        On("x5F92A689A06620AA", a => EventsOf(a[0]).Count);
+        On("xD8F66A3A60C62153", a => EventsOf(a[0]).ElementAtOrDefault(Convert.ToInt32(a[1])).Id);
+        On("x2902843FCD2B2D79", a => EventData(a));
         On("x14D6F5678D8F1B37", a => Game.LocalPlayer.Character.Position);
         On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
         On("xA571D46727E2B718", a => GameLoop.LastInputWasKeyboard);
@@ -87,6 +100,33 @@ public static class NativeFunction
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
+    }
+
+    internal static void RaiseEvent(int group, int id, params int[] data) => Events.Add((group, id, data));
+
+    internal static void ClearEvents() => Events.Clear();
+
+    private static List<(int Group, int Id, int[] Data)> EventsOf(object group) => Events.Where(e => e.Group == Convert.ToInt32(group)).ToList();
+
+    private static bool EventData(object[] a)
+    {
+        int[] data = EventsOf(a[0]).ElementAtOrDefault(Convert.ToInt32(a[1])).Data;
+        Type type = a[2]?.GetType();
+        if (data == null || type == null) return false;
+        int size = System.Runtime.InteropServices.Marshal.SizeOf(type);
+        IntPtr memory = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+        try
+        {
+            for (int i = 0; i < size; i++) System.Runtime.InteropServices.Marshal.WriteByte(memory, i, 0);
+            for (int i = 0; i < data.Length && i * 8 + 4 <= size; i++) System.Runtime.InteropServices.Marshal.WriteInt32(memory, i * 8, data[i]);
+            a[2] = System.Runtime.InteropServices.Marshal.PtrToStructure(memory, type);
+        }
+        finally
+        {
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(memory);
+        }
+
+        return true;
     }
 
     public static T CallByName<T>(string name, params object[] arguments) => (T)Call(name, arguments, typeof(T));
@@ -183,6 +223,20 @@ public static class NativeFunction
         double toTarget = Math.Atan2(-dx, dy) * 180.0 / Math.PI;
         double difference = Math.Abs(((toTarget - entity.Heading) % 360.0 + 540.0) % 360.0 - 180.0);
         return difference <= tolerance;
+    }
+
+    // Whether a corner of the first entity's box is in (or within 10 cm of) the second's box.
+    private static bool Touches(Entity first, Entity second)
+    {
+        Vector3 d = first.Model.Dimensions * 0.5f, o = second.Model.Dimensions * 0.5f;
+        foreach (float x in new[] { -d.X, d.X })
+        foreach (float y in new[] { -d.Y, d.Y })
+        {
+            Vector3 off = second.GetPositionOffset(first.GetOffsetPosition(new Vector3(x, y, 0f)));
+            if (Math.Abs(off.X) <= o.X + 0.1f && Math.Abs(off.Y) <= o.Y + 0.1f) return true;
+        }
+
+        return false;
     }
 
     // The area is the box of the given width around the segment from first to second.

@@ -58,6 +58,7 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
     private Vector3 _attachOffset;
     private bool _deleted;
     private float _heading;
+    private Vector3 _velocity;
 
     protected Entity(Model model, Vector3 position, float heading)
     {
@@ -100,7 +101,13 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
         set => Rotation = value.ToRotation();
     }
 
-    public Vector3 Velocity { get; set; }
+    /// <summary>An attached entity (a ped in a vehicle) moves with the entity it is attached to.</summary>
+    public Vector3 Velocity
+    {
+        get => _attachedTo != null && _attachedTo.IsValid() ? _attachedTo.Velocity : _velocity;
+        set => _velocity = value;
+    }
+
     public float Speed { get => Velocity.Length(); set => Velocity = ForwardVector * value; }
     public bool IsPersistent { get; set; }
     public bool IsVisible { get; set; } = true;

@@ -66,6 +66,57 @@ public static class World
 
     public static bool RemoveSpeedZone(uint id) => SpeedZones.Remove(id);
 
+    static World() => StandIn.GameLoop.FrameStarted += () =>
+    {
+        CollectPickups();
+        ApplySpeedZones();
+    };
+
+    private static readonly Dictionary<Object, (uint type, uint weapon)> Pickups = new();
+    private static readonly Dictionary<uint, uint> PickupWeapons = new();
+    private static readonly List<Object> Collected = new();
+
+    /// <summary>Stand-in hook (not in real Rage): a weapon lies on the ground as a pickup (PICKUP_ + its name), as when a ped drops it.</summary>
+    public static Object StandInDropWeapon(string weaponName, Vector3 position)
+    {
+        var pickup = new Object(new Model("PICKUP_" + weaponName.ToUpperInvariant()), position, 0f);
+        Pickups[pickup] = (pickup.Model.Hash, Game.GetHashKey(weaponName));
+        PickupWeapons[pickup.Model.Hash] = Game.GetHashKey(weaponName);
+        return pickup;
+    }
+
+    internal static uint WeaponOfPickupType(uint pickupType) => PickupWeapons.TryGetValue(pickupType, out uint weapon) ? weapon : 0u;
+
+    // The player on foot collects pickups within 1.5 m: the network event (166) of this frame tells it; the object goes the frame after.
+    private static void CollectPickups()
+    {
+        Native.NativeFunction.ClearEvents();
+        foreach (Object collected in Collected) collected.Delete();
+        Collected.Clear();
+        Ped player = Game.LocalPlayer.Character;
+        if (Pickups.Count == 0 || player == null || !player.IsValid() || player.IsDead || !player.IsOnFoot) return;
+        foreach (var pickup in Pickups.Where(p => !p.Key.IsValid() || p.Key.DistanceTo(player) <= 1.5f).ToList())
+        {
+            Pickups.Remove(pickup.Key);
+            if (!pickup.Key.IsValid()) continue;
+            Collected.Add(pickup.Key);
+            Native.NativeFunction.RaiseEvent(1, 166, (int)pickup.Value.type, 1, 0, (int)pickup.Key.Model.Hash, 0, 1, 0, (int)pickup.Key.Handle.Value);
+        }
+    }
+
+    // Each frame, vehicles driven by AI keep to the lowest speed of the zones they are in (the player's are not slowed).
+    private static void ApplySpeedZones()
+    {
+        if (SpeedZones.Count == 0) return;
+        var zones = SpeedZones.Values.ToList();
+        foreach (Vehicle vehicle in GetAllVehicles())
+        {
+            if (vehicle.Driver == null || vehicle.Driver.IsPlayer) continue;
+            foreach (var zone in zones)
+                if (vehicle.DistanceTo(zone.position) <= zone.radius && vehicle.Speed > zone.speed) vehicle.Speed = zone.speed;
+        }
+    }
+
     private static bool Accepts(Entity e, TraceFlags flags) =>
         flags.HasFlag(TraceFlags.IntersectEverything)
         || (e is Ped && flags.HasFlag(TraceFlags.IntersectPeds))
