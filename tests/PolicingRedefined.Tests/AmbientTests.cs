@@ -241,6 +241,19 @@ public sealed class AmbientTests
         Assert.False(pistol.Exists());
     }
 
+    // M4 rule: a melee weapon is seized as a weapon, not as a firearm to test.
+    [Fact]
+    public void PickedUpKnifeIsSeizedAsWeapon()
+    {
+        Player.Position = new Vector3(7100f, 1400f, 0f);
+        World.StandInDropWeapon("WEAPON_KNIFE", new Vector3(7100f, 1401f, 0f));
+        int firearms = PlayerInventory.FirearmItems.Count;
+        int mark = PluginFixture.Mark;
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "~y~WEAPON KNIFE~s~ has been picked up and secured."));
+        Assert.Equal(Game.GetHashKey("WEAPON_KNIFE"), PlayerInventory.WeaponItems.Last().WeaponModelHash);
+        Assert.Equal(firearms, PlayerInventory.FirearmItems.Count);
+    }
+
     // M5: spraying the fire extinguisher at a burning car puts it out; any other weapon does not.
     [Fact]
     public void FireExtinguisherPutsOutFire()

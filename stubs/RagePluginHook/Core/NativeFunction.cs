@@ -6,6 +6,7 @@ using System.Dynamic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Rage.StandIn;
 
 namespace Rage.Native;
@@ -17,6 +18,19 @@ public static class NativeFunction
     private static readonly HashSet<string> LoadedDictionaries = new(StringComparer.OrdinalIgnoreCase);
     private static readonly Dictionary<int, (long Start, float Phase)> Scenes = new();
     private static readonly List<(int Group, int Id, int[] Data)> Events = new();
+
+    // The game's weapon groups (GET_WEAPONTYPE_GROUP), by weapon name.
+    private static readonly Dictionary<uint, uint> WeaponGroups = new[]
+    {
+        ("MELEE", "KNIFE NIGHTSTICK HAMMER BAT CROWBAR GOLFCLUB BOTTLE DAGGER HATCHET KNUCKLE MACHETE FLASHLIGHT SWITCHBLADE BATTLEAXE"),
+        ("PISTOL", "PISTOL COMBATPISTOL APPISTOL PISTOL50 SNSPISTOL HEAVYPISTOL VINTAGEPISTOL REVOLVER"),
+        ("SMG", "MICROSMG SMG ASSAULTSMG COMBATPDW"),
+        ("RIFLE", "ASSAULTRIFLE CARBINERIFLE ADVANCEDRIFLE SPECIALCARBINE BULLPUPRIFLE"),
+        ("MG", "MG COMBATMG"),
+        ("SHOTGUN", "PUMPSHOTGUN SAWNOFFSHOTGUN ASSAULTSHOTGUN BULLPUPSHOTGUN"),
+        ("SNIPER", "SNIPERRIFLE HEAVYSNIPER MARKSMANRIFLE"),
+    }.SelectMany(g => g.Item2.Split(' ').Select(w => (Weapon: Game.GetHashKey("WEAPON_" + w), Group: Game.GetHashKey("GROUP_" + g.Item1))))
+     .ToDictionary(w => w.Weapon, w => w.Group);
     private static int _lastHandle;
 
     /// <summary><c>NativeFunction.Natives.NAME(args)</c> and <c>NativeFunction.Natives.NAME&lt;T&gt;(args)</c>, NAME a name or <c>x</c> + the hash in hex.</summary>
@@ -83,6 +97,7 @@ public static class NativeFunction
             return null;
         });
         On("x08F96CA6C551AD51", a => World.WeaponOfPickupType(Convert.ToUInt32(a[0])));
+        On("xC3287EE3050FB74C", a => WeaponGroups.TryGetValue(Convert.ToUInt32(a[0]), out uint group) ? group : 0u);
 
         // Script events of this frame (0 AI, 1 network): count, id, and data as 8-byte slots read into the caller's structure.
         On("x5F92A689A06620AA", a => EventsOf(a[0]).Count);
@@ -113,17 +128,17 @@ public static class NativeFunction
         int[] data = EventsOf(a[0]).ElementAtOrDefault(Convert.ToInt32(a[1])).Data;
         Type type = a[2]?.GetType();
         if (data == null || type == null) return false;
-        int size = System.Runtime.InteropServices.Marshal.SizeOf(type);
-        IntPtr memory = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+        int size = Marshal.SizeOf(type);
+        IntPtr memory = Marshal.AllocHGlobal(size);
         try
         {
-            for (int i = 0; i < size; i++) System.Runtime.InteropServices.Marshal.WriteByte(memory, i, 0);
-            for (int i = 0; i < data.Length && i * 8 + 4 <= size; i++) System.Runtime.InteropServices.Marshal.WriteInt32(memory, i * 8, data[i]);
-            a[2] = System.Runtime.InteropServices.Marshal.PtrToStructure(memory, type);
+            for (int i = 0; i < size; i++) Marshal.WriteByte(memory, i, 0);
+            for (int i = 0; i < data.Length && i * 8 + 4 <= size; i++) Marshal.WriteInt32(memory, i * 8, data[i]);
+            a[2] = Marshal.PtrToStructure(memory, type);
         }
         finally
         {
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(memory);
+            Marshal.FreeHGlobal(memory);
         }
 
         return true;

@@ -72,7 +72,7 @@ public static class World
         ApplySpeedZones();
     };
 
-    private static readonly Dictionary<Object, (uint type, uint weapon)> Pickups = new();
+    private static readonly List<Object> Pickups = new();
     private static readonly Dictionary<uint, uint> PickupWeapons = new();
     private static readonly List<Object> Collected = new();
 
@@ -80,7 +80,7 @@ public static class World
     public static Object StandInDropWeapon(string weaponName, Vector3 position)
     {
         var pickup = new Object(new Model("PICKUP_" + weaponName.ToUpperInvariant()), position, 0f);
-        Pickups[pickup] = (pickup.Model.Hash, Game.GetHashKey(weaponName));
+        Pickups.Add(pickup);
         PickupWeapons[pickup.Model.Hash] = Game.GetHashKey(weaponName);
         return pickup;
     }
@@ -95,12 +95,12 @@ public static class World
         Collected.Clear();
         Ped player = Game.LocalPlayer.Character;
         if (Pickups.Count == 0 || player == null || !player.IsValid() || player.IsDead || !player.IsOnFoot) return;
-        foreach (var pickup in Pickups.Where(p => !p.Key.IsValid() || p.Key.DistanceTo(player) <= 1.5f).ToList())
+        foreach (Object pickup in Pickups.Where(p => !p.IsValid() || p.DistanceTo(player) <= 1.5f).ToList())
         {
-            Pickups.Remove(pickup.Key);
-            if (!pickup.Key.IsValid()) continue;
-            Collected.Add(pickup.Key);
-            Native.NativeFunction.RaiseEvent(1, 166, (int)pickup.Value.type, 1, 0, (int)pickup.Key.Model.Hash, 0, 1, 0, (int)pickup.Key.Handle.Value);
+            Pickups.Remove(pickup);
+            if (!pickup.IsValid()) continue;
+            Collected.Add(pickup);
+            Native.NativeFunction.RaiseEvent(1, 166, (int)pickup.Model.Hash, 1, 0, (int)pickup.Model.Hash, 0, 1, 0, (int)pickup.Handle.Value);
         }
     }
 
