@@ -120,8 +120,8 @@ public sealed class AmbientTests
         EndPursuit(suspect);
     }
 
-    // L3 rules: aiming at a car adds its occupants to the running pursuit but never a cop; an arrested ped is refused;
-    // a ped excluded through the API keeps its own pursuit attributes.
+    // L3 rules: aiming at a pulled-over car ends the pull-over and adds its occupants to the running pursuit but never a
+    // cop; an arrested ped is refused; a ped excluded through the API keeps its own pursuit attributes.
     [Fact]
     public void QuickPursuitRules()
     {
@@ -139,7 +139,9 @@ public sealed class AmbientTests
         Vehicle car = DrivenCar(new Vector3(7000f, 730f, 0f), 0f);
         var cop = new Ped("s_m_y_cop_01", car.Position, 0f);
         cop.WarpIntoVehicle(car, 0);
+        Assert.NotNull(Functions.StandInStartPullover(car));
         AimAndPressT(car);
+        Assert.Null(Functions.GetCurrentPullover());
         Ped[] suspects = Functions.GetPursuitPeds(Functions.GetActivePursuit());
         Assert.Contains(first, suspects);
         Assert.Contains(car.Driver, suspects);
@@ -166,7 +168,7 @@ public sealed class AmbientTests
         EndPursuit(theirs.Driver, theirs, mine);
     }
 
-    // M1: every 20-45 s a free ped 30-130 m away becomes drunk: BAC, drunk walk, more resistance.
+    // M1: every 20-45 s a free ped 30-130 m away becomes drunk: a BAC and a drunk walk.
     [Fact]
     public void AmbientDrunkPed()
     {
@@ -195,7 +197,7 @@ public sealed class AmbientTests
         Delete(ped);
     }
 
-    // M3: every 20-45 s a free car 35-115 m away gets a weighted window tint, which the tint reader then measures.
+    // M3: every 20-45 s a free car 35-115 m away gets a window tint drawn from the weighted levels.
     [Fact]
     public void AmbientWindowTint()
     {
