@@ -223,7 +223,7 @@ internal static class InputController
 
         if (Helper.CurrentMillis() - _lastPressedInteraction < DoublePressDelay)
         {
-            if (ped.CurrentVehicle.Exists() && ped.Speed < 4f && !ped.Model.IsLawEnforcementVehicle)
+            if (ped.CurrentVehicle.Exists() && ped.Speed < 4f && !ped.CurrentVehicle.Model.IsLawEnforcementVehicle)
             {
                 Vehicle vehicle = ped.CurrentVehicle;
                 Ped driver = vehicle.Driver;

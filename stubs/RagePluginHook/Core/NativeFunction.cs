@@ -56,6 +56,9 @@ public static class NativeFunction
         On("x7AD9E6CE657D69E3", a => State[(a[0], "windowdown" + a[1])] = true);
         On("x602E548F46E24D59", a => State[(a[0], "windowdown" + a[1])] = false);
         On("x46E571A0E20D01F1", a => !Read(a[0], "windowdown" + a[1], false));
+        On("x2497C4717C8B881E", a => ((Vehicle)a[0]).IsEngineOn = Convert.ToBoolean(a[1]));
+        On("xB5D45264751B7DF0", a => SetIndicator((Vehicle)a[0], Convert.ToInt32(a[1]) == 1 ? VehicleIndicatorLightsStatus.LeftOnly : VehicleIndicatorLightsStatus.RightOnly, Convert.ToBoolean(a[2])));
+        On("xFC545A9F0626E3B6", a => ((Ped)a[0]).Tasks.FollowInVehicle((Vehicle)a[1], (Entity)a[2], Convert.ToSingle(a[5])));
         On("x6BAB9442830C7F53", a => State[(a[0], "doorstate")] = a[1]);
         On("x160AA1B32F6139B8", a => Read(a[0], "doorstate", 0));
         On("x6C8065A3B780185B", a => State[(a[0], "voice")] = Game.GetHashKey((string)a[1]));
@@ -119,6 +122,9 @@ public static class NativeFunction
         On(setter, a => State[(a[0], key)] = a[1]);
         On(getter, a => Read(a[0], key, initial));
     }
+
+    private static VehicleIndicatorLightsStatus SetIndicator(Vehicle vehicle, VehicleIndicatorLightsStatus light, bool on) =>
+        vehicle.IndicatorLightsStatus = on ? vehicle.IndicatorLightsStatus | light : vehicle.IndicatorLightsStatus & ~light;
 
     private static T Read<T>(object owner, string key, T initial) =>
         State.TryGetValue((owner, key), out object value) ? (T)ConvertTo(value, typeof(T)) : initial;

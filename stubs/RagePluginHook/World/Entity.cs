@@ -100,7 +100,15 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
         set => Rotation = value.ToRotation();
     }
 
-    public Vector3 Velocity { get; set; }
+    private Vector3 _velocity;
+
+    /// <summary>An attached entity (a ped in its seat) moves with what it is attached to.</summary>
+    public Vector3 Velocity
+    {
+        get => _attachedTo != null && _attachedTo.IsValid() ? _attachedTo.Velocity : _velocity;
+        set => _velocity = value;
+    }
+
     public float Speed { get => Velocity.Length(); set => Velocity = ForwardVector * value; }
     public bool IsPersistent { get; set; }
     public bool IsVisible { get; set; } = true;

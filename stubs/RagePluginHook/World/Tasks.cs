@@ -297,6 +297,21 @@ public class TaskInvoker
         return Start("CruiseWithVehicle", -1, _ => { }, () => _ped.CurrentVehicle != vehicle);
     }
 
+    /// <summary>TASK_VEHICLE_FOLLOW: whenever updated, the vehicle closes up to the distance behind the target, until the task is replaced or the ped leaves the vehicle.</summary>
+    internal Task FollowInVehicle(Vehicle vehicle, Entity target, float distance) =>
+        Start("VehicleFollow", -1, _ => { }, () =>
+        {
+            if (_ped.CurrentVehicle != vehicle || target == null || !target.IsValid()) return true;
+            Vector3 from = vehicle.Position, to = target.Position;
+            float gap = (to - from).Length();
+            if (gap > distance)
+            {
+                vehicle.Position = to + (from - to) * (distance / gap);
+                vehicle.Heading = (float)(Math.Atan2(-(to.X - from.X), to.Y - from.Y) * 180.0 / Math.PI);
+            }
+            return false;
+        });
+
     public AnimationTask PlayAnimation(AnimationDictionary dictionary, string animationName, float blendInSpeed, AnimationFlags flags) =>
         PlayAnimation(dictionary, animationName, -1, blendInSpeed, -1f, 0f, flags);
 

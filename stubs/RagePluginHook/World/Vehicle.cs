@@ -121,6 +121,9 @@ public class Vehicle : Entity
         foreach (VehicleDoor door in GetDoors()) door.IsDamaged = false;
     }
 
+    /// <summary>The driver's task moves the vehicle.</summary>
+    protected override void Update() => Driver?.Tasks.Update();
+
     public override void Delete()
     {
         foreach (Ped ped in Occupants) ped.LeaveVehicleNow(true);

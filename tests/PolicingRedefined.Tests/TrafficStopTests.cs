@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using LSPD_First_Response.Mod.API;
+using PolicingRedefined.API;
+using PolicingRedefined.Engine;
+using PolicingRedefined.Interaction.Assets.PedAttributes;
+using PolicingRedefined.Interaction.Assets.VehicleAttributes;
+using PolicingRedefined.Interaction.Modules.PedStop;
+using PolicingRedefined.Interaction.Modules.TrafficStop;
+using PolicingRedefined.Interaction.Modules.VehicleStop;
+using PolicingRedefined.Settings;
+using Rage;
+using Rage.Native;
+using Rage.StandIn;
+using RAGENativeUI;
+using Xunit;
+
+namespace PolicingRedefined.Tests;
+
+[Collection("Plugin")]
+public sealed class TrafficStopTests
+{
+    private static LocalizationSettings L => PRSettingsHolder.LSettings;
+
+    private static Ped Player => Game.LocalPlayer.Character;
+
+    /// <summary>Puts the player on foot at (2000, y) facing north, and a car with a driver 2.5 m ahead (driver's window on the player's side).</summary>
+    private static (Vehicle Car, Ped Driver) CarInFront(float y, string model = "blista")
+    {
+        Player.Tasks.ClearImmediately();
+        Player.Position = new Vector3(2000f, y, 0f);
+        Player.Heading = 0f;
+        var car = new Vehicle(model, new Vector3(2000.5f, y + 2.5f, 0f), 0f);
+        return (car, Occupant(car, -1));
+    }
+
+    private static Ped Occupant(Vehicle car, int seat)
+    {
+        var ped = new Ped("a_m_y_business_01", car.Position, 0f);
+        ped.WarpIntoVehicle(car, seat);
+        PedRuntimeDataController.GetPedRuntimeData(ped).ResistanceData.Chance = 0;
+        return ped;
+    }
+
+    /// <summary>LSPDFR pulls the car over; the player taps T beside it.</summary>
+    private static UIMenu OpenTrafficStop(Vehicle car)
+    {
+        Functions.StandInStartPullover(car);
+        GameLoop.RunFrames(5);
+        PluginFixture.Press(Keys.T);
+        Assert.True(TrafficStopMenu.Menu!.Visible);
+        return TrafficStopMenu.Menu;
+    }
+
+    /// <summary>Double-tap T facing the driver.</summary>
+    private static void DoubleTapT()
+    {
+        PluginFixture.Press(Keys.T);
+        PluginFixture.Press(Keys.T);
+        GameLoop.RunFrames(3);
+    }
+
+    private static void Choose(UIMenu menu, string text, int scrollRight = 0)
+    {
+        for (int i = 0; i < menu.MenuItems.Count && !menu.CurrentItem!.Text.Contains(text); i++) PluginFixture.Press(Keys.Down);
+        Assert.Contains(text, menu.CurrentItem!.Text);
+        for (int i = 0; i < scrollRight; i++) PluginFixture.Press(Keys.Right);
+        PluginFixture.Press(Keys.Return);
+    }
+
+    private static bool IsWindowDown(Vehicle car, int index) => !NativeFunction.CallByHash<bool>(0x46E571A0E20D01F1, car, index);
+
+    private static void CleanUp(params Entity[] entities)
+    {
+        PluginFixture.CloseMenus();
+        if (Functions.GetCurrentPullover() != null) Functions.ForceEndCurrentPullover();
+        OnFootTrafficStopController.EndCurrent();
+        Player.Tasks.ClearImmediately();
+        foreach (Entity entity in entities)
+        {
+            if (entity is Ped ped && PedStopController.IsPedStopped(ped)) PedStopController.ReleaseStoppedPed(ped);
+            if (entity.Exists()) entity.Delete();
+        }
+        GameLoop.RunFrames(5);
+    }
+
+    // D1: an LSPDFR pull-over is taken over (vehicle, participants, runtime data), walking up to the driver shows
+    // the help to open the menu, and the end of the pull-over clears it and closes the menu.
+    [Fact]
+    public void PulloverIsHookedAndEnded()
+    {
+        (Vehicle car, Ped driver) = CarInFront(0f);
+        try
+        {
+            int mark = PluginFixture.Mark;
+            UIMenu menu = OpenTrafficStop(car);
+            Assert.Contains("[help] ~BLIP_INFO_ICON~  " + string.Format(L.OpenTrafficStopMenu, PRSettingsHolder.ISettings.GetOpenMenuString()), PluginFixture.PrintedSince(mark));
+            Assert.Equal(car, TrafficStopController.PulloverVehicle);
+            Assert.Equal(new List<Ped> { driver }, TrafficStopController.PulloverParticipants);
+            Assert.True(VehicleRuntimeDataController.HasVehicleRuntimeData(car));
+
+            Functions.ForceEndCurrentPullover();
+            GameLoop.RunFrames(2);
+            Assert.Null(TrafficStopController.PulloverVehicle);
+            Assert.Empty(TrafficStopController.PulloverParticipants);
+            Assert.False(menu.Visible);
+        }
+        finally { CleanUp(driver, car); }
+    }
+
+    // D2: T beside the stopped car opens the traffic stop menu on the nearest occupant and rolls down the window on the player's side.
+    [Fact]
+    public void TapTOpensTrafficStopMenu()
+    {
+        (Vehicle car, Ped driver) = CarInFront(100f);
+        try
+        {
+            int mark = PluginFixture.Mark;
+            UIMenu menu = OpenTrafficStop(car);
+            string printed = PluginFixture.PrintedSince(mark);
+            Assert.Contains("[menu] Policing Redefined | PR " + L.TrafficStopMenu, printed);
+            Assert.Contains($"[menu] > {L.Occupant} < {L.Driver} >", printed);
+            Assert.Equal(driver, TrafficStopMenu.SelectedSuspect!.Ped);
+            Assert.True(IsWindowDown(car, 0));
+            Assert.False(IsWindowDown(car, 1));
+        }
+        finally { CleanUp(driver, car); }
+    }
+
+    // D3: "Request information" = All info: the driver hands over the papers; licence/ID, registration and insurance
+    // notifications show, the driver counts as identified and OnDriverIDGiven is raised.
+    [Fact]
+    public void RequestAllInformationFromDriver()
+    {
+        (Vehicle car, Ped driver) = CarInFront(200f);
+        var given = new List<Ped>();
+        IdentificationGivenDelegate handler = (ped, _) => given.Add(ped);
+        EventsAPI.OnDriverIDGiven += handler;
+        try
+        {
+            UIMenu menu = OpenTrafficStop(car);
+            int mark = PluginFixture.Mark;
+            Choose(menu, L.RequestInformation, 3);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] " + L.DocumentIdentification));
+            string printed = PluginFixture.PrintedSince(mark);
+            Assert.Contains("~o~" + L.DocumentRegistration + " |", printed);
+            Assert.Contains("~o~" + L.DocumentInsurance + " |", printed);
+            Assert.Contains(PedRuntimeDataController.GetPedRuntimeData(driver).Record.FullName, printed);
+            Assert.Equal(new List<Ped> { driver }, given);
+            Assert.True(Functions.HasPedBeenIdentified(driver));
+        }
+        finally
+        {
+            EventsAPI.OnDriverIDGiven -= handler;
+            CleanUp(driver, car);
+        }
+    }
+}
