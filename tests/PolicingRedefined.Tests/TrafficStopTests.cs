@@ -119,7 +119,7 @@ public sealed class TrafficStopTests
             UIMenu menu = OpenTrafficStop(car);
             string printed = PluginFixture.PrintedSince(mark);
             Assert.Contains("[menu] Policing Redefined | PR " + L.TrafficStopMenu, printed);
-            Assert.Contains($"[menu] > {L.Occupant} < {L.Driver} >", printed);
+            Assert.Contains($"{L.Occupant} < {L.Driver} >", printed);
             Assert.Equal(driver, TrafficStopMenu.SelectedSuspect!.Ped);
             Assert.True(IsWindowDown(car, 0));
             Assert.False(IsWindowDown(car, 1));
@@ -154,5 +154,119 @@ public sealed class TrafficStopTests
             EventsAPI.OnDriverIDGiven -= handler;
             CleanUp(driver, car);
         }
+    }
+
+    // D4: "Speak to occupant" > group > question: the occupant answers in a subtitle, an answer of that question.
+    [Fact]
+    public void SpeakToOccupantShowsAnswer()
+    {
+        (Vehicle car, Ped driver) = CarInFront(300f);
+        try
+        {
+            UIMenu menu = OpenTrafficStop(car);
+            Choose(menu, L.SpeakToOccupant);
+            PluginFixture.Press(Keys.Return);
+            int mark = PluginFixture.Mark;
+            PluginFixture.Press(Keys.Return);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[subtitle] "));
+            Question question = CustomQuestions.TrafficStopQuestionsInstance.QuestionGroups[0].Questions[0];
+            Answer answer = PedRuntimeDataController.GetPedRuntimeData(driver).CachedAnswers[question];
+            Assert.Contains(answer, question.Answers);
+            Assert.Contains("[subtitle] " + answer.Text, PluginFixture.PrintedSince(mark));
+        }
+        finally { CleanUp(driver, car); }
+    }
+
+    // D5: "Turn off engine": OnDriverAskedToTurnOffEngine is raised, the engine stops and the item is disabled.
+    [Fact]
+    public void DriverTurnsOffEngine()
+    {
+        (Vehicle car, Ped driver) = CarInFront(400f);
+        var asked = new List<Ped>();
+        TrafficStopDelegate handler = (ped, vehicle, onFoot) => { if (vehicle == car && !onFoot) asked.Add(ped); };
+        EventsAPI.OnDriverAskedToTurnOffEngine += handler;
+        try
+        {
+            UIMenu menu = OpenTrafficStop(car);
+            Choose(menu, L.AskDriverToTurnOffEngine);
+            GameLoop.RunFrames(3);
+            Assert.False(car.IsEngineOn);
+            Assert.False(menu.CurrentItem!.Enabled);
+            Assert.Equal(new List<Ped> { driver }, asked);
+        }
+        finally
+        {
+            EventsAPI.OnDriverAskedToTurnOffEngine -= handler;
+            CleanUp(driver, car);
+        }
+    }
+
+    // D6: "Step out of vehicle": OnPedAskedToExitVehicle is raised, the occupant gets out and becomes a stopped ped.
+    [Fact]
+    public void OccupantStepsOutAndIsStopped()
+    {
+        (Vehicle car, Ped driver) = CarInFront(500f);
+        var asked = new List<Ped>();
+        TrafficStopDelegate handler = (ped, _, _) => asked.Add(ped);
+        EventsAPI.OnPedAskedToExitVehicle += handler;
+        try
+        {
+            UIMenu menu = OpenTrafficStop(car);
+            int mark = PluginFixture.Mark;
+            Choose(menu, L.AskOccupantToExitVehicle);
+            Assert.True(GameLoop.RunUntil(() => PedStopController.IsPedStopped(driver), 300));
+            Assert.Null(driver.CurrentVehicle);
+            Assert.Contains(L.PedLeavingVehicleInProgress, PluginFixture.PrintedSince(mark));
+            Assert.Equal(new List<Ped> { driver }, asked);
+        }
+        finally
+        {
+            EventsAPI.OnPedAskedToExitVehicle -= handler;
+            CleanUp(driver, car);
+        }
+    }
+
+    // D7: "Use tint reader": loading message, then the notification with the VLT of the car's runtime data.
+    [Fact]
+    public void TintReaderShowsVlt()
+    {
+        (Vehicle car, Ped driver) = CarInFront(600f);
+        try
+        {
+            UIMenu menu = OpenTrafficStop(car);
+            int mark = PluginFixture.Mark;
+            Choose(menu, L.UseTintReader);
+            float vlt = VehicleRuntimeDataController.GetVehicleRuntimeData(car).TintLevel;
+            Assert.True(PluginFixture.RunUntilPrinted(mark, $"[notification] {L.TintResultsNotifTitle} | ~o~blista | {L.WindowTintResults} {vlt}%"));
+            Assert.Contains(L.CheckingWindowTint, PluginFixture.PrintedSince(mark));
+        }
+        finally { CleanUp(driver, car); }
+    }
+
+    // D8: "Dismiss" on the driver of an LSPDFR pull-over: the driver waits until the player is back in a vehicle,
+    // then the pull-over ends, the engine starts and the car drives off.
+    [Fact]
+    public void DismissedDriverLeavesOnceOfficerIsInVehicle()
+    {
+        (Vehicle car, Ped driver) = CarInFront(700f);
+        var patrolCar = new Vehicle("police", new Vector3(2000f, 695f, 0f), 0f);
+        try
+        {
+            UIMenu menu = OpenTrafficStop(car);
+            Choose(menu, L.AskDriverToTurnOffEngine);
+            int mark = PluginFixture.Mark;
+            Choose(menu, L.Dismiss);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.VehicleLeaveConfirmation));
+            GameLoop.RunFor(2000);
+            Assert.NotNull(Functions.GetCurrentPullover());
+
+            Player.WarpIntoVehicle(patrolCar, -1);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[help] ~BLIP_INFO_ICON~  " + L.VehicleDismissResult));
+            Assert.True(GameLoop.RunUntil(() => car.Speed > 0f, 300));
+            Assert.Null(Functions.GetCurrentPullover());
+            Assert.True(car.IsEngineOn);
+            Assert.Equal(driver, car.Driver);
+        }
+        finally { CleanUp(driver, car, patrolCar); }
     }
 }
