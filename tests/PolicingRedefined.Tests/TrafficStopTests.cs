@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.API;
-using PolicingRedefined.Engine;
+using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Assets.VehicleAttributes;
 using PolicingRedefined.Interaction.Modules.PedStop;
@@ -189,8 +189,7 @@ public sealed class TrafficStopTests
         {
             UIMenu menu = OpenTrafficStop(car);
             Choose(menu, L.AskDriverToTurnOffEngine);
-            GameLoop.RunFrames(3);
-            Assert.False(car.IsEngineOn);
+            Assert.True(GameLoop.RunUntil(() => !car.IsEngineOn, 60));
             Assert.False(menu.CurrentItem!.Enabled);
             Assert.Equal(new List<Ped> { driver }, asked);
         }
@@ -268,5 +267,137 @@ public sealed class TrafficStopTests
             Assert.Equal(driver, car.Driver);
         }
         finally { CleanUp(driver, car, patrolCar); }
+    }
+
+    // E1: double-tap T facing the driver of a slow civilian car: the car is stopped (hazard lights, blip,
+    // OnVehicleStopped) and the vehicle stop menu opens.
+    [Fact]
+    public void DoubleTapStopsSlowVehicle()
+    {
+        (Vehicle car, Ped driver) = CarInFront(1000f);
+        var stopped = new List<Vehicle>();
+        VehicleStopDelegate handler = stopped.Add;
+        EventsAPI.OnVehicleStopped += handler;
+        try
+        {
+            int mark = PluginFixture.Mark;
+            DoubleTapT();
+            Assert.True(car.IsVehicleStopped());
+            Assert.True(VehicleStopMenu.Menu.Visible);
+            Assert.Equal(new List<Vehicle> { car }, stopped);
+            Assert.True(GameLoop.RunUntil(() => car.IndicatorLightsStatus == VehicleIndicatorLightsStatus.Both, 60));
+            string printed = PluginFixture.PrintedSince(mark);
+            Assert.Contains($"[blip] created #{car.AsStoppedVehicle().Blip.Handle}", printed);
+            Assert.Contains("[menu] Policing Redefined | " + L.VehicleStopMenu, printed);
+        }
+        finally
+        {
+            EventsAPI.OnVehicleStopped -= handler;
+            CleanUp(driver, car);
+        }
+    }
+
+    // E2: vehicle stop menu > "Initiate traffic stop": the stopped vehicle becomes an on-foot traffic stop
+    // (OnFootTrafficStopStarted), and T beside it opens the foot traffic stop menu.
+    [Fact]
+    public void InitiateOnFootTrafficStop()
+    {
+        (Vehicle car, Ped driver) = CarInFront(1100f);
+        var started = new List<PRHandle>();
+        OnFootTrafficStopDelegate handler = started.Add;
+        OnFootTrafficStopAPI.OnFootTrafficStopStarted += handler;
+        try
+        {
+            DoubleTapT();
+            int mark = PluginFixture.Mark;
+            Choose(VehicleStopMenu.Menu, L.InitiateTrafficStop);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.InitiateTrafficStopResult));
+            OnFootTrafficStop stop = OnFootTrafficStopController.Current!;
+            Assert.Equal(car, stop.SuspectVehicle);
+            Assert.Equal(new List<PRHandle> { stop.Handle }, started);
+            Assert.False(car.IsVehicleStopped());
+            Assert.True(driver.IsPersistent);
+
+            PluginFixture.Press(Keys.T);
+            Assert.True(TrafficStopMenu.Menu!.Visible);
+            Assert.Contains("PR " + L.FootTrafficStopMenu, PluginFixture.PrintedSince(mark));
+        }
+        finally
+        {
+            OnFootTrafficStopAPI.OnFootTrafficStopStarted -= handler;
+            CleanUp(driver, car);
+        }
+    }
+
+    // E3: "Ask driver to pull over" = Roadside: the driver parks (LSPDFR park task) and the help says so.
+    [Fact]
+    public void AskDriverToPullOverRoadside()
+    {
+        (Vehicle car, Ped driver) = CarInFront(1200f);
+        try
+        {
+            DoubleTapT();
+            int mark = PluginFixture.Mark;
+            Choose(VehicleStopMenu.Menu, L.AskDriverToPullover);
+            GameLoop.RunFrames(3);
+            Assert.True(car.AsStoppedVehicle().IsPullingOver);
+            Assert.Contains(L.VehiclePulloverInProgress, PluginFixture.PrintedSince(mark));
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.VehiclePulloverResult));
+            Assert.False(car.AsStoppedVehicle().IsPullingOver);
+        }
+        finally { CleanUp(driver, car); }
+    }
+
+    // E4: "Ask driver to pull over" = Follow: the car follows the player; back at the driver the item reads
+    // "Stop following", and choosing it stops the car.
+    [Fact]
+    public void AskDriverToFollowThenStop()
+    {
+        (Vehicle car, Ped driver) = CarInFront(1300f);
+        try
+        {
+            DoubleTapT();
+            int mark = PluginFixture.Mark;
+            Choose(VehicleStopMenu.Menu, L.AskDriverToPullover, 1);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.VehicleFollowStopInfo));
+
+            Player.Position = new Vector3(2000f, 1340f, 0f);
+            GameLoop.RunFrames(3);
+            Assert.InRange(car.DistanceTo(Player), 5f, 7f);
+
+            Player.Position = car.Position + new Vector3(-0.5f, -2.5f, 0f);
+            Player.Heading = car.Heading;
+            PluginFixture.Press(Keys.T);
+            Assert.Contains(L.AskDriverToStopFollowing, PluginFixture.PrintedSince(mark));
+            Choose(VehicleStopMenu.Menu, L.AskDriverToStopFollowing);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.VehiclePulloverResult));
+
+            Vector3 stoppedAt = car.Position;
+            Player.Position = new Vector3(2000f, 1400f, 0f);
+            GameLoop.RunFrames(3);
+            Assert.Equal(stoppedAt, car.Position);
+        }
+        finally { CleanUp(driver, car); }
+    }
+
+    // E5: vehicle stop menu > "Dismiss": the vehicle is released (hazards off, blip gone) and windows go up.
+    [Fact]
+    public void DismissStoppedVehicle()
+    {
+        (Vehicle car, Ped driver) = CarInFront(1400f);
+        try
+        {
+            DoubleTapT();
+            Blip blip = car.AsStoppedVehicle().Blip;
+            int mark = PluginFixture.Mark;
+            Choose(VehicleStopMenu.Menu, L.Dismiss);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[help] ~BLIP_INFO_ICON~  " + L.VehicleDismissResult));
+            GameLoop.RunFrames(3);
+            Assert.False(car.IsVehicleStopped());
+            Assert.False(blip.Exists());
+            Assert.Equal(VehicleIndicatorLightsStatus.Off, car.IndicatorLightsStatus);
+            Assert.False(driver.IsPersistent);
+        }
+        finally { CleanUp(driver, car); }
     }
 }

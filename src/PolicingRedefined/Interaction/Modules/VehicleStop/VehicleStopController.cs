@@ -68,6 +68,8 @@ internal static class VehicleStopController
                 {
                     foreach (var stoppedVeh in StoppedVehicles.Values)
                     {
+                        if (VehiclesToDelete.Contains(stoppedVeh.Vehicle)) continue; // released since the last frame
+
                         var isMenuPursuit = false;
 
                         //The driver is broken for whatever reason/dead.
