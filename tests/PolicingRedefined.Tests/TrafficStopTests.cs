@@ -5,6 +5,7 @@ using PolicingRedefined.API;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Assets.VehicleAttributes;
+using PolicingRedefined.Interaction.Modules.General;
 using PolicingRedefined.Interaction.Modules.PedStop;
 using PolicingRedefined.Interaction.Modules.TrafficStop;
 using PolicingRedefined.Interaction.Modules.VehicleStop;
@@ -399,5 +400,205 @@ public sealed class TrafficStopTests
             Assert.False(driver.IsPersistent);
         }
         finally { CleanUp(driver, car); }
+    }
+
+    // D1 rule: an LSPDFR pull-over of the vehicle of the running on-foot traffic stop replaces that stop, with a warning.
+    [Fact]
+    public void PulloverReplacesOnFootStopOfSameVehicle()
+    {
+        (Vehicle car, Ped driver) = CarInFront(2000f);
+        var ended = new List<PRHandle>();
+        OnFootTrafficStopDelegate handler = ended.Add;
+        OnFootTrafficStopAPI.OnFootTrafficStopEnded += handler;
+        try
+        {
+            PRHandle handle = OnFootTrafficStopController.Create(car).Handle;
+            int mark = PluginFixture.Mark;
+            Functions.StandInStartPullover(car);
+            GameLoop.RunFrames(2);
+            Assert.Null(OnFootTrafficStopController.Current);
+            Assert.Equal(new List<PRHandle> { handle }, ended);
+            Assert.Contains($"~b~{L.FootTrafficStop} | {L.FootTrafficStopWarning}", PluginFixture.PrintedSince(mark));
+            Assert.True(car.IsPersistent);
+        }
+        finally
+        {
+            OnFootTrafficStopAPI.OnFootTrafficStopEnded -= handler;
+            CleanUp(driver, car);
+        }
+    }
+
+    // D2 rule: T from more than 4 m opens no traffic stop menu; walking beyond 4 m closes the open one.
+    [Fact]
+    public void TrafficStopMenuNeedsPlayerWithinFourMetres()
+    {
+        (Vehicle car, Ped driver) = CarInFront(2100f);
+        try
+        {
+            Player.Position = new Vector3(2000f, 2100f - 1.7f, 0f);
+            Functions.StandInStartPullover(car);
+            GameLoop.RunFrames(5);
+            PluginFixture.Press(Keys.T);
+            Assert.False(TrafficStopMenu.Menu!.Visible);
+
+            Player.Position = new Vector3(2000f, 2100f, 0f);
+            PluginFixture.Press(Keys.T);
+            Assert.True(TrafficStopMenu.Menu.Visible);
+            Player.Position = new Vector3(2000f, 2100f - 2f, 0f);
+            GameLoop.RunFrames(2);
+            Assert.False(TrafficStopMenu.Menu.Visible);
+        }
+        finally { CleanUp(driver, car); }
+    }
+
+    // D3/D8 rules: a passenger is asked for the ID only (OnOccupantIDGiven, not the driver's event); dismissed
+    // while the driver stays, the passenger leaves on foot and the pull-over goes on without them.
+    [Fact]
+    public void PassengerGivesIdAndIsDismissedOnFoot()
+    {
+        (Vehicle car, Ped driver) = CarInFront(2200f);
+        Ped passenger = Occupant(car, 0);
+        var given = new List<Ped>();
+        IdentificationGivenDelegate occupantHandler = (ped, id) => given.Add(ped), driverHandler = (ped, id) => given.Add(driver);
+        EventsAPI.OnOccupantIDGiven += occupantHandler;
+        EventsAPI.OnDriverIDGiven += driverHandler;
+        try
+        {
+            Player.Position = new Vector3(2001.5f, 2200f, 0f);
+            UIMenu menu = OpenTrafficStop(car);
+            Assert.Equal(passenger, TrafficStopMenu.SelectedSuspect!.Ped);
+            Choose(menu, L.RequestInformation, 1);
+            Assert.True(GameLoop.RunUntil(() => given.Count != 0, 300));
+            Assert.Equal(new List<Ped> { passenger }, given);
+
+            if (!menu.Visible) PluginFixture.Press(Keys.T);
+            int mark = PluginFixture.Mark;
+            Choose(menu, L.Dismiss);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.PedDismissResult));
+            Assert.NotNull(Functions.GetCurrentPullover());
+            Assert.Equal(driver, car.Driver);
+        }
+        finally
+        {
+            EventsAPI.OnOccupantIDGiven -= occupantHandler;
+            EventsAPI.OnDriverIDGiven -= driverHandler;
+            CleanUp(driver, passenger, car);
+        }
+    }
+
+    // D7 rule, through the general menu's reach: the reader on an empty car with pure black tint shows a VLT in the pure black range.
+    [Fact]
+    public void TintReaderOnEmptyPureBlackCar()
+    {
+        Player.Tasks.ClearImmediately();
+        Player.Position = new Vector3(2000f, 2300f, 0f);
+        Player.Heading = 0f;
+        var car = new Vehicle("blista", new Vector3(2000f, 2303f, 0f), 0f);
+        NativeFunction.CallByHash<int>(0x57C51E6BAD752696, car, 1);
+        try
+        {
+            PluginFixture.Press(Keys.T, Keys.LControlKey);
+            int mark = PluginFixture.Mark;
+            Choose(GeneralMenu.Menu, L.UseTintReader);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.WindowTintResults));
+            float vlt = VehicleRuntimeDataController.GetVehicleRuntimeData(car).TintLevel;
+            Assert.InRange(vlt, PRSettingsHolder.ISettings.PureBlackTintMinVLT, PRSettingsHolder.ISettings.PureBlackTintMaxVLT);
+            Assert.Contains($"{L.WindowTintResults} {vlt}%", PluginFixture.PrintedSince(mark));
+        }
+        finally { CleanUp(car); }
+    }
+
+    // E1 rules: a civilian in a police car or a car moving at 4 m/s or more is not vehicle-stopped; a fourth
+    // stopped vehicle is refused with the limit in a subtitle.
+    [Fact]
+    public void VehicleStopRefusals()
+    {
+        var entities = new List<Entity>();
+        try
+        {
+            foreach ((string model, float speed) in new[] { ("police", 0f), ("blista", 6f) })
+            {
+                (Vehicle car, Ped driver) = CarInFront(2400f + entities.Count * 10f, model);
+                entities.AddRange(new Entity[] { driver, car });
+                car.Speed = speed;
+                DoubleTapT();
+                Assert.False(car.IsVehicleStopped());
+                CleanUp(driver);
+            }
+
+            for (int i = 0; i < 4; i++)
+            {
+                (Vehicle car, Ped driver) = CarInFront(2450f + i * 10f);
+                entities.AddRange(new Entity[] { driver, car });
+                int mark = PluginFixture.Mark;
+                DoubleTapT();
+                PluginFixture.CloseMenus();
+                Assert.Equal(i < 3, car.IsVehicleStopped());
+                if (i == 3) Assert.Contains(string.Format(L.MaxStoppedVehiclesReached, 3), PluginFixture.PrintedSince(mark));
+            }
+        }
+        finally { CleanUp(entities.ToArray()); }
+    }
+
+    // E2 rules: no on-foot traffic stop during a pursuit; while one runs, another vehicle's menu disables the item.
+    [Fact]
+    public void InitiateTrafficStopIsBlocked()
+    {
+        (Vehicle car, Ped driver) = CarInFront(2500f);
+        var fleeing = new Ped("a_m_y_business_01", new Vector3(2050f, 2500f, 0f), 0f);
+        try
+        {
+            DoubleTapT();
+            LHandle pursuit = Functions.CreatePursuit();
+            Functions.AddPedToPursuit(pursuit, fleeing);
+            Functions.SetPursuitIsActiveForPlayer(pursuit, true);
+            int mark = PluginFixture.Mark;
+            Choose(VehicleStopMenu.Menu, L.InitiateTrafficStop);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, L.InitiateTrafficStopPursuitBlock));
+            Assert.Null(OnFootTrafficStopController.Current);
+            fleeing.Delete();
+            GameLoop.RunFrames(3);
+
+            Choose(VehicleStopMenu.Menu, L.InitiateTrafficStop);
+            Assert.True(GameLoop.RunUntil(() => OnFootTrafficStopController.Current != null, 60));
+            (Vehicle other, Ped otherDriver) = CarInFront(2510f);
+            DoubleTapT();
+            Assert.False(VehicleStopMenu.Menu.MenuItems[0].Enabled);
+            CleanUp(otherDriver, other);
+        }
+        finally { CleanUp(driver, car, fleeing); }
+    }
+
+    // E2 rules: the on-foot stop ends when the player goes beyond 400 m (OnFootTrafficStopEnded, blip gone,
+    // occupants no longer kept); dismissing its driver lets the car drive off at once.
+    [Fact]
+    public void OnFootTrafficStopEnds()
+    {
+        (Vehicle car, Ped driver) = CarInFront(2600f);
+        var ended = new List<PRHandle>();
+        OnFootTrafficStopDelegate handler = ended.Add;
+        OnFootTrafficStopAPI.OnFootTrafficStopEnded += handler;
+        try
+        {
+            OnFootTrafficStop stop = OnFootTrafficStopController.Create(car);
+            Player.Position = new Vector3(2000f, 3100f, 0f);
+            GameLoop.RunFrames(3);
+            Assert.Null(OnFootTrafficStopController.Current);
+            Assert.Equal(new List<PRHandle> { stop.Handle }, ended);
+            Assert.False(stop.Blip.Exists());
+            Assert.False(driver.IsPersistent);
+
+            Player.Position = new Vector3(2000f, 2600f, 0f);
+            OnFootTrafficStopController.Create(car);
+            PluginFixture.Press(Keys.T);
+            Choose(TrafficStopMenu.Menu!, L.Dismiss);
+            Assert.True(GameLoop.RunUntil(() => car.Speed > 0f, 120));
+            Assert.Null(OnFootTrafficStopController.Current);
+        }
+        finally
+        {
+            OnFootTrafficStopAPI.OnFootTrafficStopEnded -= handler;
+            CleanUp(driver, car);
+        }
     }
 }
