@@ -79,7 +79,6 @@ public sealed class TrafficStopTests
         Player.Tasks.ClearImmediately();
         foreach (Entity entity in entities)
         {
-            if (entity is Ped ped && PedStopController.IsPedStopped(ped)) PedStopController.ReleaseStoppedPed(ped);
             if (entity.Exists()) entity.Delete();
         }
         GameLoop.RunFrames(5);
@@ -438,8 +437,9 @@ public sealed class TrafficStopTests
             Player.Position = new Vector3(2000f, 2100f - 1.7f, 0f);
             Functions.StandInStartPullover(car);
             GameLoop.RunFrames(5);
+            System.Threading.Thread.Sleep(700); // the double-tap delay is real time: this tap is a single one
             PluginFixture.Press(Keys.T);
-            Assert.False(TrafficStopMenu.Menu!.Visible);
+            Assert.False(UIMenu.IsAnyMenuVisible);
 
             Player.Position = new Vector3(2000f, 2100f, 0f);
             PluginFixture.Press(Keys.T);
