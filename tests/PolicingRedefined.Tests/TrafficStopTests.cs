@@ -53,12 +53,24 @@ public sealed class TrafficStopTests
         return TrafficStopMenu.Menu;
     }
 
-    /// <summary>Double-tap T facing the driver.</summary>
+    /// <summary>Double-tap T facing the driver; the plug-in times the taps in real time, so a slow machine may need another double tap.</summary>
     private static void DoubleTapT()
     {
-        PluginFixture.Press(Keys.T);
-        PluginFixture.Press(Keys.T);
-        GameLoop.RunFrames(3);
+        for (int i = 0; i < 3 && !UIMenu.IsAnyMenuVisible; i++)
+        {
+            PluginFixture.Press(Keys.T);
+            PluginFixture.Press(Keys.T);
+            GameLoop.RunFrames(3);
+        }
+    }
+
+    /// <summary>Double-tap T facing the driver, then vehicle stop menu > "Initiate traffic stop".</summary>
+    private static OnFootTrafficStop StartOnFootStop()
+    {
+        DoubleTapT();
+        Choose(VehicleStopMenu.Menu, L.InitiateTrafficStop);
+        Assert.True(GameLoop.RunUntil(() => OnFootTrafficStopController.Current != null, 60));
+        return OnFootTrafficStopController.Current!;
     }
 
     private static void Choose(UIMenu menu, string text, int scrollRight = 0)
@@ -380,7 +392,7 @@ public sealed class TrafficStopTests
         finally { CleanUp(driver, car); }
     }
 
-    // E5: vehicle stop menu > "Dismiss": the vehicle is released (hazards off, blip gone) and windows go up.
+    // E5: vehicle stop menu > "Dismiss": the vehicle is released (hazards off, blip gone, occupants no longer kept).
     [Fact]
     public void DismissStoppedVehicle()
     {
@@ -411,7 +423,7 @@ public sealed class TrafficStopTests
         OnFootTrafficStopAPI.OnFootTrafficStopEnded += handler;
         try
         {
-            PRHandle handle = OnFootTrafficStopController.Create(car).Handle;
+            PRHandle handle = StartOnFootStop().Handle;
             int mark = PluginFixture.Mark;
             Functions.StandInStartPullover(car);
             GameLoop.RunFrames(2);
@@ -451,8 +463,8 @@ public sealed class TrafficStopTests
         finally { CleanUp(driver, car); }
     }
 
-    // D3/D8 rules: a passenger is asked for the ID only (OnOccupantIDGiven, not the driver's event); dismissed
-    // while the driver stays, the passenger leaves on foot and the pull-over goes on without them.
+    // D3/D8 rules: a passenger is asked for the ID only (OnOccupantIDGiven, not the driver's event); dismissing
+    // the passenger while the driver stays dismisses them on foot, and the pull-over goes on with the driver.
     [Fact]
     public void PassengerGivesIdAndIsDismissedOnFoot()
     {
@@ -580,7 +592,7 @@ public sealed class TrafficStopTests
         OnFootTrafficStopAPI.OnFootTrafficStopEnded += handler;
         try
         {
-            OnFootTrafficStop stop = OnFootTrafficStopController.Create(car);
+            OnFootTrafficStop stop = StartOnFootStop();
             Player.Position = new Vector3(2000f, 3100f, 0f);
             GameLoop.RunFrames(3);
             Assert.Null(OnFootTrafficStopController.Current);
@@ -589,7 +601,7 @@ public sealed class TrafficStopTests
             Assert.False(driver.IsPersistent);
 
             Player.Position = new Vector3(2000f, 2600f, 0f);
-            OnFootTrafficStopController.Create(car);
+            StartOnFootStop();
             PluginFixture.Press(Keys.T);
             Choose(TrafficStopMenu.Menu!, L.Dismiss);
             Assert.True(GameLoop.RunUntil(() => car.Speed > 0f, 120));
