@@ -5,6 +5,7 @@ using PolicingRedefined.API;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Assets.VehicleAttributes;
+using PolicingRedefined.Interaction.Managers;
 using PolicingRedefined.Interaction.Modules.General;
 using PolicingRedefined.Interaction.Modules.PedStop;
 using PolicingRedefined.Interaction.Modules.TrafficStop;
@@ -461,6 +462,35 @@ public sealed class TrafficStopTests
             Assert.False(TrafficStopMenu.Menu.Visible);
         }
         finally { CleanUp(driver, car); }
+    }
+
+    // D2 rule: opening the menu on a car with a drunk occupant shows the alcohol observation, once per vehicle.
+    [Fact]
+    public void DrunkOccupantIsObservedOnce()
+    {
+        (Vehicle car, Ped driver) = CarInFront(2150f);
+        int missedChance = PRSettingsHolder.ISettings.ObservationMissedChance;
+        PRSettingsHolder.ISettings.ObservationMissedChance = 0;
+        try
+        {
+            PedRuntimeDataController.GetPedRuntimeData(driver).AlcoholIntoxicationInBAC = 0.12f;
+            int mark = PluginFixture.Mark;
+            OpenTrafficStop(car);
+            string printed = PluginFixture.PrintedSince(mark);
+            Assert.Contains("[notification] Policing Redefined | ~y~" + L.Observation + " |", printed);
+            Assert.Contains(ObservationManager.VehicleAlcoholMessages, printed.Contains);
+
+            PluginFixture.CloseMenus();
+            mark = PluginFixture.Mark;
+            PluginFixture.Press(Keys.T);
+            Assert.True(TrafficStopMenu.Menu!.Visible);
+            Assert.DoesNotContain(L.Observation, PluginFixture.PrintedSince(mark));
+        }
+        finally
+        {
+            PRSettingsHolder.ISettings.ObservationMissedChance = missedChance;
+            CleanUp(driver, car);
+        }
     }
 
     // D3/D8 rules: a passenger is asked for the ID only (OnOccupantIDGiven, not the driver's event); dismissing
