@@ -58,6 +58,7 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
     private Vector3 _attachOffset;
     private bool _deleted;
     private float _heading;
+    private Vector3 _velocity;
 
     protected Entity(Model model, Vector3 position, float heading)
     {
@@ -100,9 +101,7 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
         set => Rotation = value.ToRotation();
     }
 
-    private Vector3 _velocity;
-
-    /// <summary>An attached entity (a ped in its seat) moves with what it is attached to.</summary>
+    /// <summary>An attached entity (a ped in a vehicle) moves with the entity it is attached to.</summary>
     public Vector3 Velocity
     {
         get => _attachedTo != null && _attachedTo.IsValid() ? _attachedTo.Velocity : _velocity;
