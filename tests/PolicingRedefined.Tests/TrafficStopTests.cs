@@ -266,6 +266,7 @@ public sealed class TrafficStopTests
         {
             UIMenu menu = OpenTrafficStop(car);
             Choose(menu, L.AskDriverToTurnOffEngine);
+            Assert.True(GameLoop.RunUntil(() => !car.IsEngineOn, 60));
             int mark = PluginFixture.Mark;
             Choose(menu, L.Dismiss);
             Assert.True(PluginFixture.RunUntilPrinted(mark, L.VehicleLeaveConfirmation));
