@@ -68,6 +68,9 @@ public static class NativeFunction
         On("x22AC59A870E6A669", a => a[0] is Vehicle v && v.IsSeatFree(Convert.ToInt32(a[1])));
         On("x475768A975D5AD17", a => a[0] is Ped p && p.Inventory.EquippedWeapon != null);
         On("x8DECB02F88F428BC", a => a[0] is Ped p && p.Inventory.Weapons.Contains(new WeaponAsset(Convert.ToUInt32(a[1]))));
+        On("x14E56BC5B5DB6A19", a => a[0] is Ped p && p.Inventory.Weapons[new WeaponAsset(Convert.ToUInt32(a[1]))] is { } w ? w.Ammo = (short)Convert.ToInt32(a[2]) : null);
+        On("x6DB47AA77FD94E09", a => ((Player)a[0]).RunSprintMultiplier = Convert.ToSingle(a[1]));
+        On("xAE99FB955581844A", a => a[0] is Ped p ? p.RagdollUntil = GameLoop.Now + Convert.ToInt32(a[2]) : null);
         On("x1DD55701034110E5", a => a[0] is Entity e ? e.Position.Z : 0f);
         On("xD71649DB0A545AA3", a => a[0] is Ped p && a[1] is Ped o && IsHeadingTowards(p, o.Position, Convert.ToSingle(a[2])));
         On("xFCF37A457CB96DC0", a => a[0] is Ped p && IsHeadingTowards(p, (Vector3)a[1], Convert.ToSingle(a[2])));

@@ -4,11 +4,13 @@ namespace Rage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Rage.StandIn;
 
 public class Ped : Entity
 {
     private readonly Dictionary<int, (int drawable, int texture)> _variation = new();
     private TaskInvoker _tasks;
+    private bool _ragdoll;
 
     public Ped(Model model, Vector3 position, float heading) : base(model, position, heading)
     {
@@ -27,7 +29,9 @@ public class Ped : Entity
     public bool IsFemale => !IsMale;
     public bool IsHuman => !Model.Name.StartsWith("a_c_");
     public bool IsPlayer => Player.LocalCharacter == this;
-    public bool IsRagdoll { get; set; }
+    public bool IsRagdoll { get => _ragdoll || GameLoop.Now < RagdollUntil; set { _ragdoll = value; RagdollUntil = 0; } }
+    /// <summary>Game time until which SET_PED_TO_RAGDOLL keeps the ped on the ground.</summary>
+    internal long RagdollUntil { get; set; }
     public bool CanRagdoll { get; set; } = true;
     public bool IsCuffed { get; set; }
     public bool IsStunned { get; set; }

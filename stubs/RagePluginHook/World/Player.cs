@@ -25,6 +25,9 @@ public class Player
 
     public bool IsDead => Character.IsDead;
 
+    /// <summary>Set by SET_RUN_SPRINT_MULTIPLIER_FOR_PLAYER (1 = normal sprint).</summary>
+    public float RunSprintMultiplier { get; set; } = 1f;
+
     /// <summary>Entity the player aims at; set by the host or tests. Only counts while free aiming.</summary>
     public Entity FreeAimingTarget { get; set; }
     public bool IsFreeAiming { get; set; }
