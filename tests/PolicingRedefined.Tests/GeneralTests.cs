@@ -342,13 +342,13 @@ public sealed class GeneralTests
         At(13);
         ClearInventories();
         Vehicle car = PatrolCar(true);
-        PlayerInventory.AddFirearmItems(new FirearmItem("old pistol", Player, true, "WEAPON_PISTOL"));
+        PlayerInventory.AddFirearmItems(new FirearmItem("old pistol", Player, true, "WEAPON_PISTOL", false, EFirearmState.Normal));
         OpenMenu();
         Choose(L.TestingFirearms);
         Assert.True(GameLoop.RunUntil(() => VisibleMenu.MenuItems.Any(i => i.Text == "old pistol"), 60));
         int mark = PluginFixture.Mark;
         PluginFixture.Press(Keys.Return);
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "Weapon: old pistol", 900));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Weapon: old pistol", 900), PluginFixture.PrintedSince(mark));
         Assert.Contains("Status: ~r~Stolen", PluginFixture.PrintedSince(mark));
         PluginFixture.CloseMenus();
         ClearInventories();
@@ -453,6 +453,22 @@ public sealed class GeneralTests
         ped.Delete();
     }
 
+    // F20: "Call Tow Truck" on the faced empty car dispatches a tow truck of the chosen size (radio, scanner, truck spawned).
+    [Fact]
+    public void CallTowTruckForVehicle()
+    {
+        At(19);
+        var car = new Vehicle("sultan", Player.Position + new Vector3(0f, 4f, 0f), 0f);
+        int mark = PluginFixture.Mark;
+        OpenMenu();
+        Choose(L.CallTowTruck, 2);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_UnitTowTruck", 600));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned flatbed", 300), PluginFixture.PrintedSince(mark));
+        Backup.Modules.Dispatch.DispatchController.DismissAllBackupUnits(true, true);
+        PluginFixture.CloseMenus();
+        car.Delete();
+    }
+
     // F21: Enter on foot raises the sprint multiplier for SpeedBoostDuration seconds.
     [Fact]
     public void SpeedBoost()
@@ -517,5 +533,95 @@ public sealed class GeneralTests
         PluginFixture.Press(Keys.T);
         Assert.True(GameLoop.RunUntil(() => DragDeadPedTask.PlayerInstance == null, 300));
         dead.Delete();
+    }
+
+    // F11-F14: with nothing seized the inventory items say so and open nothing.
+    [Fact]
+    public void InventoryItemsRefuseWhenNothingSeized()
+    {
+        At(24);
+        ClearInventories();
+        Vehicle car = PatrolCar(true);
+        foreach ((string item, string answer) in new[]
+                 {
+                     (L.TestingDrugs, L.NoNarcoticsFound), (L.TestingFirearms, L.NoFirearmsFound),
+                     (L.BagEvidence, L.NoEvidenceFound), (L.ViewBaggedEvidence, L.NoEvidenceStored),
+                 })
+        {
+            int mark = PluginFixture.Mark;
+            OpenMenu();
+            Choose(item);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, answer, 300), item);
+            Assert.Same(GeneralMenu.Menu, VisibleMenu);
+            PluginFixture.CloseMenus();
+        }
+
+        car.Delete();
+    }
+
+    // F14: a firearm with a scratched serial cannot be run through dispatch.
+    [Fact]
+    public void ScratchedSerialIsNotRun()
+    {
+        At(25);
+        ClearInventories();
+        Vehicle car = PatrolCar(true);
+        PlayerInventory.AddFirearmItems(new FirearmItem("filed pistol", Player, false, "WEAPON_PISTOL", false, EFirearmState.ScratchedSN));
+        OpenMenu();
+        Choose(L.TestingFirearms);
+        Assert.True(GameLoop.RunUntil(() => VisibleMenu.MenuItems.Any(i => i.Text == "filed pistol"), 60));
+        int mark = PluginFixture.Mark;
+        PluginFixture.Press(Keys.Return);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, L.SerialNumberCheckScratched, 300));
+        Assert.DoesNotContain("[radio]", PluginFixture.PrintedSince(mark));
+        PluginFixture.CloseMenus();
+        ClearInventories();
+        car.Delete();
+    }
+
+    // F15: a vehicle check needs a vehicle ahead in reach, and a VIN check needs the player on foot.
+    [Fact]
+    public void VehicleCheckNeedsVehicleInReach()
+    {
+        At(26);
+        int mark = PluginFixture.Mark;
+        OpenMenu();
+        Choose(L.RunVehicleCheck, 0);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, L.VehicleCheckMoveCloser, 60));
+        PluginFixture.CloseMenus();
+
+        var own = new Vehicle("police", Player.Position, 0f);
+        var other = new Vehicle("sultan", Player.Position + new Vector3(0f, 10f, 0f), 0f);
+        Player.WarpIntoVehicle(own, -1);
+        mark = PluginFixture.Mark;
+        OpenMenu();
+        Choose(L.RunVehicleCheck, 1);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, L.VehicleCheckMoveCloserOnFoot, 60));
+        Assert.DoesNotContain("[radio]", PluginFixture.PrintedSince(mark));
+        PluginFixture.CloseMenus();
+        Player.Tasks.LeaveVehicle(LeaveVehicleFlags.WarpOut);
+        own.Delete();
+        other.Delete();
+    }
+
+    // F16, F20: a locked car is not searched; a motorbike needs a flatbed tow truck.
+    [Fact]
+    public void LockedCarAndBikeAreRefused()
+    {
+        At(27);
+        var car = new Vehicle("sultan", Player.Position + new Vector3(0f, 3f, 0f), 0f) { LockStatus = VehicleLockStatus.Locked };
+        int mark = PluginFixture.Mark;
+        PluginFixture.Press(Keys.F10, Keys.LShiftKey);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, L.SearchLockedVehicle, 60));
+        car.Delete();
+
+        var bike = new Vehicle("bati", Player.Position + new Vector3(0f, 3f, 0f), 0f);
+        mark = PluginFixture.Mark;
+        OpenMenu();
+        Choose(L.CallTowTruck, 0);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, L.BackupUnitTowFlatbedRequired, 60));
+        Assert.DoesNotContain("[scanner]", PluginFixture.PrintedSince(mark));
+        PluginFixture.CloseMenus();
+        bike.Delete();
     }
 }
