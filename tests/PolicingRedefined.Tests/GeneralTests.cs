@@ -579,6 +579,26 @@ public sealed class GeneralTests
         car.Delete();
     }
 
+    // F3: seated in a patrol car the long gun is equipped and stored straight away, without walking to the car.
+    [Fact]
+    public void LongGunFromInsidePatrolCar()
+    {
+        At(28);
+        Vehicle car = PatrolCar();
+        Player.WarpIntoVehicle(car, -1);
+        OpenMenu();
+        Assert.Equal(L.GrabWeapon, MenuTexts()[0]);
+        Choose(L.GrabWeapon, 0);
+        Assert.True(GameLoop.RunUntil(() => Player.Inventory.Weapons.Contains("WEAPON_PUMPSHOTGUN"), 30));
+        Assert.Same(car, Player.CurrentVehicle);
+
+        OpenMenu();
+        Choose(L.StoreWeapon);
+        Assert.True(GameLoop.RunUntil(() => !Player.Inventory.Weapons.Contains("WEAPON_PUMPSHOTGUN"), 30));
+        Player.Tasks.LeaveVehicle(LeaveVehicleFlags.WarpOut);
+        car.Delete();
+    }
+
     // F15: a vehicle check needs a vehicle ahead in reach, and a VIN check needs the player on foot.
     [Fact]
     public void VehicleCheckNeedsVehicleInReach()
