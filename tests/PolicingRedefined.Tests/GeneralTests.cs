@@ -78,7 +78,7 @@ public sealed class GeneralTests
         VehicleInventory.Inventory.Clear();
     }
 
-    // F1: LCtrl+T opens the general menu; near a patrol car it offers the trunk and the long guns, near a body the dead-ped items.
+    // F1: LCtrl+T (or DPadLeft+A) opens the general menu; near a patrol car it offers the trunk and the long guns, near a body the dead-ped items.
     [Fact]
     public void MiscMenuKeyOpensGeneralMenuForWhatIsAround()
     {
@@ -88,6 +88,13 @@ public sealed class GeneralTests
         Assert.DoesNotContain(L.OpenTrunk, alone);
         Assert.DoesNotContain(L.SearchDeadPed, alone);
         Assert.Contains(L.RunVehicleCheck, alone);
+        PluginFixture.CloseMenus();
+
+        GameLoop.SetButton(ControllerButtons.DPadLeft, true);
+        GameLoop.PressButton(ControllerButtons.A);
+        GameLoop.RunFrames(3);
+        GameLoop.SetButton(ControllerButtons.DPadLeft, false);
+        Assert.True(GeneralMenu.Menu.Visible);
         PluginFixture.CloseMenus();
 
         Vehicle car = PatrolCar();
