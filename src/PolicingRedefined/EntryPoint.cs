@@ -139,6 +139,7 @@ namespace PolicingRedefined {
 
             PRSoundPlayer.LoadAllSounds();
 
+            UpdateChecker.UpdateAddress = PRSettingsHolder.ISettings.UpdateAddress;
             UpdateChecker.CheckForUpdates();
         }
 

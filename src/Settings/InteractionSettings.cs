@@ -161,6 +161,7 @@ namespace PolicingRedefined.Settings
         internal const bool DefaultPersistEmptyVehiclesEnabled = true;
 
         internal const bool DefaultDispatchRepeatLicensePlate = true;
+        internal const string DefaultUpdateAddress = "";
         #endregion
 
         [IniReflectorValue(null, null, null, "Key for stopping peds, vehicles, and more.")]
@@ -400,6 +401,9 @@ namespace PolicingRedefined.Settings
 
         [IniReflectorValue("Dispatch", null, null, "Whether dispatch should repeat the license plate back to you during a vehicle check. (True/False)")]
         internal bool DispatchRepeatLicensePlate;
+
+        [IniReflectorValue("Update", null, null, "The address asked for the latest version (plain text, e.g. 1.2.0). Empty skips the update check.")]
+        internal string UpdateAddress;
 
         internal InteractionSettings(string path) : base(path, true)
         {
