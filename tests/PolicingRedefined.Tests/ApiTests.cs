@@ -3,6 +3,7 @@ using System.Linq;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.API;
 using PolicingRedefined.Backup;
+using PolicingRedefined.Backup.Entities;
 using PolicingRedefined.Interaction.Assets;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Modules.Resistance;
@@ -141,17 +142,17 @@ public sealed class ApiTests
         Ped ped = NewPed();
         FirearmItem gun = new("Pistol", ped, false, "WEAPON_PISTOL");
         PedAPI.GiveFirearmToPed(ped, gun, 12, true);
-        Assert.True(ped.Inventory.Weapons.Contains(WeaponHash.Pistol));
+        Assert.True(ped.Inventory.Weapons.Contains((WeaponAsset)gun.WeaponModelHash));
         Assert.Contains(gun, SearchItemsAPI.GetPedSearchItems(ped));
         PedAPI.RemoveFirearmFromPed(ped, gun);
-        Assert.False(ped.Inventory.Weapons.Contains(WeaponHash.Pistol));
+        Assert.False(ped.Inventory.Weapons.Contains((WeaponAsset)gun.WeaponModelHash));
         Assert.DoesNotContain(gun, SearchItemsAPI.GetPedSearchItems(ped));
 
         WeaponItem knife = new("Knife", ped, "WEAPON_KNIFE");
         PedAPI.GiveWeaponToPed(ped, knife, 1, false);
-        Assert.True(ped.Inventory.Weapons.Contains(WeaponHash.Knife));
+        Assert.True(ped.Inventory.Weapons.Contains((WeaponAsset)knife.WeaponModelHash));
         PedAPI.RemoveWeaponFromPed(ped, knife);
-        Assert.False(ped.Inventory.Weapons.Contains(WeaponHash.Knife));
+        Assert.False(ped.Inventory.Weapons.Contains((WeaponAsset)knife.WeaponModelHash));
         ped.Delete();
     }
 
@@ -187,7 +188,7 @@ public sealed class ApiTests
             PedAPI.RunPedThroughDispatch(ped, false, true);
             Assert.True(GameLoop.RunUntil(() => ran != null, 1200));
             Assert.Same(ped, requested);
-            Assert.Contains("[scanner] PR_", PluginFixture.PrintedSince(mark));
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_"));
         }
         finally
         {
