@@ -8,11 +8,12 @@ using System.Xml.Linq;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.API;
 using PolicingRedefined.Backup.Customization;
+using PolicingRedefined.Backup.Customization.Models;
 using PolicingRedefined.Interaction.Assets;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Assets.VehicleAttributes;
 using PolicingRedefined.Interaction.Modules.PedStop;
-using PolicingRedefined.Managers;
+using PolicingRedefined.Interaction.Managers;
 using Rage;
 using Rage.StandIn;
 using Xunit;
@@ -107,7 +108,7 @@ public sealed class DataTests
     public void BackupUnitGetsCustomName()
     {
         Game.LocalPlayer.Character.Position = Area;
-        Assert.True(BackupAPI.RequestBackup(EBackupUnit.LocalPatrol, PolicingRedefined.Backup.Entities.EBackupResponseCode.Code2, false, false, false));
+        Assert.True(BackupAPI.RequestBackup(EBackupUnit.LocalPatrol, PolicingRedefined.Backup.Entities.EBackupResponseCode.Code2, new Vector3(200f, -800f, 0f), false, false, false));
         Assert.True(GameLoop.RunUntil(() => PolicingRedefined.Backup.BackupController.ActiveUnits.Count > 0, 600));
         string name = PolicingRedefined.Backup.BackupController.ActiveUnits[0].Name;
         Assert.Contains(name, new[] { "1-ADAM-12", "1-ADAM-15", "1-LINCOLN-7" });
@@ -183,20 +184,26 @@ public sealed class DataTests
         string original = File.ReadAllText(ini);
         int port = 38000 + Environment.TickCount % 1000;
         using HttpListener listener = new();
+        using ManualResetEventSlim served = new();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();
         ThreadPool.QueueUserWorkItem(_ =>
         {
             HttpListenerContext context = listener.GetContext();
-            using StreamWriter writer = new(context.Response.OutputStream);
-            writer.Write("99.0.0");
+            byte[] body = System.Text.Encoding.ASCII.GetBytes("99.0.0");
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+            served.Set();
         });
         try
         {
             File.WriteAllText(ini, original.Replace("UpdateAddress=", $"UpdateAddress=http://127.0.0.1:{port}/"));
             int mark = PluginFixture.Mark;
             Reload(PluginFixture.RepoRoot);
-            Assert.True(PluginFixture.RunUntilPrinted(mark, "A new version is available: ~g~99.0.0", 1200));
+            // The fast game clock would time the request out before the real one answers: wait for the answer first.
+            Assert.True(served.Wait(10000));
+            Thread.Sleep(300);
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "A new version is available: ~g~99.0.0"));
         }
         finally
         {
