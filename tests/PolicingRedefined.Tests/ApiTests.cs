@@ -380,4 +380,58 @@ public sealed class ApiTests
         vehicle.Delete();
         single.Delete();
     }
+
+    // O21 (issue 7): a subscriber hears of a ped the player stops with the interaction key (double tap).
+    [Fact]
+    public void PedStoppedByKeyReachesSubscriber()
+    {
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, 50f, 0f);
+        Game.LocalPlayer.Character.Heading = 0f;
+        Ped ped = PluginFixture.SpawnPedInFront();
+        Ped stopped = null;
+        PedDelegate onStopped = p => stopped = p;
+        EventsAPI.OnPedStopped += onStopped;
+        PedAPI.SetPedResistanceChance(ped, 0);
+        try
+        {
+            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            Assert.True(GameLoop.RunUntil(() => stopped != null, 300));
+            Assert.Same(ped, stopped);
+        }
+        finally
+        {
+            EventsAPI.OnPedStopped -= onStopped;
+            PluginFixture.CloseMenus();
+            ped.Delete();
+            GameLoop.RunFrames(5);
+        }
+    }
+
+    // O21: the on-foot traffic stop events reach subscribers with the stop's handle.
+    [Fact]
+    public void OnFootTrafficStopEventsReachSubscriber()
+    {
+        Vehicle car = new("asea", Area + new Vector3(0f, 70f, 0f), 0f);
+        Ped driver = new("a_m_y_business_01", car.Position, 0f);
+        driver.WarpIntoVehicle(car, -1);
+        PolicingRedefined.Engine.Entities.PRHandle started = null, ended = null;
+        OnFootTrafficStopDelegate onStarted = h => started = h, onEnded = h => ended = h;
+        OnFootTrafficStopAPI.OnFootTrafficStopStarted += onStarted;
+        OnFootTrafficStopAPI.OnFootTrafficStopEnded += onEnded;
+        try
+        {
+            var stop = PolicingRedefined.Interaction.Modules.TrafficStop.OnFootTrafficStopController.Create(car);
+            Assert.Same(stop.Handle, started);
+            PolicingRedefined.Interaction.Modules.TrafficStop.OnFootTrafficStopController.EndCurrent();
+            Assert.Same(stop.Handle, ended);
+        }
+        finally
+        {
+            OnFootTrafficStopAPI.OnFootTrafficStopStarted -= onStarted;
+            OnFootTrafficStopAPI.OnFootTrafficStopEnded -= onEnded;
+            driver.Delete();
+            car.Delete();
+        }
+    }
 }
