@@ -434,4 +434,85 @@ public sealed class ApiTests
             car.Delete();
         }
     }
+
+    // O16 + O19: during a pull-over, traffic-stop backup is sent (SWAT too, not EMS) and the felony stop selector opens.
+    [Fact]
+    public void TrafficStopBackupDuringPullover()
+    {
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, -40f, 0f);
+        Vehicle car = new("asea", Area + new Vector3(0f, -30f, 0f), 0f);
+        Ped driver = new("a_m_y_business_01", car.Position, 0f);
+        driver.WarpIntoVehicle(car, -1);
+        Functions.StandInStartPullover(car);
+        try
+        {
+            int mark = PluginFixture.Mark;
+            Assert.False(BackupAPI.RequestTrafficStopBackup(EBackupUnit.Ambulance, EBackupResponseCode.Code2, false, false, false));
+            Assert.True(BackupAPI.RequestTrafficStopBackup(EBackupUnit.LocalPatrol, EBackupResponseCode.Code2, false, false, false));
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200));
+            Assert.True(BackupAPI.InitiateFelonyStop());
+            GameLoop.RunFrames(3);
+            Assert.True(PolicingRedefined.Backup.Modules.Dispatch.APISelectorMenus.FelonyStopSelector.IsOpen);
+            Assert.False(BackupAPI.InitiateFelonyStop());
+        }
+        finally
+        {
+            PluginFixture.CloseMenus();
+            Functions.ForceEndCurrentPullover();
+            BackupAPI.DismissAllBackupUnits(true);
+            GameLoop.RunFrames(10);
+            driver.Delete();
+            car.Delete();
+        }
+    }
+
+    // O17: during a pursuit, air and spike strip backup are sent; an arrested ped near the player gets a transport.
+    [Fact]
+    public void PursuitAndTransportBackup()
+    {
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, -80f, 0f);
+        Ped suspect = new("a_m_y_business_01", Area + new Vector3(3f, -80f, 0f), 0f);
+        LHandle pursuit = Functions.CreatePursuit();
+        Functions.AddPedToPursuit(pursuit, suspect);
+        Functions.SetPursuitIsActiveForPlayer(pursuit, true);
+        try
+        {
+            int mark = PluginFixture.Mark;
+            Assert.False(BackupAPI.RequestAirBackup(EBackupUnit.LocalPatrol));
+            Assert.True(BackupAPI.RequestAirBackup(EBackupUnit.LocalAir, false, false, true));
+            Assert.True(BackupAPI.RequestSpikeStripsBackup(false, false, true));
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_DispatchingAirUnit"));
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200));
+        }
+        finally
+        {
+            suspect.Delete();
+            BackupAPI.DismissAllBackupUnits(true);
+            GameLoop.RunFrames(10);
+        }
+
+        suspect = new("a_m_y_business_01", Area + new Vector3(3f, -80f, 0f), 0f);
+        Assert.False(BackupAPI.RequestPoliceTransport(EBackupResponseCode.Code2));
+        PedAPI.SetPedAsArrested(suspect);
+        Assert.True(GameLoop.RunUntil(() => PedAPI.IsPedArrested(suspect), 600));
+        Assert.True(BackupAPI.RequestPoliceTransport(EBackupResponseCode.Code2, false, false, false));
+        GameLoop.RunFrames(3);
+        Assert.False(BackupAPI.RequestPoliceTransport(EBackupResponseCode.Code2, false, false, false));
+        BackupAPI.DismissAllBackupUnits(true);
+        GameLoop.RunFrames(10);
+        suspect.Delete();
+    }
+
+    // O18: group backup through the API sends the group units of the settings.
+    [Fact]
+    public void GroupBackupIsRequested()
+    {
+        Game.LocalPlayer.Character.Position = Area;
+        int mark = PluginFixture.Mark;
+        Assert.True(BackupAPI.RequestGroupBackup(true, false, true));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200));
+        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count > 0, 600));
+        BackupAPI.DismissAllBackupUnits(true);
+        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 1200));
+    }
 }
