@@ -296,7 +296,7 @@ public sealed class ApiTests
         TrafficControlAPI.PlayerControl();
         GameLoop.RunFrames(3);
         Assert.True(RAGENativeUI.UIMenu.IsAnyMenuVisible);
-        Assert.Contains("[menu] > ", PluginFixture.PrintedSince(mark));
+        Assert.Contains("[menu] > Traffic Control", PluginFixture.PrintedSince(mark));
         PluginFixture.CloseMenus();
     }
 

@@ -94,7 +94,9 @@ public sealed class DataTests
             XElement saved = XDocument.Load(file).Root!;
             Assert.Equal("PolicingRedefined", saved.Name.LocalName);
             Assert.Contains("sheriff", saved.Element("LocalPatrol")!.ToString());
-            Assert.True(BackupDefinitions.HasBackupType("LocalPatrol"));
+            BackupVehicleDivision sandy = BackupDefinitions.GetLocalBackupVariation("LocalPatrol", new Vector3(1800f, 3700f, 0f), out string region);
+            Assert.Equal("Sandy", region);
+            Assert.Equal("sheriff", sandy.Vehicles.Single().ModelName);
         }
         finally
         {
@@ -127,7 +129,7 @@ public sealed class DataTests
         Assert.Equal("Traffic stop", CustomQuestions.TrafficStopQuestionsInstance.QuestionGroups[0].Name);
     }
 
-    // B6 + B10: a new ped's and vehicle's search items come from the item files, and each keeps its own data.
+    // B6 + B10: a new ped's and vehicle's search items come from the item files; each keeps its own data until it is gone.
     [Fact]
     public void SearchItemsComeFromTheFiles()
     {
@@ -137,6 +139,7 @@ public sealed class DataTests
             .SelectMany(a => a ?? new SearchItem[0]).Select(i => i.Value).ToList();
         Assert.NotEmpty(patDownTexts);
         Assert.NotEmpty(vehicleTexts);
+        Ped last = null;
         for (int i = 0; i < 10; i++)
         {
             Ped ped = new("a_m_y_business_01", Area, 0f);
@@ -148,6 +151,8 @@ public sealed class DataTests
             Assert.Same(VehicleRuntimeDataController.GetVehicleRuntimeData(car), VehicleRuntimeDataController.GetVehicleRuntimeData(car));
             ped.Delete();
             car.Delete();
+            if (last != null) Assert.False(last.HasPedRuntimeData());
+            last = ped;
         }
     }
 
