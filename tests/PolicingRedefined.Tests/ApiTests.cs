@@ -198,21 +198,38 @@ public sealed class ApiTests
         }
     }
 
-    // O10: a vehicle marked through the API can't be stopped until it is allowed again; it isn't searched yet.
+    // O10: a vehicle marked through the API isn't stopped by the interaction key (its driver is stopped instead);
+    // allowed again, the key stops the vehicle. It isn't searched yet.
     [Fact]
     public void VehicleStopAbilityIsSet()
     {
-        Vehicle car = new("asea", Area + new Vector3(0f, 10f, 0f), 0f);
+        Assert.Contains("Stopped vehicle", StopByKey(false));
+        Assert.DoesNotContain("Stopped vehicle", StopByKey(true));
+    }
+
+    /// <summary>Double-taps the interaction key facing the driver of a car (marked as not stoppable or not); returns what was printed.</summary>
+    private static string StopByKey(bool ignored)
+    {
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, 120f, 0f);
+        Game.LocalPlayer.Character.Heading = 0f;
+        Vehicle car = new("asea", Area + new Vector3(0f, 123f, 0f), 90f);
         Ped driver = new("a_m_y_business_01", car.Position, 0f);
         driver.WarpIntoVehicle(car, -1);
-        Assert.True(VehicleAPI.GetCanVehicleBeStopped(car));
-        VehicleAPI.SetCanVehicleBeStopped(car, false);
-        Assert.False(VehicleAPI.GetCanVehicleBeStopped(car));
-        VehicleAPI.SetCanVehicleBeStopped(car, true);
-        Assert.True(VehicleAPI.GetCanVehicleBeStopped(car));
+        PedAPI.SetPedResistanceChance(driver, 0);
         Assert.False(VehicleAPI.GetHasVehicleBeenSearched(car));
+        VehicleAPI.SetCanVehicleBeStopped(car, false);
+        if (!ignored) VehicleAPI.SetCanVehicleBeStopped(car, true);
+        Assert.Equal(!ignored, VehicleAPI.GetCanVehicleBeStopped(car));
+        int mark = PluginFixture.Mark;
+        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        GameLoop.RunFrames(10);
+        Assert.Equal(ignored, PedAPI.IsPedStopped(driver));
+        PluginFixture.CloseMenus();
         driver.Delete();
         car.Delete();
+        GameLoop.RunFrames(5);
+        return PluginFixture.PrintedSince(mark);
     }
 
     // O11 + O21: a vehicle is run through dispatch by plate: check requested and done, events raised with fromVin false.
