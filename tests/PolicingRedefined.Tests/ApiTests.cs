@@ -364,17 +364,25 @@ public sealed class ApiTests
         GameLoop.RunFrames(10);
     }
 
-    // O19: the tow service selector opens through the API once; a second call while open is refused.
+    // O19: the tow service selector opens through the API (not twice); choosing the small truck sends it for the empty car near.
     [Fact]
     public void TowServiceSelectorOpens()
     {
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, -150f, 0f);
+        Game.LocalPlayer.Character.Heading = 0f;
+        Vehicle car = new("asea", Area + new Vector3(0f, -146f, 0f), 90f);
         int mark = PluginFixture.Mark;
         Assert.True(BackupAPI.RequestTowServiceBackup());
         GameLoop.RunFrames(3);
         Assert.False(BackupAPI.RequestTowServiceBackup());
-        Assert.Contains("[menu] ", PluginFixture.PrintedSince(mark));
-        PluginFixture.CloseMenus();
+        Assert.Contains("[menu] > Small", PluginFixture.PrintedSince(mark));
+        PluginFixture.Press(System.Windows.Forms.Keys.Return);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned towtruck", 1200));
+        Assert.False(RAGENativeUI.UIMenu.IsAnyMenuVisible);
         Assert.False(BackupAPI.InitiateFelonyStop());
+        BackupAPI.DismissAllBackupUnits(true);
+        GameLoop.RunFrames(10);
+        car.Delete();
     }
 
     // O20: raw backup entities come out of the local definitions.
@@ -531,5 +539,23 @@ public sealed class ApiTests
         Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count > 0, 600));
         BackupAPI.DismissAllBackupUnits(true);
         Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 1200));
+    }
+
+    // O15 rule: every unit type RequestBackup takes (all but air and transport) is dispatched from the shipped definitions.
+    [Fact]
+    public void EveryGroundUnitIsDispatched()
+    {
+        Game.LocalPlayer.Character.Position = Area;
+        foreach (EBackupUnit unit in System.Enum.GetValues(typeof(EBackupUnit)))
+        {
+            if (unit is EBackupUnit.LocalAir or EBackupUnit.NooseAir or EBackupUnit.PoliceTransport) continue;
+            int mark = PluginFixture.Mark;
+            Assert.True(BackupAPI.RequestBackup(unit, EBackupResponseCode.Code3));
+            bool spawned = PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200);
+            string printed = PluginFixture.PrintedSince(mark);
+            Assert.True(spawned && !printed.Contains("ERROR"), unit + ": " + printed.Substring(System.Math.Max(0, printed.Length - 3000)));
+            BackupAPI.DismissAllBackupUnits(true);
+            GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 1200);
+        }
     }
 }
