@@ -433,30 +433,40 @@ public sealed class ApiTests
         }
     }
 
-    // O21: the on-foot traffic stop events reach subscribers with the stop's handle.
+    // O21: the player stops a car (double tap) and chooses "Initiate traffic stop": subscribers hear the on-foot traffic stop
+    // start, and end when its driver is gone, with the same handle.
     [Fact]
     public void OnFootTrafficStopEventsReachSubscriber()
     {
-        Vehicle car = new("asea", Area + new Vector3(0f, 70f, 0f), 0f);
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, 250f, 0f);
+        Game.LocalPlayer.Character.Heading = 0f;
+        Vehicle car = new("asea", Area + new Vector3(0f, 253f, 0f), 90f);
         Ped driver = new("a_m_y_business_01", car.Position, 0f);
         driver.WarpIntoVehicle(car, -1);
+        PedAPI.SetPedResistanceChance(driver, 0);
         PolicingRedefined.Engine.Entities.PRHandle started = null, ended = null;
         OnFootTrafficStopDelegate onStarted = h => started = h, onEnded = h => ended = h;
         OnFootTrafficStopAPI.OnFootTrafficStopStarted += onStarted;
         OnFootTrafficStopAPI.OnFootTrafficStopEnded += onEnded;
         try
         {
-            var stop = PolicingRedefined.Interaction.Modules.TrafficStop.OnFootTrafficStopController.Create(car);
-            Assert.Same(stop.Handle, started);
-            PolicingRedefined.Interaction.Modules.TrafficStop.OnFootTrafficStopController.EndCurrent();
-            Assert.Same(stop.Handle, ended);
+            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            GameLoop.RunFrames(5);
+            PluginFixture.Press(System.Windows.Forms.Keys.Return);
+            Assert.True(GameLoop.RunUntil(() => started != null, 300));
+            driver.Delete();
+            Assert.True(GameLoop.RunUntil(() => ended != null, 300));
+            Assert.Same(started, ended);
         }
         finally
         {
             OnFootTrafficStopAPI.OnFootTrafficStopStarted -= onStarted;
             OnFootTrafficStopAPI.OnFootTrafficStopEnded -= onEnded;
+            PluginFixture.CloseMenus();
             driver.Delete();
             car.Delete();
+            GameLoop.RunFrames(5);
         }
     }
 
@@ -557,5 +567,45 @@ public sealed class ApiTests
             BackupAPI.DismissAllBackupUnits(true);
             GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 1200);
         }
+    }
+
+    // O4 rules: chances outside 0-100 are ignored; a kept action can't be replaced; an arrested ped may only be uncooperative.
+    [Fact]
+    public void ResistanceTuningRules()
+    {
+        Ped ped = NewPed();
+        PedAPI.SetPedResistanceChance(ped, 40);
+        PedAPI.SetPedResistanceChance(ped, 150);
+        PedAPI.SetPedSurrenderChance(ped, -1);
+        Assert.Equal(40, PedAPI.GetPedResistanceChance(ped));
+        Assert.InRange(PedAPI.GetPedSurrenderChance(ped), 0, 100);
+        Assert.True(PedAPI.SetPedResistanceAction(ped, EResistanceAction.Attack, true));
+        Assert.False(PedAPI.SetPedResistanceAction(ped, EResistanceAction.Flee));
+        Assert.Equal(EResistanceAction.Attack, PedAPI.GetPedResistanceAction(ped));
+        PedAPI.SetKeepResistanceAction(ped, false);
+        PedAPI.SetPedAsArrested(ped);
+        Assert.True(GameLoop.RunUntil(() => PedAPI.IsPedArrested(ped), 600));
+        Assert.False(PedAPI.SetPedResistanceAction(ped, EResistanceAction.Flee));
+        Assert.True(PedAPI.SetPedResistanceAction(ped, EResistanceAction.Uncooperative));
+        ped.Delete();
+        GameLoop.RunFrames(5);
+    }
+
+    // O4: a ped set through the API to always flee doesn't stop for the interaction key: it resists.
+    [Fact]
+    public void PedSetToFleeResistsTheStop()
+    {
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, 200f, 0f);
+        Game.LocalPlayer.Character.Heading = 0f;
+        Ped ped = PluginFixture.SpawnPedInFront();
+        PedAPI.SetPedResistanceChance(ped, 100);
+        PedAPI.SetPedResistanceAction(ped, EResistanceAction.Flee, true);
+        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        Assert.True(GameLoop.RunUntil(() => PedAPI.IsPedResistingRightNow(ped), 300));
+        Assert.False(PedAPI.IsPedStopped(ped));
+        ped.Delete();
+        Assert.True(GameLoop.RunUntil(() => Functions.GetActivePursuit() == null, 60));
+        PluginFixture.CloseMenus();
     }
 }
