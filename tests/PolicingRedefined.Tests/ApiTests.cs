@@ -81,6 +81,10 @@ public sealed class ApiTests
         PedAPI.SetPedMood(ped, EPedMood.Mad);
         PedAPI.SetPedDrunk(ped, 0.12f, false);
         PedAPI.SetPedHigh(ped, EDrugType.Cocaine);
+        Ped other = NewPed(5f);
+        PedAPI.SetPedHigh(other);
+        Assert.NotEqual(EDrugType.None, PedAPI.GetDrugsPedIsOn(other));
+        other.Delete();
         Assert.Equal(EPedMood.Mad, PedAPI.GetPedMood(ped));
         Assert.True(PedAPI.IsPedDrunk(ped));
         Assert.Equal(0.12f, PedAPI.GetPedBAC(ped), 3);
@@ -317,20 +321,6 @@ public sealed class ApiTests
         PluginFixture.CloseMenus();
     }
 
-    // O15: a local patrol requested through the API is dispatched: request shown, unit spawned and known as backup.
-    [Fact]
-    public void BackupIsRequested()
-    {
-        Game.LocalPlayer.Character.Position = Area;
-        int mark = PluginFixture.Mark;
-        Assert.True(BackupAPI.RequestBackup(EBackupUnit.LocalPatrol, EBackupResponseCode.Code2, true, false, true));
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200));
-        Assert.Contains("[scanner] PR_", PluginFixture.PrintedSince(mark));
-        Assert.True(GameLoop.RunUntil(() => World.GetAllPeds().Any(PedAPI.IsPedBackupPed), 600));
-        BackupAPI.DismissAllBackupUnits(true);
-        GameLoop.RunFrames(10);
-    }
-
     // O15 rule: air units, transport and an unknown response code are refused by RequestBackup.
     [Fact]
     public void BackupRequestRefusesOtherUnits()
@@ -551,7 +541,7 @@ public sealed class ApiTests
         Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 1200));
     }
 
-    // O15 rule: every unit type RequestBackup takes (all but air and transport) is dispatched from the shipped definitions.
+    // O15: every unit type RequestBackup takes (all but air and transport) is dispatched: request shown, unit spawned, then dismissed.
     [Fact]
     public void EveryGroundUnitIsDispatched()
     {
@@ -561,11 +551,11 @@ public sealed class ApiTests
             if (unit is EBackupUnit.LocalAir or EBackupUnit.NooseAir or EBackupUnit.PoliceTransport) continue;
             int mark = PluginFixture.Mark;
             Assert.True(BackupAPI.RequestBackup(unit, EBackupResponseCode.Code3));
-            bool spawned = PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200);
-            string printed = PluginFixture.PrintedSince(mark);
-            Assert.True(spawned && !printed.Contains("ERROR"), unit + ": " + printed.Substring(System.Math.Max(0, printed.Length - 3000)));
+            bool spawned = PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200) && PluginFixture.RunUntilPrinted(mark, "[scanner] PR_");
+            Assert.True(spawned && !PluginFixture.PrintedSince(mark).Contains("ERROR"), unit.ToString());
+            Assert.True(GameLoop.RunUntil(() => World.GetAllPeds().Any(PedAPI.IsPedBackupPed), 600), "backup ped " + unit);
             BackupAPI.DismissAllBackupUnits(true);
-            GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 1200);
+            Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 1200));
         }
     }
 
