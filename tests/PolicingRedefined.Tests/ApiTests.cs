@@ -18,6 +18,24 @@ public sealed class ApiTests
 {
     private static readonly Vector3 Area = new(8000f, 0f, 0f);
 
+    /// <summary>Puts the player at <paramref name="y"/> facing north, with a car and a driver (who won't resist) 3 m ahead.</summary>
+    private static Vehicle CarInFront(float y, out Ped driver)
+    {
+        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, y, 0f);
+        Game.LocalPlayer.Character.Heading = 0f;
+        Vehicle car = new("asea", Area + new Vector3(0f, y + 3f, 0f), 90f);
+        driver = new Ped("a_m_y_business_01", car.Position, 0f);
+        driver.WarpIntoVehicle(car, -1);
+        PedAPI.SetPedResistanceChance(driver, 0);
+        return car;
+    }
+
+    private static void DoubleTapT()
+    {
+        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        PluginFixture.Press(System.Windows.Forms.Keys.T);
+    }
+
     private static Ped NewPed(float dx = 3f)
     {
         Game.LocalPlayer.Character.Position = Area;
@@ -214,19 +232,13 @@ public sealed class ApiTests
     /// <summary>Double-taps the interaction key facing the driver of a car (marked as not stoppable or not); returns what was printed.</summary>
     private static string StopByKey(bool ignored)
     {
-        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, 120f, 0f);
-        Game.LocalPlayer.Character.Heading = 0f;
-        Vehicle car = new("asea", Area + new Vector3(0f, 123f, 0f), 90f);
-        Ped driver = new("a_m_y_business_01", car.Position, 0f);
-        driver.WarpIntoVehicle(car, -1);
-        PedAPI.SetPedResistanceChance(driver, 0);
+        Vehicle car = CarInFront(120f, out Ped driver);
         Assert.False(VehicleAPI.GetHasVehicleBeenSearched(car));
         VehicleAPI.SetCanVehicleBeStopped(car, false);
         if (!ignored) VehicleAPI.SetCanVehicleBeStopped(car, true);
         Assert.Equal(!ignored, VehicleAPI.GetCanVehicleBeStopped(car));
         int mark = PluginFixture.Mark;
-        PluginFixture.Press(System.Windows.Forms.Keys.T);
-        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        DoubleTapT();
         GameLoop.RunFrames(10);
         Assert.Equal(ignored, PedAPI.IsPedStopped(driver));
         PluginFixture.CloseMenus();
@@ -409,8 +421,7 @@ public sealed class ApiTests
         PedAPI.SetPedResistanceChance(ped, 0);
         try
         {
-            PluginFixture.Press(System.Windows.Forms.Keys.T);
-            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            DoubleTapT();
             Assert.True(GameLoop.RunUntil(() => stopped != null, 300));
             Assert.Same(ped, stopped);
         }
@@ -428,20 +439,14 @@ public sealed class ApiTests
     [Fact]
     public void OnFootTrafficStopEventsReachSubscriber()
     {
-        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, 250f, 0f);
-        Game.LocalPlayer.Character.Heading = 0f;
-        Vehicle car = new("asea", Area + new Vector3(0f, 253f, 0f), 90f);
-        Ped driver = new("a_m_y_business_01", car.Position, 0f);
-        driver.WarpIntoVehicle(car, -1);
-        PedAPI.SetPedResistanceChance(driver, 0);
+        Vehicle car = CarInFront(250f, out Ped driver);
         PolicingRedefined.Engine.Entities.PRHandle started = null, ended = null;
         OnFootTrafficStopDelegate onStarted = h => started = h, onEnded = h => ended = h;
         OnFootTrafficStopAPI.OnFootTrafficStopStarted += onStarted;
         OnFootTrafficStopAPI.OnFootTrafficStopEnded += onEnded;
         try
         {
-            PluginFixture.Press(System.Windows.Forms.Keys.T);
-            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            DoubleTapT();
             GameLoop.RunFrames(5);
             PluginFixture.Press(System.Windows.Forms.Keys.Return);
             Assert.True(GameLoop.RunUntil(() => started != null, 300));
@@ -464,10 +469,7 @@ public sealed class ApiTests
     [Fact]
     public void TrafficStopBackupDuringPullover()
     {
-        Game.LocalPlayer.Character.Position = Area + new Vector3(0f, -40f, 0f);
-        Vehicle car = new("asea", Area + new Vector3(0f, -30f, 0f), 0f);
-        Ped driver = new("a_m_y_business_01", car.Position, 0f);
-        driver.WarpIntoVehicle(car, -1);
+        Vehicle car = CarInFront(-40f, out Ped driver);
         Functions.StandInStartPullover(car);
         try
         {
@@ -590,8 +592,7 @@ public sealed class ApiTests
         Ped ped = PluginFixture.SpawnPedInFront();
         PedAPI.SetPedResistanceChance(ped, 100);
         PedAPI.SetPedResistanceAction(ped, EResistanceAction.Flee, true);
-        PluginFixture.Press(System.Windows.Forms.Keys.T);
-        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        DoubleTapT();
         Assert.True(GameLoop.RunUntil(() => PedAPI.IsPedResistingRightNow(ped), 300));
         Assert.False(PedAPI.IsPedStopped(ped));
         ped.Delete();

@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.API;
 using PolicingRedefined.Backup.Customization;
+using PolicingRedefined.Backup.Customization.Conversion;
 using PolicingRedefined.Backup.Customization.Models;
 using PolicingRedefined.Interaction.Assets;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
@@ -100,6 +101,8 @@ public sealed class DataTests
         }
         finally
         {
+            // The converter remembers the import for the session: forget it so later loads don't announce it again.
+            typeof(UBConverter).GetProperty(nameof(UBConverter.HadAnySuccessfulConversion), System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!.SetValue(null, false);
             Reload(PluginFixture.RepoRoot);
             Directory.Delete(root, true);
         }
