@@ -30,10 +30,15 @@ public sealed class ApiTests
         return car;
     }
 
-    private static void DoubleTapT()
+    /// <summary>Double-taps T until <paramref name="done"/> (or a menu) shows: the plug-in times the taps in real time, a slow machine may need another.</summary>
+    private static void DoubleTapT(System.Func<bool> done = null)
     {
-        PluginFixture.Press(System.Windows.Forms.Keys.T);
-        PluginFixture.Press(System.Windows.Forms.Keys.T);
+        for (int i = 0; i < 3 && !(done?.Invoke() ?? RAGENativeUI.UIMenu.IsAnyMenuVisible); i++)
+        {
+            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            PluginFixture.Press(System.Windows.Forms.Keys.T);
+            GameLoop.RunFrames(3);
+        }
     }
 
     private static Ped NewPed(float dx = 3f)
@@ -592,7 +597,7 @@ public sealed class ApiTests
         Ped ped = PluginFixture.SpawnPedInFront();
         PedAPI.SetPedResistanceChance(ped, 100);
         PedAPI.SetPedResistanceAction(ped, EResistanceAction.Flee, true);
-        DoubleTapT();
+        DoubleTapT(() => PedAPI.IsPedResistingRightNow(ped));
         Assert.True(GameLoop.RunUntil(() => PedAPI.IsPedResistingRightNow(ped), 300));
         Assert.False(PedAPI.IsPedStopped(ped));
         ped.Delete();
