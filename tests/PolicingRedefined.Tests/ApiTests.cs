@@ -514,6 +514,7 @@ public sealed class ApiTests
             Assert.True(BackupAPI.RequestAirBackup(EBackupUnit.LocalAir, false, false, true));
             Assert.True(BackupAPI.RequestSpikeStripsBackup(false, false, true));
             Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_DispatchingAirUnit"));
+            Assert.Contains(World.GetAllVehicles(), v => v.Model.Name == "polmav" && v.DistanceTo(suspect) < 300f);
             Assert.True(PluginFixture.RunUntilPrinted(mark, "[vehicle] spawned", 1200));
         }
         finally

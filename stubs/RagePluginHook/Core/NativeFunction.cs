@@ -69,6 +69,8 @@ public static class NativeFunction
         On("x475768A975D5AD17", a => a[0] is Ped p && p.Inventory.EquippedWeapon != null);
         On("x8DECB02F88F428BC", a => a[0] is Ped p && p.Inventory.Weapons.Contains(new WeaponAsset(Convert.ToUInt32(a[1]))));
         On("x1DD55701034110E5", a => a[0] is Entity e ? e.Position.Z : 0f);
+        // FIND_SPAWN_COORDINATES_FOR_HELI: a point in the air some way behind the ped.
+        On("x8DC9675797123522", a => a[0] is Ped p ? p.GetOffsetPosition(new Vector3(0f, -150f, 60f)) : Vector3.Zero);
         On("xD71649DB0A545AA3", a => a[0] is Ped p && a[1] is Ped o && IsHeadingTowards(p, o.Position, Convert.ToSingle(a[2])));
         On("xFCF37A457CB96DC0", a => a[0] is Ped p && IsHeadingTowards(p, (Vector3)a[1], Convert.ToSingle(a[2])));
         On("x51210CED3DA1C78A", a => a[0] is Entity e && IsInAngledArea(e.Position, (Vector3)a[1], (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToBoolean(a[5])));
