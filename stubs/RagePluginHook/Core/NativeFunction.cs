@@ -90,6 +90,8 @@ public static class NativeFunction
         On("x6DB47AA77FD94E09", a => ((Player)a[0]).RunSprintMultiplier = Convert.ToSingle(a[1]));
         On("xAE99FB955581844A", a => a[0] is Ped p ? p.RagdollUntil = GameLoop.Now + Convert.ToInt32(a[2]) : null);
         On("x1DD55701034110E5", a => a[0] is Entity e ? e.Position.Z : 0f);
+        // FIND_SPAWN_COORDINATES_FOR_HELI: a point in the air some way behind the ped.
+        On("x8DC9675797123522", a => a[0] is Ped p ? p.GetOffsetPosition(new Vector3(0f, -150f, 60f)) : Vector3.Zero);
         On("xD71649DB0A545AA3", a => a[0] is Ped p && a[1] is Ped o && IsHeadingTowards(p, o.Position, Convert.ToSingle(a[2])));
         On("xFCF37A457CB96DC0", a => a[0] is Ped p && IsHeadingTowards(p, (Vector3)a[1], Convert.ToSingle(a[2])));
         On("x51210CED3DA1C78A", a => a[0] is Entity e && IsInAngledArea(e.Position, (Vector3)a[1], (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToBoolean(a[5])));
