@@ -33,6 +33,12 @@ public static class NativeFunction
         On("x346D81500D088F42", a => AnimationTaskOf(a[0], (string)a[1], (string)a[2])?.CurrentTimeRatio ?? Animations.CurrentTime(a[0] as Entity, (string)a[1], (string)a[2]));
         On("xEE08C992D238C5D1", a => Animations.Stop(a[0] as Entity));
 
+        // Attachments: ATTACH_ENTITY_TO_ENTITY(_PHYSICALLY), DETACH_ENTITY, IS_ENTITY_ATTACHED_TO_ENTITY.
+        On("x6B9BBD38AB0796DF", a => { ((Entity)a[0]).AttachTo((Entity)a[1], Convert.ToInt32(a[2]), (Vector3)a[3], default); return null; });
+        On("xC3675780C92F90F9", a => { ((Entity)a[0]).AttachTo((Entity)a[1], 0, new Vector3(Convert.ToSingle(a[4]), Convert.ToSingle(a[5]), Convert.ToSingle(a[6])), default); return null; });
+        On("x961AC54BF0613F5D", a => { (a[0] as Entity)?.Detach(); return null; });
+        On("xEFBE71898A993728", a => a[0] is Entity e && e.AttachedTo == a[1] as Entity && e.AttachedTo != null);
+
         // Synchronized scenes: the phase runs from 0 to 1 in Animations.DefaultDuration.
         On("x8C18E0F9080ADD73", a => NewScene());
         On("x734292F4F0ABF6D0", a => Scenes[Convert.ToInt32(a[0])] = (GameLoop.Now, Convert.ToSingle(a[1])));

@@ -190,6 +190,8 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
         _attachOffset = offset;
     }
 
+    internal Entity AttachedTo => _attachedTo != null && _attachedTo.IsValid() ? _attachedTo : null;
+
     public void Detach()
     {
         if (_attachedTo == null) return;
