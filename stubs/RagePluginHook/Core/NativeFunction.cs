@@ -39,6 +39,12 @@ public static class NativeFunction
         On("x961AC54BF0613F5D", a => { (a[0] as Entity)?.Detach(); return null; });
         On("xEFBE71898A993728", a => a[0] is Entity e && e.AttachedTo == a[1] as Entity && e.AttachedTo != null);
 
+        // Scenarios: TASK_START_SCENARIO_AT_POSITION, IS_PED_USING_SCENARIO, IS_PED_ACTIVE_IN_SCENARIO, IS_PED_USING_ANY_SCENARIO.
+        On("xFA4EFC79F69D4F07", a => ((Ped)a[0]).Tasks.StartScenario((string)a[1], (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToInt32(a[4]), Convert.ToBoolean(a[6])));
+        On("x1BF094736DD62C2E", a => a[0] is Ped p && string.Equals(p.Tasks.ScenarioKind?.Substring(9), (string)a[1], StringComparison.OrdinalIgnoreCase));
+        On("xAA135F9482C82CC3", a => a[0] is Ped p && p.Tasks.ScenarioKind?.StartsWith("Scenario:") == true);
+        On("x57AB4A3080F85143", a => a[0] is Ped p && p.Tasks.ScenarioKind != null);
+
         // Synchronized scenes: the phase runs from 0 to 1 in Animations.DefaultDuration.
         On("x8C18E0F9080ADD73", a => NewScene());
         On("x734292F4F0ABF6D0", a => Scenes[Convert.ToInt32(a[0])] = (GameLoop.Now, Convert.ToSingle(a[1])));

@@ -104,12 +104,20 @@ public static class GameLoop
             Console.WriteLine($"[frame] handler crashed: {e.GetType().Name}: {e.Message}");
         }
 
+        // A fiber started during the frame gets its first turn in the next frame, as in the game (so a key
+        // pressed this frame is not seen again by the fiber that its handler starts).
+        int started;
+        lock (Fibers)
+        {
+            started = Fibers.Count;
+        }
+
         for (int i = 0; ; i++)
         {
             GameFiber fiber;
             lock (Fibers)
             {
-                if (i >= Fibers.Count)
+                if (i >= started)
                 {
                     break;
                 }

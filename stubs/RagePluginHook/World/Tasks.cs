@@ -156,6 +156,26 @@ public class TaskInvoker
     private Task Start(string kind, int durationMs, Action<float> finish = null, Func<bool> doneWhen = null) =>
         Start(new Task(_ped, kind, durationMs, finish, doneWhen));
 
+    // TASK_START_SCENARIO_AT_POSITION: the ped walks to the spot (or is put there), then stays in the scenario
+    // for the duration (0 or less: until another task).
+    internal Task StartScenario(string name, Vector3 position, float heading, int durationMs, bool teleport) =>
+        Start("Scenario>" + name, teleport ? 0 : TravelTime((position - _ped.Position).Length(), 1f, -1), _ =>
+        {
+            _ped.Position = position;
+            _ped.Heading = heading;
+            Start("Scenario:" + name, durationMs > 0 ? durationMs : -1);
+        });
+
+    /// <summary>"Scenario>NAME" while going to a scenario, "Scenario:NAME" while in it, else null.</summary>
+    internal string ScenarioKind
+    {
+        get
+        {
+            Update();
+            return CurrentTask is { IsActive: true } t && t.Kind.StartsWith("Scenario") ? t.Kind : null;
+        }
+    }
+
     /// <summary>Walking time in ms at a move speed (1 walk, 2 run, 3 sprint), never beyond the timeout.</summary>
     private static int TravelTime(float distance, float speed, int timeout)
     {
@@ -304,10 +324,19 @@ public class TaskInvoker
     public AnimationTask PlayAnimation(AnimationDictionary dictionary, string animationName, int timeout, float blendInSpeed, float blendOutSpeed, float startPosition, AnimationFlags flags)
     {
         bool loop = (flags & (AnimationFlags.Loop | AnimationFlags.StayInEndFrame)) != 0;
-        int duration = timeout >= 0 ? timeout : loop ? -1 : DefaultAnimationLengthMs;
+        int length = AnimationLengthsMs.TryGetValue(dictionary.Name + "/" + animationName, out int known) ? known : DefaultAnimationLengthMs;
+        int duration = timeout >= 0 ? timeout : loop ? -1 : length;
         bool secondary = (flags & (AnimationFlags.SecondaryTask | AnimationFlags.UpperBodyOnly)) != 0;
-        return Start(new AnimationTask(_ped, dictionary, animationName, duration, DefaultAnimationLengthMs), secondary);
+        return Start(new AnimationTask(_ped, dictionary, animationName, duration, length), secondary);
     }
+
+    // The game's animations that last longer than 2.5 s and whose time the plug-in waits for past that.
+    private static readonly Dictionary<string, int> AnimationLengthsMs = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["mp_arresting/a_uncuff"] = 5800,
+        ["anim@mp_player_intveh@plane@luxor2@rear_back@smoke@/cigar_c"] = 8000,
+        ["amb@world_human_picnic@male@enter/enter"] = 4000,
+    };
 
     /// <summary>Stops the ped's tasks where the ped stands.</summary>
     public void Clear()

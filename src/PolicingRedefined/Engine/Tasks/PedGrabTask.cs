@@ -415,9 +415,9 @@ namespace PolicingRedefined.Engine.Tasks
 				return;
 			}
 
+			BasicUI.DisplayHelpMessage(PRSettingsHolder.LSettings.LetPedGoResult);
 			PlayerInstance.Stop();
 			PlayerInstance = null;
-			BasicUI.DisplayHelpMessage(PRSettingsHolder.LSettings.LetPedGoResult);
 		}
 
 		private void HandlePlayerInstanceInput()
