@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.API;
 using PolicingRedefined.Engine.Tasks;
+using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Interaction.Assets;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
 using PolicingRedefined.Interaction.Modules.General;
@@ -314,6 +315,28 @@ public sealed class PedStopTests : IDisposable
         Assert.True(GameLoop.RunUntil(() => PedGrabTask.PlayerInstance == null, 60));
         Assert.Contains("has been let go.", PluginFixture.PrintedSince(mark));
         CleanUp(ped);
+    }
+
+    // C13: while grabbing a stopped ped, T at a free rear door of a patrol car seats the ped in it.
+    [Fact]
+    public void GrabbedPedIsPutIntoPatrolCar()
+    {
+        Ped ped = StopNewPed();
+        Choose(PedStopMenu.Menu, "Grab");
+        Assert.True(GameLoop.RunUntil(() => PedGrabTask.PlayerInstance != null, 600));
+        Vehicle car = new("police", new Vector3(1003f, 6f, 0f), 0f);
+        VehDoor door = car.GetEnterableDoors(true).First(d => d.Index == 3);
+        Ped player = Game.LocalPlayer.Character;
+        player.Position = door.Position + car.RightVector * 1f;
+        player.Heading = MathHelper.ConvertDirectionToHeading(car.Position - player.Position);
+        GameLoop.RunFrames(5);
+        int mark = PluginFixture.Mark;
+        PluginFixture.Press(Keys.T);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "away from the door.", 900), PluginFixture.PrintedSince(mark));
+        player.Position += car.RightVector * 3f;
+        Assert.True(GameLoop.RunUntil(() => ped.CurrentVehicle == car, 1500), PluginFixture.PrintedSince(mark));
+        Assert.Equal(2, ped.SeatIndex);
+        CleanUp(ped, car);
     }
 
     // C14: Lean against a nearby patrol car, then stop leaning.

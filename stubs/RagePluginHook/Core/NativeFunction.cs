@@ -45,6 +45,11 @@ public static class NativeFunction
         On("xAA135F9482C82CC3", a => a[0] is Ped p && p.Tasks.ScenarioKind?.StartsWith("Scenario:") == true);
         On("x57AB4A3080F85143", a => a[0] is Ped p && p.Tasks.ScenarioKind != null);
 
+        // Vehicle entry points: GET_ENTRY_POINT_POSITION (doors 0-3; none for bonnet and boot), IS_ENTRY_POINT_FOR_SEAT_CLEAR (no other vehicle on it).
+        On("xC0572928C0ABFDA3", a => EntryPoint(a[0] as Vehicle, Convert.ToInt32(a[1])));
+        On("x639431E895B9AA57", a => a[1] is Vehicle v && EntryPoint(v, Convert.ToInt32(a[2]) + 1) is var p && p != Vector3.Zero
+            && !World.GetAllVehicles().Any(o => o != v && (o.Position - p).Length() < o.Model.Dimensions.X / 2f + 0.3f));
+
         // Synchronized scenes: the phase runs from 0 to 1 in Animations.DefaultDuration.
         On("x8C18E0F9080ADD73", a => NewScene());
         On("x734292F4F0ABF6D0", a => Scenes[Convert.ToInt32(a[0])] = (GameLoop.Now, Convert.ToSingle(a[1])));
@@ -173,6 +178,12 @@ public static class NativeFunction
                 string.Equals(t.Dictionary?.Name, dictionary, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase) && t.IsPlaying)
             : null;
+
+    // Half a metre outside a side door of the vehicle (0 driver, 1 front passenger, 2 and 3 rear).
+    private static Vector3 EntryPoint(Vehicle vehicle, int door) =>
+        vehicle != null && door >= 0 && door < 4 && door < vehicle.GetDoors().Length
+            ? vehicle.GetOffsetPosition(new Vector3((door % 2 == 0 ? -1f : 1f) * (vehicle.Model.Dimensions.X / 2f + 0.5f), door < 2 ? 0.4f : -0.6f, 0f))
+            : Vector3.Zero;
 
     private static Vector3 OnGround(Vector3 position) => new(position.X, position.Y, 0f);
 

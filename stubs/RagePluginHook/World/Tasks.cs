@@ -241,9 +241,15 @@ public class TaskInvoker
         bool warp = (flags & (EnterVehicleFlags.WarpIn | EnterVehicleFlags.WarpToSeat)) != 0;
         int duration = warp ? 0 : TravelTime(_ped.DistanceTo(vehicle), speed, -1) + 1500;
         if (timeout >= 0 && duration > timeout) duration = timeout;
+        bool justOpenDoor = ((int)flags & 0x80000) != 0; // GTA's ECF_JUST_OPEN_DOOR: the ped opens the seat's door and stays out
         Task task = Start("EnterVehicle", duration, ratio =>
         {
             if (ratio < 1f || !vehicle.IsValid()) return;
+            if (justOpenDoor)
+            {
+                if (seatIndex + 1 >= 0 && seatIndex + 1 < vehicle.GetDoors().Length) vehicle.GetDoors()[seatIndex + 1].Open(false);
+                return;
+            }
             int seat = seatIndex;
             if (seat < -1 || !vehicle.IsSeatFree(seat))
                 seat = Enumerable.Range(-1, vehicle.PassengerCapacity + 1).Where(vehicle.IsSeatFree).DefaultIfEmpty(seat).First();
