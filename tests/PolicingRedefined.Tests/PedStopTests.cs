@@ -20,12 +20,11 @@ using Xunit;
 namespace PolicingRedefined.Tests;
 
 [Collection("Plugin")]
-public sealed class PedStopTests : IDisposable
+public sealed class PedStopTests
 {
     // Each test starts with no menu open, no grab and no stopped ped left by an earlier one.
     public PedStopTests()
     {
-        _mark0 = PluginFixture.Mark;
         PluginFixture.CloseMenus();
         PedGrabTask.PlayerInstance?.Stop();
         foreach (Ped p in PedStopController.StoppedPeds.Keys.ToList())
@@ -35,8 +34,6 @@ public sealed class PedStopTests : IDisposable
         }
         GameLoop.RunFrames(5);
     }
-    private readonly int _mark0;
-    public void Dispose() => System.IO.File.WriteAllText("/tmp/ps/last_" + Environment.TickCount + ".txt", PluginFixture.PrintedSince(_mark0));
 
     // Puts the player at X=1000 facing north with a cooperative ped in front, and stops it with a double tap of T.
     private static Ped StopNewPed(Action<Ped> setup = null)
@@ -332,11 +329,34 @@ public sealed class PedStopTests : IDisposable
         GameLoop.RunFrames(5);
         int mark = PluginFixture.Mark;
         PluginFixture.Press(Keys.T);
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "away from the door.", 900), PluginFixture.PrintedSince(mark));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "away from the door.", 900));
         player.Position += car.RightVector * 3f;
-        Assert.True(GameLoop.RunUntil(() => ped.CurrentVehicle == car, 1500), PluginFixture.PrintedSince(mark));
+        Assert.True(GameLoop.RunUntil(() => ped.CurrentVehicle == car, 1500));
         Assert.Equal(2, ped.SeatIndex);
         CleanUp(ped, car);
+    }
+
+    // C13 check: a car standing on the rear door's entry point: "door blocked" help, the ped is let go outside.
+    [Fact]
+    public void BlockedDoorLetsGrabbedPedGo()
+    {
+        Ped ped = StopNewPed();
+        Choose(PedStopMenu.Menu, "Grab");
+        Assert.True(GameLoop.RunUntil(() => PedGrabTask.PlayerInstance != null, 600));
+        Vehicle car = new("police", new Vector3(1003f, 6f, 0f), 0f);
+        VehDoor door = car.GetEnterableDoors(true).First(d => d.Index == 3);
+        Vehicle blocker = new("blista", door.EntryPosition, 0f);
+        Ped player = Game.LocalPlayer.Character;
+        player.Position = door.Position + car.RightVector * 1f;
+        player.Heading = MathHelper.ConvertDirectionToHeading(car.Position - player.Position);
+        GameLoop.RunFrames(5);
+        int mark = PluginFixture.Mark;
+        PluginFixture.Press(Keys.T);
+
+        Assert.Contains(PRSettingsHolder.LSettings.GrabPedLetGoDoorBlocked, PluginFixture.PrintedSince(mark));
+        Assert.Null(PedGrabTask.PlayerInstance);
+        Assert.Null(ped.CurrentVehicle);
+        CleanUp(ped, car, blocker);
     }
 
     // C14: Lean against a nearby patrol car, then stop leaning.
@@ -475,7 +495,7 @@ public sealed class PedStopTests : IDisposable
         CleanUp(ped);
     }
 
-    // C23: a stopped ped seated in a car: the menu offers Open door and Leave vehicle; Leave vehicle gets them out.
+    // C23: a stopped ped seated in a car: Open door makes the officer open the ped's door; Leave vehicle gets the ped out.
     [Fact]
     public void SeatedPedLeavesVehicle()
     {
@@ -490,6 +510,14 @@ public sealed class PedStopTests : IDisposable
         Reopen();
         Assert.Contains(PedStopMenu.Menu.MenuItems, i => i.Text == PRSettingsHolder.LSettings.PedOpenDoor);
 
+        int mark = PluginFixture.Mark;
+        Choose(PedStopMenu.Menu, PRSettingsHolder.LSettings.PedOpenDoor);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, PRSettingsHolder.LSettings.DoorOpenResult, 900));
+        Assert.True(car.Doors[0].IsOpen);
+
+        GameLoop.RunFrames(60);
+        Game.LocalPlayer.Character.Heading = MathHelper.ConvertDirectionToHeading(ped.Position - Game.LocalPlayer.Character.Position);
+        if (!PedStopMenu.Menu.Visible) Reopen();
         Choose(PedStopMenu.Menu, PRSettingsHolder.LSettings.PedLeaveVehicle);
         Assert.True(GameLoop.RunUntil(() => !ped.IsInAnyVehicle(false), 600));
         CleanUp(ped, car);
@@ -541,6 +569,21 @@ public sealed class PedStopTests : IDisposable
         CleanUp(ped);
     }
 
+    // L1: a ped set to flee runs from the ID request: an LSPDFR pursuit starts and the ped is no longer stopped.
+    [Fact]
+    public void FleeingPedStartsPursuit()
+    {
+        Ped ped = StopNewPed();
+        PedAPI.SetPedResistanceAction(ped, EResistanceAction.Flee, true);
+        PedAPI.SetPedResistanceChance(ped, 100);
+        Choose(PedStopMenu.Menu, "Ask for", 0);
+        Assert.True(GameLoop.RunUntil(() => Functions.IsPedInPursuit(ped), 900));
+        GameLoop.RunFrames(5);
+
+        Assert.False(PedStopController.IsPedStopped(ped));
+        CleanUp(ped);
+    }
+
     // L2: a ped shot by the player surrenders (OnPedSurrender) and puts its hands up.
     [Fact]
     public void ShotPedSurrenders()
@@ -582,6 +625,12 @@ public sealed class PedStopTests : IDisposable
         Choose(PedStopMenu.Menu, PRSettingsHolder.LSettings.RequestPrisonerTransport);
         Assert.True(GameLoop.RunUntil(() => PedRuntimeDataController.GetPedRuntimeData(ped).AssociatedTransportUnit != null, 600));
         Assert.Contains("[vehicle] spawned", PluginFixture.PrintedSince(mark));
+
+        mark = PluginFixture.Mark;
+        Reopen();
+        Choose(PedStopMenu.Menu, PRSettingsHolder.LSettings.RequestPrisonerTransport);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, PRSettingsHolder.LSettings.BackupPrisonerTransportExistsForSuspect, 60));
+        PedRuntimeDataController.GetPedRuntimeData(ped).AssociatedTransportUnit.Dismiss();
         CleanUp(ped);
     }
 }

@@ -45,8 +45,10 @@ public static class NativeFunction
         On("xAA135F9482C82CC3", a => a[0] is Ped p && p.Tasks.ScenarioKind?.StartsWith("Scenario:") == true);
         On("x57AB4A3080F85143", a => a[0] is Ped p && p.Tasks.ScenarioKind != null);
 
-        // Vehicle entry points: GET_ENTRY_POINT_POSITION (doors 0-3; none for bonnet and boot), IS_ENTRY_POINT_FOR_SEAT_CLEAR (no other vehicle on it).
+        // Vehicle entry points: GET_ENTRY_POINT_POSITION (doors 0-3; none for bonnet and boot), TASK_OPEN_VEHICLE_DOOR,
+        // IS_ENTRY_POINT_FOR_SEAT_CLEAR (no other vehicle on it).
         On("xC0572928C0ABFDA3", a => EntryPoint(a[0] as Vehicle, Convert.ToInt32(a[1])));
+        On("x965791A9A488A062", a => ((Ped)a[0]).Tasks.EnterVehicle((Vehicle)a[1], Convert.ToInt32(a[2]), Convert.ToInt32(a[3]), Convert.ToSingle(a[4]), (EnterVehicleFlags)0x80000));
         On("x639431E895B9AA57", a => a[1] is Vehicle v && EntryPoint(v, Convert.ToInt32(a[2]) + 1) is var p && p != Vector3.Zero
             && !World.GetAllVehicles().Any(o => o != v && (o.Position - p).Length() < o.Model.Dimensions.X / 2f + 0.3f));
 
