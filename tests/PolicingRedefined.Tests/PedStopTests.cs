@@ -22,7 +22,7 @@ namespace PolicingRedefined.Tests;
 [Collection("Plugin")]
 public sealed class PedStopTests
 {
-    // Each test starts with no menu open, no grab and no stopped ped left by an earlier one.
+    // Each test starts with no menu open, no grab, no stopped ped and no running task left by an earlier one.
     public PedStopTests()
     {
         PluginFixture.CloseMenus();
@@ -32,6 +32,7 @@ public sealed class PedStopTests
             PedStopController.ReleaseStoppedPed(p);
             if (p.Exists()) p.Delete();
         }
+        GameLoop.RunUntil(() => !PRTaskController.AnyTaskRegistered, 600);
         GameLoop.RunFrames(5);
     }
 
@@ -218,7 +219,12 @@ public sealed class PedStopTests
     [Fact]
     public void QuestionGetsMoodAnswer()
     {
-        Ped ped = StopNewPed(p => PedAPI.SetPedMood(p, EPedMood.Mad));
+        Ped ped = StopNewPed(p =>
+        {
+            PedAPI.SetPedMood(p, EPedMood.Mad);
+            PedAPI.SetPedDrunk(p, 0f);
+            PedAPI.SetPedHigh(p, EDrugType.None);
+        });
         int mark = PluginFixture.Mark;
         Choose(PedStopMenu.Menu, "Questioning");
         Assert.True(PedStopMenu.QuestioningMenu.Visible);
@@ -366,9 +372,9 @@ public sealed class PedStopTests
         Vehicle car = new("police", new Vector3(1004f, 0f, 0f), 0f);
         Ped ped = StopNewPed();
         Choose(PedStopMenu.Menu, "Lean Against");
-        Assert.True(GameLoop.RunUntil(() => Stopped(ped).LeanVeh.IsLeaning, 1200));
+        Assert.True(GameLoop.RunUntil(() => Stopped(ped).LeanVeh.IsLeaning && ped.DistanceTo(car.FrontPosition) < 1f, 1200));
 
-        GameLoop.RunFrames(120);
+        GameLoop.RunFrames(30);
         Game.LocalPlayer.Character.Position = new Vector3(1000f, 0f, 0f);
         Game.LocalPlayer.Character.Heading = MathHelper.ConvertDirectionToHeading(ped.Position - Game.LocalPlayer.Character.Position);
         Reopen();
@@ -437,7 +443,7 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // C20: Dismiss on foot: the ped is released (OnPedReleased) and walks off.
+    // C20: Dismiss on foot: the ped is released (OnPedReleased), no longer kept persistent, and walks off.
     [Fact]
     public void DismissReleasesPed()
     {
@@ -453,6 +459,7 @@ public sealed class PedStopTests
         GameLoop.RunFrames(3);
         Assert.True(released, "event");
         Assert.False(PedStopController.IsPedStopped(ped));
+        Assert.False(ped.IsPersistent);
         CleanUp(ped);
     }
 
@@ -581,6 +588,19 @@ public sealed class PedStopTests
         GameLoop.RunFrames(5);
 
         Assert.False(PedStopController.IsPedStopped(ped));
+        CleanUp(ped);
+    }
+
+    // L1 rule: a resistance chance of 0 never makes a ped resist (300 tries), one of 100 always does.
+    [Fact]
+    public void ResistanceChanceZeroNeverHundredAlways()
+    {
+        Ped ped = NewPed();
+        PedAPI.SetPedResistanceAction(ped, EResistanceAction.Uncooperative, true);
+        Assert.DoesNotContain(Enumerable.Range(0, 300), _ => ResistanceController.TryResisting(ped));
+
+        PedAPI.SetPedResistanceChance(ped, 100);
+        Assert.True(ResistanceController.TryResisting(ped));
         CleanUp(ped);
     }
 

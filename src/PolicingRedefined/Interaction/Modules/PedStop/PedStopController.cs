@@ -75,6 +75,15 @@ namespace PolicingRedefined.Interaction.Modules.PedStop {
                         continue;
                     }
 
+                    // Delete peds
+                    if (PedsToDelete.Count != 0) {
+                        foreach (var ped in PedsToDelete) {
+                            StoppedPeds.Remove(ped);
+                        }
+
+                        PedsToDelete.Clear();
+                    }
+
                     if (StoppedPeds.Count == 0) {
                         continue;
                     }
@@ -140,15 +149,6 @@ namespace PolicingRedefined.Interaction.Modules.PedStop {
 
                         // Prevent stopped peds from resisting in vehicle
                         NativeFunctions.SetPedResetFlag(stoppedPed.Ped, DisableInVehicleActions, true);
-                    }
-
-                    // Delete peds
-                    if (PedsToDelete.Count != 0) {
-                        foreach (var ped in PedsToDelete) {
-                            StoppedPeds.Remove(ped);
-                        }
-
-                        PedsToDelete.Clear();
                     }
                 }
             } catch (ThreadAbortException) {

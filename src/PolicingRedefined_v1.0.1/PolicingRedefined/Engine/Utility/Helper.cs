@@ -34,7 +34,7 @@ namespace PolicingRedefined.Engine.Utility
         /// </summary>
         internal static int GetRandomChance()
         {
-            return Rndm.Next(0, 101);
+            return Rndm.Next(1, 101);
         }
 
         /// <summary>
