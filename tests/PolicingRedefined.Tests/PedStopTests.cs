@@ -502,19 +502,43 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // C23: a stopped ped seated in a car: Open door makes the officer open the ped's door; Leave vehicle gets the ped out.
-    [Fact]
-    public void SeatedPedLeavesVehicle()
+    // A stopped driver of a car beside the player, its ped stop menu open.
+    private static Ped StopSeatedPed(out Vehicle car)
     {
         Game.LocalPlayer.Character.Position = new Vector3(1000f, 0f, 0f);
-        Game.LocalPlayer.Character.Heading = 0f;
-        Vehicle car = new("blista", new Vector3(1001.5f, 3f, 0f), 0f);
+        car = new Vehicle("blista", new Vector3(1001.5f, 3f, 0f), 0f);
         Ped ped = new("a_m_y_business_01", car.Position, 0f);
         ped.WarpIntoVehicle(car, -1);
         PedAPI.SetPedResistanceChance(ped, 0);
         PedAPI.SetPedAsStopped(ped);
         Game.LocalPlayer.Character.Heading = MathHelper.ConvertDirectionToHeading(ped.Position - Game.LocalPlayer.Character.Position);
         Reopen();
+        return ped;
+    }
+
+    // C19 in a car: the breathalyzer is held to the seated ped and gives its BAC.
+    [Fact]
+    public void BreathalyzerOnSeatedPed()
+    {
+        int failed = PRSettingsHolder.ISettings.FailedAlcoholTestChance;
+        PRSettingsHolder.ISettings.FailedAlcoholTestChance = 0;
+        Ped ped = StopSeatedPed(out Vehicle car);
+        PedAPI.SetPedDrunk(ped, 0.08f);
+        int mark = PluginFixture.Mark;
+        Choose(PedStopMenu.Menu, "Breathalyzer");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] Breathalyzer Result", 1500));
+        PRSettingsHolder.ISettings.FailedAlcoholTestChance = failed;
+
+        Assert.Contains($"~b~{PedAPI.GetPedBAC(ped)}%", PluginFixture.PrintedSince(mark));
+        Assert.True(ped.IsInAnyVehicle(false));
+        CleanUp(ped, car);
+    }
+
+    // C23: a stopped ped seated in a car: Open door makes the officer open the ped's door; Leave vehicle gets the ped out.
+    [Fact]
+    public void SeatedPedLeavesVehicle()
+    {
+        Ped ped = StopSeatedPed(out Vehicle car);
         Assert.Contains(PedStopMenu.Menu.MenuItems, i => i.Text == PRSettingsHolder.LSettings.PedOpenDoor);
 
         int mark = PluginFixture.Mark;
