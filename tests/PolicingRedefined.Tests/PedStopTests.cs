@@ -7,7 +7,6 @@ using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.Utility.Extensions;
 using PolicingRedefined.Interaction.Assets;
 using PolicingRedefined.Interaction.Assets.PedAttributes;
-using PolicingRedefined.Interaction.Modules.General;
 using PolicingRedefined.Interaction.Modules.PedStop;
 using PolicingRedefined.Interaction.Modules.Resistance;
 using PolicingRedefined.Settings;
@@ -235,7 +234,7 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // C8: Pat down: search animation, result notification, items in the player's inventory, OnPedPatDown raised.
+    // C8: Pat down: search, "patted down" help, search results notification, OnPedPatDown raised.
     [Fact]
     public void PatDownFindsItems()
     {
@@ -272,7 +271,7 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // C10: Commands › Follow: the ped follows the player until the command is stopped.
+    // C10: Commands › Follow: the ped follows the player (loading help, Follow action running).
     [Fact]
     public void FollowCommand()
     {
@@ -628,7 +627,7 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // L2: a ped shot by the player surrenders (OnPedSurrender) and puts its hands up.
+    // L2: a ped shot by the player with a surrender chance of 100 surrenders (OnPedSurrender).
     [Fact]
     public void ShotPedSurrenders()
     {
