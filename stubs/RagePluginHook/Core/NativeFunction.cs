@@ -48,6 +48,25 @@ public static class NativeFunction
         On("x346D81500D088F42", a => AnimationTaskOf(a[0], (string)a[1], (string)a[2])?.CurrentTimeRatio ?? Animations.CurrentTime(a[0] as Entity, (string)a[1], (string)a[2]));
         On("xEE08C992D238C5D1", a => Animations.Stop(a[0] as Entity));
 
+        // Attachments: ATTACH_ENTITY_TO_ENTITY(_PHYSICALLY), DETACH_ENTITY, IS_ENTITY_ATTACHED_TO_ENTITY.
+        On("x6B9BBD38AB0796DF", a => { ((Entity)a[0]).AttachTo((Entity)a[1], Convert.ToInt32(a[2]), (Vector3)a[3], default); return null; });
+        On("xC3675780C92F90F9", a => { ((Entity)a[0]).AttachTo((Entity)a[1], 0, new Vector3(Convert.ToSingle(a[4]), Convert.ToSingle(a[5]), Convert.ToSingle(a[6])), default); return null; });
+        On("x961AC54BF0613F5D", a => { (a[0] as Entity)?.Detach(); return null; });
+        On("xEFBE71898A993728", a => a[0] is Entity e && e.AttachedTo == a[1] as Entity && e.AttachedTo != null);
+
+        // Scenarios: TASK_START_SCENARIO_AT_POSITION, IS_PED_USING_SCENARIO, IS_PED_ACTIVE_IN_SCENARIO, IS_PED_USING_ANY_SCENARIO.
+        On("xFA4EFC79F69D4F07", a => ((Ped)a[0]).Tasks.StartScenario((string)a[1], (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToInt32(a[4]), Convert.ToBoolean(a[6])));
+        On("x1BF094736DD62C2E", a => a[0] is Ped p && string.Equals(p.Tasks.ScenarioKind?.Substring(9), (string)a[1], StringComparison.OrdinalIgnoreCase));
+        On("xAA135F9482C82CC3", a => a[0] is Ped p && p.Tasks.ScenarioKind?.StartsWith("Scenario:") == true);
+        On("x57AB4A3080F85143", a => a[0] is Ped p && p.Tasks.ScenarioKind != null);
+
+        // Vehicle entry points: GET_ENTRY_POINT_POSITION (doors 0-3; none for bonnet and boot), TASK_OPEN_VEHICLE_DOOR,
+        // IS_ENTRY_POINT_FOR_SEAT_CLEAR (no other vehicle on it).
+        On("xC0572928C0ABFDA3", a => EntryPoint(a[0] as Vehicle, Convert.ToInt32(a[1])));
+        On("x965791A9A488A062", a => ((Ped)a[0]).Tasks.EnterVehicle((Vehicle)a[1], Convert.ToInt32(a[2]), Convert.ToInt32(a[3]), Convert.ToSingle(a[4]), (EnterVehicleFlags)0x80000));
+        On("x639431E895B9AA57", a => a[1] is Vehicle v && EntryPoint(v, Convert.ToInt32(a[2]) + 1) is var p && p != Vector3.Zero
+            && !World.GetAllVehicles().Any(o => o != v && (o.Position - p).Length() < o.Model.Dimensions.X / 2f + 0.3f));
+
         // Synchronized scenes: the phase runs from 0 to 1 in Animations.DefaultDuration.
         On("x8C18E0F9080ADD73", a => NewScene());
         On("x734292F4F0ABF6D0", a => Scenes[Convert.ToInt32(a[0])] = (GameLoop.Now, Convert.ToSingle(a[1])));
@@ -227,6 +246,12 @@ public static class NativeFunction
                 string.Equals(t.Dictionary?.Name, dictionary, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase) && t.IsPlaying)
             : null;
+
+    // Half a metre outside a side door of the vehicle (0 driver, 1 front passenger, 2 and 3 rear).
+    private static Vector3 EntryPoint(Vehicle vehicle, int door) =>
+        vehicle != null && door >= 0 && door < 4 && door < vehicle.GetDoors().Length
+            ? vehicle.GetOffsetPosition(new Vector3((door % 2 == 0 ? -1f : 1f) * (vehicle.Model.Dimensions.X / 2f + 0.5f), door < 2 ? 0.4f : -0.6f, 0f))
+            : Vector3.Zero;
 
     private static Vector3 OnGround(Vector3 position) => new(position.X, position.Y, 0f);
 
