@@ -33,6 +33,12 @@ public static class NativeFunction
         On("x346D81500D088F42", a => AnimationTaskOf(a[0], (string)a[1], (string)a[2])?.CurrentTimeRatio ?? Animations.CurrentTime(a[0] as Entity, (string)a[1], (string)a[2]));
         On("xEE08C992D238C5D1", a => Animations.Stop(a[0] as Entity));
 
+        // Attachments: ATTACH_ENTITY_TO_ENTITY(_PHYSICALLY), DETACH_ENTITY, IS_ENTITY_ATTACHED_TO_ENTITY.
+        On("x6B9BBD38AB0796DF", a => { ((Entity)a[0]).AttachTo((Entity)a[1], Convert.ToInt32(a[2]), (Vector3)a[3], default); return null; });
+        On("xC3675780C92F90F9", a => { ((Entity)a[0]).AttachTo((Entity)a[1], 0, new Vector3(Convert.ToSingle(a[4]), Convert.ToSingle(a[5]), Convert.ToSingle(a[6])), default); return null; });
+        On("x961AC54BF0613F5D", a => { (a[0] as Entity)?.Detach(); return null; });
+        On("xEFBE71898A993728", a => a[0] is Entity e && e.AttachedTo == a[1] as Entity && e.AttachedTo != null);
+
         // Synchronized scenes: the phase runs from 0 to 1 in Animations.DefaultDuration.
         On("x8C18E0F9080ADD73", a => NewScene());
         On("x734292F4F0ABF6D0", a => Scenes[Convert.ToInt32(a[0])] = (GameLoop.Now, Convert.ToSingle(a[1])));
@@ -87,6 +93,13 @@ public static class NativeFunction
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
+
+        // The map's one interior: the cells of the Mission Row police station, north of its jail doors.
+        On("xB0F7F8663821D9C3", a => InteriorAt((Vector3)a[0]));
+        On("x2107BA504071A6BB", a => a[0] is Entity e ? InteriorAt(e.Position) : 0u);
+
+        // The player's waypoint: a blip at the position, replacing the previous one.
+        On("xFE43368D2AA4F2FC", a => SetWaypoint(a[0] is Vector2 v ? new Vector3(v.X, v.Y, 0f) : new Vector3(Convert.ToSingle(a[0]), Convert.ToSingle(a[1]), 0f)));
     }
 
     public static T CallByName<T>(string name, params object[] arguments) => (T)Call(name, arguments, typeof(T));
@@ -163,6 +176,15 @@ public static class NativeFunction
             : null;
 
     private static Vector3 OnGround(Vector3 position) => new(position.X, position.Y, 0f);
+
+    private static uint InteriorAt(Vector3 p) =>
+        p.X is > 440f and < 490f && p.Y is > -1014.4f and < -975f && p.Z is > 20f and < 40f ? 137729u : 0u;
+
+    private static Blip SetWaypoint(Vector3 position)
+    {
+        World.WaypointBlip?.Delete();
+        return World.WaypointBlip = new Blip(position);
+    }
 
     private static Vector3 Normalized(Vector3 v)
     {

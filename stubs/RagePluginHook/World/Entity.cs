@@ -78,7 +78,12 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
             Update();
             return _attachedTo != null && _attachedTo.IsValid() ? _attachedTo.GetOffsetPosition(_attachOffset) : _position;
         }
-        set => _position = value;
+        set
+        {
+            // As SET_ENTITY_COORDS does, moving a ped takes it out of its vehicle.
+            if (this is Ped ped) ped.LeaveVehicleNow(true);
+            _position = value;
+        }
     }
 
     /// <summary>Heading in degrees, 0 = north, counter-clockwise.</summary>
@@ -189,6 +194,8 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
         _attachedTo = entity;
         _attachOffset = offset;
     }
+
+    internal Entity AttachedTo => _attachedTo != null && _attachedTo.IsValid() ? _attachedTo : null;
 
     public void Detach()
     {
