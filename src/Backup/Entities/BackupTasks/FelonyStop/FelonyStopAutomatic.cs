@@ -270,7 +270,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
             officer = AllOfficers.GetByShortestDistanceTo((ISpatial)suspect, (PolicePed o) => o.IsAvailable());
         }
 
-        officer.TaskManager.StartTask(new ArrestSuspect(suspect, false));
+        officer.TaskManager.StartTask(new ArrestSuspect(suspect, false), true);
         _arrestedPeds.Add(suspect);
         return suspect.IsAvailable();
     }
@@ -324,7 +324,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
         Vector3 offsetPosition = (vehicle.RearPosition - vehicle.ForwardVector * 1.5f).Around2D(0.5f);
         if (officer.IsAvailable())
         {
-            officer.TaskManager.StartTask(new GoToPositionOnFoot(offsetPosition, vehicle.Heading, 1f));
+            officer.TaskManager.StartTask(new GoToPositionOnFoot(offsetPosition, vehicle.Heading, 1f), true);
             if (officer.IsAvailable())
             {
                 officer.TaskManager.Clear();
