@@ -10,6 +10,7 @@ using PolicingRedefined.Interaction.Modules.TrafficStop;
 using Rage;
 using Rage.StandIn;
 using RAGENativeUI;
+using RAGENativeUI.Elements;
 using Xunit;
 
 namespace PolicingRedefined.Tests;
@@ -148,12 +149,8 @@ public sealed class StationFelonyTests
     {
         (Vehicle car, Vehicle suspectCar, Ped driver) = StartPullover(4000f, true);
         int mark = PluginFixture.Mark;
-        PluginFixture.Press(Keys.B, Keys.LControlKey);
-        Assert.Contains("[menu] > ~r~Initiate Felony Stop~s~ < Auto >", PluginFixture.PrintedSince(mark));
-        PluginFixture.Press(Keys.Return);
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "Walk backwards towards the sound of my voice!", 2000));
-        GameLoop.Skip(25000);
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "~r~Felony Stop~s~ was executed!", 2000));
+        InitiateFromManager("Auto");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "~r~Felony Stop~s~ was executed!", 8000));
         string printed = PluginFixture.PrintedSince(mark);
         Assert.Contains("[notification] Policing Redefined | ~r~Felony Stop | The felony stop has been initiated", printed);
         Assert.Contains("[subtitle] ~b~Officer~s~: Driver, step out of the vehicle slowly!", printed);
@@ -254,14 +251,14 @@ public sealed class StationFelonyTests
         int mark = PluginFixture.Mark;
         Assert.False(BackupAPI.InitiateFelonyStop());
         (Vehicle car, Vehicle suspectCar, Ped driver) = StartPullover(4700f, false);
-        PluginFixture.Press(Keys.B, Keys.LControlKey);
-        PluginFixture.Press(Keys.Return);
+        InitiateFromManager("Auto");
         Assert.True(PluginFixture.RunUntilPrinted(mark, "~r~Felony Stop~s~ |", 30));
         Assert.False(TrafficStopController.IsFelonyStopActive);
         PluginFixture.CloseMenus();
 
         Assert.True(BackupAPI.InitiateFelonyStop());
-        Assert.Contains("[menu] > Auto", PluginFixture.PrintedSince(mark));
+        GameLoop.RunFrames(2);
+        Assert.Contains("[menu] Policing Redefined | Initiate Felony Stop\n[menu] > Auto", PluginFixture.PrintedSince(mark));
         Choose("Manual");
         Assert.True(GameLoop.RunUntil(() => TrafficStopController.FelonyStopType == EFelonyStopType.Manual, 30));
         Assert.False(BackupAPI.InitiateFelonyStop());
@@ -324,6 +321,7 @@ public sealed class StationFelonyTests
     // "Traffic Stop Backup" from the dispatch menu, on scene. The player then steps out.
     private static (Vehicle, Vehicle, Ped) StartPullover(float x, bool withUnit)
     {
+        if (Functions.GetCurrentPullover() != null) EndStop();
         Vehicle car = new("police", new Vector3(x, -10f, 0f), 0f);
         Player.WarpIntoVehicle(car, -1);
         Vehicle suspectCar = new("sultan", new Vector3(x, 0f, 0f), 0f);
@@ -348,11 +346,20 @@ public sealed class StationFelonyTests
     {
         var stop = StartPullover(x, withUnit);
         int mark = PluginFixture.Mark;
-        PluginFixture.Press(Keys.B, Keys.LControlKey);
-        PluginFixture.Press(Keys.Right);
-        PluginFixture.Press(Keys.Return);
+        InitiateFromManager("Manual");
         Assert.True(PluginFixture.RunUntilPrinted(mark, "[menu] Policing Redefined | PR Felony Stop", 30));
         return stop;
+    }
+
+    // Manager menu (LCtrl+B) › "Initiate Felony Stop" scrolled to the type, then activated.
+    private static void InitiateFromManager(string type)
+    {
+        PluginFixture.Press(Keys.B, Keys.LControlKey);
+        var item = (UIMenuScrollerItem)VisibleMenu.MenuItems.First(i => i.Text.Contains("Initiate Felony Stop"));
+        Assert.Same(item, VisibleMenu.CurrentItem);
+        if (item.OptionText != type) PluginFixture.Press(Keys.Right);
+        Assert.Equal(type, item.OptionText);
+        PluginFixture.Press(Keys.Return);
     }
 
     private static void EndStop(params Entity[] entities)
