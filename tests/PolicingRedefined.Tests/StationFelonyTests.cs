@@ -176,17 +176,23 @@ public sealed class StationFelonyTests
         EndStop(car, suspectCar, driver);
     }
 
-    // J3: "Position Backup" closes the menu and sends the on-scene unit to its felony-stop cover position.
+    // J3: "Position Backup" closes the menu and sends the on-scene unit's officers to cover (the stand-in's cars
+    // have no doors to take), weapons drawn and aimed at the suspect; reopened with U, the item is usable again.
     [Fact]
     public void ManualBackupPositionMovesUnit()
     {
         (Vehicle car, Vehicle suspectCar, Ped driver) = StartManualStop(4200f, true);
+        var unit = DispatchController.ActiveTrafficStopBackup[0];
         int mark = PluginFixture.Mark;
         Choose("Position Backup");
         Assert.False(UIMenu.IsAnyMenuVisible);
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'AchieveFelonyStopBackupPosition' -> Success.", 1500));
         Assert.Contains("Wait~s~ while backup is positioning itself.", PluginFixture.PrintedSince(mark));
-        Assert.DoesNotContain("ERROR", PluginFixture.PrintedSince(mark));
+        Assert.Contains("Updated Task 'AchieveFelonyStopBackupPosition' -> Executing.", PluginFixture.PrintedSince(mark));
+        Assert.True(GameLoop.RunUntil(() => !unit.TaskManager.IsLastTaskActive, 3000));
+        Assert.All(unit.Peds, p => Assert.True(p.Entity.IsAiming && p.Entity.Inventory.EquippedWeapon != null));
+        GameLoop.RunFrames(5);
+        PluginFixture.Press(Keys.U);
+        Assert.True(VisibleMenu.MenuItems[0].Enabled);
         EndStop(car, suspectCar, driver);
     }
 

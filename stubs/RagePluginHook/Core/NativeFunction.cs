@@ -6,6 +6,7 @@ using System.Dynamic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Rage.StandIn;
 
 namespace Rage.Native;
@@ -32,6 +33,9 @@ public static class NativeFunction
         On("x1F0B79228E461EC9", a => AnimationTaskOf(a[0], (string)a[1], (string)a[2]) != null || Animations.IsPlaying(a[0] as Entity, (string)a[1], (string)a[2]));
         On("x346D81500D088F42", a => AnimationTaskOf(a[0], (string)a[1], (string)a[2])?.CurrentTimeRatio ?? Animations.CurrentTime(a[0] as Entity, (string)a[1], (string)a[2]));
         On("xEE08C992D238C5D1", a => Animations.Stop(a[0] as Entity));
+
+        // TASK_SCRIPTED_ANIMATION: the clips of the low, mid and high animation-data blocks, read at the game's offsets.
+        On("x126EF75F1E17ABE5", a => PlayScripted(a[0] as Ped, a.Skip(1).Take(3).Where(b => b != null)));
 
         // Attachments: ATTACH_ENTITY_TO_ENTITY(_PHYSICALLY), DETACH_ENTITY, IS_ENTITY_ATTACHED_TO_ENTITY.
         On("x6B9BBD38AB0796DF", a => { ((Entity)a[0]).AttachTo((Entity)a[1], Convert.ToInt32(a[2]), (Vector3)a[3], default); return null; });
@@ -167,6 +171,33 @@ public static class NativeFunction
 
     private static T Arg<T>(object[] args, int index, T fallback) =>
         index < args.Length && args[index] != null ? (T)ConvertTo(args[index], typeof(T)) : fallback;
+
+    // The first clip plays as the ped's task, the others as entity animations.
+    private static object PlayScripted(Ped ped, IEnumerable<object> blocks)
+    {
+        bool first = true;
+        foreach (object block in blocks)
+        {
+            IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(block));
+            try
+            {
+                Marshal.StructureToPtr(block, data, false);
+                string dictionary = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(data, 8)), clip = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(data, 16));
+                var flags = (AnimationFlags)Marshal.ReadInt32(data, 160);
+                Marshal.DestroyStructure(data, block.GetType());
+                if (ped == null || dictionary == null || clip == null) continue;
+                if (first) ped.Tasks.PlayAnimation(new AnimationDictionary(dictionary), clip, 1f, flags);
+                else Animations.Play(ped, dictionary, clip, (flags & AnimationFlags.Loop) != 0 ? -1 : Animations.DefaultDuration);
+                first = false;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(data);
+            }
+        }
+
+        return null;
+    }
 
     private static AnimationTask AnimationTaskOf(object entity, string dictionary, string name) =>
         entity is Ped ped
