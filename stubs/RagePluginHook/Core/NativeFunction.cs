@@ -34,9 +34,6 @@ public static class NativeFunction
         On("x346D81500D088F42", a => AnimationTaskOf(a[0], (string)a[1], (string)a[2])?.CurrentTimeRatio ?? Animations.CurrentTime(a[0] as Entity, (string)a[1], (string)a[2]));
         On("xEE08C992D238C5D1", a => Animations.Stop(a[0] as Entity));
 
-        // TASK_SCRIPTED_ANIMATION: the clips of the low, mid and high animation-data blocks, read at the game's offsets.
-        On("x126EF75F1E17ABE5", a => PlayScripted(a[0] as Ped, a.Skip(1).Take(3).Where(b => b != null)));
-
         // Attachments: ATTACH_ENTITY_TO_ENTITY(_PHYSICALLY), DETACH_ENTITY, IS_ENTITY_ATTACHED_TO_ENTITY.
         On("x6B9BBD38AB0796DF", a => { ((Entity)a[0]).AttachTo((Entity)a[1], Convert.ToInt32(a[2]), (Vector3)a[3], default); return null; });
         On("xC3675780C92F90F9", a => { ((Entity)a[0]).AttachTo((Entity)a[1], 0, new Vector3(Convert.ToSingle(a[4]), Convert.ToSingle(a[5]), Convert.ToSingle(a[6])), default); return null; });
@@ -47,6 +44,9 @@ public static class NativeFunction
         On("x8C18E0F9080ADD73", a => NewScene());
         On("x734292F4F0ABF6D0", a => Scenes[Convert.ToInt32(a[0])] = (GameLoop.Now, Convert.ToSingle(a[1])));
         On("xE4A310B1D7FA73CC", a => ScenePhase(Convert.ToInt32(a[0])));
+
+        // TASK_SCRIPTED_ANIMATION: the clips of the low, mid and high animation-data blocks, read at the game's offsets.
+        On("x126EF75F1E17ABE5", a => PlayScripted(a[0] as Ped, a.Skip(1).Take(3).Where(b => b != null)));
 
         // Headshots (mugshots): ready once registered.
         On("x4462658788425076", a => Remember(a[0], "headshot", ++_lastHandle));
