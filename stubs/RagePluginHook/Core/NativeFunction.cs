@@ -72,6 +72,9 @@ public static class NativeFunction
         On("x734292F4F0ABF6D0", a => Scenes[Convert.ToInt32(a[0])] = (GameLoop.Now, Convert.ToSingle(a[1])));
         On("xE4A310B1D7FA73CC", a => ScenePhase(Convert.ToInt32(a[0])));
 
+        // TASK_SCRIPTED_ANIMATION: the clips of the low, mid and high animation-data blocks, read at the game's offsets.
+        On("x126EF75F1E17ABE5", a => PlayScripted(a[0] as Ped, a.Skip(1).Take(3).Where(b => b != null)));
+
         // Headshots (mugshots): ready once registered.
         On("x4462658788425076", a => Remember(a[0], "headshot", ++_lastHandle));
         On("xA0A9668F158129A2", a => State.ContainsKey((Convert.ToInt32(a[0]), "headshot-of")));
@@ -142,6 +145,13 @@ public static class NativeFunction
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
+
+        // The map's one interior: the cells of the Mission Row police station, north of its jail doors.
+        On("xB0F7F8663821D9C3", a => InteriorAt((Vector3)a[0]));
+        On("x2107BA504071A6BB", a => a[0] is Entity e ? InteriorAt(e.Position) : 0u);
+
+        // The player's waypoint: a blip at the position, replacing the previous one.
+        On("xFE43368D2AA4F2FC", a => SetWaypoint(a[0] is Vector2 v ? new Vector3(v.X, v.Y, 0f) : new Vector3(Convert.ToSingle(a[0]), Convert.ToSingle(a[1]), 0f)));
     }
 
     internal static void RaiseEvent(int group, int id, params int[] data) => Events.Add((group, id, data));
@@ -240,6 +250,33 @@ public static class NativeFunction
     private static T Arg<T>(object[] args, int index, T fallback) =>
         index < args.Length && args[index] != null ? (T)ConvertTo(args[index], typeof(T)) : fallback;
 
+    // The first clip plays as the ped's task, the others as entity animations.
+    private static object PlayScripted(Ped ped, IEnumerable<object> blocks)
+    {
+        bool first = true;
+        foreach (object block in blocks)
+        {
+            IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(block));
+            try
+            {
+                Marshal.StructureToPtr(block, data, false);
+                string dictionary = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(data, 8)), clip = Marshal.PtrToStringAnsi(Marshal.ReadIntPtr(data, 16));
+                var flags = (AnimationFlags)Marshal.ReadInt32(data, 160);
+                Marshal.DestroyStructure(data, block.GetType());
+                if (ped == null || dictionary == null || clip == null) continue;
+                if (first) ped.Tasks.PlayAnimation(new AnimationDictionary(dictionary), clip, 1f, flags);
+                else Animations.Play(ped, dictionary, clip, (flags & AnimationFlags.Loop) != 0 ? -1 : Animations.DefaultDuration);
+                first = false;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(data);
+            }
+        }
+
+        return null;
+    }
+
     private static AnimationTask AnimationTaskOf(object entity, string dictionary, string name) =>
         entity is Ped ped
             ? new[] { ped.Tasks.CurrentTask, ped.Tasks.CurrentSecondaryTask }.OfType<AnimationTask>().FirstOrDefault(t =>
@@ -254,6 +291,15 @@ public static class NativeFunction
             : Vector3.Zero;
 
     private static Vector3 OnGround(Vector3 position) => new(position.X, position.Y, 0f);
+
+    private static uint InteriorAt(Vector3 p) =>
+        p.X is > 440f and < 490f && p.Y is > -1014.4f and < -975f && p.Z is > 20f and < 40f ? 137729u : 0u;
+
+    private static Blip SetWaypoint(Vector3 position)
+    {
+        World.WaypointBlip?.Delete();
+        return World.WaypointBlip = new Blip(position);
+    }
 
     private static Vector3 Normalized(Vector3 v)
     {
