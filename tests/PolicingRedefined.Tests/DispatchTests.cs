@@ -19,13 +19,22 @@ public sealed class DispatchTests
     [Fact]
     public void Explore()
     {
-        Game.LocalPlayer.Character.Position = new Vector3(5000f, 0f, 0f);
-        int mark = PluginFixture.Mark;
-        PluginFixture.Press(Keys.B);
-        PluginFixture.Press(Keys.Down); PluginFixture.Press(Keys.Return);
-        for (int i = 0; i < 100; i++) { GameLoop.RunFrames(20); }
-        _out.WriteLine(string.Join("\n", BackupController.ActiveUnits.Select(u => u + " " + u.Vehicle.Entity.Position + " " + u.TaskManager.LastTask + " " + u.TaskManager.LastTaskStatus)));
-        System.IO.File.WriteAllText("/tmp/dwork/explore.txt", PluginFixture.PrintedSince(mark));
-        PluginFixture.CloseMenus();
+        var sb = new System.Text.StringBuilder();
+        for (int item = 1; item <= 10; item++)
+        {
+            Game.LocalPlayer.Character.Position = new Vector3(5000f, 0f, 0f);
+            int mark = PluginFixture.Mark;
+            PluginFixture.Press(Keys.B);
+            for (int d = 0; d < item; d++) PluginFixture.Press(Keys.Down);
+            PluginFixture.Press(Keys.Return);
+            for (int i = 0; i < 100; i++) { GameLoop.RunFrames(20); }
+            sb.AppendLine("=========== ITEM " + item);
+            sb.AppendLine(string.Join("\n", PluginFixture.PrintedSince(mark).Split('\n').Where(l => !l.StartsWith("[menu]")).Select(l => l.Length > 300 ? l.Substring(0, 300) : l)));
+            sb.AppendLine(string.Join("\n", BackupController.ActiveUnits.Select(u => "UNIT " + u + " " + u.Vehicle.Entity.Position + " " + u.TaskManager.LastTask + " " + u.TaskManager.LastTaskStatus + " peds: " + string.Join(",", u.Peds.Select(p => p.Entity.Position + " " + p.Entity.IsInAnyVehicle(false) + " " + p.TaskManager.LastTask)))));
+            PluginFixture.CloseMenus();
+            foreach (var u in BackupController.ActiveUnits.ToList()) { u.Dismiss(); u.Vehicle.Entity.Delete(); u.Peds.ForEach(p => p.Entity.Delete()); }
+            GameLoop.RunFrames(10);
+        }
+        System.IO.File.WriteAllText("/tmp/dwork/explore.txt", sb.ToString());
     }
 }
