@@ -3,82 +3,241 @@ using System.Linq;
 using System.Windows.Forms;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.Backup;
+using PolicingRedefined.Backup.Entities;
+using PolicingRedefined.Backup.Entities.BackupUnits;
+using PolicingRedefined.Backup.Modules.Dispatch;
 using Rage;
 using Rage.StandIn;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace PolicingRedefined.Tests;
 
 [Collection("Plugin")]
 public sealed class DispatchTests
 {
-    private readonly ITestOutputHelper _out;
-    public DispatchTests(ITestOutputHelper o) => _out = o;
+    private static readonly Vector3 Spot = new(5000f, 0f, 0f);
 
-    private static string Dump(int mark) => string.Join("\n", PluginFixture.PrintedSince(mark).Split('\n').Where(l => !l.StartsWith("[menu]") && !l.Contains("Updated Task") && !l.Contains("Updated Status")).Select(l => l.Length > 300 ? l.Substring(0, 300) : l))
-        + "\n" + string.Join("\n", BackupController.ActiveUnits.Select(u => "UNIT " + u + " " + u.Vehicle.Entity.Position + " " + u.TaskManager.LastTask + " " + u.TaskManager.LastTaskStatus + " peds: " + string.Join(",", u.Peds.Select(p => p.Entity.Position + " " + p.Entity.IsInAnyVehicle(false) + " " + p.TaskManager.LastTask))));
-
-    private static void Clean()
+    // H1: B opens the dispatch menu with the Code 1 units (the special unit from SpecialUnits.xml too); the backup type
+    // scroller rebuilds the list; B closes the menu again.
+    [Fact]
+    public void DispatchMenuOpensAndCloses()
     {
-        PluginFixture.CloseMenus();
-        foreach (var u in BackupController.ActiveUnits.ToList()) { u.Dismiss(); u.Vehicle.Entity.Delete(); u.Peds.ForEach(p => p.Entity.Delete()); }
+        int mark = Start();
+        PluginFixture.Press(Keys.B);
+        string menu = PluginFixture.PrintedSince(mark);
+        Assert.Contains("[menu] Policing Redefined | Dispatch Menu", menu);
+        Assert.Contains("[menu] > Backup Type < Code 1 >", menu);
+        Assert.Contains("Patrol < Local >", menu);
+        Assert.Contains("Park Ranger", menu);
+        PluginFixture.Press(Keys.Right);
+        Assert.Contains("[menu] > Backup Type < Code 2 >", PluginFixture.PrintedSince(mark));
+        PluginFixture.Press(Keys.Left);
+        PluginFixture.Press(Keys.B);
+        Assert.False(DispatchMenu.IsOpen);
+    }
+
+    // H2: "Patrol" calls a local patrol car: request notification and radio, the car drives to the player and the officers get out.
+    [Fact]
+    public void PatrolUnitRespondsAndOfficersGetOut()
+    {
+        int mark = Start();
+        Dispatch("Patrol");
+        BackupUnit unit = Arrive(mark);
+        string printed = PluginFixture.PrintedSince(mark);
+        Assert.Contains("[notification] ~g~Requesting~s~ an additional backup unit from dispatch (~y~Code 1~s~).", printed);
+        Assert.Contains("[scanner] PR_UnitPolice PR_RespondingCodeOne", printed);
+        Assert.Contains("Press ~t_Back~ to ~b~teleport~s~", printed);
+        Assert.StartsWith("LocalPatrol", unit.Name);
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.All(p => !p.Entity.IsInAnyVehicle(false)), 600));
+        Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) < 30f);
+        Clean();
+    }
+
+    // H3: "Female Patrol" with the State department sends a female state unit.
+    [Fact]
+    public void FemalePatrolUnitResponds()
+    {
+        int mark = Start();
+        Dispatch("Female Patrol", Keys.Right);
+        BackupUnit unit = Arrive(mark);
+        Assert.StartsWith("StateFemalePatrol", unit.Name);
+        Assert.All(unit.Peds, p => Assert.False(p.Entity.IsMale));
+        Clean();
+    }
+
+    // H4: "K9 Patrol" brings a handler and a dog.
+    [Fact]
+    public void K9PatrolUnitBringsDog()
+    {
+        int mark = Start();
+        Dispatch("K9 Patrol");
+        var unit = (K9PatrolUnit)Arrive(mark);
+        Assert.NotNull(unit.Dog);
+        Assert.False(unit.Dog.Entity.IsHuman);
+        Clean();
+    }
+
+    // H5: "SWAT" sends a SWAT van with its own radio line.
+    [Fact]
+    public void SwatUnitResponds()
+    {
+        int mark = Start();
+        Dispatch("SWAT");
+        BackupUnit unit = Arrive(mark);
+        Assert.IsType<SWATUnit>(unit);
+        Assert.Contains("[scanner] PR_DispatchingSwat", PluginFixture.PrintedSince(mark));
+        Assert.Equal(4, unit.Peds.Count);
+        Clean();
+    }
+
+    // H6, N7: the fire truck comes and its firefighters put out a burning car with extinguishers.
+    [Fact]
+    public void FirefightersFightFire()
+    {
+        int mark = Start();
+        Vehicle wreck = new("blista", Spot + new Vector3(8f, 8f, 0f), 0f) { IsOnFire = true };
+        Dispatch("Fire Truck");
+        BackupUnit unit = Arrive(mark);
+        Assert.IsType<FireUnit>(unit);
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.Any(p => p.Entity.IsShooting && p.Entity.DistanceTo(wreck) < 5f), 2000));
+        Assert.Contains(unit.Peds, p => p.Entity.Inventory.EquippedWeapon?.Hash == (WeaponHash)0x060EC506);
+        wreck.Delete();
+        Clean();
+    }
+
+    // H7, N3, N4: the ambulance comes to a dead ped, the medics treat them, load them into the ambulance and leave.
+    [Fact]
+    public void AmbulanceTreatsAndTakesPatient()
+    {
+        int mark = Start();
+        Ped patient = new("a_m_y_business_01", Spot + new Vector3(3f, 3f, 0f), 0f);
+        patient.Kill();
+        Dispatch("Ambulance");
+        BackupUnit unit = Arrive(mark);
+        Vehicle ambulance = unit.Vehicle.Entity;
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'TreatPatient' -> Success", 6000));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'PutPatientIntoAmbulance' -> Success", 6000));
+        Assert.True(!patient.Exists() || patient.CurrentVehicle == ambulance);
+        Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 600));
+        patient.Delete();
+        Clean();
+    }
+
+    // H8, N5: the coroner examines the body, carries it off in a body bag and the autopsy report follows.
+    [Fact]
+    public void CoronerRemovesBodyAndReports()
+    {
+        int mark = Start();
+        Ped body = new("a_m_y_business_01", Spot + new Vector3(3f, 3f, 0f), 0f);
+        body.StandInDamage(Game.LocalPlayer.Character, (uint)DamageTrackerLib.DamageInfo.WeaponHash.WEAPON_KNIFE, 500);
+        Dispatch("Coroner");
+        Arrive(mark);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] Policing Redefined | ~b~Coroner |", 3000));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'PutBodyBagIntoVehicle' -> Success", 3000));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "~y~Autopsy Report #", 6000));
+        Assert.Contains("COD: ~r~WEAPON KNIFE", PluginFixture.PrintedSince(mark));
+        body.Delete();
+        Clean();
+    }
+
+    // H9: the tow truck parks near the player and waits with its driver inside.
+    [Fact]
+    public void TowTruckParksNearPlayer()
+    {
+        int mark = Start();
+        Dispatch("Tow Truck");
+        var unit = (TowUnit)Arrive(mark);
+        Assert.True(unit.Vehicle.Entity.HasTowArm);
+        Assert.True(unit.Peds[0].Entity.IsInAnyVehicle(false));
+        Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) < 30f);
+        Clean();
+    }
+
+    // H10, N6: animal control catches the deer near the scene and drives off.
+    [Fact]
+    public void AnimalControlCatchesAnimal()
+    {
+        int mark = Start();
+        Ped deer = new("a_c_deer", Spot + new Vector3(4f, 2f, 0f), 0f);
+        Dispatch("Animal Control");
+        Arrive(mark);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'CatchAnimal' -> Success", 3000));
+        Assert.Contains("will be ~g~transported~s~ to the local animal control center", PluginFixture.PrintedSince(mark));
+        deer.Delete();
+        Clean();
+    }
+
+    // H11: during a pull-over the menu offers traffic-stop units; the unit parks behind the player's car and covers the stop.
+    [Fact]
+    public void TrafficStopUnitCoversPullover()
+    {
+        int mark = Start();
+        Ped player = Game.LocalPlayer.Character;
+        Vehicle mine = new("police", Spot, 0f);
+        player.WarpIntoVehicle(mine, -1);
+        Vehicle car = new("blista", Spot + new Vector3(0f, 10f, 0f), 0f);
+        Ped driver = new("a_m_y_business_01", car.Position, 0f);
+        driver.WarpIntoVehicle(car, -1);
+        Functions.StandInStartPullover(car);
+        GameLoop.RunFrames(10);
+        Dispatch("Traffic Stop");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "waiting for player to get out of vehicle", 3000));
+        BackupUnit unit = BackupController.ActiveUnits.Last();
+        player.Tasks.LeaveVehicle(LeaveVehicleFlags.WarpOut);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "arrived at traffic stop", 600));
+        Assert.Contains(unit, DispatchController.ActiveTrafficStopBackup);
+        Assert.True(unit.Vehicle.Entity.Position.Y < mine.Position.Y);
+        Assert.True(unit.Vehicle.Entity.DistanceTo(mine) < 10f);
+        Clean();
+        driver.Delete();
+        car.Delete();
+        mine.Delete();
         GameLoop.RunFrames(10);
     }
 
-    [Fact]
-    public void Explore2()
+    /// <summary>Puts the player on foot at the spot and returns the print mark.</summary>
+    private static int Start()
     {
-        var sb = new System.Text.StringBuilder();
-        Game.LocalPlayer.Character.Position = new Vector3(5000f, 0f, 0f);
-        int mark = PluginFixture.Mark;
-        Console.WriteLine("#### PANIC");
-        GameLoop.SetKey(Keys.NumPad0, true); GameLoop.PressKey(Keys.RControlKey); GameLoop.RunFrames(3); GameLoop.SetKey(Keys.NumPad0, false);
-        GameLoop.RunFor(20000);
-        sb.AppendLine("====PANIC\n" + Dump(mark)); Clean();
-        mark = PluginFixture.Mark;
-        Console.WriteLine("#### GROUP");
-        PluginFixture.Press(Keys.O, Keys.RControlKey);
-        GameLoop.RunFor(20000);
-        sb.AppendLine("====GROUP\n" + Dump(mark)); Clean();
-        mark = PluginFixture.Mark;
-        Console.WriteLine("#### FAST");
-        PluginFixture.Press(Keys.B); PluginFixture.Press(Keys.Down); PluginFixture.Press(Keys.Return);
-        PluginFixture.RunUntilPrinted(mark, "Started Fast-Dispatch", 3000);
-        var f = typeof(PolicingRedefined.Engine.Core.InputController).GetField("_fastDispatchFiber", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null) as GameFiber;
-        sb.AppendLine("FIBER " + f?.Name + f?.GetHashCode() + " " + f?.IsAlive + " menu " + RAGENativeUI.UIMenu.IsAnyMenuVisible + " key " + PolicingRedefined.Settings.PRSettingsHolder.BSettings.KeybindFastDispatch);
-        GameLoop.SetKey(Keys.Back, true); PluginFixture.RunUntilPrinted(mark, "Executing Fast-Dispatch", 5000); GameLoop.RunFrames(5); 
-        sb.AppendLine("PRESSED " + PolicingRedefined.Settings.PRSettingsHolder.BSettings.IsFastDispatchPressedRightNow());
-        GameLoop.SetKey(Keys.Back, false);
-        GameLoop.RunFor(3000);
-        sb.AppendLine("====FAST\n" + Dump(mark));
-        mark = PluginFixture.Mark;
-        GameLoop.SetKey(Keys.Return, true); PluginFixture.RunUntilPrinted(mark, "Dismissing all", 5000); GameLoop.SetKey(Keys.Return, false);
-        GameLoop.RunFor(3000);
-        sb.AppendLine("====DISMISS\n" + Dump(mark)); Clean();
-        System.IO.File.WriteAllText("/tmp/dwork/explore2.txt", sb.ToString());
-        System.IO.File.WriteAllText("/tmp/dwork/all2.txt", PluginFixture.PrintedSince(0));
+        Ped player = Game.LocalPlayer.Character;
+        if (player.IsInAnyVehicle(false)) player.Tasks.LeaveVehicle(LeaveVehicleFlags.WarpOut);
+        player.Position = Spot;
+        return PluginFixture.Mark;
     }
 
-    [Fact]
-    public void Explore()
+    /// <summary>Opens the dispatch menu with B, moves down to the item, presses the extra keys (scrollers) and activates it.</summary>
+    private static void Dispatch(string item, params Keys[] keys)
     {
-        var sb = new System.Text.StringBuilder();
-        for (int item = 1; item <= 10; item++)
+        PluginFixture.Press(Keys.B);
+        for (int i = 0; i < 20 && !SelectedItem().StartsWith(item); i++) PluginFixture.Press(Keys.Down);
+        foreach (Keys key in keys) PluginFixture.Press(key);
+        PluginFixture.Press(Keys.Return);
+        PluginFixture.CloseMenus();
+    }
+
+    private static string SelectedItem()
+    {
+        string printed = PluginFixture.PrintedSince(0);
+        int at = printed.LastIndexOf("[menu] > ", StringComparison.Ordinal);
+        return at < 0 ? "" : printed.Substring(at + 9);
+    }
+
+    /// <summary>Runs until the dispatched unit arrived and returns it.</summary>
+    private static BackupUnit Arrive(int mark)
+    {
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "arrived at position", 3000));
+        return BackupController.ActiveUnits.Last();
+    }
+
+    /// <summary>Closes menus and removes every unit with its entities.</summary>
+    private static void Clean()
+    {
+        PluginFixture.CloseMenus();
+        foreach (BackupUnit unit in BackupController.ActiveUnits.ToList())
         {
-            Game.LocalPlayer.Character.Position = new Vector3(5000f, 0f, 0f);
-            int mark = PluginFixture.Mark;
-            PluginFixture.Press(Keys.B);
-            for (int d = 0; d < item; d++) PluginFixture.Press(Keys.Down);
-            PluginFixture.Press(Keys.Return);
-            for (int i = 0; i < 100; i++) { GameLoop.RunFrames(20); }
-            sb.AppendLine("=========== ITEM " + item);
-            sb.AppendLine(string.Join("\n", PluginFixture.PrintedSince(mark).Split('\n').Where(l => !l.StartsWith("[menu]")).Select(l => l.Length > 300 ? l.Substring(0, 300) : l)));
-            sb.AppendLine(string.Join("\n", BackupController.ActiveUnits.Select(u => "UNIT " + u + " " + u.Vehicle.Entity.Position + " " + u.TaskManager.LastTask + " " + u.TaskManager.LastTaskStatus + " peds: " + string.Join(",", u.Peds.Select(p => p.Entity.Position + " " + p.Entity.IsInAnyVehicle(false) + " " + p.TaskManager.LastTask)))));
-            PluginFixture.CloseMenus();
-            foreach (var u in BackupController.ActiveUnits.ToList()) { u.Dismiss(); u.Vehicle.Entity.Delete(); u.Peds.ForEach(p => p.Entity.Delete()); }
-            GameLoop.RunFrames(10);
+            unit.Dismiss();
+            unit.Vehicle.Entity?.Delete();
+            unit.Peds.ForEach(p => p.Entity?.Delete());
         }
-        System.IO.File.WriteAllText("/tmp/dwork/explore.txt", sb.ToString());
+        GameLoop.RunFrames(10);
     }
 }

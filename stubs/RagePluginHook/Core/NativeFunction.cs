@@ -75,6 +75,8 @@ public static class NativeFunction
         On("xEF29A16337FACADB", a => a[0] is Ped p ? new Ped(p.Model, p.Position, p.Heading) : null);
         On("x9E6B70061662AE5C", a => (int)new RelationshipGroup(Convert.ToUInt32(a[0])).GetRelationshipWith(new RelationshipGroup(Convert.ToUInt32(a[1]))));
         On("xEBA5AD3A0EAF7121", a => (int)((Ped)a[0]).RelationshipGroup.GetRelationshipWith(((Ped)a[1]).RelationshipGroup));
+        On("x16FFE42AB2D2DC59", a => a[0] is Ped p ? p.CauseOfDeath : 0u);
+        On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.GoToEntity(e, Convert.ToSingle(a[3]), Convert.ToSingle(a[4])) : null);
         On("x158BB33F920D360C", a => a[0] is Ped p ? p.Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])) : null);
         On("x14D6F5678D8F1B37", a => Game.LocalPlayer.Character.Position);
         On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
@@ -87,6 +89,8 @@ public static class NativeFunction
         On("xB61C8E878A4199CA", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
+        On("x352A9F6BCF90081F", a => ClosestFire(a));
+        On("x8DC9675797123522", a => a[0] is Ped p ? p.Position + new Vector3(0f, -150f, 50f) : default);
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
     }
 
@@ -162,6 +166,14 @@ public static class NativeFunction
                 string.Equals(t.Dictionary?.Name, dictionary, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase) && t.IsPlaying)
             : null;
+
+    // GET_CLOSEST_FIRE_POS: the burning entity nearest to the position.
+    private static object ClosestFire(object[] args)
+    {
+        Vector3 from = (Vector3)args[1];
+        Entity fire = World.GetAllEntities().Where(e => e.IsOnFire).OrderBy(e => (e.Position - from).Length()).FirstOrDefault();
+        return fire == null ? false : Out(args, true, (0, fire.Position));
+    }
 
     private static Vector3 OnGround(Vector3 position) => new(position.X, position.Y, 0f);
 

@@ -107,6 +107,9 @@ public class Ped : Entity
     }
 
     /// <summary>Stand-in hook (not in real Rage): the ped takes damage from an attacker and dies at 0 health.</summary>
+    /// <summary>The weapon of the damage that killed the ped (GET_PED_CAUSE_OF_DEATH).</summary>
+    internal uint CauseOfDeath { get; private set; }
+
     public void StandInDamage(Entity attacker, uint weaponHash, int amount)
     {
         if (!IsValid() || IsDead) return;
@@ -117,7 +120,11 @@ public class Ped : Entity
             Armor -= absorbed;
             Health -= damage - absorbed;
         }
-        if (IsDead) Tasks.ClearImmediately();
+        if (IsDead)
+        {
+            CauseOfDeath = weaponHash;
+            Tasks.ClearImmediately();
+        }
         StandInDamaged?.Invoke(this, attacker, weaponHash, damage);
     }
 

@@ -40,7 +40,7 @@ public static class World
     /// <summary>The blip of the player's waypoint: the stand-in has none unless one is set.</summary>
     public static Blip WaypointBlip { get; set; }
 
-    private static Entity[] GetAllEntities()
+    internal static Entity[] GetAllEntities()
     {
         lock (Entities) return Entities.Where(e => e.IsValid()).ToArray();
     }
