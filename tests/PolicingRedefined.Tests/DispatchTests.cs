@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.Backup;
 using PolicingRedefined.Backup.Entities;
+using PolicingRedefined.Backup.Entities.BackupPeds.Police;
+using PolicingRedefined.Backup.Entities.BackupTasks;
 using PolicingRedefined.Backup.Entities.BackupUnits;
 using PolicingRedefined.Backup.Modules.Dispatch;
 using Rage;
@@ -195,9 +197,168 @@ public sealed class DispatchTests
         GameLoop.RunFrames(10);
     }
 
+    // H12: in a pursuit the menu opens on the Pursuit list; "Request Air" sends a helicopter whose crew joins the pursuit
+    // and leaves when it ends.
+    [Fact]
+    public void AirUnitJoinsPursuit()
+    {
+        int mark = Start();
+        (Ped suspect, Vehicle car) = StartPursuit();
+        Dispatch("Request Air");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_DispatchingAirUnit", 1000));
+        Assert.Contains("dispatch (~r~Air Support~s~)", PluginFixture.PrintedSince(mark));
+        var heli = (PoliceHelicopter)BackupController.ActiveUnits.Last();
+        Assert.True(heli.Vehicle.Entity.IsHelicopter);
+        Assert.True(heli.Vehicle.Entity.Position.Z > 20f);
+        suspect.Delete();
+        Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(heli), 60));
+        car.Delete();
+        Clean();
+    }
+
+    // H13: "Spikestrips" in a vehicle pursuit sends a patrol unit ahead of the suspect that lays spike strips;
+    // in a foot pursuit it is refused.
+    [Fact]
+    public void SpikestripUnitLaysSpikes()
+    {
+        int mark = Start();
+        (Ped suspect, Vehicle car) = StartPursuit(onFoot: true);
+        Dispatch("Spikestrips");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "can ~r~not~s~ be dispatched to foot pursuits", 300));
+        suspect.WarpIntoVehicle(car, -1);
+        Dispatch("Spikestrips");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "SpikeStrips: Created 1 spike strip(s).", 2000));
+        BackupUnit unit = BackupController.ActiveUnits.Last();
+        Assert.Equal(EBackupTask.Spikestrip, unit.TaskManager.LastTask);
+        Assert.Contains(World.EnumerateObjects(), o => o.Model.Name == "p_ld_stinger_s" && o.Position.Y > car.Position.Y + 100f);
+        suspect.Delete();
+        car.Delete();
+        Clean();
+    }
+
+    // H14: the special unit of SpecialUnits.xml ("Park Ranger", role cop) responds like a patrol with its own vehicle.
+    [Fact]
+    public void SpecialUnitResponds()
+    {
+        int mark = Start();
+        Dispatch("Park Ranger");
+        BackupUnit unit = Arrive(mark);
+        Assert.StartsWith("Park Ranger", unit.Name);
+        Assert.Equal("pranger", unit.Vehicle.Entity.Model.Name);
+        Clean();
+    }
+
+    // H15: RCtrl with NumPad0 held: panic sound, Code 3 notification, "attention all units" and the five panic units rush in.
+    [Fact]
+    public void PanicButtonSendsPanicUnits()
+    {
+        int mark = Start();
+        PluginFixture.Press(Keys.RControlKey, Keys.NumPad0);
+        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 5, 3000));
+        string printed = PluginFixture.PrintedSince(mark);
+        Assert.Contains("[sound] plugins/LSPDFR/PolicingRedefined/Audio/PanicButton.wav", printed);
+        Assert.Contains("dispatch (~r~Code 3~s~)", printed);
+        Assert.Contains("[scanner] PR_AttentionAllUnits PR_AllUnitsRespond", printed);
+        Assert.Equal(new[] { "LocalPatrol", "LocalPatrol", "LocalPatrol", "StatePatrol", "StatePatrol" },
+            BackupController.ActiveUnits.Select(u => u.Name.Split('-')[0]));
+        Clean();
+    }
+
+    // H16: RCtrl+O sends the group backup (an ambulance and a local patrol, Code 3).
+    [Fact]
+    public void GroupBackupSendsGroupUnits()
+    {
+        int mark = Start();
+        PluginFixture.Press(Keys.O, Keys.RControlKey);
+        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 2, 3000));
+        Assert.Contains("[scanner] PR_AttentionAllUnits PR_RespondingCodeThree", PluginFixture.PrintedSince(mark));
+        Assert.IsType<EMSUnit>(BackupController.ActiveUnits[0]);
+        Assert.StartsWith("LocalPatrol", BackupController.ActiveUnits[1].Name);
+        Clean();
+    }
+
+    // H17: holding Backspace while a unit responds fills the "Fast Dispatch" bar and puts the unit at the player.
+    [Fact]
+    public void FastDispatchTeleportsRespondingUnit()
+    {
+        int mark = Start();
+        Dispatch("Patrol");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Started Fast-Dispatch process", 3000));
+        BackupUnit unit = BackupController.ActiveUnits.Last();
+        Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) > 100f);
+        GameLoop.SetKey(Keys.Back, true);
+        bool done = PluginFixture.RunUntilPrinted(mark, "have been ~b~teleported~s~", 5000);
+        GameLoop.SetKey(Keys.Back, false);
+        Assert.True(done);
+        Assert.Contains("[timerbar] Fast Dispatch", PluginFixture.PrintedSince(mark));
+        Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) < 30f);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "arrived at position", 60));
+        Clean();
+    }
+
+    // H18: holding Enter with units active fills the "Dismiss Units" bar and sends every unit away.
+    [Fact]
+    public void DismissAllUnitsSendsUnitsAway()
+    {
+        int mark = Start();
+        Dispatch("Patrol");
+        Arrive(mark);
+        GameLoop.SetKey(Keys.Return, true);
+        bool done = PluginFixture.RunUntilPrinted(mark, "All active units have been ~b~dismissed~s~", 5000);
+        GameLoop.SetKey(Keys.Return, false);
+        Assert.True(done);
+        Assert.Contains("[timerbar] Dismiss Units", PluginFixture.PrintedSince(mark));
+        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 120));
+        Clean();
+    }
+
+    // H19: an arrived officer joins a pursuit near him on his own, and is back on the scene once it ends.
+    [Fact]
+    public void OfficersJoinPursuitOnTheirOwn()
+    {
+        int mark = Start();
+        Dispatch("Patrol");
+        BackupUnit unit = Arrive(mark);
+        var officer = (PolicePed)unit.Peds[0];
+        (Ped suspect, Vehicle car) = StartPursuit();
+        Assert.True(GameLoop.RunUntil(() => officer.Status == EPolicePedStatus.Pursuit, 120));
+        suspect.Delete();
+        Assert.True(GameLoop.RunUntil(() => officer.Status != EPolicePedStatus.Pursuit, 120));
+        car.Delete();
+        Clean();
+    }
+
+    // B9: a Code 2 request is read out by the scanner after the running line has finished.
+    [Fact]
+    public void ScannerReadsRequestsInTurn()
+    {
+        int mark = Start();
+        Dispatch("Backup Type", Keys.Right);
+        Dispatch("Patrol");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_UnitPolice PR_RespondingCodeTwo", 1000));
+        Dispatch("Backup Type", Keys.Left);
+        Clean();
+    }
+
+    /// <summary>Starts an LSPDFR pursuit of a driver (or a ped on foot) 20 m ahead of the player.</summary>
+    private static (Ped, Vehicle) StartPursuit(bool onFoot = false)
+    {
+        Vehicle car = new("blista", Spot + new Vector3(0f, 20f, 0f), 0f);
+        Ped suspect = new("a_m_y_business_01", car.Position, 0f);
+        if (!onFoot) suspect.WarpIntoVehicle(car, -1);
+        LHandle pursuit = Functions.CreatePursuit();
+        Functions.AddPedToPursuit(pursuit, suspect);
+        Functions.SetPursuitIsActiveForPlayer(pursuit, true);
+        GameLoop.RunFrames(5);
+        return (suspect, car);
+    }
+
     /// <summary>Puts the player on foot at the spot and returns the print mark.</summary>
     private static int Start()
     {
+        for (LHandle pursuit = Functions.GetActivePursuit(); pursuit != null; pursuit = Functions.GetActivePursuit())
+            foreach (Ped suspect in Functions.GetPursuitPeds(pursuit)) suspect.Delete();
+        Clean();
         Ped player = Game.LocalPlayer.Character;
         if (player.IsInAnyVehicle(false)) player.Tasks.LeaveVehicle(LeaveVehicleFlags.WarpOut);
         player.Position = Spot;

@@ -89,8 +89,13 @@ public static class NativeFunction
         On("xB61C8E878A4199CA", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
+        // Fires are burning entities; a helicopter spawns 150 m south of the ped, 50 m up.
         On("x352A9F6BCF90081F", a => ClosestFire(a));
         On("x8DC9675797123522", a => a[0] is Ped p ? p.Position + new Vector3(0f, -150f, 50f) : default);
+        // Vehicle nodes: the nearest node is the position itself, a plain street (no junction) 5 m from its kerb.
+        On("x45905BE8654AE067", a => Out(a, true, (3, OnGround((Vector3)a[0])), (4, HeadingTo((Vector3)a[0], (Vector3)a[1]))));
+        On("x0568566ACBB5DEDC", a => Out(a, true, (1, 0), (2, 0)));
+        On("xA0F8A7517A273C05", a => Out(a, true, (2, OnGround((Vector3)a[0]) + RightOf(Convert.ToSingle(a[1])) * 5f)));
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
     }
 
@@ -174,6 +179,11 @@ public static class NativeFunction
         Entity fire = World.GetAllEntities().Where(e => e.IsOnFire).OrderBy(e => (e.Position - from).Length()).FirstOrDefault();
         return fire == null ? false : Out(args, true, (0, fire.Position));
     }
+
+    private static float HeadingTo(Vector3 from, Vector3 to) => (float)(Math.Atan2(-(to.X - from.X), to.Y - from.Y) * 180.0 / Math.PI);
+
+    private static Vector3 RightOf(float heading) =>
+        new((float)Math.Cos(heading * Math.PI / 180.0), (float)Math.Sin(heading * Math.PI / 180.0), 0f);
 
     private static Vector3 OnGround(Vector3 position) => new(position.X, position.Y, 0f);
 
