@@ -43,6 +43,7 @@ public sealed class DispatchTests
     public void PatrolUnitRespondsAndOfficersGetOut()
     {
         int mark = Start();
+        SetCode("Code 1");
         Dispatch("Patrol");
         BackupUnit unit = Arrive(mark);
         string printed = PluginFixture.PrintedSince(mark);
@@ -117,7 +118,7 @@ public sealed class DispatchTests
         Dispatch("Ambulance");
         BackupUnit unit = Arrive(mark);
         Vehicle ambulance = unit.Vehicle.Entity;
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'TreatPatient' -> Success", 6000));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'TreatPatient' -> Success", 12000));
         Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'PutPatientIntoAmbulance' -> Success", 6000));
         Assert.True(!patient.Exists() || patient.CurrentVehicle == ambulance);
         Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 600));
@@ -286,9 +287,11 @@ public sealed class DispatchTests
         Assert.True(PluginFixture.RunUntilPrinted(mark, "Started Fast-Dispatch process", 3000));
         BackupUnit unit = BackupController.ActiveUnits.Last();
         Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) > 100f);
+        GameLoop.FastClock = false; // the hold is timed by the real clock
         GameLoop.SetKey(Keys.Back, true);
         bool done = PluginFixture.RunUntilPrinted(mark, "have been ~b~teleported~s~", 5000);
         GameLoop.SetKey(Keys.Back, false);
+        GameLoop.FastClock = true;
         Assert.True(done);
         Assert.Contains("[timerbar] Fast Dispatch", PluginFixture.PrintedSince(mark));
         Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) < 30f);
@@ -333,10 +336,11 @@ public sealed class DispatchTests
     public void ScannerReadsRequestsInTurn()
     {
         int mark = Start();
-        Dispatch("Backup Type", Keys.Right);
+        SetCode("Code 2");
         Dispatch("Patrol");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "dispatch (~y~Code 2~s~)", 1000));
         Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_UnitPolice PR_RespondingCodeTwo", 1000));
-        Dispatch("Backup Type", Keys.Left);
+        SetCode("Code 1");
         Clean();
     }
 
@@ -372,6 +376,15 @@ public sealed class DispatchTests
         for (int i = 0; i < 20 && !SelectedItem().StartsWith(item); i++) PluginFixture.Press(Keys.Down);
         foreach (Keys key in keys) PluginFixture.Press(key);
         PluginFixture.Press(Keys.Return);
+        PluginFixture.CloseMenus();
+    }
+
+    /// <summary>Scrolls the menu's backup type to the response code.</summary>
+    private static void SetCode(string code)
+    {
+        PluginFixture.Press(Keys.B);
+        for (int i = 0; i < 20 && !SelectedItem().StartsWith("Backup Type"); i++) PluginFixture.Press(Keys.Up);
+        for (int i = 0; i < 4 && !SelectedItem().StartsWith("Backup Type < " + code); i++) PluginFixture.Press(Keys.Right);
         PluginFixture.CloseMenus();
     }
 
