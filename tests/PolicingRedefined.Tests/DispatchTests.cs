@@ -278,7 +278,8 @@ public sealed class DispatchTests
         Clean();
     }
 
-    // H17: holding Backspace while a unit responds fills the "Fast Dispatch" bar and puts the unit at the player.
+    // H17: holding Backspace while a unit responds fills the "Fast Dispatch" bar and puts the unit at the player;
+    // letting go too early does nothing.
     [Fact]
     public void FastDispatchTeleportsRespondingUnit()
     {
@@ -288,6 +289,11 @@ public sealed class DispatchTests
         BackupUnit unit = BackupController.ActiveUnits.Last();
         Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) > 100f);
         GameLoop.FastClock = false; // the hold is timed by the real clock
+        GameLoop.SetKey(Keys.Back, true);
+        GameLoop.RunFrames(10);
+        GameLoop.SetKey(Keys.Back, false);
+        GameLoop.RunFrames(2);
+        Assert.DoesNotContain("~b~teleported~s~ to their", PluginFixture.PrintedSince(mark));
         GameLoop.SetKey(Keys.Back, true);
         bool done = PluginFixture.RunUntilPrinted(mark, "have been ~b~teleported~s~", 5000);
         GameLoop.SetKey(Keys.Back, false);
@@ -299,11 +305,15 @@ public sealed class DispatchTests
         Clean();
     }
 
-    // H18: holding Enter with units active fills the "Dismiss Units" bar and sends every unit away.
+    // H18: holding Enter with units active fills the "Dismiss Units" bar and sends every unit away; with none, no bar.
     [Fact]
     public void DismissAllUnitsSendsUnitsAway()
     {
         int mark = Start();
+        GameLoop.SetKey(Keys.Return, true);
+        GameLoop.RunFrames(10);
+        GameLoop.SetKey(Keys.Return, false);
+        Assert.DoesNotContain("[timerbar] Dismiss Units", PluginFixture.PrintedSince(mark));
         Dispatch("Patrol");
         Arrive(mark);
         GameLoop.SetKey(Keys.Return, true);
