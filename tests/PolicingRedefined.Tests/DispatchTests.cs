@@ -108,7 +108,8 @@ public sealed class DispatchTests
         Clean();
     }
 
-    // H7, N3, N4: the ambulance comes to a dead ped, the medics treat them, load them into the ambulance and leave.
+    // H7, N3, N4: the ambulance comes to a dead ped and the medics treat them; a revived patient is loaded into the
+    // ambulance, which leaves; one who stays dead is left lying.
     [Fact]
     public void AmbulanceTreatsAndTakesPatient()
     {
@@ -118,10 +119,19 @@ public sealed class DispatchTests
         Dispatch("Ambulance");
         BackupUnit unit = Arrive(mark);
         Vehicle ambulance = unit.Vehicle.Entity;
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'TreatPatient' -> Success", 12000));
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'PutPatientIntoAmbulance' -> Success", 6000));
-        Assert.True(!patient.Exists() || patient.CurrentVehicle == ambulance);
-        Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 600));
+        Assert.True(GameLoop.RunUntil(() => PluginFixture.PrintedSince(mark) is var p && (p.Contains("'TreatPatient' -> Success") || p.Contains("'TreatPatient' -> Failed")), 12000));
+        Assert.Contains("Spawned prop: xm_prop_x17_bag_med_01a.", PluginFixture.PrintedSince(mark));
+        if (PluginFixture.PrintedSince(mark).Contains("'TreatPatient' -> Success"))
+        {
+            Assert.True(PluginFixture.RunUntilPrinted(mark, "Updated Task 'PutPatientIntoAmbulance' -> Success", 6000));
+            Assert.True(!patient.Exists() || patient.CurrentVehicle == ambulance);
+            Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 600));
+        }
+        else
+        {
+            Assert.True(patient.IsDead);
+            Assert.Contains(unit, BackupController.ActiveUnits);
+        }
         patient.Delete();
         Clean();
     }

@@ -106,10 +106,10 @@ public class Ped : Entity
         IsRagdoll = false;
     }
 
-    /// <summary>Stand-in hook (not in real Rage): the ped takes damage from an attacker and dies at 0 health.</summary>
     /// <summary>The weapon of the damage that killed the ped (GET_PED_CAUSE_OF_DEATH).</summary>
     internal uint CauseOfDeath { get; private set; }
 
+    /// <summary>Stand-in hook (not in real Rage): the ped takes damage from an attacker and dies at 0 health.</summary>
     public void StandInDamage(Entity attacker, uint weaponHash, int amount)
     {
         if (!IsValid() || IsDead) return;
