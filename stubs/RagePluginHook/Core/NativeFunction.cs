@@ -133,6 +133,9 @@ public static class NativeFunction
         On("x5F92A689A06620AA", a => EventsOf(a[0]).Count);
         On("xD8F66A3A60C62153", a => EventsOf(a[0]).ElementAtOrDefault(Convert.ToInt32(a[1])).Id);
         On("x2902843FCD2B2D79", a => EventData(a));
+        On("x16FFE42AB2D2DC59", a => a[0] is Ped p ? p.CauseOfDeath : 0u);
+        On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.GoToEntity(e, Convert.ToSingle(a[3]), Convert.ToSingle(a[4])) : null);
+        On("x158BB33F920D360C", a => a[0] is Ped p ? p.Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])) : null);
         On("x14D6F5678D8F1B37", a => Game.LocalPlayer.Character.Position);
         On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
         On("xA571D46727E2B718", a => GameLoop.LastInputWasKeyboard);
@@ -144,6 +147,12 @@ public static class NativeFunction
         On("xB61C8E878A4199CA", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
+        // Fires are burning entities.
+        On("x352A9F6BCF90081F", a => ClosestFire(a));
+        // Vehicle nodes: the nearest node is the position itself, a plain street (no junction) 5 m from its kerb.
+        On("x45905BE8654AE067", a => Out(a, true, (3, OnGround((Vector3)a[0])), (4, HeadingTo((Vector3)a[0], (Vector3)a[1]))));
+        On("x0568566ACBB5DEDC", a => Out(a, true, (1, 0), (2, 0)));
+        On("xA0F8A7517A273C05", a => Out(a, true, (2, OnGround((Vector3)a[0]) + RightOf(Convert.ToSingle(a[1])) * 5f)));
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
 
         // The map's one interior: the cells of the Mission Row police station, north of its jail doors.
@@ -289,6 +298,18 @@ public static class NativeFunction
         vehicle != null && door >= 0 && door < 4 && door < vehicle.GetDoors().Length
             ? vehicle.GetOffsetPosition(new Vector3((door % 2 == 0 ? -1f : 1f) * (vehicle.Model.Dimensions.X / 2f + 0.5f), door < 2 ? 0.4f : -0.6f, 0f))
             : Vector3.Zero;
+    // GET_CLOSEST_FIRE_POS: the burning entity nearest to the position.
+    private static object ClosestFire(object[] args)
+    {
+        Vector3 from = (Vector3)args[1];
+        Entity fire = World.GetAllEntities().Where(e => e.IsOnFire).OrderBy(e => (e.Position - from).Length()).FirstOrDefault();
+        return fire == null ? false : Out(args, true, (0, fire.Position));
+    }
+
+    private static float HeadingTo(Vector3 from, Vector3 to) => (float)(Math.Atan2(-(to.X - from.X), to.Y - from.Y) * 180.0 / Math.PI);
+
+    private static Vector3 RightOf(float heading) =>
+        new((float)Math.Cos(heading * Math.PI / 180.0), (float)Math.Sin(heading * Math.PI / 180.0), 0f);
 
     private static Vector3 OnGround(Vector3 position) => new(position.X, position.Y, 0f);
 

@@ -27,7 +27,7 @@ public class Ped : Entity
     /// <summary>Female models have "_f_" in their name (a_f_y_..., s_f_y_cop_01, mp_f_freemode_01).</summary>
     public bool IsMale => !Model.Name.ToLowerInvariant().Contains("_f_");
     public bool IsFemale => !IsMale;
-    public bool IsHuman => !Model.Name.StartsWith("a_c_");
+    public bool IsHuman => !Model.Name.StartsWith("a_c_", StringComparison.OrdinalIgnoreCase);
     public bool IsPlayer => Player.LocalCharacter == this;
     public bool IsRagdoll { get => _ragdoll || GameLoop.Now < RagdollUntil; set { _ragdoll = value; RagdollUntil = 0; } }
     /// <summary>Game time until which SET_PED_TO_RAGDOLL keeps the ped on the ground.</summary>
@@ -110,6 +110,9 @@ public class Ped : Entity
         IsRagdoll = false;
     }
 
+    /// <summary>The weapon of the damage that killed the ped (GET_PED_CAUSE_OF_DEATH).</summary>
+    internal uint CauseOfDeath { get; private set; }
+
     /// <summary>Stand-in hook (not in real Rage): the ped takes damage from an attacker and dies at 0 health.</summary>
     public void StandInDamage(Entity attacker, uint weaponHash, int amount)
     {
@@ -121,7 +124,11 @@ public class Ped : Entity
             Armor -= absorbed;
             Health -= damage - absorbed;
         }
-        if (IsDead) Tasks.ClearImmediately();
+        if (IsDead)
+        {
+            CauseOfDeath = weaponHash;
+            Tasks.ClearImmediately();
+        }
         StandInDamaged?.Invoke(this, attacker, weaponHash, damage);
     }
 
