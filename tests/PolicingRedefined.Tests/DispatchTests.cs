@@ -93,7 +93,7 @@ public sealed class DispatchTests
         Clean();
     }
 
-    // H6, N7: the fire truck comes and its firefighters put out a burning car with extinguishers.
+    // H6, N7: the fire truck comes and its firefighters turn their extinguishers on a burning car.
     [Fact]
     public void FirefightersFightFire()
     {
@@ -208,8 +208,8 @@ public sealed class DispatchTests
         GameLoop.RunFrames(10);
     }
 
-    // H12: in a pursuit the menu opens on the Pursuit list; "Request Air" sends a helicopter whose crew joins the pursuit
-    // and leaves when it ends.
+    // H12: in a pursuit the menu opens on the Pursuit list; "Request Air" sends a helicopter up in the air,
+    // which leaves when the pursuit ends.
     [Fact]
     public void AirUnitJoinsPursuit()
     {
@@ -351,7 +351,7 @@ public sealed class DispatchTests
         Clean();
     }
 
-    // B9: a Code 2 request is read out by the scanner after the running line has finished.
+    // B9: a Code 2 request shows the Code 2 notification and the scanner reads the unit and Code 2 lines.
     [Fact]
     public void ScannerReadsRequestsInTurn()
     {
