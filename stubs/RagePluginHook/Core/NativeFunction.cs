@@ -87,6 +87,9 @@ public static class NativeFunction
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
+
+        // Driving: the vehicle moves towards the destination at the task's speed.
+        On("x158BB33F920D360C", a => ((Ped)a[0]).Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])));
     }
 
     public static T CallByName<T>(string name, params object[] arguments) => (T)Call(name, arguments, typeof(T));

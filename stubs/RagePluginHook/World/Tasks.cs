@@ -27,8 +27,9 @@ public class Task
     /// <summary>GTA's task index of a vehicle pull-over, for natives that ask whether a task is active.</summary>
     public const int PULL_OVER_VEHICLE = 58;
 
-    /// <summary>The task a native (e.g. "TASK_COMBAT_PED") started on the ped; it becomes the ped's current task and lasts a second.</summary>
-    public static Task GetTask(Ped ped, string nativeName) => ped.Tasks.StartNative(nativeName);
+    /// <summary>The task a native (e.g. "TASK_COMBAT_PED") started on the ped (the one its handler started, else a new one that lasts a second).</summary>
+    public static Task GetTask(Ped ped, string nativeName) =>
+        ped.Tasks.CurrentTask is { Kind: var kind } task && kind == nativeName && task.IsActive ? task : ped.Tasks.StartNative(nativeName);
 
     public Ped Ped { get; }
     internal string Kind { get; }
@@ -182,6 +183,26 @@ public class TaskInvoker
         });
         task.StopsPartWay = true;
         return task;
+    }
+
+    /// <summary>Drives the ped's vehicle towards the position at the speed (m/s), a step each frame, until within the accepted distance.</summary>
+    internal Task DriveTo(string kind, Vector3 position, float speed, float acceptedDistance)
+    {
+        Vehicle vehicle = _ped.CurrentVehicle;
+        if (vehicle == null) return StartNative(kind);
+        Vector3 from = vehicle.Position;
+        float length = (position - from).Length();
+        float distance = Math.Max(0f, length - Math.Max(0f, acceptedDistance));
+        Vector3 direction = length > 0f ? (position - from) / length : default;
+        if (length > 0f) vehicle.Heading = direction.ToHeading();
+        uint start = Game.GameTime;
+        return Start(kind, -1, null, () =>
+        {
+            if (_ped.CurrentVehicle != vehicle) return true;
+            float travelled = Math.Min(distance, Math.Max(1f, speed) * (Game.GameTime - start) / 1000f);
+            vehicle.Position = from + direction * travelled;
+            return travelled >= distance;
+        });
     }
 
     public Task FollowNavigationMeshToPosition(Vector3 position, float heading, float speed) =>

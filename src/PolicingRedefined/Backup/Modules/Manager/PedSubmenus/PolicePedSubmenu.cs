@@ -321,7 +321,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
 					if (_lastStatus != Reference.Status)
 						UpdateStatus();
 
-					if (!Reference.TaskManager.IsLastTaskActive || Reference.Status is EPolicePedStatus.Pursuit or
+					if (Reference.TaskManager.IsLastTaskActive || Reference.Status is EPolicePedStatus.Pursuit or
 					    EPolicePedStatus.EnteringCombat or EPolicePedStatus.Combat or
 					    EPolicePedStatus.ApproachingAttacker or EPolicePedStatus.ApproachingDeadAttacker or
 					    EPolicePedStatus.InterruptedByTask or EPolicePedStatus.Dismiss)
