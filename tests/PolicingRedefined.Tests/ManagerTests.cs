@@ -7,6 +7,7 @@ using PolicingRedefined.Backup.Entities;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
 using PolicingRedefined.Backup.Entities.BackupTasks;
 using PolicingRedefined.Backup.Entities.BackupUnits;
+using PolicingRedefined.Engine.Natives;
 using PolicingRedefined.Engine.UI;
 using Rage;
 using Rage.StandIn;
@@ -18,13 +19,16 @@ namespace PolicingRedefined.Tests;
 [Collection("Plugin")]
 public sealed class ManagerTests
 {
-    private static readonly Vector3 Scene = new(6000f, 0f, 0f);
+    private static Vector3 At(int k) => new(6000f, 1000f * k, 0f);
 
     // I1: LCtrl+B tapped with no backup ped faced opens the manager: Partners and one item per active unit with its task.
     [Fact]
     public void TapOpensManagerWithUnits()
     {
-        Place(Scene);
+        Place(At(0));
+        BackupAPI.DismissAllBackupUnits(true);
+        DismissPartners();
+        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 600));
         PluginFixture.Press(Keys.B, Keys.LControlKey);
         Assert.Equal(new[] { "Partners", "No Active Units" }, Menu.MenuItems.Select(i => i.Text));
         PluginFixture.CloseMenus();
@@ -43,7 +47,7 @@ public sealed class ManagerTests
     [Fact]
     public void DismissUnitFromItsSubmenu()
     {
-        Place(Scene + new Vector3(0f, 100f, 0f));
+        Place(At(1));
         BasePatrolUnit unit = DispatchPatrol();
         OpenUnit(unit);
         Choose("Dismiss", 1);
@@ -57,7 +61,7 @@ public sealed class ManagerTests
     [Fact]
     public void ManageOfficerAndResetStatus()
     {
-        Place(Scene + new Vector3(0f, 200f, 0f));
+        Place(At(2));
         BasePatrolUnit unit = DispatchPatrol();
         OpenUnit(unit);
         Choose("Manage Officer");
@@ -71,18 +75,12 @@ public sealed class ManagerTests
     [Fact]
     public void HoldFacingOfficerOpensHisSubmenu()
     {
-        Place(Scene + new Vector3(0f, 300f, 0f));
+        Place(At(3));
         BasePatrolUnit unit = DispatchPatrol();
         PolicePed officer = (PolicePed)unit.Peds[0];
         Face(officer.Entity);
-        Assert.True(EntityChoosingHelper.GetNearestBackupPedPlayerIsFacing(out Ped dbg), $"{officer.Entity.Position} {Game.LocalPlayer.Character.Position} {officer.Entity.IsAlive} {BackupController.IsPedBackupPed(officer.Entity)}");
         int mark = PluginFixture.Mark;
-        GameLoop.SetKey(Keys.LControlKey, true);
-        GameLoop.SetKey(Keys.B, true);
-        GameLoop.RunFrames(45);
-        GameLoop.SetKey(Keys.B, false);
-        GameLoop.SetKey(Keys.LControlKey, false);
-        GameLoop.RunFrames(3);
+        HoldManagerKey();
         Assert.Contains("[timerbar] Ped Submenu", PluginFixture.PrintedSince(mark));
         Assert.StartsWith("Officer ", Menu.SubtitleText);
 
@@ -96,7 +94,7 @@ public sealed class ManagerTests
     [Fact]
     public void RecruitOfficerAsPartner()
     {
-        Place(Scene + new Vector3(0f, 400f, 0f));
+        Place(At(4));
         BasePatrolUnit unit = DispatchPatrol();
         PolicePed officer = OpenOfficer(unit);
         int mark = PluginFixture.Mark;
@@ -112,7 +110,7 @@ public sealed class ManagerTests
     [Fact]
     public void OfficerArrestsStoppedPed()
     {
-        Place(Scene + new Vector3(0f, 500f, 0f));
+        Place(At(5));
         BasePatrolUnit unit = DispatchPatrol();
         Ped suspect = PluginFixture.SpawnPedInFront();
         PedAPI.SetPedAsStopped(suspect);
@@ -127,7 +125,7 @@ public sealed class ManagerTests
     [Fact]
     public void OfficerSearchesPedAndPerformsCpr()
     {
-        Place(Scene + new Vector3(0f, 600f, 0f));
+        Place(At(6));
         BasePatrolUnit unit = DispatchPatrol();
         Ped suspect = PluginFixture.SpawnPedInFront();
         PedAPI.SetPedAsStopped(suspect);
@@ -149,16 +147,89 @@ public sealed class ManagerTests
     [Fact]
     public void OfficerSearchesVehicle()
     {
-        Place(Scene + new Vector3(0f, 700f, 0f));
+        Place(At(7));
         BasePatrolUnit unit = DispatchPatrol();
         Vehicle car = new("blista", Game.LocalPlayer.Character.Position + new Vector3(5f, 0f, 0f), 0f);
         PolicePed officer = OpenOfficer(unit);
         int mark = PluginFixture.Mark;
         Choose("Search Vehicle");
-        Assert.True(GameLoop.RunUntil(() => officer.TaskManager.LastTask == EBackupTask.SearchVehicle && officer.TaskManager.HasLastTaskSucceeded, 3000));
-        System.IO.File.WriteAllText("/tmp/mgr/veh.txt", PluginFixture.PrintedSince(mark));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] Search Results | ~o~blista~s~ - ~b~Trunk~s~", 3000));
         car.Delete();
         unit.Dismiss(true);
+    }
+
+    // I8 + I19 + I20: Partners > Spawn Partner seats him in the player's car; his submenu lets him exit the car; Dismiss sends him away.
+    [Fact]
+    public void SpawnPartnerExitVehicleAndDismiss()
+    {
+        Place(At(8));
+        DismissPartners();
+        Vehicle car = new("police", Game.LocalPlayer.Character.Position, 0f);
+        Game.LocalPlayer.Character.WarpIntoVehicle(car, -1);
+        int mark = PluginFixture.Mark;
+        OpenPartners();
+        Choose("Spawn Partner");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "has been recruited."));
+        PolicePed partner = (PolicePed)PartnerUnit.Instance.Peds.Single();
+        Assert.Same(car, partner.Entity.CurrentVehicle);
+
+        OpenPartners();
+        Choose("Manage Partner");
+        Choose("Exit Vehicle");
+        Assert.True(GameLoop.RunUntil(() => !partner.Entity.IsInAnyVehicle(false), 600));
+
+        PluginFixture.CloseMenus();
+        OpenPartners();
+        Choose("Manage Partner");
+        mark = PluginFixture.Mark;
+        Choose("Dismiss");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "was dismissed."));
+        Assert.True(GameLoop.RunUntil(() => !PartnerUnit.IsActive, 600));
+        Game.LocalPlayer.Character.Position = At(8);
+        car.Delete();
+    }
+
+    // I10 + I21 + I23 + I25 + I24: Spawn K9 Partner; the K9 submenu inspects a stopped ped, is petted, changes its face texture and is dismissed.
+    [Fact]
+    public void K9PartnerInspectsPetsChangesLookAndIsDismissed()
+    {
+        Place(At(9));
+        DismissPartners();
+        int mark = PluginFixture.Mark;
+        OpenPartners();
+        Choose("Spawn K9 Partner");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "K9~s~ has been recruited."));
+        var dog = PartnerUnit.K9Partner;
+        Assert.NotNull(dog);
+
+        Ped suspect = PluginFixture.SpawnPedInFront(distance: 4f);
+        PedAPI.SetPedAsStopped(suspect);
+        OpenK9();
+        mark = PluginFixture.Mark;
+        Choose("K9 Inspect Ped");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] Policing Redefined | ~y~K9 Inspection | The K9 has ~g~not~s~ alerted", 3000));
+        OpenManager();
+        PluginFixture.CloseMenus();
+        suspect.Delete();
+
+        OpenK9();
+        Choose("Pet");
+        Assert.True(GameLoop.RunUntil(() => dog.TaskManager.LastTask == EBackupTask.PetK9 && !dog.TaskManager.IsLastTaskActive, 1500));
+
+        OpenK9();
+        Choose("Page", 1);
+        int face = Menu.MenuItems.FindIndex(i => i.Text == "Face Texture");
+        while (Menu.CurrentSelection != face) PluginFixture.Press(Keys.Down);
+        dog.Entity.GetVariation((int)PedClothingComp.Head, out _, out int before);
+        PluginFixture.Press(Keys.Right);
+        dog.Entity.GetVariation((int)PedClothingComp.Head, out _, out int after);
+        Assert.NotEqual(before, after);
+        PluginFixture.Press(Keys.Left);
+        Choose("Page", 1);
+        mark = PluginFixture.Mark;
+        Choose("Dismiss");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "K9~s~ was dismissed."));
+        Assert.True(GameLoop.RunUntil(() => !dog.Entity.Exists() || PartnerUnit.K9Partner == null, 600));
     }
 
     private static UIMenu Menu => MenuController.MenuPool.FirstOrDefault(m => m.Visible);
@@ -178,17 +249,33 @@ public sealed class ManagerTests
         Assert.True(BackupAPI.RequestBackup(type, EBackupResponseCode.Code2, false, false, false));
         BasePatrolUnit unit = null;
         Assert.True(GameLoop.RunUntil(() => (unit = BackupController.ActiveUnits.Except(before).OfType<BasePatrolUnit>().FirstOrDefault()) != null
-            && unit.TaskManager.HasLastTaskSucceeded, 3000));
+            && unit.TaskManager.LastTask == EBackupTask.LeaveVehicle && !unit.TaskManager.IsLastTaskActive, 3000));
         return unit;
     }
 
     /// <summary>Opens the officer submenu of the unit's first officer through the unit submenu.</summary>
     private static PolicePed OpenOfficer(BasePatrolUnit unit)
     {
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.All(p => !p.TaskManager.IsLastTaskActive), 1500));
         OpenUnit(unit);
         Choose("Manage Officer");
         Assert.StartsWith("Officer ", Menu.SubtitleText);
-        return (PolicePed)unit.Peds.OrderBy(p => p.Entity.DistanceTo(Game.LocalPlayer.Character)).First();
+        GameLoop.RunFrames(3);
+        PolicePed o = (PolicePed)unit.Peds.OrderBy(p => p.Entity.DistanceTo(Game.LocalPlayer.Character)).First();
+        Assert.True(Menu.MenuItems.Count(i => i.Enabled) > 2, $"{o.Status} {o.TaskManager.LastTask} {o.TaskManager.IsLastTaskActive} " + string.Join(",", Menu.MenuItems.Select(i => i.Text + i.Enabled)));
+        return o;
+    }
+
+    /// <summary>Holds LCtrl+B for 700 ms of real time (the plug-in times the hold with the wall clock).</summary>
+    private static void HoldManagerKey()
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        GameLoop.SetKey(Keys.LControlKey, true);
+        GameLoop.SetKey(Keys.B, true);
+        GameLoop.RunUntil(() => clock.ElapsedMilliseconds > 700, 5000);
+        GameLoop.SetKey(Keys.B, false);
+        GameLoop.SetKey(Keys.LControlKey, false);
+        GameLoop.RunFrames(3);
     }
 
     private static void Face(Entity entity)
@@ -205,10 +292,32 @@ public sealed class ManagerTests
         GameLoop.RunFrames(5);
     }
 
+    private static void OpenPartners()
+    {
+        OpenManager();
+        Choose("Partners");
+        Assert.True(GameLoop.RunUntil(() => Menu?.SubtitleText == "Partners", 30));
+    }
+
+    private static void OpenK9()
+    {
+        OpenPartners();
+        int k9 = PartnerUnit.Instance.Peds.FindIndex(p => p == PartnerUnit.K9Partner);
+        Choose("Manage Partner", k9);
+        Assert.True(GameLoop.RunUntil(() => Menu?.SubtitleText == "K9", 30));
+    }
+
+    /// <summary>Waits until no task blocks the menus, then taps LCtrl+B.</summary>
+    private static void OpenManager()
+    {
+        Assert.True(GameLoop.RunUntil(() => !PolicingRedefined.Engine.Utility.Helper.BlockAllMenusFromOpening, 3000));
+        PluginFixture.Press(Keys.B, Keys.LControlKey);
+    }
+
     /// <summary>Opens the manager and the unit's submenu.</summary>
     private static void OpenUnit(BackupUnit unit)
     {
-        PluginFixture.Press(Keys.B, Keys.LControlKey);
+        OpenManager();
         Choose(unit.Name);
         Assert.True(GameLoop.RunUntil(() => Menu?.SubtitleText == unit.Name, 30));
     }

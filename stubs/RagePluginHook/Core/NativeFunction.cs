@@ -75,10 +75,13 @@ public static class NativeFunction
         On("xEF29A16337FACADB", a => a[0] is Ped p ? new Ped(p.Model, p.Position, p.Heading) : null);
         On("x9E6B70061662AE5C", a => (int)new RelationshipGroup(Convert.ToUInt32(a[0])).GetRelationshipWith(new RelationshipGroup(Convert.ToUInt32(a[1]))));
         On("xEBA5AD3A0EAF7121", a => (int)((Ped)a[0]).RelationshipGroup.GetRelationshipWith(((Ped)a[1]).RelationshipGroup));
+        On("x158BB33F920D360C", a => a[0] is Ped p ? p.Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])) : null);
         On("x14D6F5678D8F1B37", a => Game.LocalPlayer.Character.Position);
         On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
         On("xA571D46727E2B718", a => GameLoop.LastInputWasKeyboard);
         On("xB0034A223497FFCB", a => Game.IsPaused);
+        // TASK_GO_TO_ENTITY: walks to the entity and stops just inside the radius.
+        On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.FollowNavigationMeshToPosition(e.Position, -1f, Convert.ToSingle(a[4]), Convert.ToSingle(a[3]) * 0.9f) : null);
 
         // No map: the ground is at z = 0 and there is a street wherever the position is.
         On("x8BDC7BFC57A81E76", a => Out(a, true, (1, 0f), (2, new Vector3(0f, 0f, 1f))));
@@ -87,9 +90,6 @@ public static class NativeFunction
         On("x16F46FB18C8009E4", a => Out(a, true, (2, OnGround((Vector3)a[0]))));
         On("x125BF4ABFC536B09", a => true);
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
-
-        // Driving: the vehicle moves towards the destination at the task's speed.
-        On("x158BB33F920D360C", a => ((Ped)a[0]).Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])));
     }
 
     public static T CallByName<T>(string name, params object[] arguments) => (T)Call(name, arguments, typeof(T));

@@ -25,7 +25,7 @@ public class Ped : Entity
     /// <summary>Female models have "_f_" in their name (a_f_y_..., s_f_y_cop_01, mp_f_freemode_01).</summary>
     public bool IsMale => !Model.Name.ToLowerInvariant().Contains("_f_");
     public bool IsFemale => !IsMale;
-    public bool IsHuman => !Model.Name.StartsWith("a_c_");
+    public bool IsHuman => !Model.Name.StartsWith("a_c_", StringComparison.OrdinalIgnoreCase);
     public bool IsPlayer => Player.LocalCharacter == this;
     public bool IsRagdoll { get; set; }
     public bool CanRagdoll { get; set; } = true;

@@ -27,15 +27,15 @@ public class Task
     /// <summary>GTA's task index of a vehicle pull-over, for natives that ask whether a task is active.</summary>
     public const int PULL_OVER_VEHICLE = 58;
 
-    /// <summary>The task a native (e.g. "TASK_COMBAT_PED") started on the ped (the one its handler started, else a new one that lasts a second).</summary>
-    public static Task GetTask(Ped ped, string nativeName) =>
-        ped.Tasks.CurrentTask is { Kind: var kind } task && kind == nativeName && task.IsActive ? task : ped.Tasks.StartNative(nativeName);
+    /// <summary>The task a native (e.g. "TASK_COMBAT_PED") started on the ped: the one it just started, else a new current task that lasts a second.</summary>
+    public static Task GetTask(Ped ped, string nativeName) => ped.Tasks.StartNative(nativeName);
 
     public Ped Ped { get; }
     internal string Kind { get; }
     internal Vehicle TargetVehicle { get; set; }
 
     protected uint Elapsed => Game.GameTime - _startTime;
+    internal uint StartFrame { get; } = Rage.StandIn.GameLoop.FrameCount;
 
     public bool IsActive
     {
@@ -152,7 +152,8 @@ public class TaskInvoker
         return task;
     }
 
-    internal Task StartNative(string nativeName) => Start(nativeName, 1000);
+    internal Task StartNative(string nativeName) =>
+        CurrentTask is { Kind: var kind } task && kind == nativeName && task.StartFrame == Rage.StandIn.GameLoop.FrameCount ? task : Start(nativeName, 1000);
 
     private Task Start(string kind, int durationMs, Action<float> finish = null, Func<bool> doneWhen = null) =>
         Start(new Task(_ped, kind, durationMs, finish, doneWhen));
@@ -183,26 +184,6 @@ public class TaskInvoker
         });
         task.StopsPartWay = true;
         return task;
-    }
-
-    /// <summary>Drives the ped's vehicle towards the position at the speed (m/s), a step each frame, until within the accepted distance.</summary>
-    internal Task DriveTo(string kind, Vector3 position, float speed, float acceptedDistance)
-    {
-        Vehicle vehicle = _ped.CurrentVehicle;
-        if (vehicle == null) return StartNative(kind);
-        Vector3 from = vehicle.Position;
-        float length = (position - from).Length();
-        float distance = Math.Max(0f, length - Math.Max(0f, acceptedDistance));
-        Vector3 direction = length > 0f ? (position - from) / length : default;
-        if (length > 0f) vehicle.Heading = direction.ToHeading();
-        uint start = Game.GameTime;
-        return Start(kind, -1, null, () =>
-        {
-            if (_ped.CurrentVehicle != vehicle) return true;
-            float travelled = Math.Min(distance, Math.Max(1f, speed) * (Game.GameTime - start) / 1000f);
-            vehicle.Position = from + direction * travelled;
-            return travelled >= distance;
-        });
     }
 
     public Task FollowNavigationMeshToPosition(Vector3 position, float heading, float speed) =>
@@ -316,6 +297,31 @@ public class TaskInvoker
         Vehicle vehicle = _ped.CurrentVehicle;
         if (vehicle != null) vehicle.Speed = speed;
         return Start("CruiseWithVehicle", -1, _ => { }, () => _ped.CurrentVehicle != vehicle);
+    }
+
+    /// <summary>Drives the ped's vehicle straight at the speed (at least 5 m/s) to the position, stopping the distance short of it.</summary>
+    internal Task DriveTo(string kind, Vector3 position, float speed, float stopDistance)
+    {
+        Vehicle vehicle = _ped.CurrentVehicle;
+        if (vehicle == null) return Start(kind, 0);
+        Vector3 from = vehicle.Position, way = position - from;
+        float length = way.Length(), distance = Math.Max(0f, length - Math.Max(0f, stopDistance));
+        if (length > 0f) vehicle.Heading = (float)(Math.Atan2(-way.X, way.Y) * 180.0 / Math.PI);
+        Vector3 step = length > 0f ? way * (distance / length) : way;
+        uint start = Game.GameTime;
+        int duration = (int)(distance / Math.Max(5f, speed) * 1000f);
+        vehicle.Speed = distance > 0f ? Math.Max(5f, speed) : 0f;
+        Task task = Start(kind, duration, f =>
+        {
+            vehicle.Position = from + step * f;
+            if (f >= 1f) vehicle.Velocity = default;
+        }, () =>
+        {
+            vehicle.Position = from + step * Math.Min(1f, duration == 0 ? 1f : (Game.GameTime - start) / (float)duration);
+            return _ped.CurrentVehicle != vehicle;
+        });
+        task.StopsPartWay = true;
+        return task;
     }
 
     public AnimationTask PlayAnimation(AnimationDictionary dictionary, string animationName, float blendInSpeed, AnimationFlags flags) =>

@@ -46,6 +46,9 @@ public class Vehicle : Entity
     public VehicleClass Class => Model.VehicleClass;
 
     public Ped Driver => GetPedOnSeat(-1);
+
+    /// <summary>The driver's task (e.g. a drive) moves the vehicle.</summary>
+    protected override void Update() => Driver?.Tasks.Update();
     public Ped[] Occupants => _seats.OrderBy(s => s.Key).Select(s => s.Value).Where(p => p.IsValid()).ToArray();
     private Ped[] Passengers => _seats.Where(s => s.Key >= 0).OrderBy(s => s.Key).Select(s => s.Value).Where(p => p.IsValid()).ToArray();
     public int PassengerCount => Passengers.Length;

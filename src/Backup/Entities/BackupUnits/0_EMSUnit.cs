@@ -85,7 +85,7 @@ namespace PolicingRedefined.Backup.Entities.BackupUnits
             try
             {
                 TreatPatient treatPatient = new(_patient);
-                TaskManager.StartTask(treatPatient);
+                TaskManager.StartTask(treatPatient, true);
 
                 ActivePatients.Remove(_patient);
 

@@ -108,7 +108,7 @@ internal static class DispatchController
 
                 basePatrolUnit = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
                     : RespondToPosition.WithThreshold(position, responseCode, threshold);
-                patrolUnit.TaskManager.StartTask(basePatrolUnit);
+                patrolUnit.TaskManager.StartTask(basePatrolUnit, true);
 
                 if(!ContinueAfterTaskResult(patrolUnit, patrolType, position, responseCode, toPlayer, useRoadSide))
                     return;
@@ -148,7 +148,7 @@ internal static class DispatchController
                 InputController.AddDispatchedUnit(patrolUnit, Vector3.Zero, InputController.EDispatchType.TrafficStop, false);
                 Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {patrolUnit} to traffic stop (Response: {responseCode}).");
 
-                patrolUnit.TaskManager.StartTask(new RespondToTrafficStop(responseCode));
+                patrolUnit.TaskManager.StartTask(new RespondToTrafficStop(responseCode), true);
 
                 if(patrolUnit.TaskManager.HasLastTaskSucceeded)
                 {
@@ -266,7 +266,7 @@ internal static class DispatchController
             }
 
             Logger.LogDebug($"{nameof(DispatchController)}: {towUnit} arrived at position [{position}].");
-            towUnit.TaskManager.StartTask(new TowVehicle(veh));
+            towUnit.TaskManager.StartTask(new TowVehicle(veh), true);
             Logger.LogDebug(towUnit.TaskManager.HasLastTaskFailed
                 ? $"{nameof(DispatchController)}: {towUnit} could not tow vehicle."
                 : $"{nameof(DispatchController)}: {towUnit} attached vehicle to tow.");
@@ -323,7 +323,7 @@ internal static class DispatchController
                 // This is safe to begin because Dispatch is interrupted in pursuits
                 // (beginning completely over)
                 BackupPed driver = unit.Peds[0];
-                driver.TaskManager.StartTask(new PutSuspectIntoVehicle(suspect, unit.Vehicle.Entity));
+                driver.TaskManager.StartTask(new PutSuspectIntoVehicle(suspect, unit.Vehicle.Entity), true);
 
                 if(driver.TaskManager.HasLastTaskFailed)
                 {
@@ -336,7 +336,7 @@ internal static class DispatchController
                 // Should drive
                 if(driver.IsAvailable())
                 {
-                    unit.TaskManager.StartTask(new ReturnToVehicle(null, false, false));
+                    unit.TaskManager.StartTask(new ReturnToVehicle(null, false, false), true);
 
                     if(driver.IsAvailable() && driver.CurrentVehicle.Exists())
                     {
@@ -481,7 +481,7 @@ internal static class DispatchController
 
                 basePatrolUnit = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
                     : RespondToPosition.WithThreshold(position, responseCode, threshold);
-                swatUnit.TaskManager.StartTask(basePatrolUnit);
+                swatUnit.TaskManager.StartTask(basePatrolUnit, true);
 
                 if(!ContinueAfterTaskResult(swatUnit, swatType, position, responseCode, toPlayer, useRoadSide))
                     return;
@@ -518,7 +518,7 @@ internal static class DispatchController
                 InputController.AddDispatchedUnit(swatUnit, Vector3.Zero, InputController.EDispatchType.TrafficStop, false);
                 Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {swatUnit} to traffic stop (Response: {responseCode}).");
 
-                swatUnit.TaskManager.StartTask(new RespondToTrafficStop(responseCode));
+                swatUnit.TaskManager.StartTask(new RespondToTrafficStop(responseCode), true);
 
                 if(swatUnit.TaskManager.HasLastTaskSucceeded)
                 {
@@ -578,7 +578,7 @@ internal static class DispatchController
 
                 basePatrolUnit = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
                     : RespondToPosition.WithThreshold(position, responseCode, threshold);
-                k9PatrolUnit.TaskManager.StartTask(basePatrolUnit);
+                k9PatrolUnit.TaskManager.StartTask(basePatrolUnit, true);
 
                 if(!ContinueAfterTaskResult(k9PatrolUnit, k9Type, position, responseCode, toPlayer, useRoadSide))
                     return;
@@ -614,7 +614,7 @@ internal static class DispatchController
                 InputController.AddDispatchedUnit(k9PatrolUnit, Vector3.Zero, InputController.EDispatchType.TrafficStop, false);
                 Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {k9PatrolUnit} to traffic stop (Response: {responseCode}).");
 
-                k9PatrolUnit.TaskManager.StartTask(new RespondToTrafficStop(responseCode));
+                k9PatrolUnit.TaskManager.StartTask(new RespondToTrafficStop(responseCode), true);
 
                 if(k9PatrolUnit.TaskManager.HasLastTaskSucceeded)
                 {
@@ -759,7 +759,7 @@ internal static class DispatchController
             foreach(PolicePed p in unit.Peds)
                 p.InterruptByTask();
 
-            unit.TaskManager.StartTask(new Spikestrip(lastSpikestripPos, lastSpikestripSpawningHeading, pursuit, target!));
+            unit.TaskManager.StartTask(new Spikestrip(lastSpikestripPos, lastSpikestripSpawningHeading, pursuit, target!), true);
             Logger.LogDebug($"{nameof(DispatchController)}: Dispatching spikestrip unit to pursuit.");
 
             foreach(PolicePed p in unit.Peds)
@@ -861,7 +861,7 @@ internal static class DispatchController
         RespondToPosition task = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
             : RespondToPosition.WithThreshold(position, responseCode, 15f);
 
-        backupUnit.TaskManager.StartTask(task);
+        backupUnit.TaskManager.StartTask(task, true);
         InputController.RemoveDispatchedUnit(backupUnit);
 
         if(backupUnit.TaskManager.HasLastTaskFailed)
