@@ -77,6 +77,7 @@ public sealed class ManagerTests
     {
         Place(At(3));
         BasePatrolUnit unit = DispatchPatrol();
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.All(p => !p.TaskManager.IsLastTaskActive), 1500));
         PolicePed officer = (PolicePed)unit.Peds[0];
         Face(officer.Entity);
         int mark = PluginFixture.Mark;
@@ -95,6 +96,7 @@ public sealed class ManagerTests
     public void RecruitOfficerAsPartner()
     {
         Place(At(4));
+        DismissPartners();
         BasePatrolUnit unit = DispatchPatrol();
         PolicePed officer = OpenOfficer(unit);
         int mark = PluginFixture.Mark;
@@ -266,13 +268,13 @@ public sealed class ManagerTests
         return o;
     }
 
-    /// <summary>Holds LCtrl+B for 700 ms of real time (the plug-in times the hold with the wall clock).</summary>
+    /// <summary>Holds LCtrl+B for a second of real time (the plug-in times the hold with the wall clock).</summary>
     private static void HoldManagerKey()
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
         GameLoop.SetKey(Keys.LControlKey, true);
         GameLoop.SetKey(Keys.B, true);
-        GameLoop.RunUntil(() => clock.ElapsedMilliseconds > 700, 5000);
+        GameLoop.RunUntil(() => clock.ElapsedMilliseconds > 1000, 5000);
         GameLoop.SetKey(Keys.B, false);
         GameLoop.SetKey(Keys.LControlKey, false);
         GameLoop.RunFrames(3);
