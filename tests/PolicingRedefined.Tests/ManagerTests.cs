@@ -234,6 +234,82 @@ public sealed class ManagerTests
         Assert.True(GameLoop.RunUntil(() => !dog.Entity.Exists() || PartnerUnit.K9Partner == null, 600));
     }
 
+    // I3: patrol unit submenu > Transport Ped puts the arrested ped into the unit's car and the unit leaves.
+    [Fact]
+    public void PatrolUnitTransportsArrestedPed()
+    {
+        Place(At(10));
+        BasePatrolUnit unit = DispatchPatrol();
+        Ped suspect = PluginFixture.SpawnPedInFront(distance: 3f);
+        PedAPI.SetPedAsArrested(suspect);
+        OpenUnit(unit);
+        int mark = PluginFixture.Mark;
+        Choose("Transport Ped");
+        bool ok = GameLoop.RunUntil(() => suspect.CurrentVehicle == unit.Vehicle.Entity, 3000);
+        System.IO.File.WriteAllText("/tmp/mgr/tr.txt", PluginFixture.PrintedSince(mark));
+        Assert.True(ok);
+        Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 3000));
+        suspect.Delete();
+    }
+
+    // I4: K9 patrol unit submenu > K9 Inspect Ped: the dog leaves the car, sniffs the stopped ped and the result is notified.
+    [Fact]
+    public void K9PatrolUnitInspectsStoppedPed()
+    {
+        Place(At(11));
+        K9PatrolUnit unit = Dispatch<K9PatrolUnit>(EBackupUnit.LocalK9Patrol);
+        Ped suspect = PluginFixture.SpawnPedInFront(distance: 3f);
+        PedAPI.SetPedAsStopped(suspect);
+        int mark = PluginFixture.Mark;
+        OpenUnit(unit);
+        Choose("K9 Inspect Ped");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "~y~K9 Inspection | The K9 has", 3000));
+        OpenManager();
+        PluginFixture.CloseMenus();
+        suspect.Delete();
+        unit.Dismiss(true);
+    }
+
+    // I5 + I27: EMS submenu > Manage Medic > Evaluate Ped judges a stopped ped; Transport Ped carries him into the ambulance, which leaves.
+    [Fact]
+    public void EmsEvaluatesAndTransportsStoppedPed()
+    {
+        Place(At(12));
+        EMSUnit unit = Dispatch<EMSUnit>(EBackupUnit.Ambulance);
+        Ped suspect = PluginFixture.SpawnPedInFront(distance: 3f);
+        PedAPI.SetPedAsStopped(suspect);
+        int mark = PluginFixture.Mark;
+        OpenUnit(unit);
+        Choose("Manage Medic");
+        Choose("Evaluate Ped");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "they are medically ~g~cleared~s~ to be transported to jail.", 3000));
+
+        OpenUnit(unit);
+        Choose("Transport Ped");
+        Assert.True(GameLoop.RunUntil(() => unit.TaskManager.LastTask == EBackupTask.PutPatientIntoAmbulance && unit.TaskManager.HasLastTaskSucceeded, 3000));
+        Assert.False(suspect.Exists());
+        Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 600));
+    }
+
+    // I6: tow unit submenu > Tow Vehicle: with no empty vehicle faced it says so; facing one, the truck takes it and leaves.
+    [Fact]
+    public void TowUnitTowsNearestVehicle()
+    {
+        Place(At(13));
+        TowUnit unit = Dispatch<TowUnit>(EBackupUnit.FlatbedTowTruck, EBackupTask.RespondToPosition);
+        int mark = PluginFixture.Mark;
+        OpenUnit(unit);
+        Choose("Tow Vehicle");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Could ~r~not~s~ find any empty vehicle to tow."));
+        PluginFixture.CloseMenus();
+        Vehicle car = new("blista", Game.LocalPlayer.Character.Position + new Vector3(0f, 5f, 0f), 90f);
+        OpenUnit(unit);
+        Choose("Tow Vehicle");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[help] ~o~Vehicle~s~ will be towed."));
+        Assert.True(GameLoop.RunUntil(() => unit.VehicleToTow == car && !BackupController.ActiveUnits.Contains(unit), 3000));
+        car.Delete();
+    }
+
     private static UIMenu Menu => MenuController.MenuPool.FirstOrDefault(m => m.Visible);
 
     private static void Place(Vector3 position, float heading = 0f)
@@ -244,21 +320,22 @@ public sealed class ManagerTests
         player.Heading = heading;
     }
 
-    /// <summary>Calls a local patrol through the BackupAPI and runs until it has parked near the player.</summary>
-    private static BasePatrolUnit DispatchPatrol(EBackupUnit type = EBackupUnit.LocalPatrol)
+    private static BasePatrolUnit DispatchPatrol() => Dispatch<BasePatrolUnit>(EBackupUnit.LocalPatrol);
+
+    /// <summary>Calls a unit through the BackupAPI and runs until it has parked near the player and its crew got out.</summary>
+    private static T Dispatch<T>(EBackupUnit type, EBackupTask lastTask = EBackupTask.LeaveVehicle) where T : BackupUnit
     {
         BackupUnit[] before = BackupController.ActiveUnits.ToArray();
         Assert.True(BackupAPI.RequestBackup(type, EBackupResponseCode.Code2, false, false, false));
-        BasePatrolUnit unit = null;
-        Assert.True(GameLoop.RunUntil(() => (unit = BackupController.ActiveUnits.Except(before).OfType<BasePatrolUnit>().FirstOrDefault()) != null
-            && unit.TaskManager.LastTask == EBackupTask.LeaveVehicle && !unit.TaskManager.IsLastTaskActive, 3000));
+        T unit = null;
+        Assert.True(GameLoop.RunUntil(() => (unit = BackupController.ActiveUnits.Except(before).OfType<T>().FirstOrDefault()) != null
+            && unit.TaskManager.LastTask == lastTask && !unit.TaskManager.IsLastTaskActive, 3000), $"{unit?.TaskManager.LastTask} {unit?.TaskManager.LastTaskStatus}");
         return unit;
     }
 
     /// <summary>Opens the officer submenu of the unit's first officer through the unit submenu.</summary>
     private static PolicePed OpenOfficer(BasePatrolUnit unit)
     {
-        Assert.True(GameLoop.RunUntil(() => unit.Peds.All(p => !p.TaskManager.IsLastTaskActive), 1500));
         OpenUnit(unit);
         Choose("Manage Officer");
         Assert.StartsWith("Officer ", Menu.SubtitleText);
@@ -319,6 +396,7 @@ public sealed class ManagerTests
     /// <summary>Opens the manager and the unit's submenu.</summary>
     private static void OpenUnit(BackupUnit unit)
     {
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.All(p => !p.TaskManager.IsLastTaskActive), 1500));
         OpenManager();
         Choose(unit.Name);
         Assert.True(GameLoop.RunUntil(() => Menu?.SubtitleText == unit.Name, 30));
@@ -329,7 +407,7 @@ public sealed class ManagerTests
     {
         UIMenu menu = Menu;
         int index = menu.MenuItems.FindIndex(i => i.Text.Contains(text));
-        Assert.True(index >= 0 && menu.MenuItems[index].Enabled, text);
+        Assert.True(index >= 0 && menu.MenuItems[index].Enabled, text + " | " + string.Join(",", menu.MenuItems.Select(i => $"{i.Text}:{i.Enabled}:{i.Description}")) + " | " + string.Join(",", BackupController.ActiveUnits.Select(u => $"{u} {u.TaskManager.LastTask} {u.TaskManager.IsLastTaskActive} " + string.Join(";", u.Peds.Select(p => $"{p.TaskManager.LastTask} {p.TaskManager.IsLastTaskActive} {p.Entity.IsInAnyVehicle(false)}")))));
         for (int i = 0; i < menu.MenuItems.Count && menu.CurrentSelection != index; i++) PluginFixture.Press(Keys.Down);
         for (int i = 0; i < scroll; i++) PluginFixture.Press(Keys.Right);
         PluginFixture.Press(Keys.Return);

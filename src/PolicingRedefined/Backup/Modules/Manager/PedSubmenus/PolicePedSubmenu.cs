@@ -433,7 +433,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
 		private void PerformTask(BackupTask task)
 		{
 			Reference.InterruptByTask();
-			Reference.TaskManager.StartTask(task);
+			Reference.TaskManager.StartTask(task, true);
 
 			if (Reference.IsAvailable())
 				Reference.InterruptByTask(false);
