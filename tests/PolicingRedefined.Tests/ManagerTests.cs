@@ -305,8 +305,8 @@ public sealed class ManagerTests
         Vehicle car = new("blista", Game.LocalPlayer.Character.Position + new Vector3(0f, 5f, 0f), 90f);
         OpenUnit(unit);
         Choose("Tow Vehicle");
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "[help] ~o~Vehicle~s~ will be towed."));
-        Assert.True(GameLoop.RunUntil(() => unit.VehicleToTow == car && !BackupController.ActiveUnits.Contains(unit), 3000));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[help] ~BLIP_INFO_ICON~  ~o~Vehicle~s~ will be towed."));
+        Assert.True(GameLoop.RunUntil(() => unit.AttachedVehicle == car && !BackupController.ActiveUnits.Contains(unit), 3000));
         car.Delete();
     }
 
