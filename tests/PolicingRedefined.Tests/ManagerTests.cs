@@ -5,6 +5,7 @@ using PolicingRedefined.API;
 using PolicingRedefined.Backup;
 using PolicingRedefined.Backup.Entities;
 using PolicingRedefined.Backup.Entities.BackupPeds.Police;
+using PolicingRedefined.Backup.Entities.BackupPeds.Police.K9Peds;
 using PolicingRedefined.Backup.Entities.BackupTasks;
 using PolicingRedefined.Backup.Entities.BackupUnits;
 using PolicingRedefined.Engine.Natives;
@@ -196,18 +197,12 @@ public sealed class ManagerTests
     public void K9PartnerInspectsPetsChangesLookAndIsDismissed()
     {
         Place(At(9));
-        DismissPartners();
-        int mark = PluginFixture.Mark;
-        OpenPartners();
-        Choose("Spawn K9 Partner");
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "K9~s~ has been recruited."));
-        var dog = PartnerUnit.K9Partner;
-        Assert.NotNull(dog);
+        var dog = SpawnK9();
 
         Ped suspect = PluginFixture.SpawnPedInFront(distance: 4f);
         PedAPI.SetPedAsStopped(suspect);
         OpenK9();
-        mark = PluginFixture.Mark;
+        int mark = PluginFixture.Mark;
         Choose("K9 Inspect Ped");
         Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] Policing Redefined | ~y~K9 Inspection | The K9 has ~g~not~s~ alerted", 3000));
         OpenManager();
@@ -310,6 +305,59 @@ public sealed class ManagerTests
         car.Delete();
     }
 
+    // I22 + I26: the K9 submenu sends the dog into the faced patrol car and X lets it out remotely;
+    // aiming at a ped, X marks it, X again orders the attack, X once more calls the dog off.
+    [Fact]
+    public void K9PartnerVehicleAndAttackCommands()
+    {
+        Place(At(14));
+        var dog = SpawnK9();
+        Vehicle car = new("police", Game.LocalPlayer.Character.Position + new Vector3(0f, 4f, 0f), 90f);
+        OpenK9();
+        Choose("Enter Vehicle");
+        Assert.True(GameLoop.RunUntil(() => dog.Entity.CurrentVehicle == car && !dog.IsK9TaskActive, 1500));
+        int mark = PluginFixture.Mark;
+        PluginFixture.Press(Keys.X);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "~b~K9~s~ has been let ~g~out~s~ remotely."));
+        Assert.True(GameLoop.RunUntil(() => !dog.Entity.IsInAnyVehicle(false) && !dog.IsK9TaskActive, 1500));
+
+        Ped suspect = PluginFixture.SpawnPedInFront(distance: 6f);
+        Game.LocalPlayer.IsFreeAiming = true;
+        Game.LocalPlayer.FreeAimingTarget = suspect;
+        mark = PluginFixture.Mark;
+        PluginFixture.Press(Keys.X);
+        Assert.Contains("while aiming at this ped to ~r~attack~s~ it.", PluginFixture.PrintedSince(mark));
+        PluginFixture.Press(Keys.X);
+        Assert.Contains("while aiming at this ped to ~g~stop~s~ attacking it.", PluginFixture.PrintedSince(mark));
+        Assert.True(GameLoop.RunUntil(() => dog.Status == EK9Status.Combat && dog.GetTarget() == suspect, 120));
+        PluginFixture.Press(Keys.X);
+        Assert.Contains("Ordered ~b~K9~s~ to ~g~stop~s~ attacking this ped.", PluginFixture.PrintedSince(mark));
+        Game.LocalPlayer.IsFreeAiming = false;
+        Game.LocalPlayer.FreeAimingTarget = null;
+        suspect.Delete();
+        car.Delete();
+        DismissPartners();
+    }
+
+    // I9: Partners > Spawn P. & Copy Clothes (Mask) spawns a partner of the player's model wearing the player's clothes.
+    [Fact]
+    public void SpawnPartnerInPlayerClothes()
+    {
+        Place(At(15));
+        DismissPartners();
+        Ped player = Game.LocalPlayer.Character;
+        player.SetVariation(11, 7, 2);
+        int mark = PluginFixture.Mark;
+        OpenPartners();
+        Choose("Spawn P. & Copy Clothes", 2);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "has been recruited."));
+        Ped partner = PartnerUnit.Instance.Peds.Single().Entity;
+        Assert.Equal(player.Model, partner.Model);
+        partner.GetVariation(11, out int drawable, out int texture);
+        Assert.Equal((7, 2), (drawable, texture));
+        DismissPartners();
+    }
+
     private static UIMenu Menu => MenuController.MenuPool.FirstOrDefault(m => m.Visible);
 
     private static void Place(Vector3 position, float heading = 0f)
@@ -376,6 +424,18 @@ public sealed class ManagerTests
         OpenManager();
         Choose("Partners");
         Assert.True(GameLoop.RunUntil(() => Menu?.SubtitleText == "Partners", 30));
+    }
+
+    /// <summary>Spawns a K9 partner through Partners > Spawn K9 Partner.</summary>
+    private static K9Partner SpawnK9()
+    {
+        DismissPartners();
+        int mark = PluginFixture.Mark;
+        OpenPartners();
+        Choose("Spawn K9 Partner");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "K9~s~ has been recruited."));
+        Assert.NotNull(PartnerUnit.K9Partner);
+        return PartnerUnit.K9Partner;
     }
 
     private static void OpenK9()

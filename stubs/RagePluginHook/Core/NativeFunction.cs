@@ -80,6 +80,17 @@ public static class NativeFunction
         On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
         On("xA571D46727E2B718", a => GameLoop.LastInputWasKeyboard);
         On("xB0034A223497FFCB", a => Game.IsPaused);
+        // CLONE_PED_TO_TARGET: the target wears the source's clothes (components 0-11).
+        On("x148B08C2D2ACB884", a =>
+        {
+            for (int i = 0; i < 12; i++)
+            {
+                ((Ped)a[0]).GetVariation(i, out int drawable, out int texture);
+                ((Ped)a[1]).SetVariation(i, drawable, texture);
+            }
+
+            return null;
+        });
         // TASK_GO_TO_ENTITY: walks to the entity and stops just inside the radius.
         On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.FollowNavigationMeshToPosition(e.Position, -1f, Convert.ToSingle(a[4]), Convert.ToSingle(a[3]) * 0.9f) : null);
 
