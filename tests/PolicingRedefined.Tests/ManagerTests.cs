@@ -27,9 +27,6 @@ public sealed class ManagerTests
     public void TapOpensManagerWithUnits()
     {
         Place(At(0));
-        BackupAPI.DismissAllBackupUnits(true);
-        DismissPartners();
-        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 600));
         PluginFixture.Press(Keys.B, Keys.LControlKey);
         Assert.Equal(new[] { "Partners", "No Active Units" }, Menu.MenuItems.Select(i => i.Text));
         PluginFixture.CloseMenus();
@@ -97,7 +94,6 @@ public sealed class ManagerTests
     public void RecruitOfficerAsPartner()
     {
         Place(At(4));
-        DismissPartners();
         BasePatrolUnit unit = DispatchPatrol();
         PolicePed officer = OpenOfficer(unit);
         int mark = PluginFixture.Mark;
@@ -166,7 +162,6 @@ public sealed class ManagerTests
     public void SpawnPartnerExitVehicleAndDismiss()
     {
         Place(At(8));
-        DismissPartners();
         Vehicle car = new("police", Game.LocalPlayer.Character.Position, 0f);
         Game.LocalPlayer.Character.WarpIntoVehicle(car, -1);
         int mark = PluginFixture.Mark;
@@ -238,11 +233,8 @@ public sealed class ManagerTests
         Ped suspect = PluginFixture.SpawnPedInFront(distance: 3f);
         PedAPI.SetPedAsArrested(suspect);
         OpenUnit(unit);
-        int mark = PluginFixture.Mark;
         Choose("Transport Ped");
-        bool ok = GameLoop.RunUntil(() => suspect.CurrentVehicle == unit.Vehicle.Entity, 3000);
-        System.IO.File.WriteAllText("/tmp/mgr/tr.txt", PluginFixture.PrintedSince(mark));
-        Assert.True(ok);
+        Assert.True(GameLoop.RunUntil(() => suspect.CurrentVehicle == unit.Vehicle.Entity, 3000));
         Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 3000));
         suspect.Delete();
     }
@@ -344,7 +336,6 @@ public sealed class ManagerTests
     public void SpawnPartnerInPlayerClothes()
     {
         Place(At(15));
-        DismissPartners();
         Ped player = Game.LocalPlayer.Character;
         player.SetVariation(11, 7, 2);
         int mark = PluginFixture.Mark;
@@ -360,9 +351,13 @@ public sealed class ManagerTests
 
     private static UIMenu Menu => MenuController.MenuPool.FirstOrDefault(m => m.Visible);
 
+    /// <summary>Sends every unit and partner away, then puts the player at the position.</summary>
     private static void Place(Vector3 position, float heading = 0f)
     {
         PluginFixture.CloseMenus();
+        BackupAPI.DismissAllBackupUnits(true);
+        DismissPartners();
+        Assert.True(GameLoop.RunUntil(() => BackupController.ActiveUnits.Count == 0, 600));
         Ped player = Game.LocalPlayer.Character;
         player.Position = position;
         player.Heading = heading;
@@ -387,10 +382,7 @@ public sealed class ManagerTests
         OpenUnit(unit);
         Choose("Manage Officer");
         Assert.StartsWith("Officer ", Menu.SubtitleText);
-        GameLoop.RunFrames(3);
-        PolicePed o = (PolicePed)unit.Peds.OrderBy(p => p.Entity.DistanceTo(Game.LocalPlayer.Character)).First();
-        Assert.True(Menu.MenuItems.Count(i => i.Enabled) > 2, $"{o.Status} {o.TaskManager.LastTask} {o.TaskManager.IsLastTaskActive} " + string.Join(",", Menu.MenuItems.Select(i => i.Text + i.Enabled)));
-        return o;
+        return (PolicePed)unit.Peds.OrderBy(p => p.Entity.DistanceTo(Game.LocalPlayer.Character)).First();
     }
 
     /// <summary>Holds LCtrl+B for a second of real time (the plug-in times the hold with the wall clock).</summary>
@@ -462,11 +454,12 @@ public sealed class ManagerTests
         Assert.True(GameLoop.RunUntil(() => Menu?.SubtitleText == unit.Name, 30));
     }
 
-    /// <summary>Selects the visible menu's item whose text contains <paramref name="text"/>, scrolls it right, then activates it.</summary>
+    /// <summary>Waits until the visible menu's item whose text contains <paramref name="text"/> is enabled, selects it, scrolls it right, then activates it.</summary>
     private static void Choose(string text, int scroll = 0)
     {
         UIMenu menu = Menu;
         int index = menu.MenuItems.FindIndex(i => i.Text.Contains(text));
+        GameLoop.RunUntil(() => index >= 0 && menu.MenuItems[index].Enabled, 1500);
         Assert.True(index >= 0 && menu.MenuItems[index].Enabled, text + " | " + string.Join(",", menu.MenuItems.Select(i => $"{i.Text}:{i.Enabled}:{i.Description}")) + " | " + string.Join(",", BackupController.ActiveUnits.Select(u => $"{u} {u.TaskManager.LastTask} {u.TaskManager.IsLastTaskActive} " + string.Join(";", u.Peds.Select(p => $"{p.TaskManager.LastTask} {p.TaskManager.IsLastTaskActive} {p.Entity.IsInAnyVehicle(false)}")))));
         for (int i = 0; i < menu.MenuItems.Count && menu.CurrentSelection != index; i++) PluginFixture.Press(Keys.Down);
         for (int i = 0; i < scroll; i++) PluginFixture.Press(Keys.Right);

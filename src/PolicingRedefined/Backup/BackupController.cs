@@ -136,7 +136,7 @@ namespace PolicingRedefined.Backup
 
         internal static bool IsVehicleBackupVehicle(this Vehicle vehicle)
         {
-            return vehicle != null && ActiveUnits.Any(b => b.Vehicle.Entity == vehicle);
+            return vehicle != null && ActiveUnits.Any(b => b.Vehicle?.Entity == vehicle);
         }
 
         #endregion

@@ -80,6 +80,14 @@ public static class NativeFunction
         On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
         On("xA571D46727E2B718", a => GameLoop.LastInputWasKeyboard);
         On("xB0034A223497FFCB", a => Game.IsPaused);
+        // TASK_SYNCHRONIZED_SCENE: a ped in a vehicle is taken out of it to play the scene.
+        On("xEEA929141F699854", a =>
+        {
+            if (a[0] is Ped p && p.CurrentVehicle != null) p.LeaveVehicleNow(false);
+            return null;
+        });
+        // GET_ANIM_INITIAL_OFFSET_POSITION: animations start at the scene's origin (no clip offsets here).
+        On("xBE22B26DD764C040", a => (Vector3)a[2]);
         // CLONE_PED_TO_TARGET: the target wears the source's clothes (components 0-11).
         On("x148B08C2D2ACB884", a =>
         {
