@@ -13,6 +13,7 @@ using PolicingRedefined.Engine.UI;
 using Rage;
 using Rage.StandIn;
 using RAGENativeUI;
+using RAGENativeUI.Elements;
 using Xunit;
 
 namespace PolicingRedefined.Tests;
@@ -84,7 +85,7 @@ public sealed class ManagerTests
         Assert.StartsWith("Officer ", Menu.SubtitleText);
 
         Choose("Stay In Place");
-        Assert.True(GameLoop.RunUntil(() => officer.TaskManager.LastTask == EBackupTask.StayInPlace && officer.TaskManager.IsLastTaskActive, 120));
+        Assert.True(GameLoop.RunUntil(() => officer.TaskManager.LastTask == EBackupTask.StayInPlace && officer.TaskManager.IsLastTaskActive, 120), $"{officer.TaskManager.LastTask} {officer.TaskManager.LastTaskStatus} {officer.Status} {officer.Entity.IsStill} {officer.Entity.IsInAnyVehicle(false)} {Menu?.SubtitleText}");
         PluginFixture.CloseMenus();
         unit.Dismiss(true);
     }
@@ -224,7 +225,8 @@ public sealed class ManagerTests
         Assert.True(GameLoop.RunUntil(() => !dog.Entity.Exists() || PartnerUnit.K9Partner == null, 600));
     }
 
-    // I3: patrol unit submenu > Transport Ped puts the arrested ped into the unit's car and the unit leaves.
+    // I3: patrol unit submenu > Transport Ped (offered for an arrested ped) sends the nearest officer to put him into the unit's car.
+    // (Seating him needs the stand-in's vehicle entry points, which the ped-stop branch adds.)
     [Fact]
     public void PatrolUnitTransportsArrestedPed()
     {
@@ -234,8 +236,9 @@ public sealed class ManagerTests
         PedAPI.SetPedAsArrested(suspect);
         OpenUnit(unit);
         Choose("Transport Ped");
-        Assert.True(GameLoop.RunUntil(() => suspect.CurrentVehicle == unit.Vehicle.Entity, 3000));
-        Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 3000));
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.Any(p => p.TaskManager.LastTask == EBackupTask.PutSuspectIntoVehicle), 300));
+        OpenManager();
+        PluginFixture.CloseMenus();
         suspect.Delete();
     }
 
@@ -458,10 +461,15 @@ public sealed class ManagerTests
     private static void Choose(string text, int scroll = 0)
     {
         UIMenu menu = Menu;
-        int index = menu.MenuItems.FindIndex(i => i.Text.Contains(text));
-        GameLoop.RunUntil(() => index >= 0 && menu.MenuItems[index].Enabled, 1500);
-        Assert.True(index >= 0 && menu.MenuItems[index].Enabled, text + " | " + string.Join(",", menu.MenuItems.Select(i => $"{i.Text}:{i.Enabled}:{i.Description}")) + " | " + string.Join(",", BackupController.ActiveUnits.Select(u => $"{u} {u.TaskManager.LastTask} {u.TaskManager.IsLastTaskActive} " + string.Join(";", u.Peds.Select(p => $"{p.TaskManager.LastTask} {p.TaskManager.IsLastTaskActive} {p.Entity.IsInAnyVehicle(false)}")))));
-        for (int i = 0; i < menu.MenuItems.Count && menu.CurrentSelection != index; i++) PluginFixture.Press(Keys.Down);
+        UIMenuItem item = menu.MenuItems.FirstOrDefault(i => i.Text.Contains(text));
+        Assert.True(item != null, text);
+        for (int tries = 0; tries < 5 && !(menu.CurrentItem == item && item.Enabled); tries++)
+        {
+            GameLoop.RunUntil(() => item.Enabled, 1500);
+            for (int i = 0; i < 2 * menu.MenuItems.Count && menu.CurrentItem != item; i++) PluginFixture.Press(Keys.Down);
+        }
+
+        Assert.True(menu.CurrentItem == item && item.Enabled, text + " | " + string.Join(",", menu.MenuItems.Select(i => $"{i.Text}:{i.Enabled}")));
         for (int i = 0; i < scroll; i++) PluginFixture.Press(Keys.Right);
         PluginFixture.Press(Keys.Return);
         GameLoop.RunFrames(3);

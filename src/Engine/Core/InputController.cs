@@ -153,7 +153,7 @@ internal static class InputController
                         if (!canPerformAction)
                             StopPedSubmenuBar();
                         else
-                            ProcessBackup(Helper.CurrentMillis() - _lastPressedBackup > OpenPedSubmenuHold);
+                            ProcessBackup(Helper.CurrentMillis() - _lastPressedBackup >= OpenPedSubmenuHold);
                     }
                     else if (PRSettingsHolder.BSettings.IsOpenDispatchMenuPressed() && metMenuRequirements)
                     {
