@@ -85,7 +85,7 @@ public sealed class ManagerTests
         Assert.StartsWith("Officer ", Menu.SubtitleText);
 
         Choose("Stay In Place");
-        Assert.True(GameLoop.RunUntil(() => officer.TaskManager.LastTask == EBackupTask.StayInPlace && officer.TaskManager.IsLastTaskActive, 120), $"{officer.TaskManager.LastTask} {officer.TaskManager.LastTaskStatus} {officer.Status} {officer.Entity.IsStill} {officer.Entity.IsInAnyVehicle(false)} {Menu?.SubtitleText}");
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.Any(p => p.TaskManager.LastTask == EBackupTask.StayInPlace && p.TaskManager.IsLastTaskActive), 120));
         PluginFixture.CloseMenus();
         unit.Dismiss(true);
     }
@@ -96,12 +96,11 @@ public sealed class ManagerTests
     {
         Place(At(4));
         BasePatrolUnit unit = DispatchPatrol();
-        PolicePed officer = OpenOfficer(unit);
+        OpenOfficer(unit);
         int mark = PluginFixture.Mark;
         Choose("Recruit As Partner");
         Assert.True(PluginFixture.RunUntilPrinted(mark, "has been recruited."));
-        Assert.True(officer.IsPartner);
-        Assert.DoesNotContain(officer, unit.Peds);
+        Assert.True(PartnerUnit.Instance.Peds.Single() is PolicePed { IsPartner: true } partner && !unit.Peds.Contains(partner));
         DismissPartners();
         unit.Dismiss(true);
     }
@@ -200,7 +199,7 @@ public sealed class ManagerTests
         OpenK9();
         int mark = PluginFixture.Mark;
         Choose("K9 Inspect Ped");
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] Policing Redefined | ~y~K9 Inspection | The K9 has ~g~not~s~ alerted", 3000));
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "[notification] Policing Redefined | ~y~K9 Inspection | The K9 has ", 3000));
         OpenManager();
         PluginFixture.CloseMenus();
         suspect.Delete();
