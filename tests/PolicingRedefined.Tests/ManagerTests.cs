@@ -90,6 +90,45 @@ public sealed class ManagerTests
         unit.Dismiss(true);
     }
 
+    // Rule: an officer's submenu offers Arrest, Search and CPR only with a target in reach; Recruit and Stay In Place while he is idle.
+    [Fact]
+    public void OfficerActionsNeedTargets()
+    {
+        Place(At(16));
+        BasePatrolUnit unit = DispatchPatrol();
+        OpenOfficer(unit);
+        Assert.True(GameLoop.RunUntil(() => Menu.MenuItems.Single(i => i.Text == "Recruit As Partner").Enabled, 600));
+        Assert.True(Menu.MenuItems.Single(i => i.Text == "Stay In Place").Enabled);
+        Assert.All(Menu.MenuItems.Where(i => i.Text is "Arrest Ped" or "Search Ped" or "Perform CPR"), i => Assert.False(i.Enabled));
+        PluginFixture.CloseMenus();
+    }
+
+    // Rule: holding LCtrl+B facing no backup ped opens the K9 partner's submenu when there is one; the dog must leave the car to inspect.
+    [Fact]
+    public void HoldWithoutFacedPedOpensK9AndInspectNeedsDogOutside()
+    {
+        Place(At(17));
+        var dog = SpawnK9();
+        Game.LocalPlayer.Character.Heading = 180f;
+        HoldManagerKey();
+        Assert.Equal("K9", Menu?.SubtitleText);
+        PluginFixture.CloseMenus();
+
+        Game.LocalPlayer.Character.Heading = 0f;
+        Vehicle car = new("police", Game.LocalPlayer.Character.Position + new Vector3(0f, 4f, 0f), 90f);
+        Ped suspect = PluginFixture.SpawnPedInFront(distance: 8f);
+        PedAPI.SetPedAsStopped(suspect);
+        OpenK9();
+        Choose("Enter Vehicle");
+        Assert.True(GameLoop.RunUntil(() => dog.Entity.CurrentVehicle == car && !dog.IsK9TaskActive, 1500));
+        OpenK9();
+        int mark = PluginFixture.Mark;
+        Choose("K9 Inspect Ped");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "The K9 is currently in a vehicle and needs to ~y~leave it~s~ first."));
+        suspect.Delete();
+        car.Delete();
+    }
+
     // I12: officer submenu > Recruit As Partner moves him into the partner unit.
     [Fact]
     public void RecruitOfficerAsPartner()
@@ -157,7 +196,8 @@ public sealed class ManagerTests
         unit.Dismiss(true);
     }
 
-    // I8 + I19 + I20: Partners > Spawn Partner seats him in the player's car; his submenu lets him exit the car; Dismiss sends him away.
+    // I8 + I19 + I20: Partners > Spawn Partner seats him in the player's car; his submenu lets him exit it and C calls him back in;
+    // Dismiss sends him away.
     [Fact]
     public void SpawnPartnerExitVehicleAndDismiss()
     {
@@ -175,8 +215,12 @@ public sealed class ManagerTests
         Choose("Manage Partner");
         Choose("Exit Vehicle");
         Assert.True(GameLoop.RunUntil(() => !partner.Entity.IsInAnyVehicle(false), 600));
-
         PluginFixture.CloseMenus();
+        mark = PluginFixture.Mark;
+        PluginFixture.Press(Keys.C);
+        Assert.Contains("~b~Partner~s~ is entering your vehicle.", PluginFixture.PrintedSince(mark));
+        Assert.True(GameLoop.RunUntil(() => partner.Entity.CurrentVehicle == car, 1500));
+
         OpenPartners();
         Choose("Manage Partner");
         mark = PluginFixture.Mark;
