@@ -65,9 +65,16 @@ public sealed class ManagerTests
         OpenUnit(unit);
         Choose("Manage Officer");
         Assert.StartsWith("Officer ", Menu.SubtitleText);
-        Assert.Contains(Menu.MenuItems, i => i.Text == "Recruit As Partner");
-        PluginFixture.CloseMenus();
-        unit.Dismiss(true);
+        Choose("Stay In Place");
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.Any(p => p.TaskManager.LastTask == EBackupTask.StayInPlace && p.TaskManager.IsLastTaskActive), 120));
+        BackupPed stayer = unit.Peds.Single(p => p.TaskManager.IsLastTaskActive);
+        OpenUnit(unit, false);
+        var officers = (RAGENativeUI.Elements.UIMenuListScrollerItem<BackupPed>)Menu.MenuItems.Single(i => i.Text == "Manage Officer");
+        Choose("Manage Officer", (unit.Peds.IndexOf(stayer) - officers.Index + unit.Peds.Count) % unit.Peds.Count);
+        Assert.Equal("Stay In Place", Menu.MenuItems[0].RightLabel);
+        Choose("Status");
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.All(p => !p.TaskManager.IsLastTaskActive), 120));
+        Assert.Null(Menu);
     }
 
     // I11 + I17: holding LCtrl+B facing an officer fills the "Ped Submenu" bar and opens his submenu; Stay In Place keeps him there.
@@ -492,9 +499,9 @@ public sealed class ManagerTests
     }
 
     /// <summary>Opens the manager and the unit's submenu.</summary>
-    private static void OpenUnit(BackupUnit unit)
+    private static void OpenUnit(BackupUnit unit, bool waitIdle = true)
     {
-        Assert.True(GameLoop.RunUntil(() => unit.Peds.All(p => !p.TaskManager.IsLastTaskActive), 1500));
+        Assert.True(!waitIdle || GameLoop.RunUntil(() => unit.Peds.All(p => !p.TaskManager.IsLastTaskActive), 1500));
         OpenManager();
         Choose(unit.Name);
         Assert.True(GameLoop.RunUntil(() => Menu?.SubtitleText == unit.Name, 30));
