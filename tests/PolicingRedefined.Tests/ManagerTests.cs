@@ -331,6 +331,24 @@ public sealed class ManagerTests
         Assert.True(GameLoop.RunUntil(() => !BackupController.ActiveUnits.Contains(unit), 600));
     }
 
+    // I27: fire unit submenu > Manage Fire Fighter > Evaluate Ped judges a stopped ped.
+    [Fact]
+    public void FirefighterEvaluatesStoppedPed()
+    {
+        Place(At(18));
+        FireUnit unit = Dispatch<FireUnit>(EBackupUnit.FireDepartment, EBackupTask.RespondToPosition);
+        Ped suspect = PluginFixture.SpawnPedInFront(distance: 3f);
+        PedAPI.SetPedAsStopped(suspect);
+        int mark = PluginFixture.Mark;
+        OpenUnit(unit);
+        Choose("Manage Fire Fighter");
+        Choose("Evaluate Ped");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "they are medically ~g~cleared~s~ to be transported to jail.", 3000));
+        OpenManager();
+        PluginFixture.CloseMenus();
+        suspect.Delete();
+    }
+
     // I6: tow unit submenu > Tow Vehicle: with no empty vehicle faced it says so; facing one, the truck takes it and leaves.
     [Fact]
     public void TowUnitTowsNearestVehicle()
