@@ -75,6 +75,7 @@ public static class NativeFunction
         On("xEF29A16337FACADB", a => a[0] is Ped p ? new Ped(p.Model, p.Position, p.Heading) : null);
         On("x9E6B70061662AE5C", a => (int)new RelationshipGroup(Convert.ToUInt32(a[0])).GetRelationshipWith(new RelationshipGroup(Convert.ToUInt32(a[1]))));
         On("xEBA5AD3A0EAF7121", a => (int)((Ped)a[0]).RelationshipGroup.GetRelationshipWith(((Ped)a[1]).RelationshipGroup));
+        On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.GoToEntity(e, Convert.ToSingle(a[3]), Convert.ToSingle(a[4])) : null);
         On("x158BB33F920D360C", a => a[0] is Ped p ? p.Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])) : null);
         On("x14D6F5678D8F1B37", a => Game.LocalPlayer.Character.Position);
         On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
@@ -99,8 +100,6 @@ public static class NativeFunction
 
             return null;
         });
-        // TASK_GO_TO_ENTITY: walks to the entity and stops just inside the radius.
-        On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.FollowNavigationMeshToPosition(e.Position, -1f, Convert.ToSingle(a[4]), Convert.ToSingle(a[3]) * 0.9f) : null);
 
         // No map: the ground is at z = 0 and there is a street wherever the position is.
         On("x8BDC7BFC57A81E76", a => Out(a, true, (1, 0f), (2, new Vector3(0f, 0f, 1f))));

@@ -195,6 +195,10 @@ public class TaskInvoker
     public Task FollowNavigationMeshToPosition(Vector3 position, float heading, float speed, float distanceThreshold, int timeout) =>
         MoveTo("FollowNavigationMesh", position, heading, speed, distanceThreshold, timeout);
 
+    /// <summary>TASK_GO_TO_ENTITY: walks to where the target stands until within the radius of it.</summary>
+    internal Task GoToEntity(Entity target, float radius, float speed) =>
+        MoveTo("TASK_GO_TO_ENTITY", target.Position, -1f, speed, Math.Max(0f, radius - 0.25f), -1);
+
     public Task GoStraightToPosition(Vector3 position, float speed, float heading, float distanceThreshold, int timeout) =>
         MoveTo("GoStraight", position, heading, speed, distanceThreshold, timeout);
 
