@@ -321,7 +321,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
 					if (_lastStatus != Reference.Status)
 						UpdateStatus();
 
-					if (!Reference.TaskManager.IsLastTaskActive || Reference.Status is EPolicePedStatus.Pursuit or
+					if (Reference.TaskManager.IsLastTaskActive || Reference.Status is EPolicePedStatus.Pursuit or
 					    EPolicePedStatus.EnteringCombat or EPolicePedStatus.Combat or
 					    EPolicePedStatus.ApproachingAttacker or EPolicePedStatus.ApproachingDeadAttacker or
 					    EPolicePedStatus.InterruptedByTask or EPolicePedStatus.Dismiss)
@@ -433,7 +433,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
 		private void PerformTask(BackupTask task)
 		{
 			Reference.InterruptByTask();
-			Reference.TaskManager.StartTask(task);
+			Reference.TaskManager.StartTask(task, true);
 
 			if (Reference.IsAvailable())
 				Reference.InterruptByTask(false);
