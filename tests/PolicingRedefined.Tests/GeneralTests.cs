@@ -372,9 +372,8 @@ public sealed class GeneralTests
         OpenMenu();
         Choose(L.RunVehicleCheck, 0);
         Assert.True(PluginFixture.RunUntilPrinted(mark, "[scanner] PR_LicensePlate", 900));
-        string printed = PluginFixture.PrintedSince(mark);
-        Assert.Contains($"License Plate: ~b~{car.LicensePlate}", printed);
-        Assert.Contains("[radio]", printed);
+        Assert.True(PluginFixture.RunUntilPrinted(mark, $"License Plate: ~b~{car.LicensePlate}", 900));
+        Assert.Contains("[radio]", PluginFixture.PrintedSince(mark));
         PluginFixture.CloseMenus();
         car.Delete();
     }

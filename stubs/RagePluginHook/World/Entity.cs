@@ -198,6 +198,12 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
 
     public void AttachTo(Entity entity, int boneIndex, Vector3 offset, Rotator rotation)
     {
+        // An entity can't end up attached to itself through a chain of attachments.
+        for (Entity e = entity; e != null; e = e._attachedTo)
+        {
+            if (e == this) return;
+        }
+
         _attachedTo = entity;
         _attachOffset = offset;
     }
