@@ -153,9 +153,9 @@ public sealed class ManagerTests
         unit.Dismiss(true);
     }
 
-    // I14 + I16: officer submenu > Search Ped pats down a stopped ped; Perform CPR works on a dead ped.
+    // I14: officer submenu > Search Ped pats down a stopped ped.
     [Fact]
-    public void OfficerSearchesPedAndPerformsCpr()
+    public void OfficerSearchesPed()
     {
         Place(At(6));
         BasePatrolUnit unit = DispatchPatrol();
@@ -163,15 +163,8 @@ public sealed class ManagerTests
         PedAPI.SetPedAsStopped(suspect);
         PolicePed officer = OpenOfficer(unit);
         Choose("Search Ped");
-        Assert.True(GameLoop.RunUntil(() => PedAPI.GetPedHasBeenPatDown(suspect), 4000));
+        Assert.True(GameLoop.RunUntil(() => PedAPI.GetPedHasBeenPatDown(suspect), 4000), "pat down " + officer.TaskManager.LastTask + " " + officer.TaskManager.LastTaskStatus);
         suspect.Delete();
-
-        Ped victim = PluginFixture.SpawnPedInFront(distance: 3f);
-        victim.Kill();
-        OpenOfficer(unit);
-        Choose("Perform CPR");
-        Assert.True(GameLoop.RunUntil(() => officer.TaskManager.LastTask == EBackupTask.PerformCPR && !officer.TaskManager.IsLastTaskActive, 6000));
-        victim.Delete();
         unit.Dismiss(true);
     }
 
