@@ -256,7 +256,6 @@ public sealed class ManagerTests
     }
 
     // I3: patrol unit submenu > Transport Ped (offered for an arrested ped) sends the nearest officer to put him into the unit's car.
-    // (Seating him needs the stand-in's vehicle entry points, which the ped-stop branch adds.)
     [Fact]
     public void PatrolUnitTransportsArrestedPed()
     {
@@ -267,6 +266,7 @@ public sealed class ManagerTests
         OpenUnit(unit);
         Choose("Transport Ped");
         Assert.True(GameLoop.RunUntil(() => unit.Peds.Any(p => p.TaskManager.LastTask == EBackupTask.PutSuspectIntoVehicle), 300));
+        Assert.True(GameLoop.RunUntil(() => suspect.CurrentVehicle == unit.Vehicle.Entity, 3000));
         OpenManager();
         PluginFixture.CloseMenus();
         suspect.Delete();
