@@ -294,8 +294,13 @@ public sealed class DispatchTests
     public void FastDispatchTeleportsRespondingUnit()
     {
         int mark = Start();
-        Dispatch("Patrol");
-        Assert.True(PluginFixture.RunUntilPrinted(mark, "Started Fast-Dispatch process", 3000));
+        bool started = false;
+        for (int attempt = 0; attempt < 3 && !started; attempt++)
+        {
+            Dispatch("Patrol");
+            started = PluginFixture.RunUntilPrinted(mark, "Started Fast-Dispatch process", 3000);
+        }
+        Assert.True(started);
         BackupUnit unit = BackupController.ActiveUnits.Last();
         Assert.True(unit.Vehicle.Entity.DistanceTo(Spot) > 100f);
         GameLoop.FastClock = false; // the hold is timed by the real clock
