@@ -169,7 +169,7 @@ public static class NativeFunction
         // Fires are burning entities.
         On("x352A9F6BCF90081F", a => ClosestFire(a));
         // Vehicle nodes: the nearest node is the position itself, a plain street (no junction) 5 m from its kerb.
-        On("x45905BE8654AE067", a => Out(a, true, (3, OnGround((Vector3)a[0])), (4, HeadingTo((Vector3)a[0], (Vector3)a[1]))));
+        On("x45905BE8654AE067", a => Out(a, true, (3, OnGround((Vector3)a[0])), (4, ((Vector3)a[1] - (Vector3)a[0]).ToHeading())));
         On("x0568566ACBB5DEDC", a => Out(a, true, (1, 0), (2, 0)));
         On("xA0F8A7517A273C05", a => Out(a, true, (2, OnGround((Vector3)a[0]) + RightOf(Convert.ToSingle(a[1])) * 5f)));
         On("x6874E2190B0C1972", a => Out(a, true, (3, OnGround((Vector3)a[0] + Normalized((Vector3)a[1]) * Convert.ToSingle(a[2])))));
@@ -325,8 +325,6 @@ public static class NativeFunction
         return fire == null ? false : Out(args, true, (0, fire.Position));
     }
 
-    private static float HeadingTo(Vector3 from, Vector3 to) => (float)(Math.Atan2(-(to.X - from.X), to.Y - from.Y) * 180.0 / Math.PI);
-
     private static Vector3 RightOf(float heading) =>
         new((float)Math.Cos(heading * Math.PI / 180.0), (float)Math.Sin(heading * Math.PI / 180.0), 0f);
 
@@ -357,7 +355,7 @@ public static class NativeFunction
             return true;
         }
 
-        double toTarget = Math.Atan2(-dx, dy) * 180.0 / Math.PI;
+        double toTarget = new Vector3(dx, dy, 0f).ToHeading();
         double difference = Math.Abs(((toTarget - entity.Heading) % 360.0 + 540.0) % 360.0 - 180.0);
         return difference <= tolerance;
     }

@@ -136,7 +136,7 @@ public class Ped : Entity
     {
         Vector3 d = position - Position;
         if (Math.Abs(d.X) > 0.0001f || Math.Abs(d.Y) > 0.0001f)
-            Heading = (float)(Math.Atan2(-d.X, d.Y) * 180.0 / Math.PI + 360.0) % 360f;
+            Heading = d.ToHeading();
     }
 
     internal void Face(ISpatial spatial) => Face(spatial.Position);

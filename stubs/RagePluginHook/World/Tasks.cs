@@ -339,7 +339,7 @@ public class TaskInvoker
             if (gap > distance)
             {
                 vehicle.Position = to + (from - to) * (distance / gap);
-                vehicle.Heading = (float)(Math.Atan2(-(to.X - from.X), to.Y - from.Y) * 180.0 / Math.PI);
+                vehicle.Heading = (to - from).ToHeading();
             }
             return false;
         });
@@ -350,7 +350,7 @@ public class TaskInvoker
         if (vehicle == null) return Start(kind, 0);
         Vector3 from = vehicle.Position, way = position - from;
         float length = way.Length(), distance = Math.Max(0f, length - Math.Max(0f, stopDistance));
-        if (length > 0f) vehicle.Heading = (float)(Math.Atan2(-way.X, way.Y) * 180.0 / Math.PI);
+        if (length > 0f) vehicle.Heading = way.ToHeading();
         Vector3 step = length > 0f ? way * (distance / length) : way;
         uint start = Game.GameTime;
         int duration = (int)(distance / Math.Max(5f, speed) * 1000f);
