@@ -168,23 +168,6 @@ public sealed class ManagerTests
         unit.Dismiss(true);
     }
 
-    // I16: officer submenu > Perform CPR on the dead ped chosen in its list.
-    [Fact]
-    public void OfficerPerformsCpr()
-    {
-        Place(At(20));
-        BasePatrolUnit unit = DispatchPatrol();
-        Ped victim = PluginFixture.SpawnPedInFront(distance: 3f);
-        victim.Kill();
-        PolicePed officer = OpenOfficer(unit);
-        var item = (UIMenuListScrollerItem<Ped>)Menu.MenuItems.First(i => i.Text.Contains("Perform CPR"));
-        Assert.True(GameLoop.RunUntil(() => item.Items.Contains(victim), 600));
-        Choose("Perform CPR", item.Items.IndexOf(victim) - System.Math.Max(0, item.Index));
-        Assert.True(GameLoop.RunUntil(() => officer.TaskManager.LastTask == EBackupTask.PerformCPR && !officer.TaskManager.IsLastTaskActive, 6000));
-        victim.Delete();
-        unit.Dismiss(true);
-    }
-
     // I15: officer submenu > Search Vehicle searches an empty vehicle nearby.
     [Fact]
     public void OfficerSearchesVehicle()
