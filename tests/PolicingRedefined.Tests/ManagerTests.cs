@@ -168,6 +168,25 @@ public sealed class ManagerTests
         unit.Dismiss(true);
     }
 
+    // I16: officer submenu > Perform CPR on the dead ped chosen in its list.
+    [Fact]
+    public void OfficerPerformsCpr()
+    {
+        Place(At(20));
+        BasePatrolUnit unit = DispatchPatrol();
+        Ped victim = PluginFixture.SpawnPedInFront(distance: 3f);
+        victim.Kill();
+        // Idle officers walk over to guard the body first; their walk disables the submenu's items.
+        Assert.True(GameLoop.RunUntil(() => unit.Peds.Any(p => ((PolicePed)p).Status == EPolicePedStatus.GuardingDead), 600));
+        PolicePed officer = OpenOfficer(unit);
+        var item = (UIMenuListScrollerItem<Ped>)Menu.MenuItems.First(i => i.Text.Contains("Perform CPR"));
+        Assert.True(GameLoop.RunUntil(() => item.Items.Contains(victim), 600));
+        Choose("Perform CPR", item.Items.IndexOf(victim) - System.Math.Max(0, item.Index));
+        Assert.True(GameLoop.RunUntil(() => officer.TaskManager.LastTask == EBackupTask.PerformCPR && officer.TaskManager.LastTaskStatus == EBackupTaskStatus.Success, 6000));
+        victim.Delete();
+        unit.Dismiss(true);
+    }
+
     // I15: officer submenu > Search Vehicle searches an empty vehicle nearby.
     [Fact]
     public void OfficerSearchesVehicle()
@@ -381,14 +400,23 @@ public sealed class ManagerTests
         DismissPartners();
     }
 
-    // I9: Partners > Spawn P. & Copy Clothes (Mask) spawns a partner of the player's model wearing the player's clothes.
+    // I9: Partners > Spawn P. & Copy Clothes (Mask) spawns a partner of the player's model wearing the player's clothes;
+    // a player of a non-MP model is told the item is for MP peds only.
     [Fact]
     public void SpawnPartnerInPlayerClothes()
     {
         Place(At(15));
+        Game.LocalPlayer.Model = "s_m_y_cop_01";
+        int mark = PluginFixture.Mark;
+        OpenPartners();
+        Choose("Spawn P. & Copy Clothes");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "This feature is only available for ~y~MP~s~ peds."));
+        Assert.False(PartnerUnit.IsActive);
+        PluginFixture.CloseMenus();
+        Game.LocalPlayer.Model = "mp_m_freemode_01";
         Ped player = Game.LocalPlayer.Character;
         player.SetVariation(11, 7, 2);
-        int mark = PluginFixture.Mark;
+        mark = PluginFixture.Mark;
         OpenPartners();
         Choose("Spawn P. & Copy Clothes", 2);
         Assert.True(PluginFixture.RunUntilPrinted(mark, "has been recruited."));

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using LSPD_First_Response.Mod.API;
 using PolicingRedefined.API;
+using PolicingRedefined.Backup;
 using PolicingRedefined.Backup.Modules.Dispatch;
 using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.UI;
@@ -173,6 +174,22 @@ public sealed class StationFelonyTests
         int mark = PluginFixture.Mark;
         PluginFixture.Press(Keys.U);
         Assert.Contains("[menu] Policing Redefined | PR Felony Stop", PluginFixture.PrintedSince(mark));
+        EndStop(car, suspectCar, driver);
+    }
+
+    // I2 rule: the manager's unit submenu refuses to dismiss the unit taking part in a felony stop.
+    [Fact]
+    public void FelonyStopUnitCannotBeDismissed()
+    {
+        (Vehicle car, Vehicle suspectCar, Ped driver) = StartManualStop(4150f, true);
+        var unit = DispatchController.ActiveTrafficStopBackup[0];
+        PluginFixture.Press(Keys.Back);
+        PluginFixture.Press(Keys.B, Keys.LControlKey);
+        Choose(unit.Name);
+        int mark = PluginFixture.Mark;
+        Choose("Dismiss");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "A traffic stop unit in an active felony stop cannot be dismissed.", 30));
+        Assert.Contains(unit, BackupController.ActiveUnits);
         EndStop(car, suspectCar, driver);
     }
 

@@ -23,6 +23,18 @@ public class Player
         }
     }
 
+    /// <summary>The character's model; setting it swaps in a new character of that model at the same spot (as a model changer does).</summary>
+    public Model Model
+    {
+        get => Character.Model;
+        set
+        {
+            Ped old = Character;
+            _character = new Ped(value, old.Position, old.Heading) { IsPersistent = true };
+            old.Delete();
+        }
+    }
+
     public bool IsDead => Character.IsDead;
 
     /// <summary>Set by SET_RUN_SPRINT_MULTIPLIER_FOR_PLAYER (1 = normal sprint).</summary>
