@@ -237,6 +237,26 @@ public sealed class ManagerTests
         car.Delete();
     }
 
+    // Rule of I8/I12: Spawn Partner stops at the 25th partner.
+    [Fact]
+    public void PartnerCountIsLimited()
+    {
+        Place(At(19));
+        for (int n = 0; n < 25; n++)
+        {
+            OpenPartners();
+            Choose("Spawn Partner");
+            Assert.True(GameLoop.RunUntil(() => PartnerUnit.Instance?.Peds.Count == n + 1, 60));
+        }
+
+        int mark = PluginFixture.Mark;
+        OpenPartners();
+        Choose("Spawn Partner");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "You have reached the ~y~maximum~s~ amount of partners."));
+        Assert.Equal(25, PartnerUnit.Instance.Peds.Count);
+        DismissPartners();
+    }
+
     // I10 + I21 + I23 + I25 + I24: Spawn K9 Partner; the K9 submenu inspects a stopped ped, is petted, changes its face texture and is dismissed.
     [Fact]
     public void K9PartnerInspectsPetsChangesLookAndIsDismissed()
