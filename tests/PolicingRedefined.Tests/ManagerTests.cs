@@ -97,7 +97,8 @@ public sealed class ManagerTests
         unit.Dismiss(true);
     }
 
-    // Rule: holding LCtrl+B facing no backup ped opens the K9 partner's submenu when there is one; the dog must leave the car to inspect.
+    // Rule: holding LCtrl+B facing no backup ped opens the K9 partner's submenu when there is one; the dog enters only a patrol car
+    // the player faces, and must leave it to inspect.
     [Fact]
     public void HoldWithoutFacedPedOpensK9AndInspectNeedsDogOutside()
     {
@@ -109,6 +110,11 @@ public sealed class ManagerTests
         PluginFixture.CloseMenus();
 
         Game.LocalPlayer.Character.Heading = 0f;
+        OpenK9();
+        int mark = PluginFixture.Mark;
+        Choose("Enter Vehicle");
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "Please step ~y~closer~s~ to a patrol vehicle."));
+        PluginFixture.CloseMenus();
         Vehicle car = new("police", Game.LocalPlayer.Character.Position + new Vector3(0f, 4f, 0f), 90f);
         Ped suspect = PluginFixture.SpawnPedInFront(distance: 8f);
         PedAPI.SetPedAsStopped(suspect);
@@ -116,7 +122,7 @@ public sealed class ManagerTests
         Choose("Enter Vehicle");
         Assert.True(GameLoop.RunUntil(() => dog.Entity.CurrentVehicle == car && !dog.IsK9TaskActive, 1500));
         OpenK9();
-        int mark = PluginFixture.Mark;
+        mark = PluginFixture.Mark;
         Choose("K9 Inspect Ped");
         Assert.True(PluginFixture.RunUntilPrinted(mark, "The K9 is currently in a vehicle and needs to ~y~leave it~s~ first."));
         suspect.Delete();
@@ -221,7 +227,13 @@ public sealed class ManagerTests
         Choose("Manage Partner");
         Choose("Exit Vehicle");
         Assert.True(GameLoop.RunUntil(() => !partner.Entity.IsInAnyVehicle(false), 600));
+        while (Menu != null) PluginFixture.Press(Keys.Back);
+        Game.LocalPlayer.Character.Position = car.Position + new Vector3(-3f, 0f, 0f);
+        OpenPartners();
+        Choose("Manage Partner");
+        Assert.DoesNotContain(Menu.MenuItems, i => i.Text is "Enter Vehicle" or "Exit Vehicle");
         PluginFixture.CloseMenus();
+        Game.LocalPlayer.Character.WarpIntoVehicle(car, -1);
         mark = PluginFixture.Mark;
         PluginFixture.Press(Keys.C);
         Assert.Contains("~b~Partner~s~ is entering your vehicle.", PluginFixture.PrintedSince(mark));
