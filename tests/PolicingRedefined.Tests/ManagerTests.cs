@@ -129,6 +129,22 @@ public sealed class ManagerTests
         car.Delete();
     }
 
+    // Rule of I7: an officer who dies while his submenu is open closes it; the unit submenu comes back with a notification.
+    [Fact]
+    public void DeadOfficerClosesHisSubmenu()
+    {
+        Place(At(21));
+        BasePatrolUnit unit = DispatchPatrol();
+        PolicePed officer = OpenOfficer(unit);
+        int mark = PluginFixture.Mark;
+        officer.Entity.Kill();
+        Assert.True(PluginFixture.RunUntilPrinted(mark, "The selected backup ped is no longer available."));
+        Assert.Equal(unit.Name, Menu?.SubtitleText);
+        Assert.DoesNotContain(officer, unit.Peds);
+        PluginFixture.CloseMenus();
+        unit.Dismiss(true);
+    }
+
     // I12: officer submenu > Recruit As Partner moves him into the partner unit.
     [Fact]
     public void RecruitOfficerAsPartner()
