@@ -129,7 +129,7 @@ public sealed class ManagerTests
         car.Delete();
     }
 
-    // Rule of I7: an officer who dies while his submenu is open closes it; the unit submenu comes back with a notification.
+    // Rule of I7: an officer who dies while his submenu is open closes it, with a notification.
     [Fact]
     public void DeadOfficerClosesHisSubmenu()
     {
@@ -139,8 +139,9 @@ public sealed class ManagerTests
         int mark = PluginFixture.Mark;
         officer.Entity.Kill();
         Assert.True(PluginFixture.RunUntilPrinted(mark, "The selected backup ped is no longer available."));
-        Assert.Equal(unit.Name, Menu?.SubtitleText);
         Assert.DoesNotContain(officer, unit.Peds);
+        // A unit of one officer (half of them have a passenger) is gone with him, and the manager comes back instead.
+        Assert.Equal(unit.Peds.Count > 0 ? unit.Name : "Backup Manager Menu", Menu?.SubtitleText);
         PluginFixture.CloseMenus();
         unit.Dismiss(true);
     }
