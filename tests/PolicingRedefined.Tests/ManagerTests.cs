@@ -503,13 +503,14 @@ public sealed class ManagerTests
         return unit;
     }
 
-    /// <summary>Opens the officer submenu of the unit's first officer through the unit submenu.</summary>
+    /// <summary>Opens the submenu of the officer selected in the unit submenu's list.</summary>
     private static PolicePed OpenOfficer(BasePatrolUnit unit)
     {
         OpenUnit(unit);
+        BackupPed officer = ((UIMenuListScrollerItem<BackupPed>)Menu.MenuItems.First(i => i.Text == "Manage Officer")).SelectedItem;
         Choose("Manage Officer");
         Assert.StartsWith("Officer ", Menu.SubtitleText);
-        return (PolicePed)unit.Peds.OrderBy(p => p.Entity.DistanceTo(Game.LocalPlayer.Character)).First();
+        return (PolicePed)officer;
     }
 
     /// <summary>Holds LCtrl+B for a second of real time (the plug-in times the hold with the wall clock).</summary>
