@@ -244,7 +244,7 @@ public sealed class ManagerTests
         Choose("Manage Partner");
         Choose("Exit Vehicle");
         Assert.True(GameLoop.RunUntil(() => !partner.Entity.IsInAnyVehicle(false), 600));
-        while (Menu != null) PluginFixture.Press(Keys.Back);
+        PluginFixture.CloseMenus();
         Game.LocalPlayer.Character.Position = car.Position + new Vector3(-3f, 0f, 0f);
         OpenPartners();
         Choose("Manage Partner");

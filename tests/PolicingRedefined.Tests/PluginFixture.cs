@@ -59,9 +59,11 @@ public sealed class PluginFixture
         return new Ped(model, player.Position + player.ForwardVector * distance, player.Heading + 180f);
     }
 
-    /// <summary>Closes every menu the test left open.</summary>
+    /// <summary>Closes every menu the test left open: Back, as the player closes them (the plug-in clears its submenus then),
+    /// and what Back leaves open is hidden.</summary>
     internal static void CloseMenus()
     {
+        for (int i = 0; i < 10 && RAGENativeUI.UIMenu.IsAnyMenuVisible; i++) Press(System.Windows.Forms.Keys.Back);
         PolicingRedefined.Engine.UI.MenuController.MenuPool.CloseAllMenus();
         GameLoop.RunFrames(2);
     }
