@@ -334,8 +334,8 @@ public sealed class GeneralTests
         PluginFixture.Press(Keys.Return);
         Assert.True(PluginFixture.RunUntilPrinted(mark, L.TestingDrugs.ToUpper(), 900));
         string printed = PluginFixture.PrintedSince(mark);
-        Assert.Contains($"Heroin: ~r~{L.Positive}", printed);
-        Assert.Contains($"Morphine: ~g~{L.Negative}", printed);
+        Assert.Contains($"\nHeroin: ~r~{L.Positive}~s~\n", printed);
+        Assert.Contains($"| Morphine: ~g~{L.Negative}~s~\n", printed);
         Assert.True(drug.HasBeenAnalyzed);
         PluginFixture.CloseMenus();
         ClearInventories();

@@ -420,8 +420,8 @@ public sealed class PedStopTests
         PRSettingsHolder.ISettings.FailedDrugTestChance = failed;
 
         string printed = PluginFixture.PrintedSince(mark);
-        Assert.Contains("Heroin: ~r~POSITIVE", printed);
-        Assert.Contains("Fentanyl: ~g~NEGATIVE", printed);
+        Assert.Contains("~n~Heroin: ~r~POSITIVE~s~~n~", printed);
+        Assert.Contains("~n~Fentanyl: ~g~NEGATIVE~s~~n~", printed);
         CleanUp(ped);
     }
 

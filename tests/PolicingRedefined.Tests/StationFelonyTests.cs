@@ -8,6 +8,7 @@ using PolicingRedefined.Backup.Modules.Dispatch;
 using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.UI;
 using PolicingRedefined.Interaction.Modules.TrafficStop;
+using PolicingRedefined.Settings;
 using Rage;
 using Rage.StandIn;
 using RAGENativeUI;
@@ -143,18 +144,21 @@ public sealed class StationFelonyTests
         CleanUp(car, suspect);
     }
 
-    // J1: with a traffic-stop unit on scene, Manager › "Felony stop" = Auto runs the stop: orders as subtitles,
-    // the officer arrests the driver, then "executed" and the pull-over ends.
+    // J1: with no unit on scene and FelonyStopAutoDispatchUnits = 1, Manager › "Felony stop" = Auto dispatches a unit
+    // and waits for it; then the orders as subtitles, the officer arrests the driver, "executed" and the pull-over ends.
     [Fact]
     public void AutomaticFelonyStopArrestsTheDriver()
     {
-        (Vehicle car, Vehicle suspectCar, Ped driver) = StartPullover(4000f, true);
+        (Vehicle car, Vehicle suspectCar, Ped driver) = StartPullover(4000f, false);
+        PRSettingsHolder.BSettings.FelonyStopAutoDispatchUnits = 1;
         int mark = PluginFixture.Mark;
         InitiateFromManager("Auto");
         Assert.True(PluginFixture.RunUntilPrinted(mark, "~r~Felony Stop~s~ was executed!", 8000));
+        PRSettingsHolder.BSettings.FelonyStopAutoDispatchUnits = 0;
         string printed = PluginFixture.PrintedSince(mark);
         Assert.Contains("[notification] Policing Redefined | ~r~Felony Stop | The felony stop has been initiated", printed);
-        Assert.Contains("[subtitle] ~b~Officer~s~: Driver, step out of the vehicle slowly!", printed);
+        int responding = printed.IndexOf("~y~Wait~s~ while some backup is still responding.");
+        Assert.InRange(responding, 0, printed.IndexOf("[subtitle] ~b~Officer~s~: Driver, step out of the vehicle slowly!"));
         Assert.Contains("[subtitle] ~b~Officer~s~: Stop right there!", printed);
         Assert.True(PedAPI.IsPedArrested(driver));
         Assert.Null(Functions.GetCurrentPullover());

@@ -10,7 +10,6 @@ namespace PolicingRedefined.Interaction.Assets;
 public enum EDrugType
 {
     None = 0,
-    NoDrugs = None,
 
     // Opioids
     Morphine = 1 << 0,

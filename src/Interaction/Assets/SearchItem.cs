@@ -485,7 +485,7 @@ public sealed class DrugItem : SearchItem
 
 	public DrugItem(string item, Ped foundOn, EDrugType drugType, EItemChance chance = EItemChance.Normal) : base(item, foundOn, chance)
 	{
-		if (drugType == EDrugType.NoDrugs)
+		if (drugType == EDrugType.None)
 		{
 			throw new InvalidEnumArgumentException(nameof(drugType), (int)drugType, typeof(EDrugType));
 		}
@@ -495,7 +495,7 @@ public sealed class DrugItem : SearchItem
 	public DrugItem(string item, EItemLocation itemLocation, Vehicle foundIn, EDrugType drugType, EItemChance chance = EItemChance.Normal)
 		: base(item, itemLocation, foundIn, chance)
 	{
-		if (drugType == EDrugType.NoDrugs)
+		if (drugType == EDrugType.None)
 		{
 			throw new InvalidEnumArgumentException(nameof(drugType), (int)drugType, typeof(EDrugType));
 		}

@@ -154,7 +154,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
                     DispatchController.DispatchPatrolToTrafficStop(callSign, EBackupResponseCode.Code3);
                 }
 
-                GameFiber.WaitUntil(() => DispatchController.RespondingTrafficStopBackup.Count != 0, 5000);
+                GameFiber.WaitUntil(() => DispatchController.RespondingTrafficStopBackup.Count != 0, 10000);
             }
         }
 
