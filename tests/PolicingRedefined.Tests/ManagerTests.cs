@@ -225,7 +225,8 @@ public sealed class ManagerTests
         unit.Dismiss(true);
     }
 
-    // I8 + I19 + I20: Partners > Spawn Partner seats him in the player's car; his submenu lets him exit it and C calls him back in;
+    // I8 + I19 + I20: Partners > Spawn Partner seats him in the player's car; his submenu lets him exit it, then follows the player
+    // out of the car (no vehicle item) and back in (Enter Vehicle); LCtrl+B still opens the manager; C calls him back in;
     // Dismiss sends him away.
     [Fact]
     public void SpawnPartnerExitVehicleAndDismiss()
@@ -242,15 +243,18 @@ public sealed class ManagerTests
 
         OpenPartners();
         Choose("Manage Partner");
+        string officer = Menu.SubtitleText;
+        bool Shows(string item) => Menu?.SubtitleText == officer && Menu.MenuItems.Any(i => i.Text == item);
         Choose("Exit Vehicle");
-        Assert.True(GameLoop.RunUntil(() => !partner.Entity.IsInAnyVehicle(false), 600));
-        PluginFixture.CloseMenus();
+        Assert.True(GameLoop.RunUntil(() => !partner.Entity.IsInAnyVehicle(false) && Shows("Enter Vehicle"), 600));
         Game.LocalPlayer.Character.Position = car.Position + new Vector3(-3f, 0f, 0f);
-        OpenPartners();
-        Choose("Manage Partner");
-        Assert.DoesNotContain(Menu.MenuItems, i => i.Text is "Enter Vehicle" or "Exit Vehicle");
-        PluginFixture.CloseMenus();
+        Assert.True(GameLoop.RunUntil(() => Shows("Stay In Place") && !Shows("Enter Vehicle"), 60), "on foot");
         Game.LocalPlayer.Character.WarpIntoVehicle(car, -1);
+        Assert.True(GameLoop.RunUntil(() => Shows("Enter Vehicle"), 60), "back in");
+        PluginFixture.CloseMenus();
+        OpenManager();
+        Assert.Equal("Backup Manager Menu", Menu?.SubtitleText);
+        PluginFixture.CloseMenus();
         mark = PluginFixture.Mark;
         PluginFixture.Press(Keys.C);
         Assert.Contains("~b~Partner~s~ is entering your vehicle.", PluginFixture.PrintedSince(mark));

@@ -82,6 +82,7 @@ public sealed class GameFiber
     public static bool WaitWhile(Func<bool> condition, int timeout = 0) =>
         WaitUntil(() => !condition(), timeout);
 
+    // A fiber that aborts itself runs on to its next yield or wait, where the abort takes effect.
     public void Abort()
     {
         if (Finished)
@@ -90,10 +91,6 @@ public sealed class GameFiber
         }
 
         _abortRequested = true;
-        if (_current == this)
-        {
-            RaiseAbort();
-        }
     }
 
     public override string ToString() => Name;
