@@ -67,14 +67,6 @@ public sealed class PedStopTests
         PluginFixture.Press(Keys.Return);
     }
 
-    // Points the player's view (a rendering camera above the player) at a spot on the ground, as the mouse would.
-    private static Camera Aim(float x, float y)
-    {
-        Vector3 eye = Game.LocalPlayer.Character.Position + new Vector3(0f, 0f, 2f), d = new Vector3(x, y, 0f) - eye;
-        float pitch = (float)(Math.Atan2(d.Z, Math.Sqrt(d.X * d.X + d.Y * d.Y)) * 180.0 / Math.PI);
-        return new Camera(true) { Position = eye, Rotation = new Rotator(pitch, 0f, MathHelper.ConvertDirectionToHeading(d)) };
-    }
-
     private static StoppedPed Stopped(Ped ped) => PedStopController.AsStoppedPed(ped);
 
     private static void Reopen()
@@ -254,20 +246,19 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // C9: Commands › Move: the player picks a spot (Enter), the ped walks there.
+    // C9: Commands › Move: the player turns east and picks the spot in view (Enter), about 4.6 m ahead; the ped walks there.
     [Fact]
     public void MoveCommandSendsPedToSpot()
     {
         Ped ped = StopNewPed();
         int mark = PluginFixture.Mark;
         Choose(PedStopMenu.Menu, "Commands", 0);
-        Camera view = Aim(1004f, 6f);
+        Game.LocalPlayer.Character.Heading = 270f;
         GameLoop.RunFrames(10);
         PluginFixture.Press(Keys.Return);
-        view.Active = false;
         Assert.True(GameLoop.RunUntil(() => Stopped(ped).ActionTaskType == EActionTask.Move, 300), "moving");
         Assert.True(GameLoop.RunUntil(() => Stopped(ped).ActiveActionTask == null, 1200), "arrived");
-        Assert.InRange(ped.DistanceTo(new Vector3(1004f, 6f, 0f)), 0f, 1.1f);
+        Assert.InRange(ped.DistanceTo(new Vector3(1004.6f, 0f, 0f)), 0f, 1.1f);
         CleanUp(ped);
     }
 
@@ -394,12 +385,12 @@ public sealed class PedStopTests
         Choose(PedStopMenu.Menu, "Field Sobriety", option);
         if (option == 1)
         {
-            foreach (float y in new[] { 4f, 10f })
+            // The line runs from the spot in view ahead of the player to the one in view once he turns round.
+            foreach (float heading in new[] { 0f, 180f })
             {
-                Camera view = Aim(1000f, y);
+                Game.LocalPlayer.Character.Heading = heading;
                 GameLoop.RunFrames(10);
                 PluginFixture.Press(Keys.Return);
-                view.Active = false;
             }
         }
         Assert.True(PluginFixture.RunUntilPrinted(mark, "has finished the test.", 3000));

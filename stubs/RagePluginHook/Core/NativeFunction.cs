@@ -32,6 +32,7 @@ public static class NativeFunction
     }.SelectMany(g => g.Item2.Split(' ').Select(w => (Weapon: Game.GetHashKey("WEAPON_" + w), Group: Game.GetHashKey("GROUP_" + g.Item1))))
      .ToDictionary(w => w.Weapon, w => w.Group);
     private static int _lastHandle;
+    private const float CameraPitch = -10f;
 
     /// <summary><c>NativeFunction.Natives.NAME(args)</c> and <c>NativeFunction.Natives.NAME&lt;T&gt;(args)</c>, NAME a name or <c>x</c> + the hash in hex.</summary>
     public static dynamic Natives { get; } = new NativeInvoker();
@@ -136,8 +137,10 @@ public static class NativeFunction
         On("x16FFE42AB2D2DC59", a => a[0] is Ped p ? p.CauseOfDeath : 0u);
         On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.GoToEntity(e, Convert.ToSingle(a[3]), Convert.ToSingle(a[4])) : null);
         On("x158BB33F920D360C", a => a[0] is Ped p ? p.Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])) : null);
-        On("x14D6F5678D8F1B37", a => Game.LocalPlayer.Character.Position);
-        On("x837765A25378F0BB", a => new Vector3(0f, 0f, Game.LocalPlayer.Character.Heading));
+        // The gameplay camera looks where the player faces from the player's head, pitched down to the ground 4.6 m ahead.
+        On("x14D6F5678D8F1B37", a => Game.LocalPlayer.Character.GetBonePosition(PedBoneId.Head));
+        On("x837765A25378F0BB", a => new Vector3(CameraPitch, 0f, Game.LocalPlayer.Character.Heading));
+        On("x3A6867B4845BEDA2", a => CameraPitch);
         On("xA571D46727E2B718", a => GameLoop.LastInputWasKeyboard);
         On("xB0034A223497FFCB", a => Game.IsPaused);
         // TASK_SYNCHRONIZED_SCENE: a ped in a vehicle is taken out of it to play the scene.
