@@ -262,7 +262,7 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // C10: Commands › Follow: the ped follows the player (loading help, Follow action running).
+    // C10: Commands › Follow: the ped follows the player (loading help, Follow action running) and walks after him.
     [Fact]
     public void FollowCommand()
     {
@@ -271,6 +271,8 @@ public sealed class PedStopTests
         Choose(PedStopMenu.Menu, "Commands", 1);
         Assert.True(PluginFixture.RunUntilPrinted(mark, "is following you.", 120));
         Assert.Equal(EActionTask.Follow, Stopped(ped).ActionTaskType);
+        Game.LocalPlayer.Character.Position = new Vector3(1000f, 20f, 0f);
+        Assert.True(GameLoop.RunUntil(() => ped.DistanceTo(Game.LocalPlayer.Character) < 6.5f, 1200), "followed");
         CleanUp(ped);
     }
 

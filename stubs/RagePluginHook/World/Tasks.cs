@@ -343,6 +343,27 @@ public class TaskInvoker
             }
             return false;
         });
+
+    /// <summary>TASK_FOLLOW_TO_OFFSET_OF_ENTITY: whenever updated, the ped walks at the speed towards the offset from the target
+    /// until within the range of it, until the task is replaced or cleared.</summary>
+    internal Task FollowToOffset(Entity target, Vector3 offset, float speed, float range)
+    {
+        uint last = Game.GameTime;
+        return Start("TASK_FOLLOW_TO_OFFSET_OF_ENTITY", -1, _ => { }, () =>
+        {
+            if (target == null || !target.IsValid()) return true;
+            Vector3 to = target.GetOffsetPosition(offset), way = to - _ped.Position;
+            float step = Math.Min(way.Length() - range, Math.Max(0.5f, speed) * 1.5f * (Game.GameTime - last) / 1000f);
+            last = Game.GameTime;
+            if (step > 0f)
+            {
+                _ped.Position += way * (step / way.Length());
+                _ped.Face(to);
+            }
+            return false;
+        });
+    }
+
     /// <summary>Drives the ped's vehicle straight at the speed (at least 5 m/s) to the position, stopping the distance short of it.</summary>
     internal Task DriveTo(string kind, Vector3 position, float speed, float stopDistance)
     {
