@@ -1,5 +1,6 @@
 // Stand-in for GTA V with RagePluginHook and LSPDFR as host program: loads PolicingRedefined.dll as LSPDFR does,
-// puts the player on duty, runs the game's frames and reads one command per line from standard input.
+// puts the player on duty, runs the game's frames and reads one command per line from standard input. As under RagePluginHook,
+// the plug-in runs in an app domain of its own, unloaded at `unload` or at the end of input (raising its DomainUnload).
 using System;
 using System.Globalization;
 using System.IO;
@@ -15,11 +16,24 @@ namespace Host;
 internal static class Program
 {
     private const string Usage = "commands: player X Y Z [heading] | enter #vehicle [seat] | ped MODEL X Y Z [heading] | vehicle MODEL X Y Z [heading] | " +
-                                 "press KEY[+KEY] | hold KEY | release KEY (pad:BUTTON for controller buttons) | pullover #vehicle | damage #ped AMOUNT | kill #ped | wait MS | offduty";
+                                 "seat #ped #vehicle [seat] | press KEY[+KEY] | hold KEY | release KEY (pad:BUTTON for controller buttons) | pullover #vehicle | " +
+                                 "pursuit #ped [#ped...] | pedstop #ped | arrest #ped | damage #ped AMOUNT [WEAPON] | kill #ped [WEAPON] | aim [#entity] | " +
+                                 "weapon WEAPON [ammo] | shoot on|off | fire #entity | drop WEAPON X Y Z | speed M/S [#entity] | state | wait MS | offduty | unload";
 
     private static int Main(string[] args)
     {
-        string pluginPath = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PolicingRedefined.dll");
+        AppDomain domain = AppDomain.CreateDomain("PolicingRedefined");
+        domain.SetData("plugin", args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PolicingRedefined.dll"));
+        domain.DoCallBack(Session);
+        AppDomain.Unload(domain);
+        Environment.Exit(0);
+        return 0;
+    }
+
+    // Runs in the plug-in's app domain until the input ends or says `unload`.
+    private static void Session()
+    {
+        string pluginPath = (string)AppDomain.CurrentDomain.GetData("plugin");
         Type pluginType = Assembly.LoadFrom(pluginPath).GetTypes().First(t => typeof(Plugin).IsAssignableFrom(t) && !t.IsAbstract);
         Plugin plugin = (Plugin)Activator.CreateInstance(pluginType);
         plugin.Initialize();
@@ -29,7 +43,7 @@ internal static class Program
         GameLoop.RunFor(1000);
 
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while ((line = Console.ReadLine()) != null && !line.Trim().Equals("unload", StringComparison.OrdinalIgnoreCase))
         {
             string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#")) continue;
@@ -44,8 +58,6 @@ internal static class Program
         }
 
         plugin.Finally();
-        Environment.Exit(0);
-        return 0;
     }
 
     private static void Run(string[] w)
@@ -66,6 +78,9 @@ internal static class Program
                 Vehicle vehicle = new(w[1], Position(w, 2), w.Length > 5 ? Number(w[5]) : 0f);
                 new Ped("a_m_y_business_01", vehicle.Position, vehicle.Heading).WarpIntoVehicle(vehicle, -1);
                 break;
+            case "seat":
+                Find<Ped>(w[1]).WarpIntoVehicle(Find<Vehicle>(w[2]), w.Length > 3 ? int.Parse(w[3]) : 0);
+                break;
             case "press":
                 string[] keys = w[1].Split('+');
                 foreach (string key in keys.Take(keys.Length - 1)) SetInput(key, true);
@@ -82,13 +97,48 @@ internal static class Program
             case "pullover":
                 Functions.StandInStartPullover(Find<Vehicle>(w[1]));
                 break;
+            case "pursuit":
+                LHandle pursuit = Functions.CreatePursuit();
+                Functions.SetPursuitIsActiveForPlayer(pursuit, true);
+                foreach (string id in w.Skip(1)) Functions.AddPedToPursuit(pursuit, Find<Ped>(id));
+                break;
+            case "pedstop":
+                Functions.SetPedAsStopped(Find<Ped>(w[1]), true);
+                break;
+            case "arrest":
+                Functions.StartPedArrestPed(Game.LocalPlayer.Character, Find<Ped>(w[1]), false);
+                break;
             case "damage":
-                Find<Ped>(w[1]).StandInDamage(Game.LocalPlayer.Character, 0, int.Parse(w[2]));
+                Find<Ped>(w[1]).StandInDamage(Game.LocalPlayer.Character, w.Length > 3 ? Game.GetHashKey(w[3]) : 0, int.Parse(w[2]));
                 break;
             case "kill":
                 Ped ped = Find<Ped>(w[1]);
-                ped.StandInDamage(Game.LocalPlayer.Character, 0, ped.Health);
+                ped.StandInDamage(Game.LocalPlayer.Character, w.Length > 2 ? Game.GetHashKey(w[2]) : 0, ped.Health);
                 break;
+            case "aim":
+                Game.LocalPlayer.FreeAimingTarget = w.Length > 1 ? Find<Entity>(w[1]) : null;
+                Game.LocalPlayer.IsFreeAiming = w.Length > 1;
+                break;
+            case "weapon":
+                Game.LocalPlayer.Character.Inventory.GiveNewWeapon(w[1], w.Length > 2 ? short.Parse(w[2]) : (short)100, true);
+                break;
+            case "shoot":
+                Game.LocalPlayer.Character.IsShooting = w[1] == "on";
+                break;
+            case "fire":
+                Find<Entity>(w[1]).IsOnFire = true;
+                break;
+            case "drop":
+                World.StandInDropWeapon(w[1], Position(w, 2));
+                break;
+            case "speed":
+                (w.Length > 2 ? Find<Entity>(w[2]) : Game.LocalPlayer.Character).Speed = Number(w[1]);
+                break;
+            case "state":
+                Ped me = Game.LocalPlayer.Character;
+                Console.WriteLine($"[player] #{me.Handle} health {me.Health}/{me.MaxHealth} armour {me.Armor} sprint x{Game.LocalPlayer.RunSprintMultiplier} weapons: " +
+                                  string.Join(", ", me.Inventory.Weapons.Select(x => $"{x.Asset} {x.Ammo}{(x == me.Inventory.EquippedWeapon ? " (in hand)" : "")}")));
+                return;
             case "wait":
                 GameLoop.RunFor(int.Parse(w[1]));
                 return;

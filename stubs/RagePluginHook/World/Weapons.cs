@@ -10,7 +10,13 @@ public readonly struct WeaponAsset : IEquatable<WeaponAsset>
 {
     public WeaponAsset(uint hash) => Hash = hash;
 
-    public WeaponAsset(string name) => Hash = Model.GetHash(name);
+    private static readonly Dictionary<uint, string> Names = new();
+
+    public WeaponAsset(string name)
+    {
+        Hash = Model.GetHash(name);
+        lock (Names) Names[Hash] = name.ToUpperInvariant();
+    }
 
     public uint Hash { get; }
     public bool IsValid => Hash != 0;
@@ -22,7 +28,10 @@ public readonly struct WeaponAsset : IEquatable<WeaponAsset>
     public bool Equals(WeaponAsset other) => Hash == other.Hash;
     public override bool Equals(object obj) => obj is WeaponAsset w && w.Hash == Hash;
     public override int GetHashCode() => (int)Hash;
-    public override string ToString() => $"0x{Hash:X8}";
+    public override string ToString()
+    {
+        lock (Names) return Names.TryGetValue(Hash, out string name) ? name : $"0x{Hash:X8}";
+    }
 }
 
 public class WeaponDescriptor
