@@ -162,6 +162,7 @@ public static class Functions
     {
         var pursuit = new Pursuit { Handle = new LHandle() };
         Pursuits.Add(pursuit);
+        Console.WriteLine("[pursuit] started");
         Events.RaisePursuitStarted(pursuit.Handle);
         GameFiber.StartNew(() => WatchPursuit(pursuit), "LSPDFR.Pursuit");
         return pursuit.Handle;
@@ -182,6 +183,7 @@ public static class Functions
         if (!pursuit.Running) return;
         pursuit.Running = false;
         Pursuits.Remove(pursuit);
+        Console.WriteLine("[pursuit] ended");
         Events.RaisePursuitEnded(pursuit.Handle);
     }
 
@@ -192,6 +194,7 @@ public static class Functions
         Pursuit pursuit = Find(handle);
         if (pursuit == null || ped is null || pursuit.Suspects.Contains(ped)) return;
         pursuit.Suspects.Add(ped);
+        Console.WriteLine($"[pursuit] suspect {ped}");
         StoppedPeds.Remove(ped);
     }
 

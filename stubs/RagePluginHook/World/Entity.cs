@@ -59,6 +59,7 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
     private bool _deleted;
     private float _heading;
     private Vector3 _velocity;
+    private bool _onFire;
 
     protected Entity(Model model, Vector3 position, float heading)
     {
@@ -248,7 +249,16 @@ public abstract class Entity : IHandleable, ISpatial, IDeletable
     public virtual Vector3 GetBonePosition(int boneIndex) =>
         boneIndex >= 0 && boneIndex < BoneNames.Length ? GetBonePosition(BoneNames[boneIndex]) : Position;
 
-    public bool IsOnFire { get; set; }
+    /// <summary>Prints when the entity catches fire and when its fire goes out.</summary>
+    public bool IsOnFire
+    {
+        get => _onFire;
+        set
+        {
+            if (_onFire != value) Console.WriteLine($"[fire] {this} {(value ? "is on fire" : "fire put out")}");
+            _onFire = value;
+        }
+    }
 
     /// <summary>The stand-in has no game memory: always <see cref="IntPtr.Zero"/>.</summary>
     public IntPtr MemoryAddress => IntPtr.Zero;
