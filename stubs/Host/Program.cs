@@ -18,7 +18,7 @@ internal static class Program
     private const string Usage = "commands: player X Y Z [heading] | enter #vehicle [seat] | ped MODEL X Y Z [heading] | vehicle MODEL X Y Z [heading] | " +
                                  "seat #ped #vehicle [seat] | press KEY[+KEY] | hold KEY | release KEY (pad:BUTTON for controller buttons) | pullover #vehicle | " +
                                  "pursuit #ped [#ped...] | pedstop #ped | arrest #ped | damage #ped AMOUNT [WEAPON] | kill #ped [WEAPON] | aim [#entity] | " +
-                                 "weapon WEAPON [ammo] | shoot on|off | fire #entity | drop WEAPON X Y Z | speed M/S [#entity] | state | wait MS | offduty | unload";
+                                 "weapon WEAPON [ammo] | shoot on|off | fire #entity | drop WEAPON X Y Z | speed M/S [#entity] | state [#entity] | wait MS | offduty | unload";
 
     private static int Main(string[] args)
     {
@@ -120,7 +120,7 @@ internal static class Program
                 Game.LocalPlayer.IsFreeAiming = w.Length > 1;
                 break;
             case "weapon":
-                Game.LocalPlayer.Character.Inventory.GiveNewWeapon(w[1], w.Length > 2 ? short.Parse(w[2]) : (short)100, true);
+                (Game.LocalPlayer.Character.Inventory.GiveNewWeapon(w[1], 0, true) ?? throw new ArgumentException($"no weapon {w[1]}")).Ammo = w.Length > 2 ? short.Parse(w[2]) : (short)100;
                 break;
             case "shoot":
                 Game.LocalPlayer.Character.IsShooting = w[1] == "on";
@@ -135,9 +135,12 @@ internal static class Program
                 (w.Length > 2 ? Find<Entity>(w[2]) : Game.LocalPlayer.Character).Speed = Number(w[1]);
                 break;
             case "state":
-                Ped me = Game.LocalPlayer.Character;
-                Console.WriteLine($"[player] #{me.Handle} health {me.Health}/{me.MaxHealth} armour {me.Armor} sprint x{Game.LocalPlayer.RunSprintMultiplier} weapons: " +
-                                  string.Join(", ", me.Inventory.Weapons.Select(x => $"{x.Asset} {x.Ammo}{(x == me.Inventory.EquippedWeapon ? " (in hand)" : "")}")));
+                Entity e = w.Length > 1 ? Find<Entity>(w[1]) : Game.LocalPlayer.Character;
+                Ped p = e as Ped;
+                Console.WriteLine($"[state] {e} at {e.Position} velocity {e.Velocity} health {e.Health}/{e.MaxHealth}{(e.IsOnFire ? " on fire" : "")}" + (p == null ? "" :
+                    $"{(p.CurrentVehicle != null ? $" in {p.CurrentVehicle} seat {p.SeatIndex}" : "")}{(p.IsRagdoll ? " ragdoll" : "")}{(p.IsShooting ? " shooting" : "")} armour {p.Armor}" +
+                    $"{(p.IsPlayer ? $" sprint x{Game.LocalPlayer.RunSprintMultiplier}" : "")} weapons: " +
+                    string.Join(", ", p.Inventory.Weapons.Select(x => $"{x.Asset} {x.Ammo}{(x == p.Inventory.EquippedWeapon ? " (in hand)" : "")}"))));
                 return;
             case "wait":
                 GameLoop.RunFor(int.Parse(w[1]));
