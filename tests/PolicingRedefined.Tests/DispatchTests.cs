@@ -93,7 +93,7 @@ public sealed class DispatchTests
         Clean();
     }
 
-    // H6, N7: the fire truck comes and its firefighters turn their extinguishers on a burning car.
+    // H6, N7: the fire truck comes and its firefighters turn their extinguishers on a burning car and put it out.
     [Fact]
     public void FirefightersFightFire()
     {
@@ -104,6 +104,7 @@ public sealed class DispatchTests
         Assert.IsType<FireUnit>(unit);
         Assert.True(GameLoop.RunUntil(() => unit.Peds.Any(p => p.Entity.IsShooting && p.Entity.DistanceTo(wreck) < 5f), 2000));
         Assert.Contains(unit.Peds, p => p.Entity.Inventory.EquippedWeapon?.Hash == (WeaponHash)0x060EC506);
+        Assert.True(GameLoop.RunUntil(() => !wreck.IsOnFire, 600));
         wreck.Delete();
         Clean();
     }

@@ -297,7 +297,17 @@ public class TaskInvoker
     {
         if (target != null && target.IsValid()) _ped.Face(target);
         _ped.IsShooting = true;
-        return Start("FireWeaponAt", timeout, _ => _ped.IsShooting = false, () => target == null || !target.IsValid());
+        uint start = Game.GameTime;
+        return Start("FireWeaponAt", timeout, _ => _ped.IsShooting = false, () =>
+        {
+            if (target == null || !target.IsValid()) return true;
+            // Three seconds of a fire extinguisher's spray put out what burns where it is aimed.
+            if (Game.GameTime - start >= 3000 && _ped.Inventory.EquippedWeapon?.Asset == new WeaponAsset("WEAPON_FIREEXTINGUISHER"))
+            {
+                foreach (Entity burning in World.GetAllEntities().Where(e => e.IsOnFire && e.DistanceTo(target) < 2f)) burning.IsOnFire = false;
+            }
+            return false;
+        });
     }
 
     /// <summary>Fights until the target is dead or gone.</summary>
