@@ -357,6 +357,22 @@ public sealed class DispatchTests
         Clean();
     }
 
+    // H19: an arrived officer fights a ped who attacks the player, and stays in combat until he is at him.
+    [Fact]
+    public void OfficersFightAnAttacker()
+    {
+        int mark = Start();
+        Dispatch("Patrol");
+        var officer = (PolicePed)Arrive(mark).Peds[0];
+        Ped attacker = new("a_m_y_business_01", Spot + new Vector3(0f, 5f, 0f), 180f);
+        attacker.Tasks.FightAgainst(Game.LocalPlayer.Character);
+        Assert.True(GameLoop.RunUntil(() => officer.Status == EPolicePedStatus.Combat && officer.Entity.CombatTarget == attacker, 300));
+        Assert.True(GameLoop.RunUntil(() => officer.Status != EPolicePedStatus.Combat || officer.Entity.DistanceTo(attacker) < 1f, 600));
+        Assert.Equal(EPolicePedStatus.Combat, officer.Status);
+        attacker.Delete();
+        Clean();
+    }
+
     // B9: a Code 2 request shows the Code 2 notification and the scanner reads the unit and Code 2 lines.
     [Fact]
     public void ScannerReadsRequestsInTurn()

@@ -420,7 +420,7 @@ public sealed class ManagerTests
     }
 
     // I22 + I26: the K9 submenu sends the dog into the faced patrol car and X lets it out remotely;
-    // aiming at a ped, X marks it, X again orders the attack, X once more calls the dog off.
+    // aiming at a ped, X marks it, X again orders the attack (the dog runs at the ped), X once more calls the dog off.
     [Fact]
     public void K9PartnerVehicleAndAttackCommands()
     {
@@ -444,8 +444,11 @@ public sealed class ManagerTests
         PluginFixture.Press(Keys.X);
         Assert.Contains("while aiming at this ped to ~g~stop~s~ attacking it.", PluginFixture.PrintedSince(mark));
         Assert.True(GameLoop.RunUntil(() => dog.Status == EK9Status.Combat && dog.GetTarget() == suspect, 120));
+        Assert.True(GameLoop.RunUntil(() => dog.Entity.CombatTarget == suspect && dog.Entity.DistanceTo(suspect) < 0.5f, 600));
         PluginFixture.Press(Keys.X);
         Assert.Contains("Ordered ~b~K9~s~ to ~g~stop~s~ attacking this ped.", PluginFixture.PrintedSince(mark));
+        Assert.NotEqual(EK9Status.Combat, dog.Status);
+        Assert.Null(dog.Entity.CombatTarget);
         Game.LocalPlayer.IsFreeAiming = false;
         Game.LocalPlayer.FreeAimingTarget = null;
         suspect.Delete();

@@ -519,6 +519,7 @@ public sealed class TrafficStopTests
             Choose(menu, L.Dismiss);
             Assert.True(PluginFixture.RunUntilPrinted(mark, L.PedDismissResult));
             Assert.NotNull(Functions.GetCurrentPullover());
+            Assert.Null(passenger.CurrentVehicle);
             Assert.Equal(driver, car.Driver);
         }
         finally

@@ -136,6 +136,14 @@ public static class NativeFunction
         On("x2902843FCD2B2D79", a => EventData(a));
         On("x16FFE42AB2D2DC59", a => a[0] is Ped p ? p.CauseOfDeath : 0u);
         On("x6A071245EB0D1882", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.GoToEntity(e, Convert.ToSingle(a[3]), Convert.ToSingle(a[4])) : null);
+        On("xF166E48407BAC484", a => a[0] is Ped p && a[1] is Ped t ? p.Tasks.Combat(t) : null);
+        // GET_IS_TASK_ACTIVE, from the ped's current task: 343 combat (TASK_COMBAT_PED, Tasks.FightAgainst), 0 hands up.
+        On("xB0760331C7AA4155", a => a[0] is Ped p && p.Tasks.CurrentTask is { IsActive: true } t && Convert.ToInt32(a[1]) switch
+        {
+            343 => t.Kind is "TASK_COMBAT_PED" or "FightAgainst",
+            0 => t.Kind == "PutHandsUp",
+            _ => false,
+        });
         On("x304AE42E357B8C7E", a => a[0] is Ped p && a[1] is Entity e ? p.Tasks.FollowToOffset(e, (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])) : null);
         On("x158BB33F920D360C", a => a[0] is Ped p ? p.Tasks.DriveTo("TASK_VEHICLE_DRIVE_TO_COORD_LONGRANGE", (Vector3)a[2], Convert.ToSingle(a[3]), Convert.ToSingle(a[5])) : null);
         // The gameplay camera looks where the player faces from the player's head, pitched down to the ground 4.6 m ahead.

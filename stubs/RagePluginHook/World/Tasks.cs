@@ -278,7 +278,12 @@ public class TaskInvoker
 
     public Task StandStill(int timeout = -1) => Start("StandStill", timeout, _ => _ped.Velocity = default);
 
-    public Task Wander() => Start("Wander", -1);
+    /// <summary>Walks about; a seated ped leaves its vehicle first.</summary>
+    public Task Wander()
+    {
+        if (_ped.CurrentVehicle != null) _ped.LeaveVehicleNow(false);
+        return Start("Wander", -1);
+    }
 
     public Task PutHandsUp(int timeout, Entity facing)
     {
@@ -356,12 +361,24 @@ public class TaskInvoker
 
     /// <summary>TASK_FOLLOW_TO_OFFSET_OF_ENTITY: whenever updated, the ped walks at the speed towards the offset from the target
     /// until within the range of it, until the task is replaced or cleared.</summary>
-    internal Task FollowToOffset(Entity target, Vector3 offset, float speed, float range)
+    internal Task FollowToOffset(Entity target, Vector3 offset, float speed, float range) =>
+        Chase("TASK_FOLLOW_TO_OFFSET_OF_ENTITY", target, offset, speed, range, () => false, _ => { });
+
+    /// <summary>TASK_COMBAT_PED: a seated ped leaves its vehicle, then runs at the target and stays within reach of it,
+    /// until the target is dead or gone or the ped's tasks are cleared.</summary>
+    internal Task Combat(Ped target)
+    {
+        if (_ped.CurrentVehicle != null) _ped.LeaveVehicleNow(false);
+        _ped.CombatTarget = target;
+        return Chase("TASK_COMBAT_PED", target, Vector3.Zero, 3f, 0.25f, () => target.IsDead, _ => _ped.CombatTarget = null);
+    }
+
+    private Task Chase(string kind, Entity target, Vector3 offset, float speed, float range, Func<bool> over, Action<float> finish)
     {
         uint last = Game.GameTime;
-        return Start("TASK_FOLLOW_TO_OFFSET_OF_ENTITY", -1, _ => { }, () =>
+        return Start(kind, -1, finish, () =>
         {
-            if (target == null || !target.IsValid()) return true;
+            if (target == null || !target.IsValid() || over()) return true;
             Vector3 to = target.GetOffsetPosition(offset), way = to - _ped.Position;
             float step = Math.Min(way.Length() - range, Math.Max(0.5f, speed) * 1.5f * (Game.GameTime - last) / 1000f);
             last = Game.GameTime;
