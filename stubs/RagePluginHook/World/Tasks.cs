@@ -281,7 +281,7 @@ public class TaskInvoker
     /// <summary>Walks about; a seated ped leaves its vehicle first.</summary>
     public Task Wander()
     {
-        if (_ped.CurrentVehicle != null) _ped.LeaveVehicleNow(false);
+        _ped.LeaveVehicleNow(false);
         return Start("Wander", -1);
     }
 
@@ -303,11 +303,12 @@ public class TaskInvoker
         if (target != null && target.IsValid()) _ped.Face(target);
         _ped.IsShooting = true;
         uint start = Game.GameTime;
+        WeaponAsset extinguisher = new("WEAPON_FIREEXTINGUISHER");
         return Start("FireWeaponAt", timeout, _ => _ped.IsShooting = false, () =>
         {
             if (target == null || !target.IsValid()) return true;
             // Three seconds of a fire extinguisher's spray put out what burns where it is aimed.
-            if (Game.GameTime - start >= 3000 && _ped.Inventory.EquippedWeapon?.Asset == new WeaponAsset("WEAPON_FIREEXTINGUISHER"))
+            if (Game.GameTime - start >= 3000 && _ped.Inventory.EquippedWeapon?.Asset == extinguisher)
             {
                 foreach (Entity burning in World.GetAllEntities().Where(e => e.IsOnFire && e.DistanceTo(target) < 2f)) burning.IsOnFire = false;
             }
@@ -368,7 +369,7 @@ public class TaskInvoker
     /// until the target is dead or gone or the ped's tasks are cleared.</summary>
     internal Task Combat(Ped target)
     {
-        if (_ped.CurrentVehicle != null) _ped.LeaveVehicleNow(false);
+        _ped.LeaveVehicleNow(false);
         _ped.CombatTarget = target;
         return Chase("TASK_COMBAT_PED", target, Vector3.Zero, 3f, 0.25f, () => target.IsDead, _ => _ped.CombatTarget = null);
     }
