@@ -353,6 +353,10 @@ internal abstract class K9Base : BackupPed
                 _fightTarget.GetPedRuntimeData().ResistanceData.HasSurrendered = true;
                 OnTargetSurrendered();
             }
+            else if (!_fightTargetSurrender)
+            {
+                StartFightTask(_fightTarget);
+            }
         }
         else if (EnsureFacingTarget(_fightTarget) && !DogAnimations.IsPlayingBarkAnimation(Entity))
         {
