@@ -170,6 +170,7 @@ namespace PolicingRedefined.Backup.Entities.BackupUnits
 
             if (!rearMedic.IsAvailable() || !frontMedic.IsAvailable() || !patient.Exists())
             {
+                DeleteStretcher();
                 rearMedic.ResetToIdle();
                 frontMedic.ResetToIdle();
                 return;
@@ -230,6 +231,7 @@ namespace PolicingRedefined.Backup.Entities.BackupUnits
 
         private void ResetPatient()
         {
+            ActivePatients.Remove(_patient);
             _treatFiber.AbortSafe();
             _patient = null;
             DeleteStretcher();
