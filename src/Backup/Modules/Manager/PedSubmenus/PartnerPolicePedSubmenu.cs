@@ -91,6 +91,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
                                 Reference.TaskManager.StartTask(new GoToEntityOnFoot(veh, VehOffset, 1f), true, -1);
                                 if (Reference.TaskManager.HasLastTaskFailed)
                                 {
+                                    Reference.InterruptByTask(false);
                                     return;
                                 }
                                 // swapped to a different vehicle while walking, or the player's vehicle seat is no longer available.
