@@ -314,7 +314,7 @@ namespace PolicingRedefined.Engine.Utility.Extensions
         /// <returns><see cref="true"/> or <see cref="false"/></returns>
         internal static bool IsVehicleBehindTarget(this Vehicle target, Vehicle other)
         {
-            var direction = (target.Position - other.Position).ToNormalized();
+            var direction = (other.Position - target.Position).ToNormalized();
             return Vector3.Dot(direction, target.ForwardVector) < 0f;
         }
 
@@ -326,7 +326,7 @@ namespace PolicingRedefined.Engine.Utility.Extensions
         internal static int? GetLastFreeSeatIndex(this Vehicle vehicle)
         {
             var seats = vehicle.Model.NumberOfSeats;
-            for (var i = seats; i >= 0; i--)
+            for (var i = seats - 1; i >= 0; i--)
             {
                 if (vehicle.IsSeatFree(i - 1)) return i - 1;
             }
