@@ -120,7 +120,7 @@ namespace PolicingRedefined.Engine.Tasks
 
             if (!Target.Exists() || !Dragger.Exists())
             {
-                Stop();
+                Stop(false);
                 return;
             }
 
