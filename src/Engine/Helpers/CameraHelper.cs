@@ -45,6 +45,11 @@ namespace PolicingRedefined.Engine.Utility.Helpers
 			HitResult hit = GetAimCoords(maxDistance);
 
 			Vector3 hitPos = hit.HitPosition;
+			if (!hit.Hit)
+			{
+				Vector3 dir = GetCameraDirection(out Vector3 camOrigin);
+				hitPos = camOrigin + (maxDistance * dir);
+			}
 
 			Vector3 camPos = hitPos + AimCoordsCamOffset;
 			float? groundZ = World.GetGroundZ(camPos, true, true);
