@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Rage;
@@ -184,7 +185,7 @@ internal sealed class IniParser
 
         if (returnType.IsEnum)
         {
-            return DeserializeEnum(returnType, entry.Value);
+            return DeserializeEnum(returnType, entry.Value) ?? defaultValue;
         }
 
         if (!TypeDeserializers.TryGetValue(returnType, out TypeDeserializer deserializer))
@@ -326,8 +327,12 @@ internal sealed class IniParser
     {
         AddSection(sectionName);
 
+        if (!_data[sectionName].ContainsKey(keyName))
+        {
+            _keysSectionOrder[sectionName].AddLast(keyName);
+        }
+
         _data[sectionName][keyName] = new IniKeyEntry(value, comment);
-        _keysSectionOrder[sectionName].AddLast(keyName);
     }
 
     private static bool TryParseVector2(string value, out Vector2 vector2)
@@ -415,7 +420,9 @@ internal sealed class IniParser
         for (int i = 0; i < count; i++)
         {
             string component = componentsAsStrings[i].Trim();
-            if (string.IsNullOrWhiteSpace(component) || !float.TryParse(component, out float f))
+            if (string.IsNullOrWhiteSpace(component) ||
+                !float.TryParse(component, NumberStyles.Float | NumberStyles.AllowThousands,
+                    CultureInfo.InvariantCulture, out float f))
             {
                 components = null;
                 return false;
@@ -427,14 +434,32 @@ internal sealed class IniParser
         return true;
     }
 
-    private static object DeserializeEnum(Type enumType, string value) => Enum.Parse(enumType, value);
-    private static string SerializeVector2(Vector2 v2) => string.Format("{0},{1}", v2.X, v2.Y);
+    private static object DeserializeEnum(Type enumType, string value)
+    {
+        try
+        {
+            return Enum.Parse(enumType, value);
+        }
+        catch (ArgumentException)
+        {
+            return null;
+        }
+        catch (OverflowException)
+        {
+            return null;
+        }
+    }
+
+    private static string SerializeVector2(Vector2 v2) =>
+        string.Format(CultureInfo.InvariantCulture, "{0},{1}", v2.X, v2.Y);
     private static string SerializeVector3(Vector3 v3) => Serialize3D(v3.X, v3.Y, v3.Z);
     private static string SerializeVector4(Vector4 v4) => Serialize4D(v4.X, v4.Y, v4.Z, v4.W);
     private static string SerializeQuaternion(Quaternion q) => Serialize4D(q.X, q.Y, q.Z, q.W);
     private static string SerializeRotator(Rotator r) => Serialize3D(r.Pitch, r.Yaw, r.Roll);
-    private static string Serialize3D(float v1, float v2, float v3) => $"{v1},{v2},{v3}";
-    private static string Serialize4D(float v1, float v2, float v3, float v4) => $"{v1},{v2},{v3},{v4}";
+    private static string Serialize3D(float v1, float v2, float v3) =>
+        string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", v1, v2, v3);
+    private static string Serialize4D(float v1, float v2, float v3, float v4) =>
+        string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", v1, v2, v3, v4);
     private static string SerializeColor(Color color) => color.IsKnownColor ? color.Name : color.ToArgb().ToString();
 
     private static string SerializeEnum(object e) =>
