@@ -53,10 +53,13 @@ public class ISoundEngine : IDisposable
 
     public ISound Play2D(string soundFileName) => Play(soundFileName, new Vector3D(), "");
 
-    public ISound Play3D(string soundFileName, float posX, float posY, float posZ)
+    // Looping and sound effects are not modelled: a sound plays once, for the length of its file.
+    public ISound Play3D(string soundFileName, float posX, float posY, float posZ, bool playLooped, bool startPaused, bool enableSoundEffects)
     {
         var position = new Vector3D(posX, posY, posZ);
-        return Play(soundFileName, position, " at " + position);
+        ISound sound = Play(soundFileName, position, " at " + position);
+        sound.Paused = startPaused;
+        return sound;
     }
 
     private ISound Play(string soundFileName, Vector3D position, string where)

@@ -54,7 +54,7 @@ internal static class PRSoundPlayer
         {
             SoundEngine3D.SetListenerPosition(NativeFunctions.GetGameplayCamCoord().ToAudio3D(), GetInverseCameraDirection());
 
-            ISound source = SoundEngine3D.Play3D(soundData.FileLocation, position.X, position.Y, position.Z);
+            ISound source = SoundEngine3D.Play3D(soundData.FileLocation, position.X, position.Y, position.Z, false, false, true);
             Update3DAudioPosition(source, () => position, soundData.FileLocation);
         });
     }
@@ -70,7 +70,7 @@ internal static class PRSoundPlayer
             SoundEngine3D.SetListenerPosition(NativeFunctions.GetGameplayCamCoord().ToAudio3D(), GetInverseCameraDirection());
 
             Vector3D initialPos = dynamicPosition().ToAudio3D();
-            ISound source = SoundEngine3D.Play3D(soundData.FileLocation, initialPos.X, initialPos.Y, initialPos.Z);
+            ISound source = SoundEngine3D.Play3D(soundData.FileLocation, initialPos.X, initialPos.Y, initialPos.Z, false, false, true);
             Update3DAudioPosition(source, dynamicPosition, soundData.FileLocation);
         });
     }
