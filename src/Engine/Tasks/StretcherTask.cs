@@ -78,6 +78,7 @@ namespace PolicingRedefined.Engine.Tasks
                 }
             }
 
+            AllInstances.Remove(Patient);
             base.Stop();
         }
         
