@@ -61,7 +61,7 @@ namespace PolicingRedefined.Interaction.Modules.General
 		/// </summary>
 		/// <param name="ped">The ped to check</param>
 		/// <returns><see langword="true" /> if the ped is available for ambient drunk tasks, otherwise <see langword="false" /></returns>
-		private static bool IsPedAvailableForAmbientDrunkTasks(Ped ped) => ped.IsAvailable() && !ped.IsPersistent && !_pedsAmbientlyDrunk.ContainsKey(ped) && !_pedsAmbientlyHigh.Contains(ped) && !BackupController.IsPedBackupPed(ped) && !ped.IsPedALspdfrCop();
+		private static bool IsPedAvailableForAmbientDrunkTasks(Ped ped) => ped.IsAvailable() && !ped.IsPersistent && (!_pedsAmbientlyDrunk.TryGetValue(ped, out var drunkFiber) || (drunkFiber != null && drunkFiber == GameFiber.CurrentFiber)) && !_pedsAmbientlyHigh.Contains(ped) && !BackupController.IsPedBackupPed(ped) && !ped.IsPedALspdfrCop();
 
 		/// <summary>
 		/// Called when the plugin is initialized
