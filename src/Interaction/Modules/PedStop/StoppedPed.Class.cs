@@ -76,7 +76,7 @@ internal sealed class StoppedPed
     {
         if (Ped.IsInAnyVehicle(false))
         {
-            Ped.Tasks.LeaveVehicle(LeaveVehicleFlags.None);
+            Ped.Tasks.LeaveVehicle(LeaveVehicleFlags.None).WaitForCompletion();
 
             if (!Ped.IsAvailable() || !arrestingOfficer.IsAvailable())
             {
