@@ -89,6 +89,11 @@ internal sealed class AchieveFelonyStopBackupPosition : BackupTask
 				if (parkedVehicle is null)
 				{
 					parkedVehicle = GetParkedVehicleTarget(out seatIndex);
+					if (parkedVehicle is null)
+					{
+						return;
+					}
+
 					parkedVehicle.GetOfficersAt(seatIndex).Add(bPed);
 
 					// to make things faster so shift approaches is considered
