@@ -48,7 +48,7 @@ internal sealed class LeaveVehicle : BackupTask
 		}
 
 		// wait till they leave the vehicle
-		GameFiber.WaitUntil(new(() => Peds.TrueForAll(p => !p.IsAvailable() || p.CurrentVehicle == null)));
+		GameFiber.WaitUntil(new(() => Peds.TrueForAll(p => p is K9Base || !p.IsAvailable() || p.CurrentVehicle == null)));
 		SetStatus(EBackupTaskStatus.Success);
 	}
 }
