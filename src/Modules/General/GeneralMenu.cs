@@ -542,7 +542,7 @@ namespace PolicingRedefined.Interaction.Modules.General
                         return;
                     }
 
-                    if (pedToCheck.IsInAnyVehicle(false))
+                    if (_runPedCheck.Items.Count == 0 && pedToCheck.IsInAnyVehicle(false))
                         pedToCheck = pedToCheck.CurrentVehicle
                                                .GetVehicleOccupants()
                                                .GetByShortestDistanceTo(Helper.MainPlayer).Ped;
