@@ -195,6 +195,18 @@ namespace PolicingRedefined.Interaction.Managers
             {
                 if (suspect.IsAvailable() && !suspect.IsRagdoll) { return true; }
 
+                if (isPerformingTest)
+                {
+                    PRTaskController.StopPlayerAbortListener(false);
+
+                    Helper.MainPlayer.Tasks.Clear();
+
+                    if (switchedCam)
+                    {
+                        NativeFunctions.SetFollowPedCamViewMode(gameplayCamPreviousMode);
+                    }
+                }
+
                 isPerformingTest = false;
 
                 pencilProp.Delete();
@@ -706,9 +718,18 @@ namespace PolicingRedefined.Interaction.Managers
                     PRSoundPlayer.PlaySound3D(ESoundContext.Breathalyzer, suspect.GetBonePosition(PedBoneId.Head));
                 }
 
-                GameFiber.WaitUntil(() => animTask.CurrentTime >= 7f);
+                bool animStarted = false;
+                GameFiber.WaitUntil(() =>
+                {
+                    if (!suspect.IsAvailable() || suspect.IsRagdoll) { return true; }
 
-                suspect.Tasks.Clear();
+                    bool playing = animTask.IsPlaying;
+                    if (playing) { animStarted = true; }
+
+                    return animTask.CurrentTime >= 7f || (animStarted && !playing);
+                });
+
+                if (suspect.IsAvailable()) { suspect.Tasks.Clear(); }
 
                 GameFiber.Wait(750);
 
