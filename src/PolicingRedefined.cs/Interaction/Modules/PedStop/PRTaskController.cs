@@ -232,12 +232,12 @@ namespace PolicingRedefined.Interaction.Modules.PedStop
             foreach (PRTask task in SuspectTasks.Values.ToArray())
                 StopSuspectTask(task.Suspect, EPRTaskEnded.ClearAllTasks);
 
-            SuspectTasks.Clear();
+            GameFiber.StartNew(delegate { GameFiber.Yield(); SuspectTasks.Clear(); });
 
             foreach (PRTask task in OfficerTasks.Values.ToArray())
                 StopOfficerTask(task.Officer, EPRTaskEnded.ClearAllTasks);
 
-            OfficerTasks.Clear();
+            GameFiber.StartNew(delegate { GameFiber.Yield(); OfficerTasks.Clear(); });
         }
 
         internal static void StartPlayerAbortListener(string loadingMsg = null, Action onAbortCallback = null)
