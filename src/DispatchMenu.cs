@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using RAGENativeUI;
@@ -262,7 +263,7 @@ namespace PolicingRedefined.Backup.Modules.Dispatch
 
 
 
-            foreach (BackupSpecialUnitDefinition unit in BackupDefinitions.SpecialBackupUnits.SpecialUnits)
+            foreach (BackupSpecialUnitDefinition unit in BackupDefinitions.SpecialBackupUnits.SpecialUnits ?? Array.Empty<BackupSpecialUnitDefinition>())
             {
                 UIMenuItem specialUnit = new AuroraItem(
                     unit.Name,

@@ -192,7 +192,7 @@ namespace PolicingRedefined.Backup.Customization
 				SpecialBackupUnits = parser.DeserializeXML();
 			}
 
-			foreach (BackupSpecialUnitDefinition definition in SpecialBackupUnits.SpecialUnits)
+			foreach (BackupSpecialUnitDefinition definition in SpecialBackupUnits.SpecialUnits ?? Array.Empty<BackupSpecialUnitDefinition>())
 			{
 				ReadDefaultDefinitionsOfUnit(definition.Name, definition, SpecialUnitLog);
 				ReadCustomDefinitionsOfUnit(definition.Name, definition.CustomMappings, SpecialUnitLog);
