@@ -146,6 +146,10 @@ namespace PolicingRedefined.Backup.Customization.Models
             {
                 var pax = RandomPed();
                 var paxSeatIndex = vehicle.GetFreePassengerSeatIndex();
+                if (!paxSeatIndex.HasValue)
+                {
+                    break;
+                }
                 peds.Add(pax.Spawn(spawnLocation, vehicle, paxSeatIndex.Value));
             }
 
