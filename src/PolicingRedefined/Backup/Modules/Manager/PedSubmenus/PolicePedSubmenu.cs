@@ -534,7 +534,7 @@ namespace PolicingRedefined.Backup.Modules.Manager.PedSubmenus
 
 			foreach (var ped in World.GetAllPeds())
 			{
-				if (!ped.IsExistingNearbyPed(Reference.Entity, MaxSearchDist) && !ped.IsInAnyVehicle(false))
+				if (!ped.IsExistingNearbyPed(Reference.Entity, MaxSearchDist) || ped.IsInAnyVehicle(false))
 					continue;
 
 				if (ped.IsDead)
