@@ -27,7 +27,7 @@ namespace PolicingRedefined.Engine.Entities.Injuries.InjuryTypes
 
         internal override int GetMinutesSinceInjury()
         {
-            return (DateTime.Now - TimeSustained).Minutes;
+            return (int)(DateTime.Now - TimeSustained).TotalMinutes;
         }
     }
 }
