@@ -191,12 +191,12 @@ namespace PolicingRedefined.Engine.Entities.Roads
                 {
                     pointOnRoadSide2 = position + (position - pointOnRoadSide);
                 }
-                else if (getRoadBoundaryUsingHeadingRetValue)
+                else if (getRoadBoundaryUsingHeadingRetValue && !getRoadBoundaryUsingHeadingRetValue2)
                 {
                     // Mirror only the known side (point, not direction)
                     pointOnRoadSide2 = position + (position - pointOnRoadSide);
                 }
-                else if (getRoadBoundaryUsingHeadingRetValue2)
+                else if (getRoadBoundaryUsingHeadingRetValue2 && !getRoadBoundaryUsingHeadingRetValue)
                 {
                     pointOnRoadSide = position + (position - pointOnRoadSide2);
                 }
