@@ -30,7 +30,7 @@ namespace PolicingRedefined.Engine.Natives
         }
         internal static void SetEntityAnimSpeed(this Entity entity, string animDict, string animName, float speedMultiplier)
         {
-            NativeFunction.Natives.x28D1A16553C51776(entity, animName, animDict, speedMultiplier);
+            NativeFunction.Natives.x28D1A16553C51776(entity, animDict, animName, speedMultiplier);
         }
         internal static float GetEntityAnimCurrentTime(this Entity entity, string animDict, string animName)
         {
