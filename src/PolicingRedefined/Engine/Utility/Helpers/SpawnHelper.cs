@@ -153,7 +153,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
                 
                 bool hasNode = NativeFunctions.GetClosestVehicleNodeWithHeading(position, out Vector3 nodePosition, out float nodeHeadingInternal, nodeType);
 
-                if (hasNode && NativeFunctions.IsSphereVisible(nodePosition, 6f))
+                if (hasNode && !NativeFunctions.IsSphereVisible(nodePosition, 6f))
                 {
                     location = new Location(nodePosition, MathHelper.NormalizeHeading(nodeHeadingInternal));
                     return true;
