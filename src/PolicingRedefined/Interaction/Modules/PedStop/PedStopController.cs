@@ -344,6 +344,10 @@ namespace PolicingRedefined.Interaction.Modules.PedStop {
                 suspect.Heading = suspHeading;
                 suspect.CanRagdoll = true;
 
+                if (PedsToDelete.RemoveAll(p => p == suspect) > 0) {
+                    StoppedPeds.Remove(suspect);
+                }
+
                 var sPed = suspect.AsStoppedPed() ?? StopPed(suspect);
                 sPed.IsArrested = true;
 
