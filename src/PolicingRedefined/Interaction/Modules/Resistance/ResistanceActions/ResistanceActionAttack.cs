@@ -71,7 +71,7 @@ internal sealed class ResistanceActionAttack : ResistanceAction
 
             NativeFunctions.TaskVehicleAimAtPed(Suspect, Officer);
 
-            if (!shoot)
+            if (shoot)
             {
                 GameFiber.Wait(1500);
                 NativeFunctions.TaskVehicleShootAtPed(Suspect, Officer, 20f);
