@@ -153,14 +153,14 @@ internal static class VehicleStopController
     {
         VehiclesToDelete.Add(stoppedVehicle.Vehicle);
 
-        stoppedVehicle.Vehicle.IndicatorLightsStatus = VehicleIndicatorLightsStatus.AllOff;
+        if (stoppedVehicle.Exists()) stoppedVehicle.Vehicle.IndicatorLightsStatus = VehicleIndicatorLightsStatus.AllOff;
 
         if (stoppedVehicle.Blip.Check())
         {
             stoppedVehicle.Blip.Delete();
         }
 
-        if (dismiss)
+        if (dismiss && stoppedVehicle.Exists())
         {
             SetPersistent(stoppedVehicle, false, keepTasks);
         }
