@@ -46,7 +46,7 @@ namespace PolicingRedefined.Interaction.Managers
                 {
                     Helper.MainPlayer.Inventory.GiveNewWeapon(loadoutWeapon.WeaponHash, (short)loadoutWeapon.WeaponAmmo, false);
 
-                    if (loadoutWeapon.WeaponComponents.Length != 0)
+                    if (loadoutWeapon.WeaponComponents != null && loadoutWeapon.WeaponComponents.Length != 0)
                     {
                         foreach (var comp in loadoutWeapon.WeaponComponents)
                         {

@@ -224,7 +224,7 @@ namespace PolicingRedefined.Interaction.Modules.General
         {
             Helper.MainPlayer.Inventory.GiveNewWeapon(weapon.WeaponHash, (short)weapon.WeaponAmmo, equipNow);
 
-            foreach (WeaponComponent component in weapon.WeaponComponents)
+            foreach (WeaponComponent component in weapon.WeaponComponents ?? Array.Empty<WeaponComponent>())
             {
                 NativeFunctions.GiveWeaponComponent(Helper.MainPlayer, weapon.WeaponHash, component.ComponentHash);
             }
