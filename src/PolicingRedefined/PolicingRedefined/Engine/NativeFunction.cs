@@ -139,7 +139,7 @@ namespace PolicingRedefined.Engine.Natives
         /// <para>3 = attack full strength.</para>
         /// </param>
         internal static void SetCombatMovement(this Ped ped, int movement) =>
-            NativeFunction.Natives.xC7622C0D36B2FDA8(ped, movement);
+            NativeFunction.Natives.SET_PED_COMBAT_MOVEMENT(ped, movement);
             
         /// <summary>
         /// Gets the combat float of the specified ped.
