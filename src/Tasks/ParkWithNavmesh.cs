@@ -94,7 +94,7 @@ namespace PolicingRedefined.Engine.Tasks
 			bool veryCloseChanged = false;
 			float frontDistSq = -1.0f;
 
-			while(EntryPoint.IsOnDuty && Driver.IsAvailable() && task.IsActive)
+			while(EntryPoint.IsOnDuty && Driver.IsAvailable() && DriverVehicle.Exists() && task.IsActive)
 			{
 				if(timeoutTimer.Ago(Timeout))
 				{
@@ -116,6 +116,7 @@ namespace PolicingRedefined.Engine.Tasks
 					if(!closeParkTimer.HasStarted())
 					{
 						NativeFunctions.SetDriveTaskDrivingStyle(Driver, closeParkFlags);
+						closeParkTimer.Reset();
 					}
 					else if(frontDistSq <= VeryCloseParkDistSq && !veryCloseChanged)
 					{
