@@ -83,7 +83,7 @@ namespace PolicingRedefined.Engine.Tasks
 					GameFiber.Wait(1100);
 					Suspect.TaskPlayAnim(new AnimationDictionary("busted"), "idle_a", 60000, 0.6f, -0.8f, 0.0f, AnimationFlags.UpperBodyOnly | AnimationFlags.Loop);
 				});
-				GameFiber.WaitUntil(() => handsUpAnim.CurrentTimeRatio >= 0.5F);
+				GameFiber.WaitUntil(() => !handsUpAnim.IsActive || handsUpAnim.CurrentTimeRatio >= 0.5F);
 				Officer.Tasks.Clear();
 			}
 			else
@@ -158,7 +158,7 @@ namespace PolicingRedefined.Engine.Tasks
 
 			AnimationTask enterTask = Officer.TaskPlayAnim(new AnimationDictionary("amb@medic@standing@tendtodead@enter"),
 				"enter", 10000, 1.0F, -1.0F, 0.0F, AnimationFlags.None);
-			GameFiber.WaitUntil(() => enterTask.CurrentTimeRatio > 0.95F);
+			GameFiber.WaitUntil(() => !enterTask.IsActive || enterTask.CurrentTimeRatio > 0.95F);
 			Officer.TaskPlayAnim(new AnimationDictionary("amb@medic@standing@tendtodead@base"), "base", 2.0f, AnimationFlags.Loop);
 
 			AnimationTask task = Officer.TaskPlayAnim(new AnimationDictionary("anim@gangops@facility@servers@bodysearch@"), "player_search",
