@@ -38,7 +38,7 @@ namespace PolicingRedefined.Interaction.Assets.PedAttributes
         internal void HandlePedHasBeenArrested()
         {
             StopCurrentAction();
-            ResistanceAction = Helper.GetRandomChance(Chance) ? EResistanceAction.None : EResistanceAction.None;
+            ResistanceAction = Helper.GetRandomChance(Chance) ? ResistanceController.ResistanceActions.Next() : EResistanceAction.None;
             AmountUncooperative = 0;
         }
     }
