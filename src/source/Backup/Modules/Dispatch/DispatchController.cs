@@ -1004,7 +1004,7 @@ internal static class DispatchController
         Logger.LogDebug($"{nameof(DispatchController)}: Dispatch of {basePatrolUnit} was interrupted by combat.");
         List<PolicePed> policePeds = basePatrolUnit.Peds.Cast<PolicePed>().ToList();
 
-        GameFiber.WaitWhile(() => basePatrolUnit.IsValid && policePeds.Any(p => p.Status is EPolicePedStatus.Dead or EPolicePedStatus.Combat));
+        GameFiber.WaitWhile(() => basePatrolUnit.IsValid && policePeds.Any(p => p.Status == EPolicePedStatus.Combat));
 
         if(!basePatrolUnit.IsValid || Helper.IsMainPlayerDead)
         {
