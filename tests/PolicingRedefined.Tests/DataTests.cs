@@ -79,6 +79,26 @@ public sealed class DataTests
         Assert.NotEmpty(division.Vehicles);
     }
 
+    // B2 rule: a special units file without units loads, and the plug-in with it.
+    [Fact]
+    public void SpecialUnitsFileWithoutUnitsLoads()
+    {
+        string root = CopyData();
+        try
+        {
+            File.WriteAllText(Path.Combine(root, Data, "Backup/SpecialUnits.xml"), "<PolicingRedefined />");
+            string printed = Reload(root);
+            Assert.DoesNotContain("TERMINATING PR", printed);
+            Assert.DoesNotContain("ERROR", printed);
+            Assert.Contains("Initialized: InputController.", printed);
+        }
+        finally
+        {
+            Reload(PluginFixture.RepoRoot);
+            Directory.Delete(root, true);
+        }
+    }
+
     // B3: an UltimateBackup file at a backup path is converted, saved in the plug-in's format and used.
     [Fact]
     public void UltimateBackupFileIsConverted()

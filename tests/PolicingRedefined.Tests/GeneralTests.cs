@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Windows.Forms;
+using LSPD_First_Response.Mod.API;
+using PolicingRedefined.API;
 using PolicingRedefined.Engine.Entities;
 using PolicingRedefined.Engine.Tasks;
 using PolicingRedefined.Engine.UI;
@@ -376,6 +378,36 @@ public sealed class GeneralTests
         Assert.Contains("[radio]", PluginFixture.PrintedSince(mark));
         PluginFixture.CloseMenus();
         car.Delete();
+    }
+
+    // C6 through the general menu: in a patrol car, "Run Ped Check" runs the identified passenger chosen in its scroller.
+    [Fact]
+    public void PedCheckRunsChosenPassenger()
+    {
+        At(29);
+        Vehicle car = PatrolCar();
+        Player.WarpIntoVehicle(car, -1);
+        var passenger = new Ped("a_m_y_business_01", car.Position, 0f);
+        passenger.WarpIntoVehicle(car, 1);
+        Functions.SetPedAsIdentified(passenger, true);
+        Ped requested = null;
+        PedInfoDelegate onRequest = p => requested = p;
+        EventsAPI.OnRequestPedCheck += onRequest;
+        try
+        {
+            OpenMenu();
+            Choose(L.RunPedCheck);
+            Assert.True(GameLoop.RunUntil(() => requested != null, 600));
+            Assert.Same(passenger, requested);
+        }
+        finally
+        {
+            EventsAPI.OnRequestPedCheck -= onRequest;
+            PluginFixture.CloseMenus();
+            Player.Tasks.ClearImmediately();
+            passenger.Delete();
+            car.Delete();
+        }
     }
 
     // F16: "Search Vehicle" on the faced empty car shows what is found where and puts it in the player's inventory.

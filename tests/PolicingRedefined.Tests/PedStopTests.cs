@@ -637,7 +637,8 @@ public sealed class PedStopTests
         CleanUp(ped);
     }
 
-    // L5: an LSPDFR arrest by the player is taken over: the suspect becomes a PR arrested ped in PR cuffs.
+    // L5: an LSPDFR arrest by the player is taken over: the suspect becomes a PR arrested ped in PR cuffs; a ped
+    // that was already stopped stays a PR arrested ped too.
     [Fact]
     public void LspdfrArrestIsIntercepted()
     {
@@ -646,6 +647,14 @@ public sealed class PedStopTests
         Assert.True(GameLoop.RunUntil(() => Stopped(ped)?.IsArrested == true, 600));
         Assert.NotNull(Stopped(ped).ActiveCuffTask);
         Assert.True(ped.IsAlive);
+        CleanUp(ped);
+
+        ped = StopNewPed();
+        PluginFixture.CloseMenus();
+        Functions.StartPedArrestPed(Game.LocalPlayer.Character, ped, false);
+        Assert.True(GameLoop.RunUntil(() => Stopped(ped)?.IsArrested == true, 600));
+        GameLoop.RunFrames(10);
+        Assert.True(Stopped(ped)?.IsArrested);
         CleanUp(ped);
     }
 
