@@ -413,7 +413,7 @@ public sealed class ApiTests
         single.Delete();
     }
 
-    // O21 (issue 7): a subscriber hears of a ped the player stops with the interaction key (double tap).
+    // O21: a subscriber hears of a ped the player stops with the interaction key (double tap).
     [Fact]
     public void PedStoppedByKeyReachesSubscriber()
     {

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace PolicingRedefined.Tests;
 
-/// <summary>Issue 13: the general (misc) menu, inventory, cones, spike strips, searches, CPR, dragging and the shortcuts.</summary>
+/// <summary>The general (misc) menu, inventory, cones, spike strips, searches, CPR, dragging and the shortcuts.</summary>
 [Collection("Plugin")]
 public sealed class GeneralTests
 {
