@@ -91,11 +91,11 @@ namespace PolicingRedefined.Backup.Modules.Dispatch
             }
             else
             {
-                bool last = _backupType.SelectedItem == EBackupResponseType.Pursuit;
+                bool wasPursuitSelected = _backupType.SelectedItem == EBackupResponseType.Pursuit;
 
                 _backupType.Items.Remove(EBackupResponseType.Pursuit);
 
-                if (last)
+                if (wasPursuitSelected)
                     _backupType.ScrollToPreviousOption(null);
                 else
                     BackupResponse_IndexChanged(null, -1, -1);

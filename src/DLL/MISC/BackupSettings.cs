@@ -271,15 +271,15 @@ namespace PolicingRedefined.Settings
             List<string> buffer = new List<string>();
             if (string.IsNullOrEmpty(str)) return buffer.ToArray();
             string[] split = str.Split(',');
-            foreach (string va in split)
+            foreach (string entry in split)
             {
-                string v = va.Trim();
-                if (!BackupDefinitions.HasBackupType(v))
+                string unitName = entry.Trim();
+                if (!BackupDefinitions.HasBackupType(unitName))
                 {
-                    Logger.LogWarn("ParsePanicBackupUnits: Could not find backup type '" + v + "'.");
+                    Logger.LogWarn("ParsePanicBackupUnits: Could not find backup type '" + unitName + "'.");
                     continue;
                 }
-                buffer.Add(v);
+                buffer.Add(unitName);
             }
             return buffer.ToArray();
         }

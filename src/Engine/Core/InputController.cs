@@ -391,13 +391,13 @@ internal static class InputController
 
                 if (Helper.MainPlayer.IsWalking || Helper.MainPlayer.IsRunning || Helper.MainPlayer.IsSprinting)
                 {
-                    if (!EntityChoosingHelper.GetNearestPedOnFootPlayerIsFacing(out Ped player, TackleSelectionRange))
+                    if (!EntityChoosingHelper.GetNearestPedOnFootPlayerIsFacing(out Ped tackleTarget, TackleSelectionRange))
                         return;
 
                     NativeFunctions.SetPedToRagdoll(Helper.MainPlayer, 1500, 2000, 0);
                     Helper.MainPlayer.ApplyForce(new Vector3(0f, 5f, 0f), new Vector3(0f, -3f, 0.5f), true, true);
 
-                    NativeFunctions.SetPedToRagdoll(player, Helper.Rndm.Next(190, 250) * 10, 2500, 0);
+                    NativeFunctions.SetPedToRagdoll(tackleTarget, Helper.Rndm.Next(190, 250) * 10, 2500, 0);
                     return;
                 }
             }

@@ -13,7 +13,6 @@ using System;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using _MathHelper = Rage.MathHelper;
 
 namespace PolicingRedefined.Engine.Utility.Helpers
 {
@@ -144,9 +143,9 @@ namespace PolicingRedefined.Engine.Utility.Helpers
 					arrow.Position = pos;
 
 					if (Game.IsKeyDownRightNow(Keys.Left))
-						arrow.Rotation.Y = _MathHelper.RotateHeading(arrow.Rotation.Y, 2f);
+						arrow.Rotation.Y = MathHelper.RotateHeading(arrow.Rotation.Y, 2f);
 					else if (Game.IsKeyDownRightNow(Keys.Right))
-						arrow.Rotation.Y = _MathHelper.RotateHeading(arrow.Rotation.Y, -2f);
+						arrow.Rotation.Y = MathHelper.RotateHeading(arrow.Rotation.Y, -2f);
 
 					if (PRSettingsHolder.ISettings.IsOpenMenuPressed())
 					{
@@ -175,7 +174,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
 				}
 				else
 				{
-					location.Heading = _MathHelper.RotateHeading(arrow.Rotation.Y, 180f);
+					location.Heading = MathHelper.RotateHeading(arrow.Rotation.Y, 180f);
 				}
 
 				location.Position = circle.Position;

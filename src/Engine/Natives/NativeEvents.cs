@@ -146,19 +146,19 @@ namespace PolicingRedefined.Engine.Natives
 		{
 			int eventId = GetEventAtIndex(group, index);
 
-			var eventType = group == 0
-				? ListeningToAi.TryGetValue(eventId, out var aiCallbacks)
-				: ListeningToNetwork.TryGetValue(eventId, out aiCallbacks);
+			var hasSubscribers = group == 0
+				? ListeningToAi.TryGetValue(eventId, out var callbacks)
+				: ListeningToNetwork.TryGetValue(eventId, out callbacks);
 
-			if (!eventType)
+			if (!hasSubscribers)
 				return;
 
 			Logger.LogDebug($"NativeEvents: Invoked: {eventId}.");
 
-			var type = aiCallbacks![0].Method.GetParameters()[1].ParameterType;
+			var type = callbacks![0].Method.GetParameters()[1].ParameterType;
 
 			bool success = GetEventData(group, index, type, out var data);
-			foreach (var callback in aiCallbacks)
+			foreach (var callback in callbacks)
 			{
 				callback.DynamicInvoke(new object[] { success, data });
 			}

@@ -34,8 +34,8 @@ internal static partial class NativeFunctions
         out float nodeHeading,
         out int nodeLanes,
         int nodeFlags,
-        float unk1 = 3.0f,
-        float unk2 = 0f)
+        float zMeasureMult = 3.0f,
+        float zTolerance = 0f)
     {
         return NativeFunction.Natives.x80CA6A8B6C094CC4<bool>(
             position,
@@ -44,8 +44,8 @@ internal static partial class NativeFunctions
             out nodeHeading,
             out nodeLanes,
             nodeFlags,
-            unk1,
-            unk2);
+            zMeasureMult,
+            zTolerance);
     }
     
     internal static bool GetVehicleNodeProperties(Vector3 nodePosition, out int density, out EVehicleNodeProperties properties)

@@ -92,11 +92,11 @@ namespace PolicingRedefined.Engine.Scripting
                                 && Helper.CurrentPlayerVehicle.DistanceSquared(iSuspectVeh) < VehDistSq // Player's vehicle is within the general pit range
                                 && NativeFunctions.IsEntityTouchingEntity(Helper.CurrentPlayerVehicle, iSuspectVeh))   // Player's vehicle is touching the suspect's vehicle
                             {
-                                Vector3 fSuspectVehFront = iSuspectVeh.GetOffsetPositionFront(iSuspectVeh.Model.Dimensions.Y * -0.35f);
+                                Vector3 suspectVehRear = iSuspectVeh.GetOffsetPositionFront(iSuspectVeh.Model.Dimensions.Y * -0.35f);
                                 Vector3 fMainPlayerVehFront = Helper.CurrentPlayerVehicle.GetOffsetPositionFront(Helper.CurrentPlayerVehicle.Model.Dimensions.Y * 0.35f);
 
-                                Vector3 diff = fSuspectVehFront - fMainPlayerVehFront;
-                                Vector3 vftf = iSuspectVeh.GetPositionOffset(fSuspectVehFront + diff);
+                                Vector3 diff = suspectVehRear - fMainPlayerVehFront;
+                                Vector3 forceOffset = iSuspectVeh.GetPositionOffset(suspectVehRear + diff);
 
                                 if (diff.Length() < (iSuspectVeh.Model.Dimensions.X * 0.5f + Helper.CurrentPlayerVehicle.Model.Dimensions.X * 0.5f) * 1.15f)
                                 {
@@ -106,7 +106,7 @@ namespace PolicingRedefined.Engine.Scripting
                                         force *= MathHelper.ConvertMetersPerSecondToMilesPerHour(Helper.MainPlayer.Speed);
                                         force *= (float)PRSettingsHolder.ISettings.PitDifficultyMultiplier * 0.006f;
 
-                                        NativeFunction.Natives.APPLY_FORCE_TO_ENTITY(iSuspectVeh, 1, force.X, force.Y, force.Z, MathHelper.Clamp(vftf.X, -iSuspectVeh.Model.Dimensions.X, iSuspectVeh.Model.Dimensions.X), MathHelper.Clamp(vftf.Y, -iSuspectVeh.Model.Dimensions.Y, iSuspectVeh.Model.Dimensions.Y), 0f, 0, false, true, true, false, true);
+                                        NativeFunction.Natives.APPLY_FORCE_TO_ENTITY(iSuspectVeh, 1, force.X, force.Y, force.Z, MathHelper.Clamp(forceOffset.X, -iSuspectVeh.Model.Dimensions.X, iSuspectVeh.Model.Dimensions.X), MathHelper.Clamp(forceOffset.Y, -iSuspectVeh.Model.Dimensions.Y, iSuspectVeh.Model.Dimensions.Y), 0f, 0, false, true, true, false, true);
                                     }
                                 }
                             }

@@ -14,7 +14,7 @@ namespace PolicingRedefined.Engine.Tasks
         private const string PatientDict = "dead";
         private const string PatientAnim = "dead_b";
         private const string PatientArrestedAnim = "dead_f";
-        private const AnimationFlags PAnimFlags = AnimationFlags.Loop | (AnimationFlags)512;
+        private const AnimationFlags PatientAnimFlags = AnimationFlags.Loop | (AnimationFlags)512;
 
         private static readonly Dictionary<Ped, StretcherTask> AllInstances = new Dictionary<Ped, StretcherTask>();
 
@@ -54,7 +54,7 @@ namespace PolicingRedefined.Engine.Tasks
             
             Patient.Tasks.Clear();
             _patientAnim = isArrested ? PatientArrestedAnim : PatientAnim;
-            Patient.TaskPlayAnim(new AnimationDictionary(PatientDict), _patientAnim, 4f, PAnimFlags);
+            Patient.TaskPlayAnim(new AnimationDictionary(PatientDict), _patientAnim, 4f, PatientAnimFlags);
             
             NativeFunctions.AttachEntityToEntity(Patient, CarryObject, 0, PRSettingsHolder.PSettings.StretcherPatientOffset,
                 PRSettingsHolder.PSettings.StretcherPatientRotation, false, false, false);
@@ -98,7 +98,7 @@ namespace PolicingRedefined.Engine.Tasks
 
             if (!NativeFunctions.IsEntityPlayingAnim(Patient, PatientDict, _patientAnim) && !Patient.IsRagdoll)
             {
-                Patient.TaskPlayAnim(new AnimationDictionary(PatientDict), _patientAnim, 4f, PAnimFlags);
+                Patient.TaskPlayAnim(new AnimationDictionary(PatientDict), _patientAnim, 4f, PatientAnimFlags);
             }
         }
 

@@ -26,7 +26,7 @@ namespace PolicingRedefined.API
 {
     public static class BackupAPI
     {
-        private const float TransportSuspectMaxDist = 36f;
+        private const float TransportSuspectMaxDistSq = 36f;
         #region Request Main Units
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace PolicingRedefined.API
             if (!Enum.IsDefined(typeof(EBackupResponseCode), responseCode)) return false;
 
             Ped suspect = Helper.MainPlayer.GetNearbyPeds(16).GetByShortestDistanceTo(Helper.MainPlayer,
-                TransportSuspectMaxDist,
+                TransportSuspectMaxDistSq,
                 x =>
                     x.IsHuman &&
                     PedStopController.IsPedArrested(x) &&

@@ -25,7 +25,7 @@ namespace PolicingRedefined.Engine.Tasks.Animations
         private const string OffGroundDict = "mp_arrest_get_up_dir@front";
         private const string OffGroundAnim = "get_up_0";
 
-        private static AnimationData? _walkBwdCache, _walkFwdCache, _walkLeftCache, _walkRightCache, _handsUpCache, _handsUp2Cache, _liftShirtCache;
+        private static AnimationData? _walkBwdCache, _walkFwdCache, _walkLeftCache, _walkRightCache, _handsUpCache, _handsUpScriptedCache, _liftShirtCache;
 
         internal static bool IsLiftingShirt(this Ped ped)
         {
@@ -79,7 +79,7 @@ namespace PolicingRedefined.Engine.Tasks.Animations
         internal static void HandsUpScripted(this Ped ped, float blendIn = 4f)
         {
             float blendInDelta = 1f / blendIn;
-            NativeFunctions.TaskScriptedAnimation(ped, GetHandsUp2AnimData(blendInDelta), blendInDelta, .125f);
+            NativeFunctions.TaskScriptedAnimation(ped, GetHandsUpScriptedAnimData(blendInDelta), blendInDelta, .125f);
         }
 
         internal static bool IsOnGround(this Ped ped)
@@ -174,10 +174,10 @@ namespace PolicingRedefined.Engine.Tasks.Animations
             return data;
         }
 
-        private static AnimationData GetHandsUp2AnimData(float blendInDelta)
+        private static AnimationData GetHandsUpScriptedAnimData(float blendInDelta)
         {
             GeneralAnimations.LoadDictionary(HandsUpDict);
-            if (_handsUp2Cache != null) return _handsUp2Cache.Value;
+            if (_handsUpScriptedCache != null) return _handsUpScriptedCache.Value;
             AnimationData data = AnimationData.Create(PlaybackType.SingleAnim,
                 AnimationFilter.BothArms, blendInDelta, -.25f, -1,
                 AnimationFlags.SecondaryTask | AnimationFlags.Loop);
@@ -186,7 +186,7 @@ namespace PolicingRedefined.Engine.Tasks.Animations
             data.Phase0 = 0f;
             data.Rate0 = 1f;
             data.Weight0 = .75f;
-            _handsUp2Cache = data;
+            _handsUpScriptedCache = data;
 
             return data;
         }

@@ -25,8 +25,8 @@ namespace PolicingRedefined.Engine.Utility.Extensions
 
 		internal static bool IsInfrontOf(this Entity entity, Entity target, float threshold = InfrontOfThreshold)
 		{
-			Vector3 toTarget = (entity.Position - target.Position).ToNormalized();
-			return Vector3.Dot(toTarget, entity.ForwardVector) >= threshold;
+			Vector3 fromTarget = (entity.Position - target.Position).ToNormalized();
+			return Vector3.Dot(fromTarget, entity.ForwardVector) >= threshold;
 		}
 
 		internal static void SetPositionWithSnap(this Entity entity, Vector3 position)

@@ -333,8 +333,8 @@ namespace PolicingRedefined.Backup.Entities.BackupTasks
                 out nodeHeading, 
                 out _, 
                 nodeFlags: 1, 
-                unk1: 10.0f, 
-                unk2: 0f);
+                zMeasureMult: 10.0f, 
+                zTolerance: 0f);
         }
     }
 }
