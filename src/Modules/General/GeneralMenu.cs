@@ -23,7 +23,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using WeaponLoadout = PolicingRedefined.Interaction.Managers.LoadoutWeapon;
 using Occupant = PolicingRedefined.Engine.Utility.Extensions.Occupant;
 using PolicingRedefined.Engine.UI.Aurora;
 
@@ -63,7 +62,7 @@ namespace PolicingRedefined.Interaction.Modules.General
                                                          PRSettingsHolder.LSettings.ViewBaggedEvidenceDescription)
         { RightLabel = ">" };
 
-        private AuroraListScrollerItem<WeaponLoadout> _longGuns = new(PRSettingsHolder.LSettings.GrabWeapon,
+        private AuroraListScrollerItem<LoadoutWeapon> _longGuns = new(PRSettingsHolder.LSettings.GrabWeapon,
                                                                  PRSettingsHolder.LSettings.GrabWeaponDescription)
         { Formatter = weapon => weapon.WeaponDisplayName };
 
@@ -293,7 +292,7 @@ namespace PolicingRedefined.Interaction.Modules.General
                       return;
                   }
 
-                  WeaponLoadout selectedWeapon = _longGuns.SelectedItem;
+                  LoadoutWeapon selectedWeapon = _longGuns.SelectedItem;
 
                   if (PatrolVehicle.DoesPlayerHaveWeapon(selectedWeapon))
                   {
@@ -674,8 +673,8 @@ namespace PolicingRedefined.Interaction.Modules.General
                   }
 
                   this.Close();
-                  DragDeadPedTask drgDeadPedTask = new(Helper.MainPlayer, deadPed);
-                  drgDeadPedTask.Start();
+                  DragDeadPedTask dragDeadPedTask = new(Helper.MainPlayer, deadPed);
+                  dragDeadPedTask.Start();
               });
         }
 

@@ -327,7 +327,7 @@ internal sealed class BackupManagerMenu
         unitItem.RightLabel = backupUnit.TaskManager.IsLastTaskActive ? task.ToLocalizedString() : EBackupTask.None.ToLocalizedString();
     }
 
-    private void OnActiveUnitsChanged(BackupUnit a)
+    private void OnActiveUnitsChanged(BackupUnit backupUnit)
     {
         if (!_menu.Visible)
         {

@@ -34,13 +34,13 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
 
         private static uint _interiorId;
 
-        private static readonly Vector3 VehicleEntryBlipScale = new Vector3(2f, 2f, 2f);
-        private static readonly Vector3 FootEntryBlipScale = new Vector3(0.7f, 0.7f, 0.7f);
+        private static readonly Vector3 VehicleEntryMarkerScale = new Vector3(2f, 2f, 2f);
+        private static readonly Vector3 FootEntryMarkerScale = new Vector3(0.7f, 0.7f, 0.7f);
         private static readonly List<Blip> JailBlips = new List<Blip>();
 
         private static bool _isEnteringJail;
         
-        private static readonly PositionMarker ClosestJailEntry =
+        private static readonly PositionMarker ClosestJailEntryMarker =
             PositionMarker.Cylinder(Vector3.Zero, Color.Blue);
 
         private static (WorldDoor, WorldDoor) _jailDoor;
@@ -139,7 +139,7 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
         internal static void Clear()
         {
             HideVisibleJails();
-            ClosestJailEntry?.Delete();
+            ClosestJailEntryMarker?.Delete();
             SetJailDoorState(false);
 
             Logger.LogDebug("PoliceStationController: Cleared.");
@@ -159,7 +159,7 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
                         if (!_vehicleEntriesVisible && !_footEntriesVisible) continue;
                         HideVisibleJails();
 
-                        ClosestJailEntry.Delete();
+                        ClosestJailEntryMarker.Delete();
 
                         if (!_isEnteringJail) PedGrabTask.IsKeybindInputOverriden = false;
 
@@ -182,7 +182,7 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
                         PedGrabTask.IsKeybindInputOverriden = false;
 
                         HideVisibleJails();
-                        ClosestJailEntry.Delete();
+                        ClosestJailEntryMarker.Delete();
 
                         continue;
                     }
@@ -203,11 +203,11 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
                         ? GetFootJailEntry(closestJailEntry)
                         : closestJailEntry;
 
-                    ClosestJailEntry.Position = closestJailEntry;
+                    ClosestJailEntryMarker.Position = closestJailEntry;
 
-                    ClosestJailEntry.Scale = inVehicle
-                        ? VehicleEntryBlipScale
-                        : FootEntryBlipScale;
+                    ClosestJailEntryMarker.Scale = inVehicle
+                        ? VehicleEntryMarkerScale
+                        : FootEntryMarkerScale;
 
                     if (inVehicle && !_vehicleEntriesVisible)
                     {
@@ -230,13 +230,13 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
 
                     if (distance > 120f)
                     {
-                        ClosestJailEntry.Delete();
+                        ClosestJailEntryMarker.Delete();
                         PedGrabTask.IsKeybindInputOverriden = false;
 
                         continue;
                     }
 
-                    ClosestJailEntry.Draw();
+                    ClosestJailEntryMarker.Draw();
 
                     if (distance > 1.5f || Helper.MainPlayer.Speed > 0.2f)
                     {

@@ -45,14 +45,14 @@ internal sealed class BackupPedSubmenu : BackupPedSubmenu<BackupPed>
         switch (backupPed)
         {
             case PolicePed policePed:
-                string lastnameIndex1 = $"{PRSettingsHolder.LSettings.Officer} {lastName}";
+                string officerTitle = $"{PRSettingsHolder.LSettings.Officer} {lastName}";
                 if (policePed.IsPartner)
                 {
-                    PartnerPoliceInstance!.Open(policePed, lastnameIndex1);
+                    PartnerPoliceInstance!.Open(policePed, officerTitle);
                     return;
                 }
 
-                PoliceInstance!.Open(policePed, lastnameIndex1);
+                PoliceInstance!.Open(policePed, officerTitle);
                 break;
             case FirePed firePed:
                 FireInstance!.Open(firePed, $"{PRSettingsHolder.LSettings.FireFighter} {lastName}");

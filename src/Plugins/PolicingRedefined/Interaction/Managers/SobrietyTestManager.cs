@@ -78,17 +78,17 @@ namespace PolicingRedefined.Interaction.Managers
 
             bool isPerformingTest = true;
 
-            var InstanceOfPedRuntimeData = PedRuntimeDataController.GetPedRuntimeData(suspect);
+            var pedRuntimeData = PedRuntimeDataController.GetPedRuntimeData(suspect);
 
             suspect.TaskPlayAnim(new AnimationDictionary("missarmenian2lamar_idles"), "idle_base", startSpeed: 4f, 2f, flags: AnimationFlags.Loop);
 
-            if (Drunk.GetPedDrunkLevelAsEnum(InstanceOfPedRuntimeData.AlcoholIntoxicationInBAC, out var drunkLevel) && drunkLevel > EDrunkLevel.Tipsy)
+            if (Drunk.GetPedDrunkLevelAsEnum(pedRuntimeData.AlcoholIntoxicationInBAC, out var drunkLevel) && drunkLevel > EDrunkLevel.Tipsy)
             {
                 NativeFunctions.TaskLookAtEntity(suspect, pencilProp.PropObject, 60000, EScriptLookFlag.FastTurnRate | EScriptLookFlag.WidestYawLimit, EScriptLookPriority.VeryHigh);
             }
-            else if (InstanceOfPedRuntimeData.IsHigh && Helper.GetRandomChance(15))
+            else if (pedRuntimeData.IsHigh && Helper.GetRandomChance(15))
             {
-                var drugCategories = DrugIntoxication.GetDrugCategoriesFromPedData(InstanceOfPedRuntimeData);
+                var drugCategories = DrugIntoxication.GetDrugCategoriesFromPedData(pedRuntimeData);
 
                 if (drugCategories.Contains(EDrugCategory.Amphetamine))
                 {
@@ -270,13 +270,13 @@ namespace PolicingRedefined.Interaction.Managers
 
             if (pedRuntimeData.IsDrunk)
             {
-                float ped_BAC = pedRuntimeData.AlcoholIntoxicationInBAC;
+                float bac = pedRuntimeData.AlcoholIntoxicationInBAC;
 
-                Drunk.GetPedDrunkLevelAsEnum(ped_BAC, out EDrunkLevel? drunkLevel);
+                Drunk.GetPedDrunkLevelAsEnum(bac, out EDrunkLevel? drunkLevel);
 
                 walkStyleToApply = Drunk.WalkstyleDictionary[drunkLevel.Value];
 
-                chanceToRagdoll = Drunk.GetRagdollChance(ped_BAC);
+                chanceToRagdoll = Drunk.GetRagdollChance(bac);
             }
             else if (pedRuntimeData.IsHigh)
             {
@@ -320,14 +320,14 @@ namespace PolicingRedefined.Interaction.Managers
 
             if (!suspect.IsAvailable()) { return; }
 
-            var task1 = suspect.Tasks.GoStraightToPosition(endPos, 0.15f, heading, 0.75f, 60000);
+            var walkOutTask = suspect.Tasks.GoStraightToPosition(endPos, 0.15f, heading, 0.75f, 60000);
 
             if (chanceToRagdoll != 0)
             {
-                GameFiber.ExecuteNewWhile(() => ProbabilisticFall(task1), () => task1.IsActive);
+                GameFiber.ExecuteNewWhile(() => ProbabilisticFall(walkOutTask), () => walkOutTask.IsActive);
             }
 
-            task1.WaitForCompletion(60000);
+            walkOutTask.WaitForCompletion(60000);
 
             if (!IsSuspectAvailableOrNotRagdoll())
             {
@@ -353,16 +353,16 @@ namespace PolicingRedefined.Interaction.Managers
                 NativeFunctions.TaskScriptedAnimation(suspect, flagGenericAnimData);
             }
 
-            var task2 = suspect.Tasks.GoStraightToPosition(startPos, 0.15f, MathHelper.ConvertDirectionToHeading(startPos - endPos), 0.75f, 60000);
+            var walkBackTask = suspect.Tasks.GoStraightToPosition(startPos, 0.15f, MathHelper.ConvertDirectionToHeading(startPos - endPos), 0.75f, 60000);
 
             PRTaskController.StopPlayerAbortListener(false);
 
             if (chanceToRagdoll != 0)
             {
-                GameFiber.ExecuteNewWhile(() => ProbabilisticFall(task2), () => task2.IsActive);
+                GameFiber.ExecuteNewWhile(() => ProbabilisticFall(walkBackTask), () => walkBackTask.IsActive);
             }
 
-            task2.WaitForCompletion(60000);
+            walkBackTask.WaitForCompletion(60000);
 
             if (!IsSuspectAvailableOrNotRagdoll())
             {
@@ -445,10 +445,10 @@ namespace PolicingRedefined.Interaction.Managers
 
             if (pedRuntimeData.IsDrunk)
             {
-                float BAC = pedRuntimeData.AlcoholIntoxicationInBAC;
+                float bac = pedRuntimeData.AlcoholIntoxicationInBAC;
 
-                chanceToRagdoll = Drunk.GetRagdollChance(BAC);
-                chanceToImbalance = Drunk.GetImbalanceChance(BAC);
+                chanceToRagdoll = Drunk.GetRagdollChance(bac);
+                chanceToImbalance = Drunk.GetImbalanceChance(bac);
             }
             else if (pedRuntimeData.IsHigh && !DrugIntoxication.GetDrugCategoriesFromPedData(pedRuntimeData).Contains(EDrugCategory.Amphetamine))
             {
@@ -476,7 +476,7 @@ namespace PolicingRedefined.Interaction.Managers
 
             NativeFunctions.TaskScriptedAnimation(suspect, flagCustomLegAnimData, flagGenericAnimData, 0.5f, 0.237f);
 
-            int _imbalancedSeconds = 0;
+            int imbalancedSeconds = 0;
 
             List<string> counted = new List<string>();
 
@@ -545,7 +545,7 @@ namespace PolicingRedefined.Interaction.Managers
                 {
                     suspect.Tasks.Clear();
 
-                    if (++_imbalancedSeconds > 2)
+                    if (++imbalancedSeconds > 2)
                     {
                         DisplayTestFailedMessage(false);
 

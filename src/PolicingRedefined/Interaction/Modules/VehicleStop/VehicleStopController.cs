@@ -70,26 +70,26 @@ internal static class VehicleStopController
                     {
                         if (VehiclesToDelete.Contains(stoppedVeh.Vehicle)) continue; // released since the last frame
 
-                        var isMenuPursuit = false;
+                        var wasReleased = false;
 
                         //The driver is broken for whatever reason/dead.
                         if (!stoppedVeh.Exists() || stoppedVeh.IsDriverAvailable == false ||
                             Helper.MainPlayer.DistanceSquared(stoppedVeh.Position) > DefaultMaxDistSq)
                         {
                             ReleaseStoppedVehicle(stoppedVeh);
-                            isMenuPursuit = true;
+                            wasReleased = true;
                         }
                         else if (PursuitHelper.IsPursuitActive && stoppedVeh.Vehicle.Occupants.Any(Functions.IsPedInPursuit))
                         {
                             ReleaseStoppedVehicle(stoppedVeh, false);
-                            isMenuPursuit = true;
+                            wasReleased = true;
                         }
                         else if (Functions.GetCurrentPullover() != null)
                         {
                             if (TrafficStopController.PulloverVehicle.Check() && TrafficStopController.PulloverVehicle.IsVehicleStopped())
                             {
                                 ReleaseStoppedVehicle(stoppedVeh, false);
-                                isMenuPursuit = true; //Not really an issue for this to be here.
+                                wasReleased = true; //Not really an issue for this to be here.
                             }
                         }
                         else if (!stoppedVeh.IsPullingOver && !stoppedVeh.Driver.GetIsTaskActive(Task.PULL_OVER_VEHICLE)) //Could be disfunctional. Basic way to detect if another plugin used the pull-over task.
@@ -97,7 +97,7 @@ internal static class VehicleStopController
                             stoppedVeh.StopVehicle();
                         }
 
-                        if (isMenuPursuit && VehicleStopMenu.SuspectVehicle == stoppedVeh)
+                        if (wasReleased && VehicleStopMenu.SuspectVehicle == stoppedVeh)
                         {
                             VehicleStopMenu.Instance.Close();
                         }

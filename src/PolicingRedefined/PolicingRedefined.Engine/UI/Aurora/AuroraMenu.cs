@@ -98,11 +98,11 @@ internal sealed class AuroraMenu : UIMenu
 
 		y += 0.00555552f;
 		float width = AdjustedWidth;
-		float andAHalf = x + 0.0046875f;
-		float andAHalf2 = x + width - 0.0046875f;
+		float textLeft = x + 0.0046875f;
+		float textRight = x + width - 0.0046875f;
 		TextStyle descriptionStyle = DescriptionStyle;
-		descriptionStyle.Wrap = (andAHalf, andAHalf2);
-		int lineCount = RNUINative.TxtGetLineCount(description, descriptionStyle, andAHalf, y + 0.00277776f);
+		descriptionStyle.Wrap = (textLeft, textRight);
+		int lineCount = RNUINative.TxtGetLineCount(description, descriptionStyle, textLeft, y + 0.00277776f);
 		float height = descriptionStyle.CharacterHeight * (float)lineCount + 0.018055439f + 0.0069444f * (float)(lineCount - 1);
 
 		RNUINative.DrawSprite(CommonTxd, BackgroundTextureName, x + width * 0.5f, y + height * 0.5f - 0.00138888f, width, height, MenuBackground);
@@ -110,7 +110,7 @@ internal sealed class AuroraMenu : UIMenu
 
 		RNUINative.DrawRect(x + width * 0.5f, y - 0.00138888f, width, 0.00277776f, DescriptionSeparatorColor);
 
-		RNUINative.TxtDisplay(description, descriptionStyle, andAHalf, y + 0.00277776f);
+		RNUINative.TxtDisplay(description, descriptionStyle, textLeft, y + 0.00277776f);
 		y += height;
 	}
 

@@ -8,8 +8,8 @@ namespace PolicingRedefined.Backup.Modules.Dispatch;
 
 internal static class DispatchVisualController
 {
-    internal const string GetDispatchRequestAirAudio = "PR_DispatchingAirUnit";
-    internal const string GetDispatchPanicRequestAudio = "PR_AttentionAllUnits PR_AllUnitsRespond";
+    internal const string DispatchRequestAirAudio = "PR_DispatchingAirUnit";
+    internal const string DispatchPanicRequestAudio = "PR_AttentionAllUnits PR_AllUnitsRespond";
 
     internal static void PlayDispatchRequest(EBackupResponseCode responseCode, string unitAudio, bool isSwat = false)
     {
@@ -23,7 +23,7 @@ internal static class DispatchVisualController
     internal static void PlayDispatchRequestAir()
     {
         GeneralAnimations.DispatchRequestAnimation(GetDispatchRequestAir(), 4500);
-        DispatchAudio.PlayDispatchAudio(GetDispatchRequestAirAudio);
+        DispatchAudio.PlayDispatchAudio(DispatchRequestAirAudio);
     }
 
     internal static void PlayPanicButton(bool playSound)
@@ -33,7 +33,7 @@ internal static class DispatchVisualController
         GameFiber.Wait(2000); //Wait for 2s
         Game.DisplayNotification(GetDispatchRequest(EBackupResponseCode.Code3));
 
-        DispatchAudio.PlayDispatchAudio(GetDispatchPanicRequestAudio); //Play audio
+        DispatchAudio.PlayDispatchAudio(DispatchPanicRequestAudio); //Play audio
     }
 
     internal static void PlayGroupDispatchRequest(EBackupResponseCode responseCode)

@@ -157,10 +157,10 @@ internal sealed class ResistanceActionAttack : ResistanceAction
             }
         }
 
-        SearchItem item2 = !WeaponHelper.IsMeleeWeapon(weapon)
+        SearchItem weaponItem = !WeaponHelper.IsMeleeWeapon(weapon)
                                ? FirearmItem.FromGameFirearm(Suspect, weapon, false)
                                : WeaponItem.FromGameWeapon(Suspect, weapon);
-        SuspectRuntimeData.AddPedSearchItem(item2);
+        SuspectRuntimeData.AddPedSearchItem(weaponItem);
     }
 
     private void GiveWeaponToSuspect(uint weapon, short ammo, bool newWeapon)

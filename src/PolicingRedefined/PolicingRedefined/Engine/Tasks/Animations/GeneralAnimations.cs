@@ -143,9 +143,9 @@ namespace PolicingRedefined.Engine.Tasks.Animations
 				GameFiber.Wait(500);
 			}
 
-			bool side = occupant.Vehicle.GetEntitySideOfVehicle() == Occupant.ESideOfVehicle.LeftSide; // True for leftside
-			string clipName = side ? "intro_90l" : "intro_90r";
-			string animDict = GetVehicleDocumentationAnimDict(occupant.Vehicle, occupant, side, out float? phaseToHoldAt);
+			bool isLeftSide = occupant.Vehicle.GetEntitySideOfVehicle() == Occupant.ESideOfVehicle.LeftSide; // True for leftside
+			string clipName = isLeftSide ? "intro_90l" : "intro_90r";
+			string animDict = GetVehicleDocumentationAnimDict(occupant.Vehicle, occupant, isLeftSide, out float? phaseToHoldAt);
 
 			LoadDictionary(animDict);
 
