@@ -146,11 +146,11 @@ namespace PolicingRedefined.Engine.Tasks
 
 			Officer.Inventory.GiveNewWeapon("weapon_unarmed", 1, true);
 
-			Vector3 suspectHead = Suspect.GetBonePosition(PedBoneId.Spine);
-			Vector3 dirOce = (suspectHead - Officer.Position).ToNormalized();
-			Vector3 posOce = suspectHead - dirOce * 0.25F;
-			float headingOce = MathHelper.ConvertDirectionToHeading(dirOce);
-			Task walkTask = Officer.Tasks.FollowNavigationMeshToPosition(posOce, headingOce, 1.0F, 0.5F);
+			Vector3 suspectSpine = Suspect.GetBonePosition(PedBoneId.Spine);
+			Vector3 dirToSuspect = (suspectSpine - Officer.Position).ToNormalized();
+			Vector3 officerPos = suspectSpine - dirToSuspect * 0.25F;
+			float officerHeading = MathHelper.ConvertDirectionToHeading(dirToSuspect);
+			Task walkTask = Officer.Tasks.FollowNavigationMeshToPosition(officerPos, officerHeading, 1.0F, 0.5F);
 			walkTask.WaitForCompletion(8000);
 
 			NativeFunctions.TaskTurnToFaceEntity(Officer, Suspect, 1500);

@@ -119,18 +119,18 @@ namespace PolicingRedefined.Engine.Tasks
 			}
 		}
 
-		private void SetupSuspectFlags(bool clearTask)
+		private void SetupSuspectFlags(bool restore)
 		{
-			if(!clearTask)
+			if(!restore)
 			{
 				// Multiple native calls for "head locked/restrained" effect
 				NativeFunctions.SetCurrentWeapon(Suspect, "weapon_unarmed", true);
 				Suspect.BlockPermanentEvents = true;
 			}
-			NativeFunctions.SetCanSwitchWeapon(Suspect, clearTask);
-			Suspect.CanPlayGestureAnimations = clearTask;
-			Suspect.CanPlayAmbientAnimations = clearTask;
-			NativeFunctions.SetCanEvasiveDive(Suspect, clearTask);
+			NativeFunctions.SetCanSwitchWeapon(Suspect, restore);
+			Suspect.CanPlayGestureAnimations = restore;
+			Suspect.CanPlayAmbientAnimations = restore;
+			NativeFunctions.SetCanEvasiveDive(Suspect, restore);
 		}
 
 		internal static void PlayFrontCuffAnim(Ped suspect, float blendInSpeed)

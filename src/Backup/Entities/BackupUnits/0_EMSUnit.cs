@@ -213,11 +213,11 @@ namespace PolicingRedefined.Backup.Entities.BackupUnits
         {
             if (ped != _patient) return;
 
-            bool isScanning = _treatFiber is { IsAlive: true };
+            bool isTreating = _treatFiber is { IsAlive: true };
 
             ResetPatient();
 
-            if (!isScanning) return;
+            if (!isTreating) return;
 
             for (int count = Peds.Count - 1; count >= 0; count--)
             {

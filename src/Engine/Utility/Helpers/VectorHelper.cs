@@ -26,9 +26,9 @@ namespace PolicingRedefined.Engine.Utility.Helpers
 
         internal static float LerpAngle(float a, float b, float t)
         {
-            float num = Repeat(b - a, 360);
-            if (num > 180) num -= 360;
-            return a + num * MathHelper.Clamp(t, 0, 1);
+            float delta = Repeat(b - a, 360);
+            if (delta > 180) delta -= 360;
+            return a + delta * MathHelper.Clamp(t, 0, 1);
         }
 
         internal static float Floor(float f) => (float)Math.Floor(f);

@@ -140,11 +140,11 @@ namespace PolicingRedefined.Engine.Natives
         /// <summary>
         /// Finds the spawn coords for heli.
         /// </summary>
-        /// <param name="pedPosition">The ped position.</param>
+        /// <param name="ped">The ped position.</param>
         /// <returns>The <see cref="Rage.Vector3"/>.</returns>
-        internal static Rage.Vector3 FindSpawnCoordsForHeli(Rage.Ped pedPosition)
+        internal static Rage.Vector3 FindSpawnCoordsForHeli(Rage.Ped ped)
         {
-            return Rage.Native.NativeFunction.Natives.x8DC9675797123522<Rage.Vector3>(pedPosition);
+            return Rage.Native.NativeFunction.Natives.x8DC9675797123522<Rage.Vector3>(ped);
         }
 
         /// <summary>

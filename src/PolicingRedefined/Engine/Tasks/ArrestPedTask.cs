@@ -128,8 +128,7 @@ namespace PolicingRedefined.Engine.Tasks
 				AnimationTask cuffAnim;
 				Suspect.Inventory.GiveNewWeapon("weapon_unarmed", 1, true);// Fix.
 				Helper.MainPlayer.Inventory.GiveNewWeapon("weapon_unarmed", 1, true);
-				Task t = SimplePedTasks.FaceAwayFromPed(Suspect, ArrestingOfficer);
-				t.WaitForCompletion(5000);
+				SimplePedTasks.FaceAwayFromPed(Suspect, ArrestingOfficer).WaitForCompletion(5000);
 				GameFiber.Wait(500);
 				ArrestingOfficer.Tasks.FollowNavigationMeshToPosition(Suspect.GetOffsetPositionFront(-0.96f), Suspect.Heading, 1f).WaitForCompletion(10000);
 				if (Uncuff)

@@ -37,8 +37,8 @@ namespace PolicingRedefined.Engine.Tasks
 		private static readonly Vector3 ArrestedAttachOffset = new Vector3(0.6f, 0f, -0.5f);
 		private static readonly Vector3 FrontArrestedAttachOffset = new Vector3(0.65f, 0f, -0.36f);
 
-		private static readonly Vector3 GrabIkOffset0 = new Vector3(0.15f, 0.02f, 0.06f);
-		private static readonly Vector3 GrabIkOffset1 = new Vector3(0.23f, 0f, -0.07f);
+		private static readonly Vector3 RightArmGrabIkOffset = new Vector3(0.15f, 0.02f, 0.06f);
+		private static readonly Vector3 LeftArmGrabIkOffset = new Vector3(0.23f, 0f, -0.07f);
 
 		private static readonly Vector3 MaleAttachOffset = new Vector3(0.33f, 0f, -0.25f);
 		private static readonly Vector3 FemaleAttachOffset = new Vector3(0.2f, 0f, -0.25f);
@@ -265,9 +265,9 @@ namespace PolicingRedefined.Engine.Tasks
 					float grabberDesiredMoveBlendRatio = Grabber.IsStopped ? 0f : NativeFunctions.GetPedDesiredMoveBlendRatio(Grabber);
 					NativeFunctions.SetPedMinMoveBlendRatio(Target, grabberDesiredMoveBlendRatio);
 					NativeFunctions.SetPedMaxMoveBlendRatio(Target, grabberDesiredMoveBlendRatio);
-					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.RightArm, Target, 45509, GrabIkOffset0,
+					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.RightArm, Target, 45509, RightArmGrabIkOffset,
 						EInverseKinematicsFlags.UseAnimationTags, 0, -1);
-					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.LeftArm, Target, 45509, GrabIkOffset1,
+					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.LeftArm, Target, 45509, LeftArmGrabIkOffset,
 						EInverseKinematicsFlags.UseAnimationTags, 0, -1);
 
 					if(!NativeFunctions.IsEntityPlayingAnim(Grabber, _animationDictionary, _animationName, 3))

@@ -36,7 +36,7 @@ internal sealed class TreatPatient : BackupTask
         Ped medBagPed;
         GameFiber grabMedBagTask;
 
-        if (CheckIfShouldSkipSpawning())
+        if (CheckIfShouldAbort())
         {
             return;
         }
@@ -54,7 +54,7 @@ internal sealed class TreatPatient : BackupTask
 
         // Go close to patient
         BaseGoToEntityOnFoot(mainMedic, Patient, 60000, 3f, 1.5f);
-        if (CheckIfShouldSkipSpawning())
+        if (CheckIfShouldAbort())
         {
             return;
         }
@@ -63,7 +63,7 @@ internal sealed class TreatPatient : BackupTask
 
         // Wait if medic is still grabbing medbag
         GameFiber.WaitWhile(GrabMedBagTaskActive);
-        if (CheckIfShouldSkipSpawning())
+        if (CheckIfShouldAbort())
         {
             return;
         }
@@ -122,7 +122,7 @@ internal sealed class TreatPatient : BackupTask
             if (!MedBagMedic.DoesMedBagExist)
             {
                 medBagPed.Tasks.FollowNavigationMeshToPosition(Vehicle.RearPosition, Vehicle.Heading, 1.5f, 1.25f, 60000).WaitForCompletion();
-                if (CheckIfShouldSkipSpawning())
+                if (CheckIfShouldAbort())
                 {
                     Stop();
                     return;
@@ -135,7 +135,7 @@ internal sealed class TreatPatient : BackupTask
                     Stop();
                     return;
                 }
-                if (CheckIfShouldSkipSpawning())
+                if (CheckIfShouldAbort())
                 {
                     Stop();
                     return;
@@ -144,7 +144,7 @@ internal sealed class TreatPatient : BackupTask
 
             // Go close to patient
             BaseGoToEntityOnFoot(medBagPed, Patient, 60000, 3.5f, 1.5f);
-            if (CheckIfShouldSkipSpawning())
+            if (CheckIfShouldAbort())
             {
                 Stop();
                 return;
@@ -158,7 +158,7 @@ internal sealed class TreatPatient : BackupTask
 
         bool GrabMedBagTaskActive() => grabMedBagTask.IsAlive;
 
-        bool CheckIfShouldSkipSpawning()
+        bool CheckIfShouldAbort()
         {
             if (!MainMedic.IsAvailable() || !MedBagMedic.IsAvailable() || !Vehicle.Exists() || !Patient.Exists() || Patient.IsAlive)
             {

@@ -277,13 +277,13 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
 
     private void ReassignAimingOfficers(Ped suspect, PolicePed arrestingOfficer)
     {
-        if (!BackupPerSuspect.TryGetValue(suspect, out List<BackupPed>? value))
+        if (!BackupPerSuspect.TryGetValue(suspect, out List<BackupPed>? aimingOfficers))
         {
             return;
         }
 
         BackupPerSuspect.Remove(suspect);
-        foreach (BackupPed o in value)
+        foreach (BackupPed o in aimingOfficers)
         {
             if (!o.IsAvailable() || o == arrestingOfficer)
             {
@@ -307,7 +307,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
             }
         }
 
-        value.Clear();
+        aimingOfficers.Clear();
     }
 
     private void MoveArrestedSuspect(Ped suspect, PolicePed officer)
@@ -319,8 +319,8 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
             return;
         }
 
-        Vehicle[] array = AllVehicles.Where((Vehicle v) => v.Exists()).ToArray();
-        Vehicle vehicle = ((array.Length != 0) ? array[((array.Length > 2) ? (array.Length - 2) : 0)] : (Helper.CurrentPlayerVehicle.Exists() ? Helper.CurrentPlayerVehicle : Helper.MainPlayer.LastVehicle))!;
+        Vehicle[] existingVehicles = AllVehicles.Where((Vehicle v) => v.Exists()).ToArray();
+        Vehicle vehicle = ((existingVehicles.Length != 0) ? existingVehicles[((existingVehicles.Length > 2) ? (existingVehicles.Length - 2) : 0)] : (Helper.CurrentPlayerVehicle.Exists() ? Helper.CurrentPlayerVehicle : Helper.MainPlayer.LastVehicle))!;
         Vector3 offsetPosition = (vehicle.RearPosition - vehicle.ForwardVector * 1.5f).Around2D(0.5f);
         if (officer.IsAvailable())
         {
@@ -377,7 +377,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
             return string.Format(PRSettingsHolder.LSettings.FelonyStopAnyPassenger, ped.SeatIndex + 2);
         }
 
-        string a = VehicleExtensions.SeatBones[ped.SeatIndex];
-        return (!a.StartsWith("seat_dside")) ? PRSettingsHolder.LSettings.FelonyStopFSidePassenger : PRSettingsHolder.LSettings.FelonyStopDSidePassenger;
+        string seatBone = VehicleExtensions.SeatBones[ped.SeatIndex];
+        return (!seatBone.StartsWith("seat_dside")) ? PRSettingsHolder.LSettings.FelonyStopFSidePassenger : PRSettingsHolder.LSettings.FelonyStopDSidePassenger;
     }
 }

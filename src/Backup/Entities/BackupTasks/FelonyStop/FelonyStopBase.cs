@@ -111,8 +111,8 @@ internal abstract class FelonyStopBase
 
         if (DispatchController.ActiveTrafficStopBackup.Count > 2)
         {
-            BackupUnit backupUnit2 = DispatchController.ActiveTrafficStopBackup[1];
-            ParkedVehicles.Add(new FelonyStopParked(backupUnit2.Vehicle.Entity));
+            BackupUnit secondUnit = DispatchController.ActiveTrafficStopBackup[1];
+            ParkedVehicles.Add(new FelonyStopParked(secondUnit.Vehicle.Entity));
         }
 
         if (showAutoUnitsWarning)
@@ -121,11 +121,11 @@ internal abstract class FelonyStopBase
         }
 
         List<AchieveFelonyStopBackupPosition> tasks = [];
-        foreach (BackupUnit backupUnit3 in DispatchController.ActiveTrafficStopBackup)
+        foreach (BackupUnit backupUnit in DispatchController.ActiveTrafficStopBackup)
         {
-            backupUnit3.Vehicle.Entity.SetSiren(ESirenState.On);
+            backupUnit.Vehicle.Entity.SetSiren(ESirenState.On);
             AchieveFelonyStopBackupPosition achieveFelonyStopBackupPosition = new(this, _playerVehicle);
-            backupUnit3.TaskManager.StartTask(achieveFelonyStopBackupPosition, false);
+            backupUnit.TaskManager.StartTask(achieveFelonyStopBackupPosition, false);
             tasks.Add(achieveFelonyStopBackupPosition);
         }
 
@@ -152,8 +152,8 @@ internal abstract class FelonyStopBase
     private void ParkLastBehindSuspect(BackupUnit backupUnit)
     {
         Vehicle entity = backupUnit.Vehicle.Entity;
-        Vector3 offsetPosition_ = SuspectVehicle.GetOffsetPosition(new Vector3(0f - (entity.Width + 0.75f), 0f - (SuspectVehicle.Length * 2f + 0.5f), 0f));
-        backupUnit.TaskManager.StartTask(new ParkAtPosition(offsetPosition_, SuspectVehicle.Heading, 1));
+        Vector3 parkPosition = SuspectVehicle.GetOffsetPosition(new Vector3(0f - (entity.Width + 0.75f), 0f - (SuspectVehicle.Length * 2f + 0.5f), 0f));
+        backupUnit.TaskManager.StartTask(new ParkAtPosition(parkPosition, SuspectVehicle.Heading, 1));
     }
 
     internal sealed class FelonyStopParked
@@ -186,13 +186,13 @@ internal abstract class FelonyStopBase
 
         private static List<Ped>[] SetupOfficers(Vehicle vehicle)
         {
-            List<Ped>[] array = new List<Ped>[vehicle.Model.NumberOfSeats];
-            for (int num = 0; num < array.Length; num++)
+            List<Ped>[] officersPerSeat = new List<Ped>[vehicle.Model.NumberOfSeats];
+            for (int i = 0; i < officersPerSeat.Length; i++)
             {
-                array[num] = [];
+                officersPerSeat[i] = [];
             }
 
-            return array;
+            return officersPerSeat;
         }
     }
 }

@@ -155,7 +155,7 @@ namespace PolicingRedefined.Backup.Customization.Conversion
             List<BackupVehicleDivisionCustomMapping> stateK9Patrol = new List<BackupVehicleDivisionCustomMapping>();
 
             List<BackupVehicleDivisionCustomMapping> localAir = new List<BackupVehicleDivisionCustomMapping>();
-            List<BackupVehicleDivisionCustomMapping> noosAir = new List<BackupVehicleDivisionCustomMapping>();
+            List<BackupVehicleDivisionCustomMapping> nooseAir = new List<BackupVehicleDivisionCustomMapping>();
 
             List<BackupVehicleDivisionCustomMapping> policeTransport = new List<BackupVehicleDivisionCustomMapping>();
 
@@ -206,7 +206,7 @@ namespace PolicingRedefined.Backup.Customization.Conversion
                         break;
                     
                     case "NooseAir":
-                        noosAir.AddRange(ConvertCustomVDMapping(ubMapping));
+                        nooseAir.AddRange(ConvertCustomVDMapping(ubMapping));
                         break;
                     
                     case "PoliceTransport":
@@ -236,7 +236,7 @@ namespace PolicingRedefined.Backup.Customization.Conversion
             definitions.LocalK9Patrol = localK9Patrol.ToArray();
             definitions.StateK9Patrol = stateK9Patrol.ToArray();
             definitions.LocalAir = localAir.ToArray();
-            definitions.NooseAir = noosAir.ToArray();
+            definitions.NooseAir = nooseAir.ToArray();
             definitions.PoliceTransport = policeTransport.ToArray();
             definitions.Ambulance = ambulance.ToArray();
             definitions.FireDepartment = fireDepartment.ToArray();
@@ -380,7 +380,7 @@ namespace PolicingRedefined.Backup.Customization.Conversion
                 return Array.Empty<BackupVehicleDivisionCustomMapping>();
             }
             
-            int unknownCasualty = 0;
+            int unnamedRegionCount = 0;
             List<BackupVehicleDivisionCustomMapping> definitions = new List<BackupVehicleDivisionCustomMapping>(ubMapping.Length);
             foreach (XElement customRegion in ubMapping)
             {
@@ -392,7 +392,7 @@ namespace PolicingRedefined.Backup.Customization.Conversion
                 // Parse the custom regions from UB since they don't have it.
                 BackupVehicleDivisionCustomMapping customMapping = new BackupVehicleDivisionCustomMapping
                 {
-                    Name = customRegion.Attribute("label")?.Value ?? $"Unknown #{unknownCasualty++}"
+                    Name = customRegion.Attribute("label")?.Value ?? $"Unknown #{unnamedRegionCount++}"
                 };
                 
                 XElement[] children = customRegion.Elements().ToArray();

@@ -313,8 +313,8 @@ namespace PolicingRedefined.Backup.Customization.Models
             var randomizedRainPeds = new List<WeightedListItem<BackupVehicleDivisionPed>>(trimmedRainPeds.Count);
             foreach (var trimmed in trimmedRainPeds)
             {
-                var item2 = new WeightedListItem<BackupVehicleDivisionPed>(trimmed, evenRainPedChance != -1 ? evenRainPedChance : trimmed.Chance);
-                randomizedRainPeds.Add(item2);
+                var item = new WeightedListItem<BackupVehicleDivisionPed>(trimmed, evenRainPedChance != -1 ? evenRainPedChance : trimmed.Chance);
+                randomizedRainPeds.Add(item);
             }
             trimmedRainPeds.Clear();
 
@@ -327,8 +327,8 @@ namespace PolicingRedefined.Backup.Customization.Models
             var randomizedSnowPeds = new List<WeightedListItem<BackupVehicleDivisionPed>>(trimmedSnowPeds.Count);
             foreach (var trimmed in trimmedSnowPeds)
             {
-                var item3 = new WeightedListItem<BackupVehicleDivisionPed>(trimmed, evenSnowPedChance != -1 ? evenSnowPedChance : trimmed.Chance);
-                randomizedSnowPeds.Add(item3);
+                var item = new WeightedListItem<BackupVehicleDivisionPed>(trimmed, evenSnowPedChance != -1 ? evenSnowPedChance : trimmed.Chance);
+                randomizedSnowPeds.Add(item);
             }
             trimmedSnowPeds.Clear();
 

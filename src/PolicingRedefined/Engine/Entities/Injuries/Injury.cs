@@ -12,7 +12,7 @@ namespace PolicingRedefined.Engine.Entities.Injuries
         internal float ChanceOfNotSurviving,
             ChanceOfNotSurvivingPerMinute;
 
-        internal bool SurviableInjury = true;
+        internal bool SurvivableInjury = true;
 
         internal Injury(PedDamageInfo damageInfo, DateTime timeSustained, bool killedPed)
         {

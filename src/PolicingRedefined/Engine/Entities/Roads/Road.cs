@@ -178,25 +178,25 @@ namespace PolicingRedefined.Engine.Entities.Roads
 
                 var flippedHeading = MathHelper.ConvertDirectionToHeading(flippedDirection);
 
-                var getRoadBoundaryUsingHeadingRetValue = NativeFunctions.GetRoadBoundaryUsingHeading(position,
+                var hasBoundary = NativeFunctions.GetRoadBoundaryUsingHeading(position,
                     node.Heading,
                     out var pointOnRoadSide);
-                var getRoadBoundaryUsingHeadingRetValue2 = NativeFunctions.GetRoadBoundaryUsingHeading(position,
+                var hasFlippedBoundary = NativeFunctions.GetRoadBoundaryUsingHeading(position,
                     flippedHeading,
                     out var pointOnRoadSide2);
 
                 // Needed for very abnormal roads like highways... just extend the line
-                if (getRoadBoundaryUsingHeadingRetValue && getRoadBoundaryUsingHeadingRetValue2 &&
+                if (hasBoundary && hasFlippedBoundary &&
                     pointOnRoadSide.DistanceSquared(pointOnRoadSide2) < 1.5f)
                 {
                     pointOnRoadSide2 = position + (position - pointOnRoadSide);
                 }
-                else if (getRoadBoundaryUsingHeadingRetValue && !getRoadBoundaryUsingHeadingRetValue2)
+                else if (hasBoundary && !hasFlippedBoundary)
                 {
                     // Mirror only the known side (point, not direction)
                     pointOnRoadSide2 = position + (position - pointOnRoadSide);
                 }
-                else if (getRoadBoundaryUsingHeadingRetValue2 && !getRoadBoundaryUsingHeadingRetValue)
+                else if (hasFlippedBoundary && !hasBoundary)
                 {
                     pointOnRoadSide = position + (position - pointOnRoadSide2);
                 }

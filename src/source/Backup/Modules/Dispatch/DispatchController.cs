@@ -91,7 +91,7 @@ internal static class DispatchController
             try
             {
                 BasePatrolUnit patrolUnit;
-                RespondToPosition basePatrolUnit;
+                RespondToPosition respondTask;
 
                 if(existingUnit is not null && existingUnit.IsValid)
                 {
@@ -106,9 +106,9 @@ internal static class DispatchController
                 InputController.AddDispatchedUnit(patrolUnit, position, InputController.EDispatchType.Default, useRoadSide);
                 Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {patrolUnit} to position [{position}] (Response: {responseCode}).");
 
-                basePatrolUnit = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
+                respondTask = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
                     : RespondToPosition.WithThreshold(position, responseCode, threshold);
-                patrolUnit.TaskManager.StartTask(basePatrolUnit, true);
+                patrolUnit.TaskManager.StartTask(respondTask, true);
 
                 if(!ContinueAfterTaskResult(patrolUnit, patrolType, position, responseCode, toPlayer, useRoadSide))
                     return;
@@ -280,12 +280,12 @@ internal static class DispatchController
     {
         GameFiber.StartNew(() =>
         {
-            PedRuntimeData? ped = null;
+            PedRuntimeData? suspectData = null;
             try
             {
-                ped = PedRuntimeDataController.GetPedRuntimeData(suspect);
+                suspectData = PedRuntimeDataController.GetPedRuntimeData(suspect);
 
-                if(ped.CreatingTransportUnit || ped.AssociatedTransportUnit is { IsValid: true })
+                if(suspectData.CreatingTransportUnit || suspectData.AssociatedTransportUnit is { IsValid: true })
                 {
                     BasicUI.DisplayNotification("~b~" + PRSettingsHolder.LSettings.BackupPrisonerTransport,
                         PRSettingsHolder.LSettings.BackupPrisonerTransportExistsForSuspect);
@@ -294,7 +294,7 @@ internal static class DispatchController
 
                     return;
                 }
-                ped.CreatingTransportUnit = true;
+                suspectData.CreatingTransportUnit = true;
 
                 if(playRequest)
                 {
@@ -350,21 +350,21 @@ internal static class DispatchController
             }
             catch(ThreadAbortException)
             {
-                if(ped != null)
-                    ped.AssociatedTransportUnit = null;
+                if(suspectData != null)
+                    suspectData.AssociatedTransportUnit = null;
             }
             catch(Exception ex)
             {
                 Logger.LogException(ex, $"{nameof(DispatchController)}.cs: {nameof(DispatchPrisonerTransportToSuspect)}");
                 BasicUI.DisplayErrorNotification();
 
-                if(ped != null)
-                    ped.AssociatedTransportUnit = null;
+                if(suspectData != null)
+                    suspectData.AssociatedTransportUnit = null;
             }
             finally
             {
-                if(ped != null)
-                    ped.CreatingTransportUnit = false;
+                if(suspectData != null)
+                    suspectData.CreatingTransportUnit = false;
             }
         }, $"{nameof(DispatchPrisonerTransportToSuspect)}: {responseCode}");
     }
@@ -464,7 +464,7 @@ internal static class DispatchController
             try
             {
                 SWATUnit swatUnit;
-                RespondToPosition basePatrolUnit;
+                RespondToPosition respondTask;
 
                 if(existingUnit is not null && existingUnit.IsValid)
                 {
@@ -479,9 +479,9 @@ internal static class DispatchController
                 InputController.AddDispatchedUnit(swatUnit, position, InputController.EDispatchType.Default, useRoadSide);
                 Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {swatUnit} to position [{position}] (Response: {responseCode}).");
 
-                basePatrolUnit = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
+                respondTask = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
                     : RespondToPosition.WithThreshold(position, responseCode, threshold);
-                swatUnit.TaskManager.StartTask(basePatrolUnit, true);
+                swatUnit.TaskManager.StartTask(respondTask, true);
 
                 if(!ContinueAfterTaskResult(swatUnit, swatType, position, responseCode, toPlayer, useRoadSide))
                     return;
@@ -561,7 +561,7 @@ internal static class DispatchController
             try
             {
                 K9PatrolUnit k9PatrolUnit;
-                RespondToPosition basePatrolUnit;
+                RespondToPosition respondTask;
 
                 if(existingUnit is not null && existingUnit.IsValid)
                 {
@@ -576,9 +576,9 @@ internal static class DispatchController
                 InputController.AddDispatchedUnit(k9PatrolUnit, position, InputController.EDispatchType.Default, useRoadSide);
                 Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {k9PatrolUnit} to position [{position}] (Response: {responseCode}).");
 
-                basePatrolUnit = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
+                respondTask = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
                     : RespondToPosition.WithThreshold(position, responseCode, threshold);
-                k9PatrolUnit.TaskManager.StartTask(basePatrolUnit, true);
+                k9PatrolUnit.TaskManager.StartTask(respondTask, true);
 
                 if(!ContinueAfterTaskResult(k9PatrolUnit, k9Type, position, responseCode, toPlayer, useRoadSide))
                     return;

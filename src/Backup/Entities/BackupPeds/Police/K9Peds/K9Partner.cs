@@ -74,13 +74,13 @@ internal sealed class K9Partner : K9Base
             return;
         }
 
-        bool func(Ped p)
+        bool IsAttackingPlayer(Ped p)
         {
             return p.CombatTarget == Helper.MainPlayer;
         }
 
         Ped inCombatTarget = BackupController.WorldTracker.QueryCombat(Entity.Position)
-            .GetByShortestDistanceTo(Entity, 2500f, func);
+            .GetByShortestDistanceTo(Entity, 2500f, IsAttackingPlayer);
         if (inCombatTarget.Exists())
         {
             ResetFightValues();
@@ -88,11 +88,11 @@ internal sealed class K9Partner : K9Base
             Status = EK9Status.Combat;
         }
         else if (Game.LocalPlayer.IsFreeAimingAtAnyEntity && Game.LocalPlayer.GetFreeAimingTarget() is Ped
-                                                              and var value &&
-                                                              !BackupController.IsPedBackupPed(value) &&
-                                                              !value.IsPedALspdfrCop())
+                                                              and var aimedPed &&
+                                                              !BackupController.IsPedBackupPed(aimedPed) &&
+                                                              !aimedPed.IsPedALspdfrCop())
         {
-            _target = value;
+            _target = aimedPed;
             Status = EK9Status.Intimidate;
         }
         else if (Status != EK9Status.Follow)

@@ -169,9 +169,9 @@ internal abstract class BackupTask : EntityTask
                     return;
                 }
                 // Force partner into car, even in combat.
-                if (backupPed is PolicePed { IsPartner: true } pedP)
+                if (backupPed is PolicePed { IsPartner: true } partner)
                 {
-                    pedP.ForcePartnerIntoVehicleDuringPursuit(true);
+                    partner.ForcePartnerIntoVehicleDuringPursuit(true);
                 }
                 if (!backupPed.Entity.IsAvailable()
                     || backupPed.Entity.CurrentVehicle == vehicle)
@@ -243,7 +243,7 @@ internal abstract class BackupTask : EntityTask
 
             // This is an *edge case*, but should be handled.
             // *Usually* backup peds aren't in an end-state before timeout. Maybe partner-ped, if everything else fails? Ignored for now.
-            if (backupPed is PolicePed { IsPartner: true } pedP && !pedP.ForcePartnerIntoVehicleDuringPursuit(true))
+            if (backupPed is PolicePed { IsPartner: true } partner && !partner.ForcePartnerIntoVehicleDuringPursuit(true))
             {
                 return;
             }

@@ -163,22 +163,22 @@ internal sealed class K9InspectPed : BackupTask
         if (officerPed.IsAvailable())
         {
             officerPed.Tasks.ClearSecondary();
-            string drName = Ped.DistanceSquared(officerPed.LeftPosition) <
+            string callDogAnimName = Ped.DistanceSquared(officerPed.LeftPosition) <
                               Ped.DistanceSquared(officerPed.RightPosition)
                               ? "call_chop_l"
                               : "call_chop_r";
             
             GeneralAnimations.LoadDictionary("missfra0_chop_find");
-            AnimationData drAnimData = AnimationData.Create(PlaybackType.SingleAnim, AnimationFilter.BothArms,
+            AnimationData callDogAnimData = AnimationData.Create(PlaybackType.SingleAnim, AnimationFilter.BothArms,
                 0.125f, 0.125f, -1, AnimationFlags.None, IkControlFlags.None);
-            drAnimData.Dictionary0     = "missfra0_chop_find";
-            drAnimData.Anim0           = drName;
-            drAnimData.Phase0          = 0f;
-            drAnimData.Rate0           = 1f;
-            drAnimData.Weight0         = 1f;
+            callDogAnimData.Dictionary0     = "missfra0_chop_find";
+            callDogAnimData.Anim0           = callDogAnimName;
+            callDogAnimData.Phase0          = 0f;
+            callDogAnimData.Rate0           = 1f;
+            callDogAnimData.Weight0         = 1f;
 
             NativeFunctions.TaskScriptedAnimation(
-                officerPed, drAnimData, 0.25f, 0.25f);
+                officerPed, callDogAnimData, 0.25f, 0.25f);
         
             GameFiber.Wait(3000);
         }

@@ -52,21 +52,21 @@ namespace PolicingRedefined.Interaction.Modules.TrafficControl
         {
             var maxRadius = PRSettingsHolder.ISettings.TrafficControlRadius;
             var maxRadiusSq = maxRadius * maxRadius;
-            var iPlayerPos = Helper.MainPlayer.Position;
+            var initialPlayerPos = Helper.MainPlayer.Position;
 
-            _blip = new Blip(iPlayerPos, maxRadius)
+            _blip = new Blip(initialPlayerPos, maxRadius)
             {
                 Color = _stopTraffic ? Color.Orange : Color.Yellow,
                 Alpha = 0.45f
             };
             GeneralMenu.Instance?.OnTrafficControlStarted(_stopTraffic);
 
-            _initialZone = new SpeedZone(iPlayerPos,
+            _initialZone = new SpeedZone(initialPlayerPos,
                 maxRadius,
                 _stopTraffic ? 0f : PRSettingsHolder.ISettings.TrafficControlSlowSpeed);
             GameFiber.Sleep(2000);
 
-            _controller = new TrafficController(iPlayerPos, maxRadius);
+            _controller = new TrafficController(initialPlayerPos, maxRadius);
 
             while (IsRunning)
             {
@@ -77,7 +77,7 @@ namespace PolicingRedefined.Interaction.Modules.TrafficControl
                     continue;
                 }
 
-                var isTooFar = Helper.MainPlayer.DistanceSquared2D(iPlayerPos) > maxRadiusSq;
+                var isTooFar = Helper.MainPlayer.DistanceSquared2D(initialPlayerPos) > maxRadiusSq;
                 if (isTooFar)
                 {
                     Stop();

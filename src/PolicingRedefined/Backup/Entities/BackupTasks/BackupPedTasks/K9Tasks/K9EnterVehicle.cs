@@ -57,7 +57,7 @@ internal sealed class K9EnterVehicle : BackupTask
         PolicePed? pOfficer = (dogBase as K9Dog)?.Officer;
         if (officer.IsAvailable())
         {
-            bool doNotCheck = true;
+            bool isOfficerAvailable = true;
             if (officer.IsInAnyVehicle(true))
             {
                 officer.Tasks.LeaveVehicle(LeaveVehicleFlags.None).WaitForCompletion();
@@ -69,10 +69,10 @@ internal sealed class K9EnterVehicle : BackupTask
                 }
                 if (!officer.IsAvailable())
                 {
-                    doNotCheck = false;
+                    isOfficerAvailable = false;
                 }
             }
-            if (doNotCheck)
+            if (isOfficerAvailable)
             {
                 NativeFunctions.TaskFollowToOffsetOfEntity(Ped, officer, FollowOffset, 1f, -1, 0.1f, true);
                 Vector3 passengerDoorOffset = animInitialPos + VehicleToEnter.RightVector * 1.2f;

@@ -54,14 +54,14 @@ internal sealed class K9ExitVehicle : BackupTask
             pOfficer?.InterruptByTask();
 
             officer.ClearAllTasks();
-            bool doNotCheck = true;
+            bool isOfficerAvailable = true;
             if (officer.IsInAnyVehicle(false))
             {
                 officer.Tasks.LeaveVehicle(LeaveVehicleFlags.None).WaitForCompletion(5000);
-                doNotCheck = officer.IsAvailable() && Ped.IsAvailableSimple() && veh.Exists();
+                isOfficerAvailable = officer.IsAvailable() && Ped.IsAvailableSimple() && veh.Exists();
             }
 
-            if (doNotCheck)
+            if (isOfficerAvailable)
             {
                 float dirMod = vehDoor.IsSeatPassengerSide ? 1f : -1f;
                 Vector3 doorBonePos = veh.GetBonePosition(vehDoor.SeatBone);
