@@ -68,9 +68,9 @@ internal abstract class Marker
         float offset;
         if (!ped.CurrentVehicle.Exists())
         {
-            var returnPos = pedPos;
-            returnPos.Z = pedPos.Z + offsetZ;
-            return returnPos;
+            pedPos.Z += offsetZ;
+            return pedPos;
+
         }
 
         offset = ped.CurrentVehicle.AbovePosition.Z - pedPos.Z;

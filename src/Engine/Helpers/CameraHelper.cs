@@ -28,8 +28,8 @@ namespace PolicingRedefined.Engine.Utility.Helpers
 				return World.TraceLine(camPosition, farPoint, flags);
 			}
 
-		 	HitResult result = TracePlayerView(maxDistance, TraceFlags.IntersectWorld);
-		 	return result;
+		 	return TracePlayerView(maxDistance, TraceFlags.IntersectWorld);
+
 		}
 
 		private static readonly Color RedColor = Color.FromArgb(150, Color.Red);

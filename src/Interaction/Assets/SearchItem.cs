@@ -147,8 +147,8 @@ public class SearchItem : ICloneable
 	{
 		foreach (var it in array)
 		{
-			var temp = it.Value;
-			it.Value = $"~{color}~{temp}~s~";
+			it.Value = $"~{color}~{it.Value}~s~";
+
 			it.Deserialize();
 
 			if (isVehicleSearchItem)

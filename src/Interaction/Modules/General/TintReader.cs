@@ -42,8 +42,8 @@ namespace PolicingRedefined.Interaction.Modules.General
 			float GetRandomFloat(float min, float max)
 			{
 				var randomDouble = Helper.Rndm.NextDouble() * (max - min) + min;
-				var vlt = (float)Math.Round(randomDouble, 2);
-				return vlt;
+				return (float)Math.Round(randomDouble, 2);
+
 			}
 
 			switch (tintLevel)

@@ -62,8 +62,8 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
                     {
                         if (p.IsAvailable() && !_grabbingOfficers.Contains(p))
                         {
-                            p.Entity.Tasks.AimWeaponAt((Entity)SuspectVehicle, -1);
-                            float distSq = p.DistanceSquared((ISpatial)SuspectVehicle);
+                            p.Entity.Tasks.AimWeaponAt(SuspectVehicle, -1);
+                            float distSq = p.DistanceSquared(SuspectVehicle);
                             if (!(distSq > minDist))
                             {
                                 minDist = distSq;
@@ -72,7 +72,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
                         }
                     }
 
-                    officer ??= AllOfficers.GetByShortestDistanceTo((ISpatial)SuspectVehicle, (PolicePed o) => o.IsAvailable());
+                    officer ??= AllOfficers.GetByShortestDistanceTo(SuspectVehicle, (PolicePed o) => o.IsAvailable());
                     if (officer.IsAvailable())
                     {
                         WeaponDescriptor? weaponDescriptor = officer.Entity.Inventory.EquippedWeapon;
@@ -243,14 +243,14 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
         }
 
         FelonyStopAnimations.WalkBwd(suspect);
-        Vehicle? vehTarget = ParkedVehicles.Select((FelonyStopParked p) => p.PatrolVehicle).ToArray().GetByShortestDistanceTo((ISpatial)suspect, (Vehicle v) => v.Exists());
+        Vehicle? vehTarget = ParkedVehicles.Select((FelonyStopParked p) => p.PatrolVehicle).ToArray().GetByShortestDistanceTo(suspect, (Vehicle v) => v.Exists());
         GameFiber.WaitWhile(() => suspect.IsAvailable() && vehTarget.Exists() && suspect.DistanceSquared(vehTarget.FrontPosition) > 9f, 25000);
         if (!suspect.IsAvailable())
         {
             return false;
         }
 
-        officer = AllOfficers.GetByShortestDistanceTo((ISpatial)suspect, (PolicePed o) => o.IsAvailable());
+        officer = AllOfficers.GetByShortestDistanceTo(suspect, (PolicePed o) => o.IsAvailable());
         Game.DisplaySubtitle(PRSettingsHolder.LSettings.FelonyStopStop);
         GameFiber.Wait(1000);
         if (!suspect.IsAvailable())
@@ -267,7 +267,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
     {
         if (!officer.IsAvailable())
         {
-            officer = AllOfficers.GetByShortestDistanceTo((ISpatial)suspect, (PolicePed o) => o.IsAvailable());
+            officer = AllOfficers.GetByShortestDistanceTo(suspect, (PolicePed o) => o.IsAvailable());
         }
 
         officer.TaskManager.StartTask(new ArrestSuspect(suspect, false), true);
@@ -290,7 +290,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
                 continue;
             }
 
-            Ped? ped = Suspects.GetByShortestDistanceTo((ISpatial)o, (Ped s) => s.IsAvailable() && !_arrestedPeds.Contains(s));
+            Ped? ped = Suspects.GetByShortestDistanceTo(o, (Ped s) => s.IsAvailable() && !_arrestedPeds.Contains(s));
             Entity entity = ped;
             if (ped != null)
             {

@@ -88,9 +88,9 @@ namespace PolicingRedefined.Backup.Entities
 
         internal static BackupVehicle PoliceHelicopter(Vehicle vehicle)
         {
-            BackupVehicle car = new BackupVehicle(vehicle);
-            return car;
+            return new BackupVehicle(vehicle);
         }
+
 
         internal static BackupVehicle Ambulance(Vehicle vehicle)
         {

@@ -50,9 +50,9 @@ namespace PolicingRedefined.Engine.Utility.Helpers
                 return false;
             }
             
-            Vector3 p = approx;
-            p.Z = groundZ;
-            Vector3 pAtGround = p;
+            Vector3 pAtGround = approx;
+            pAtGround.Z = groundZ;
+
             
             bool hasNodeAtGround = GetNthClosestNodeId(pAtGround, 1, out int nodeIdAtGround, out Vector3 closestNodePosAtGround, out float closestNodeHeadingAtGround);
             bool hasNodeAtApprox = GetNthClosestNodeId(approx, 1, out int nodeIdAtApprox, out Vector3 closestNodePosAtApprox, out float closestNodeHeadingAtApprox);

@@ -959,15 +959,13 @@ internal static class DispatchController
             return false;
         }
 
-        bool continueDispatch = basePatrolUnit.TaskManager.LastTaskStatus switch
+        return basePatrolUnit.TaskManager.LastTaskStatus switch
         {
             EBackupTaskStatus.InterruptedByFastDispatch => true,
             EBackupTaskStatus.InterruptedByPursuit => ContinueAfterPursuit(basePatrolUnit, patrolType, position, responseCode, toPlayer, useRoadSide),
             EBackupTaskStatus.InterruptedByCombat => ContinueAfterCombat(basePatrolUnit, patrolType, position, responseCode, toPlayer, useRoadSide),
             _ => false,
         };
-
-        return continueDispatch;
     }
     private static bool ContinueAfterPursuit(BasePatrolUnit basePatrolUnit, string patrolType, Vector3 position, EBackupResponseCode responseCode,
         bool toPlayer = false, bool useRoadSide = true)
@@ -1103,14 +1101,14 @@ internal static class DispatchController
                 DispatchCoronerToPosition(position, responseCode, useRoadSide);
                 break;
             case "SmallTowTruck" or "LargeTowTruck" or "FlatbedTowTruck":
-                Vector3 pos = position;
                 ETowTruckType towTruck = unitType switch
                 {
                     "SmallTowTruck" => ETowTruckType.Small,
                     "LargeTowTruck" => ETowTruckType.Large,
                     _ => ETowTruckType.Flatbed
                 };
-                DispatchTowTruckToPosition(pos, towTruck, responseCode, useRoadSide);
+                DispatchTowTruckToPosition(position, towTruck, responseCode, useRoadSide);
+
                 break;
             case "AnimalControl":
                 DispatchAnimalControlToPosition(position, responseCode, useRoadSide);

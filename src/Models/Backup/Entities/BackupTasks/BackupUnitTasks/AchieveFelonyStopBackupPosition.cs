@@ -173,8 +173,8 @@ internal sealed class AchieveFelonyStopBackupPosition : BackupTask
 			for (int i = startIndex; i < f.Officers.Length; i++)
 			{
 				int convertedIndex = i - 1;
-				List<Ped> l = f.GetOfficersAt(convertedIndex);
-				int count = l.Count;
+				int count = f.GetOfficersAt(convertedIndex).Count;
+
 				if (count == 0)
 				{
 					seatIndex = convertedIndex;

@@ -138,8 +138,8 @@ internal sealed class RespondToPosition : BackupTask
                         needRestart = false;
                         break;
                     }
-                    bool stageOutOfRange1 = driverVehicle.DistanceSquared(Destination) > StartStage2DistSq;
-                    if (stageOutOfRange1)
+                    if (driverVehicle.DistanceSquared(Destination) > StartStage2DistSq)
+
                     {
                         break;
                     }

@@ -59,9 +59,8 @@ namespace PolicingRedefined.Engine.Tasks.Animations
 
 		internal static void DispatchRequestAnimation(string requestString, int duration)
 		{
-			EPoliceRadioAction playerRadioAction = Functions.GetPlayerRadioAction();
+			Functions.PlayPlayerRadioAction(Functions.GetPlayerRadioAction(), duration);
 
-			Functions.PlayPlayerRadioAction(playerRadioAction, duration);
 
 			GameFiber.Wait(500);
 

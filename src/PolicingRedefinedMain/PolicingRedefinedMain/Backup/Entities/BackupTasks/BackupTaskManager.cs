@@ -85,8 +85,8 @@ internal sealed class BackupTaskManager
         if (_currentTaskObject != null && _currentTaskObject.IsActive)
         {
             Logger.LogWarn("Assigning a new task while another is still active should be avoided. Consult the next line for details:");
-            var str = _currentTaskObject.TaskOwnership == EBackupTaskOwnership.Ped ? _backupPed?.ToString() : _backupUnit?.ToString();
-            Logger.LogWarn($"Ownership: {_currentTaskObject.TaskOwnership}; Owner: {str}; Active: {LastTask}; Status: {LastTaskStatus}");
+            var owner = _currentTaskObject.TaskOwnership == EBackupTaskOwnership.Ped ? _backupPed?.ToString() : _backupUnit?.ToString();
+            Logger.LogWarn($"Ownership: {_currentTaskObject.TaskOwnership}; Owner: {owner}; Active: {LastTask}; Status: {LastTaskStatus}");
             Logger.LogWarn("Stopping the active task to assign the new one.");
             _currentTaskObject.Stop();
         }

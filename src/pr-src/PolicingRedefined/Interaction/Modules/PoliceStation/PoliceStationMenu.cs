@@ -117,7 +117,7 @@ namespace PolicingRedefined.Interaction.Modules.PoliceStation
                         Helper.MainPlayer.Speed > 0.2f ||
                         (_isInVehicle && Helper.MainPlayer.CurrentVehicle == null) ||
                         (!_isInVehicle && PedGrabTask.PlayerInstance == null) ||
-                        ((Entity) Helper.MainPlayer).DistanceSquared(_currentJail) > JailDistSq)
+                        Helper.MainPlayer.DistanceSquared(_currentJail) > JailDistSq)
                     {
                         Close();
                         break;

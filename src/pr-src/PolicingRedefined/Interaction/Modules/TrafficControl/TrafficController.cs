@@ -52,7 +52,7 @@ namespace PolicingRedefined.Interaction.Modules.TrafficControl
                 }
                 else if (!vehicle.Driver.Exists())
                 {
-                    var dist = ((Entity) vehicle).DistanceSquared2D(_position);
+                    var dist = vehicle.DistanceSquared2D(_position);
                     if (dist < _offsetDistSq)
                     {
                         Logger.LogDebug("Freezing vehicle without driver.");
@@ -83,7 +83,7 @@ namespace PolicingRedefined.Interaction.Modules.TrafficControl
                         Logger.LogDebug("Ignoring vehicle: Driver is backup ped.");
                         _knownVehicles.Add(vehicle);
                     }
-                    else if (((Entity) vehicle).DistanceSquared2D(_position) < _offsetDistSq)
+                    else if (vehicle.DistanceSquared2D(_position) < _offsetDistSq)
                     {
                         Logger.LogDebug($"Stopping vehicle: Group = {relationshipGroup.Name}.");
 
