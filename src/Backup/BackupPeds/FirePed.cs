@@ -149,7 +149,7 @@ internal sealed class FirePed : BackupPed, IInterruptible
 
         if (_fireUnit.ScanThisTick)
         {
-            if (EntityChoosingHelper.GetNearestDeadPedForAiCpr(Entity, out Ped deadPed, 5625f))
+            if (EntityChoosingHelper.GetNearestDeadPedForAiCpr(Entity, out Ped deadPed, EMSUnit.PatientDistSq))
             {
                 TaskManager.StartTask(new PerformCPR(deadPed, true, true));
                 Status = EFirePedStatus.Treating;

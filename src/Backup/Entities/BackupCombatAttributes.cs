@@ -46,34 +46,34 @@ internal static class BackupCombatAttributes
     /// </summary>
     private static void SetPatrolAI(Ped ped)
     {
-        NativeFunctions.SetCombatMovement(ped, 1);
-        NativeFunctions.SetCombatAbility(ped, 1); // Average ability.
-        NativeFunctions.SetCombatRange(ped, 1); // Medium range.
-        NativeFunctions.SetTargetLossResponse(ped, 2);
-        NativeFunctions.SetCombatAttributes(ped, 0, true);
-        NativeFunctions.SetCombatAttributes(ped, 3, true);
-        NativeFunctions.SetCombatAttributes(ped, 4, true);
-        NativeFunctions.SetCombatAttributes(ped, 5, true);
-        NativeFunctions.SetCombatAttributes(ped, 9, true);
-        NativeFunctions.SetCombatAttributes(ped, 13, true);
-        NativeFunctions.SetCombatAttributes(ped, 21, true);
-        NativeFunctions.SetCombatAttributes(ped, 22, true);
-        NativeFunctions.SetCombatAttributes(ped, 23, true);
-        NativeFunctions.SetCombatAttributes(ped, 24, true);
-        NativeFunctions.SetCombatAttributes(ped, 25, true);
-        NativeFunctions.SetCombatAttributes(ped, 26, true);
-        NativeFunctions.SetCombatAttributes(ped, 34, true);
-        NativeFunctions.SetCombatAttributes(ped, 42, false);
-        NativeFunctions.SetCombatAttributes(ped, 43, true);
-        NativeFunctions.SetCombatAttributes(ped, 44, false);
-        NativeFunctions.SetCombatAttributes(ped, 47, true);
-        NativeFunctions.SetCombatAttributes(ped, 54, false);
-        NativeFunctions.SetCombatFloat(ped, 4, 4f);
-        NativeFunctions.SetCombatFloat(ped, 3, 2f);
-        NativeFunctions.SetCombatFloat(ped, 6, 0.45f);
-        NativeFunctions.SetCombatFloat(ped, 5, 0.5f);
-        NativeFunctions.SetCombatFloat(ped, 8, 0.1f);
-        NativeFunctions.SetCombatFloat(ped, 7, 0.6f);
+        NativeFunctions.SetCombatMovement(ped, (int)ECombatMovement.Defensive);
+        NativeFunctions.SetCombatAbility(ped, (int)ECombatAbility.Average); // Average ability.
+        NativeFunctions.SetCombatRange(ped, (int)ECombatRange.Medium); // Medium range.
+        NativeFunctions.SetTargetLossResponse(ped, (int)ETargetLossResponse.SearchForTarget);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.UseCover, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanLeaveVehicle, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanUseDynamicStrafeDecisions, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.AlwaysFight, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.WillScanForDeadPeds, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.Aggressive, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanChaseTargetOnFoot, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.WillDragInjuredPedsToSafety, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.RequireLOSBeforeShooting, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.UseProximityFiringRate, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.DisableSecondaryTarget, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.DisableEntryReactions, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.UsePeekingVariations, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanFlank, false);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.SwitchToAdvanceIfCantFindCover, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.SwitchToDefensiveIfInCover, false);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.EnableTacticalPointsWhenDefensive, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.AlwaysEquipBestWeapon, false);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.TimeBetweenPeeks, 4f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.TimeBetweenBurstsInCover, 2f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.WeaponAccuracy, 0.45f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.StrafeWhenMovingChance, 0.5f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.WalkWhenStrafingChance, 0.1f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.FightProficiency, 0.6f);
     }
 
 
@@ -83,37 +83,37 @@ internal static class BackupCombatAttributes
     /// </summary>
     private static void SetSwatAI(Ped ped)
     {
-        NativeFunctions.SetCombatMovement(ped, 2);
-        NativeFunctions.SetCombatAbility(ped, 2); // High combat abilities. 
-        NativeFunctions.SetCombatRange(ped, 0); // Close range.
-        NativeFunctions.SetTargetLossResponse(ped, 2);
-        NativeFunctions.SetCombatAttributes(ped, 0, true);
-        NativeFunctions.SetCombatAttributes(ped, 3, true);
-        NativeFunctions.SetCombatAttributes(ped, 4, true);
-        NativeFunctions.SetCombatAttributes(ped, 5, true);
-        NativeFunctions.SetCombatAttributes(ped, 9, true);
-        NativeFunctions.SetCombatAttributes(ped, 13, true);
-        NativeFunctions.SetCombatAttributes(ped, 21, true);
-        NativeFunctions.SetCombatAttributes(ped, 22, true);
-        NativeFunctions.SetCombatAttributes(ped, 23, true);
-        NativeFunctions.SetCombatAttributes(ped, 24, true);
-        NativeFunctions.SetCombatAttributes(ped, 25, true);
-        NativeFunctions.SetCombatAttributes(ped, 26, true);
-        NativeFunctions.SetCombatAttributes(ped, 34, true);
-        NativeFunctions.SetCombatAttributes(ped, 42, true);
-        NativeFunctions.SetCombatAttributes(ped, 43, true);
-        NativeFunctions.SetCombatAttributes(ped, 44, false);
-        NativeFunctions.SetCombatAttributes(ped, 47, true);
-        NativeFunctions.SetCombatAttributes(ped, 50, true);
-        NativeFunctions.SetCombatAttributes(ped, 54, false);
-        NativeFunctions.SetCombatAttributes(ped, 37, true);
-        NativeFunctions.SetCombatAttributes(ped, 45, true);
-        NativeFunctions.SetCombatAttributes(ped, 71, true); 
-        NativeFunctions.SetCombatFloat(ped, 4, 3f);
-        NativeFunctions.SetCombatFloat(ped, 3, 1.5f);
-        NativeFunctions.SetCombatFloat(ped, 6, 0.7f);
-        NativeFunctions.SetCombatFloat(ped, 5, 0.8f);
-        NativeFunctions.SetCombatFloat(ped, 8, 0.3f);
-        NativeFunctions.SetCombatFloat(ped, 7, 1f);
+        NativeFunctions.SetCombatMovement(ped, (int)ECombatMovement.WillAdvance);
+        NativeFunctions.SetCombatAbility(ped, (int)ECombatAbility.Professional); // High combat abilities. 
+        NativeFunctions.SetCombatRange(ped, (int)ECombatRange.Near); // Close range.
+        NativeFunctions.SetTargetLossResponse(ped, (int)ETargetLossResponse.SearchForTarget);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.UseCover, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanLeaveVehicle, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanUseDynamicStrafeDecisions, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.AlwaysFight, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.WillScanForDeadPeds, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.Aggressive, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanChaseTargetOnFoot, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.WillDragInjuredPedsToSafety, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.RequireLOSBeforeShooting, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.UseProximityFiringRate, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.DisableSecondaryTarget, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.DisableEntryReactions, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.UsePeekingVariations, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanFlank, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.SwitchToAdvanceIfCantFindCover, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.SwitchToDefensiveIfInCover, false);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.EnableTacticalPointsWhenDefensive, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.CanCharge, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.AlwaysEquipBestWeapon, false);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.OpenCombatWhenDefensiveAreaReached, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.ClearPrimaryDefensiveAreaWhenReached, true);
+        NativeFunctions.SetCombatAttributes(ped, (int)ECombatAttribute.PermitChargeBeyondDefensiveArea, true); 
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.TimeBetweenPeeks, 3f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.TimeBetweenBurstsInCover, 1.5f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.WeaponAccuracy, 0.7f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.StrafeWhenMovingChance, 0.8f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.WalkWhenStrafingChance, 0.3f);
+        NativeFunctions.SetCombatFloat(ped, (int)ECombatAttributeFloats.FightProficiency, 1f);
     }
 }

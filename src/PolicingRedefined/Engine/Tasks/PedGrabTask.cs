@@ -265,9 +265,9 @@ namespace PolicingRedefined.Engine.Tasks
 					float grabberDesiredMoveBlendRatio = Grabber.IsStopped ? 0f : NativeFunctions.GetPedDesiredMoveBlendRatio(Grabber);
 					NativeFunctions.SetPedMinMoveBlendRatio(Target, grabberDesiredMoveBlendRatio);
 					NativeFunctions.SetPedMaxMoveBlendRatio(Target, grabberDesiredMoveBlendRatio);
-					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.RightArm, Target, 45509, RightArmGrabIkOffset,
+					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.RightArm, Target, (int)PedBoneId.LeftUpperArm, RightArmGrabIkOffset,
 						EInverseKinematicsFlags.UseAnimationTags, 0, -1);
-					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.LeftArm, Target, 45509, LeftArmGrabIkOffset,
+					InverseKinematics.SetPedIK(Grabber, EInverseKinematicsBone.LeftArm, Target, (int)PedBoneId.LeftUpperArm, LeftArmGrabIkOffset,
 						EInverseKinematicsFlags.UseAnimationTags, 0, -1);
 
 					if(!NativeFunctions.IsEntityPlayingAnim(Grabber, _animationDictionary, _animationName, 3))

@@ -244,7 +244,7 @@ internal sealed class FelonyStopAutomatic : FelonyStopBase
 
         FelonyStopAnimations.WalkBwd(suspect);
         Vehicle? vehTarget = ParkedVehicles.Select((FelonyStopParked p) => p.PatrolVehicle).ToArray().GetByShortestDistanceTo(suspect, (Vehicle v) => v.Exists());
-        GameFiber.WaitWhile(() => suspect.IsAvailable() && vehTarget.Exists() && suspect.DistanceSquared(vehTarget.FrontPosition) > 9f, 25000);
+        GameFiber.WaitWhile(() => suspect.IsAvailable() && vehTarget.Exists() && suspect.DistanceSquared(vehTarget.FrontPosition) > WalkDistSq, 25000);
         if (!suspect.IsAvailable())
         {
             return false;

@@ -228,7 +228,7 @@ namespace PolicingRedefined.Backup.Entities
 
                             if (LeaveWithSiren)
                             {
-                                NativeFunctions.SetDriveTaskDrivingStyle(Vehicle.Driver, 36440892);
+                                NativeFunctions.SetDriveTaskDrivingStyle(Vehicle.Driver, BackupTasks.RespondToData.Code3DrivingFlags);
                             }
                         }
                     }

@@ -617,7 +617,7 @@ namespace PolicingRedefined.Interaction.Managers
 
             InverseKinematics.SetPedCanArmIK(officer, true);
             InverseKinematics.SetPedIKWhile(officer, EInverseKinematicsBone.RightArm, suspect,
-                31086, DevicePropIkOffset, EInverseKinematicsFlags.Default,
+                (int)PedBoneId.Head, DevicePropIkOffset, EInverseKinematicsFlags.Default,
                 () => NativeFunctions.IsEntityPlayingAnim(Helper.MainPlayer, "weapons@pistol_1h@", "aim_med_loop", 3));
 
             GameFiber.Wait(1000);
@@ -677,7 +677,7 @@ namespace PolicingRedefined.Interaction.Managers
 
                 InverseKinematics.SetPedCanArmIK(officer, true);
                 InverseKinematics.SetPedIKWhile(officer, EInverseKinematicsBone.RightArm, suspect,
-                    31086, DevicePropIkOffset, EInverseKinematicsFlags.Default,
+                    (int)PedBoneId.Head, DevicePropIkOffset, EInverseKinematicsFlags.Default,
                     () => NativeFunctions.IsEntityPlayingAnim(Helper.MainPlayer, "weapons@pistol_1h@", "aim_med_loop", 3));
 
                 GameFiber.Wait(1000);

@@ -213,17 +213,17 @@ namespace PolicingRedefined.Backup.Customization.Models
 
             if (K9TexFaceSpecified)
             {
-                k9.SetVariation(0, 0, Math.Max(0, K9TexFace));
+                k9.SetVariation(PedClothingComp.Head, 0, Math.Max(0, K9TexFace));
             }
 
             if (K9TexShirtSpecified)
             {
-                k9.SetVariation(3, 0, Math.Max(0, K9TexShirt));
+                k9.SetVariation(PedClothingComp.Torso, 0, Math.Max(0, K9TexShirt));
             }
 
             if (K9TexAccessoriesSpecified)
             {
-                k9.SetVariation(8, 0, Math.Max(0, K9TexAccessories));
+                k9.SetVariation(PedClothingComp.Special, 0, Math.Max(0, K9TexAccessories));
             }
 
             if (!vehicle.Exists())

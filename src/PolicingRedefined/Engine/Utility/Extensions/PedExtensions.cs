@@ -201,15 +201,16 @@ namespace PolicingRedefined.Engine.Utility.Extensions
             var weaponType = NativeFunctions.GetWeaponTypeGroup(weapon);
             switch (weaponType)
             {
-                case 416676503:
-                case 1159398588:
-                case 3337201093:
+                case WeaponHelper.PistolWeaponGroup:
+                case WeaponHelper.MgWeaponGroup:
+                case WeaponHelper.SmgWeaponGroup:
                     return Settings.PRSettingsHolder.LSettings.CodShotByHandgun;
-                case 970310034:
+                case WeaponHelper.RifleWeaponGroup:
                     return Settings.PRSettingsHolder.LSettings.CodShotByRifle;
-                case 860033945:
+                case WeaponHelper.ShotgunWeaponGroup:
                     return Settings.PRSettingsHolder.LSettings.CodShotByShotgun;
-                case 3082541095:
+                case WeaponHelper.SniperWeaponGroup:
+
                     return Settings.PRSettingsHolder.LSettings.CodShotBySniper;
             }
 

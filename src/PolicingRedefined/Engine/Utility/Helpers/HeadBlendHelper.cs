@@ -94,7 +94,7 @@ namespace PolicingRedefined.Engine.Utility.Helpers
             // Hair Color
             int hairColor = HairColors.Random();
             
-            mpPed.SetVariation(2, (isFemale ? FemaleHairStyles : MaleHairStyles).Random(), 0); // Random Hair
+            mpPed.SetVariation(PedClothingComp.Hair, (isFemale ? FemaleHairStyles : MaleHairStyles).Random(), 0); // Random Hair
             NativeFunctions.SetPedHairTint(mpPed, hairColor, 0);
             
             // Eyebrows

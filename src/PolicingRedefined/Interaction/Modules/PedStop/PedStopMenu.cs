@@ -574,7 +574,7 @@ internal sealed class PedStopMenu
                 case ESelectedDismiss.DriveOff:
                     Rage.Ped ped = _suspect.Ped;
                     Rage.Vehicle veh = _suspect.AsStoppedFromVehicle?.LastVehicle;
-                    if (!veh.Exists() || veh.DistanceTo(ped) > 50f)
+                    if (!veh.Exists() || veh.DistanceTo(ped) > PedStopController.MaxDistanceForLastVehicle)
                     {
                         BasicUI.DisplayNotification($"{_menuNotifSub}", $"{LSettings.PedLastVehicleUnavailable}", false);
                         return;
@@ -789,7 +789,7 @@ internal sealed class PedStopMenu
     private int? HandleLastVehicleSeatIndex()
     {
         Rage.Vehicle veh = _suspect.AsStoppedFromVehicle?.LastVehicle;
-        if (!veh.Exists() || veh.Speed > 2f || veh.DistanceTo(_suspect) > 50f)
+        if (!veh.Exists() || veh.Speed > 2f || veh.DistanceTo(_suspect) > PedStopController.MaxDistanceForLastVehicle)
         {
             BasicUI.DisplayNotification($"{_menuNotifSub}", $"{LSettings.PedLastVehicleUnavailable}", false);
             return -3;

@@ -84,7 +84,7 @@ internal static class DispatchController
         }, $"{nameof(DispatchPatrolToPosition)}: {responseCode}");
     }
     internal static void DispatchPatrolToPosition(string patrolType, Vector3 position, EBackupResponseCode responseCode, bool toPlayer = false,
-        BasePatrolUnit? existingUnit = null, bool useRoadSide = true, float threshold = 15f)
+        BasePatrolUnit? existingUnit = null, bool useRoadSide = true, float threshold = RespondToPosition.DefaultThreshold)
     {
         GameFiber.StartNew(() =>
         {
@@ -207,7 +207,7 @@ internal static class DispatchController
             InputController.AddDispatchedUnit(towUnit, position, InputController.EDispatchType.Default, false);
             Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {towUnit} to position [{position}] (Response: {responseCode}).");
 
-            RespondToPosition task = RespondToPosition.WithThreshold(position, responseCode, 15f);
+            RespondToPosition task = RespondToPosition.WithThreshold(position, responseCode, RespondToPosition.DefaultThreshold);
 
             towUnit.TaskManager.StartTask(task, false);
             GameFiber.WaitWhile(() => veh.Exists() && task.IsActive);
@@ -457,7 +457,7 @@ internal static class DispatchController
         }, $"{nameof(DispatchSWATToPosition)}: {responseCode}");
     }
     internal static void DispatchSWATToPosition(string swatType, Vector3 position, EBackupResponseCode responseCode, bool toPlayer = false,
-        SWATUnit? existingUnit = null, bool useRoadSide = true, float threshold = 15f)
+        SWATUnit? existingUnit = null, bool useRoadSide = true, float threshold = RespondToPosition.DefaultThreshold)
     {
         GameFiber.StartNew(() =>
         {
@@ -554,7 +554,7 @@ internal static class DispatchController
         }, $"{nameof(DispatchK9PatrolToPosition)}: {responseCode}");
     }
     internal static void DispatchK9PatrolToPosition(string k9Type, Vector3 position, EBackupResponseCode responseCode,
-        bool toPlayer = false, K9PatrolUnit? existingUnit = null, bool useRoadSide = true, float threshold = 15f)
+        bool toPlayer = false, K9PatrolUnit? existingUnit = null, bool useRoadSide = true, float threshold = RespondToPosition.DefaultThreshold)
     {
         GameFiber.StartNew(() =>
         {
@@ -859,7 +859,7 @@ internal static class DispatchController
         Logger.LogDebug($"{nameof(DispatchController)}: Dispatching {backupUnit} to position [{position}] (Response: {responseCode}).");
 
         RespondToPosition task = useRoadSide ? RespondToPosition.FromResponseCode(position, responseCode)
-            : RespondToPosition.WithThreshold(position, responseCode, 15f);
+            : RespondToPosition.WithThreshold(position, responseCode, RespondToPosition.DefaultThreshold);
 
         backupUnit.TaskManager.StartTask(task, true);
         InputController.RemoveDispatchedUnit(backupUnit);
@@ -1039,14 +1039,14 @@ internal static class DispatchController
             veh.SetSiren((ESirenState)responseCode);
             Logger.LogDebug($"{nameof(DispatchController)}: {basePatrolUnit} is continue-ing dispatch.");
 
-            DispatchPatrolToPosition(patrolType, pos, responseCode, toPlayer, basePatrolUnit, useRoadSide, 15f);
+            DispatchPatrolToPosition(patrolType, pos, responseCode, toPlayer, basePatrolUnit, useRoadSide, RespondToPosition.DefaultThreshold);
             return false;
         }
 
         return true;
     }
     private static void ForwardDispatch(string unitType, Vector3 position, EBackupResponseCode responseCode, bool toPlayer = false,
-        bool useRoadSide = true, float threshold = 15f)
+        bool useRoadSide = true, float threshold = RespondToPosition.DefaultThreshold)
     {
         if(BackupDefinitions.SpecialBackupUnitsByName.TryGetValue(unitType, out BackupSpecialUnitDefinition? definition))
         {
@@ -1081,15 +1081,15 @@ internal static class DispatchController
             case "StatePatrol":
             case "LocalFemalePatrol":
             case "StateFemalePatrol":
-                DispatchPatrolToPosition(unitType, position, responseCode, toPlayer, null, useRoadSide, threshold: 15f);
+                DispatchPatrolToPosition(unitType, position, responseCode, toPlayer, null, useRoadSide, threshold: RespondToPosition.DefaultThreshold);
                 break;
             case "LocalSWAT":
             case "NooseSWAT":
-                DispatchSWATToPosition(unitType, position, responseCode, toPlayer, null, useRoadSide, threshold: 15f);
+                DispatchSWATToPosition(unitType, position, responseCode, toPlayer, null, useRoadSide, threshold: RespondToPosition.DefaultThreshold);
                 break;
             case "LocalK9Patrol":
             case "StateK9Patrol":
-                DispatchK9PatrolToPosition(unitType, position, responseCode, toPlayer, null, useRoadSide, threshold: 15f);
+                DispatchK9PatrolToPosition(unitType, position, responseCode, toPlayer, null, useRoadSide, threshold: RespondToPosition.DefaultThreshold);
                 break;
             case "Ambulance":
                 DispatchEMSToPosition(unitType, position, responseCode, useRoadSide);

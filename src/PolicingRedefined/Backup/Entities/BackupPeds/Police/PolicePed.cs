@@ -148,7 +148,7 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds.Police
             if (HasWeapon(WeaponHash.StunGun, out _))
                 NativeFunctions.SetPedStunGunFiniteAmmo(Entity, true);
 
-            _defShootingDistance = NativeFunctions.GetCombatFloat(Entity, 2); // CCF_MAX_SHOOTING_DISTANCE
+            _defShootingDistance = NativeFunctions.GetCombatFloat(Entity, CcfMaxShootingDistance); // CCF_MAX_SHOOTING_DISTANCE
         }
 
         internal override void Process()
@@ -641,7 +641,7 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds.Police
 
         private void HandleCombatState()
         {
-            NativeFunctions.SetCombatFloat(Entity, 2, _defShootingDistance);
+            NativeFunctions.SetCombatFloat(Entity, CcfMaxShootingDistance, _defShootingDistance);
 
             // Target was dismissed
             if (!Target.Exists())
@@ -687,7 +687,7 @@ namespace PolicingRedefined.Backup.Entities.BackupPeds.Police
                 // Hold fire while the target is stunned or down
                 if (Target.IsStunned || (Target.IsRagdoll && !Target.IsGettingUp))
                     NativeFunctions.SetCombatFloat(
-                        Entity, 2, TempCeaseFireValue); // CCF_MAX_SHOOTING_DISTANCE
+                        Entity, CcfMaxShootingDistance, TempCeaseFireValue); // CCF_MAX_SHOOTING_DISTANCE
             }
         }
 

@@ -150,7 +150,7 @@ internal sealed class ResistanceActionAttack : ResistanceAction
 
         if (Suspect.IsInAnyVehicle(true))
         {
-            while (weapon == 2725352035u)
+            while (weapon == (uint)WeaponHash.Unarmed)
             {
                 weapon = Game.GetHashKey(ResistanceController.AllValidWeapons.Random()!);
                 GameFiber.Yield();

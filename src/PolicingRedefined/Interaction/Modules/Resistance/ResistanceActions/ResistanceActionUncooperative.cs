@@ -29,10 +29,10 @@ internal sealed class ResistanceActionUncooperative : ResistanceAction
 
         if (isArrested ||
             ResistanceData.KeepResistanceAction ||
-            ResistanceData.AmountUncooperative++ < 2 ||
+            ResistanceData.AmountUncooperative++ < ResistanceController.DefaultMinUncooperativeAmount ||
             Helper.GetRandomChance(ResistanceData.Chance) is false)
         {
-            DisplayResistingNotification(SuspectRuntimeData.ResistanceData.AmountUncooperative > 2 && isArrested is false);
+            DisplayResistingNotification(SuspectRuntimeData.ResistanceData.AmountUncooperative > ResistanceController.DefaultMinUncooperativeAmount && isArrested is false);
 
             return;
         }
