@@ -192,7 +192,9 @@ namespace PolicingRedefined.Backup.Customization
 				SpecialBackupUnits = parser.DeserializeXML();
 			}
 
-			foreach (BackupSpecialUnitDefinition definition in SpecialBackupUnits.SpecialUnits ?? Array.Empty<BackupSpecialUnitDefinition>())
+			SpecialBackupUnits.SpecialUnits ??= Array.Empty<BackupSpecialUnitDefinition>();
+			foreach (BackupSpecialUnitDefinition definition in SpecialBackupUnits.SpecialUnits)
+
 			{
 				ReadDefaultDefinitionsOfUnit(definition.Name, definition, SpecialUnitLog);
 				ReadCustomDefinitionsOfUnit(definition.Name, definition.CustomMappings, SpecialUnitLog);

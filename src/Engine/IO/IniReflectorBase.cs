@@ -57,14 +57,8 @@ internal class IniReflector
             }
             else
             {
-                try
-                {
-                    value = _parser.Read(field.FieldType, section, key, null);
-                }
-                catch (ArgumentException)
-                {
-                    value = null;
-                }
+                value = _parser.Read(field.FieldType, section, key, null);
+
 
                 if (value == null)
                 {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using RAGENativeUI;
@@ -263,7 +262,7 @@ namespace PolicingRedefined.Backup.Modules.Dispatch
 
 
 
-            foreach (BackupSpecialUnitDefinition unit in BackupDefinitions.SpecialBackupUnits.SpecialUnits ?? Array.Empty<BackupSpecialUnitDefinition>())
+            foreach (BackupSpecialUnitDefinition unit in BackupDefinitions.SpecialBackupUnits.SpecialUnits)
             {
                 UIMenuItem specialUnit = new AuroraItem(
                     unit.Name,
