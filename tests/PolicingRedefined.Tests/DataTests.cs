@@ -99,6 +99,29 @@ public sealed class DataTests
         }
     }
 
+    // B2 rule: a region present without vehicle divisions loads like a missing one; the other regions still give units.
+    [Fact]
+    public void RegionWithoutDivisionsLoads()
+    {
+        string root = CopyData();
+        string file = Path.Combine(root, Data, "Backup/DefaultRegions.xml");
+        XDocument regions = XDocument.Load(file);
+        regions.Root!.Element("LocalPatrol")!.Element("BlaineCounty")!.RemoveNodes();
+        regions.Save(file);
+        try
+        {
+            string printed = Reload(root);
+            Assert.DoesNotContain("TERMINATING PR", printed);
+            Assert.Null(BackupDefinitions.GetLocalBackupVariation("LocalPatrol", new Vector3(1800f, 3700f, 0f), out _));
+            Assert.NotNull(BackupDefinitions.GetLocalBackupVariation("LocalPatrol", Area, out _));
+        }
+        finally
+        {
+            Reload(PluginFixture.RepoRoot);
+            Directory.Delete(root, true);
+        }
+    }
+
     // B3: an UltimateBackup file at a backup path is converted, saved in the plug-in's format and used.
     [Fact]
     public void UltimateBackupFileIsConverted()

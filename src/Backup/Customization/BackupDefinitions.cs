@@ -237,7 +237,7 @@ namespace PolicingRedefined.Backup.Customization
 						break;
 				}
 
-				if (vehicleDivisions != null)
+				if (!IsNullOrEmpty(vehicleDivisions))
 				{
 					countyDistributions[county] = new BackupVehicleDivisionDistribution(vehicleDivisions);
 				}
